@@ -1,0 +1,10 @@
+namespace WebClientApi.Dto.Meeting.Events
+{
+    /// <summary>
+    /// Pushed when a meeting changes, naming it by MeetingId.
+    /// </summary>
+    public class MeetingChangedEventDto : MeetingEventDtoBase
+    {
+        public string MeetingId { get; set; }
+    }  
+}

@@ -1,0 +1,12 @@
+namespace CALBEREL.SoldeTor.UI.Models
+{
+    /// <summary>
+    /// State of the connection test.
+    /// </summary>
+    public enum ConnectionTestResult
+    {
+        Running,
+        Failed,
+        Succeeded
+    }
+}

@@ -1,0 +1,16 @@
+namespace SoldeTor.Environment.Android
+{
+    /// <summary>
+    /// Phone and call states, running from idle through processing and interaction to the various
+    /// call kinds.
+    /// </summary>
+    public enum PhoneState
+    {
+        IDLE, 
+        PROCESSING, 
+        INTERACTIVE, 
+        IN_CALL,
+        IN_HANDS_FREE_CALL,
+        IN_VIDEO
+    }
+}

@@ -1,0 +1,14 @@
+namespace CALBEREL.SoldeTor.Mvc.Dto.Contacts
+{
+    /// <summary>
+    /// Contacts is 0, so an unset value reads as Contacts. Contact's constructor sets User instead.
+    /// </summary>
+    public enum ContactSources
+    {
+        Contacts,
+        User,
+        VDir,
+
+        Unknown
+    }
+}

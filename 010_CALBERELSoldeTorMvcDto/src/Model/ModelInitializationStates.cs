@@ -1,0 +1,17 @@
+using System;
+
+namespace CALBEREL.SoldeTor.Mvc.Dto.Model
+{
+    /// <summary>
+    /// A bit set. States combine with OR, and all three loaded is 7.
+    /// </summary>
+    [Flags]
+    public enum ModelInitializationStates
+    {
+        Unknown = 0,
+        
+        ContactsLoaded = 1,
+        JournalItemsLoaded = 2,
+        PatternsLoaded = 4,
+    }
+}

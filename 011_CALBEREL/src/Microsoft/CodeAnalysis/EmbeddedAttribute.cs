@@ -1,0 +1,9 @@
+namespace Microsoft.CodeAnalysis
+{
+	/// <summary>
+	/// Marker attribute declared locally with no members.
+	/// </summary>
+	sealed class EmbeddedAttribute : global::System.Attribute
+	{
+	}
+}

@@ -1,0 +1,64 @@
+using System;
+using System.Threading.Tasks;
+using VALMEBEX.IceLink;
+using CALBEREL.SoldeTor.Softphone2;
+
+namespace SoldeTor.Softphone.Shared.Softphone2
+{
+    /// <summary>
+    /// CALBERELConnectionControlling
+    /// </summary>
+    public class CALBERELConnectionControlling : CALBERELConnection
+    {
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        /// <param name="streams"></param>
+        public CALBERELConnectionControlling(Stream[] streams)
+            :base(streams)
+        {
+            // The maximum tie-breaker value makes this side win ICE role conflicts against the
+            // peer.
+            SetUnbeatableTieBreaker();
+        }
+
+        /// <summary>
+        /// set remote
+        /// </summary>
+        /// <param name="description"></param>
+        /// <returns></returns>
+        public override async Task<SessionDescription> SetRemoteDescriptionAsync(SessionDescription description)
+        {
+            // The remote description is started first and the role is forced to controlling before
+            // its result is awaited.
+            var r = this.SetRemoteDescription(description);
+            SetIceRole(IceRole.Controlling);
+            return await r.ToTask().ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// IceRole is set through reflection with non-public binding flags, so a renamed member in
+        /// the library throws here at runtime.
+        /// </summary>
+        private void SetIceRole(IceRole role)
+        {
+            Connection a = this;
+            typeof(Connection).GetProperty("IceRole").DeclaringType
+                .GetProperty("IceRole")
+                .SetValue(a, role,
+                    System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance,
+                    null, null, null);
+        }
+
+        private void SetUnbeatableTieBreaker()
+        {
+            Connection a = this;
+
+            // Throws a NullReferenceException if the library has no private field with this name.
+            typeof(Connection)
+                .GetField("_IceTieBreaker",
+                    System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(a, Int64.MaxValue);
+        }
+    }
+}

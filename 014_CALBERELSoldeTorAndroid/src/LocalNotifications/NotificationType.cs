@@ -1,0 +1,9 @@
+namespace CALBEREL.SoldeTor.Android.LocalNotifications
+{
+    enum NotificationType
+    {
+        RingingCall,
+        ControlCall,
+        Messages
+    }
+}

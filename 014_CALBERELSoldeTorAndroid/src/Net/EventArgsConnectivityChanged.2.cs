@@ -1,0 +1,4 @@
+namespace CALBEREL.SoldeTor.Android.Net
+{
+    public delegate void EventHandlerConnectivityChanged(object sender, EventArgsConnectivityChanged e);
+}

@@ -1,0 +1,17 @@
+#pragma warning disable 1591
+
+namespace CALBEREL.SoldeTor.Android {
+	
+	
+	/// <summary>
+	///  Wrapper for the Android resource manager to retrieve application resources.
+	/// </summary>
+	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.2.120")]
+	public partial class Resource {
+		
+		static Resource() {
+			global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+		}
+	}
+}
+#pragma warning restore 1591
