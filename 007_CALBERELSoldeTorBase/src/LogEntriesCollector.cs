@@ -48,7 +48,7 @@ namespace CALBEREL.SoldeTor.Base
                 // UTC time, e.g. "09:15:02.347 - Line:42\tMethode:Start =>ready" plus a newline;
                 // the arrow part is left out when logEntry is empty.
                 string lineEntry = String.Format("{0} - Line:{1}\tMethode:{2} {3}{4}",
-                    DateTime.UtcNow.ToString("HH:mm:ss.fff"), callerLineNumber, callerMemberName, String.IsNullOrEmpty(logEntry) ? "" : "=>" + logEntry, Environment.NewLine);
+                    DateTime.UtcNow.ToString("HH:mm:ss.fff"), callerLineNumber, callerMemberName, String.IsNullOrEmpty(logEntry) ? "" : "=>" + logEntry, System.Environment.NewLine);
 
                 // The first entry for a key creates its builder; later entries append to it.
                 _logs.AddOrUpdate(key, new StringBuilder(lineEntry),

@@ -1,5 +1,4 @@
 using SoldeTor.Environment.Core.Environment.Contracts;
-using SoldeTor.Environment.Core.Environment.Contracts.Device;
 using CALBEREL.SoldeTor.Logging;
 using System;
 

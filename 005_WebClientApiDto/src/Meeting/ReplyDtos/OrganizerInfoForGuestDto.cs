@@ -1,0 +1,6 @@
+namespace WebClientApi.Dto.Meeting.ReplyDtos
+{
+    public class OrganizerInfoForGuestDto
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace WebClientApi.Dto.User
+{
+    public class UserResponseDto
+    {
+    }
+}

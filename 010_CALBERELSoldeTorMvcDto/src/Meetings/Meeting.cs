@@ -1,0 +1,9 @@
+using System.Runtime.Serialization;
+
+namespace CALBEREL.SoldeTor.Mvc.Dto.Meetings
+{
+	[DataContract]
+	public class Meeting
+	{
+	}
+}
