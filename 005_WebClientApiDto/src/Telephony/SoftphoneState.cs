@@ -6,6 +6,12 @@ namespace WebClientApi.Dto.Telephony
         /// OutOfService is zero, so an unset state reads as unavailable.
         /// </summary>
         OutOfService = 0,
-        InService
+        InService,
+        /// <summary>
+        /// No softphone has been opened yet; a local starting value, not sent by the server.
+        /// </summary>
+        NotCreated,
+        SpLineOutOfService = OutOfService,
+        SpLineInService = InService
     }
 }

@@ -2,13 +2,10 @@ using System;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
-using CALBEREL.Utility.Http.Extensions;
 using CALBEREL.SoldeTor.Base;
 using CALBEREL.SoldeTor.Logging;
 using Refit;
 using WebClientApi.Dto;
-using WebClientApi.Dto.Contact;
-using WebClientApi.Dto.Presence;
 using WebClientApi.Dto.Telephony;
 using WebClientApi.Dto.Telephony.RequestDtos;
 using WebClientApi.Dto.Telephony.ReplyDtos;
@@ -21,14 +18,26 @@ using SoldeTor.Utility.Server.ClientApiDtos;
 using SoldeTor.Utility.Server.EventHub.V2.Events;
 using SoldeTor.Utility.Server.Exceptions;
 using SoldeTor.Utility.Server.Models;
-using WebClientApi.Dto.Telephony.DeviceSwitching;
 using SoldeTor.Utility.Server.API.V2;
 using ExceptionApiSupportedVersionsUnknown = SoldeTor.Utility.Server.Exceptions.ExceptionApiSupportedVersionsUnknown;
 using ExceptionApiVersionNotSupported = SoldeTor.Utility.Server.Exceptions.ExceptionApiVersionNotSupported;
 using ExceptionApiWrongUserOrPassword = SoldeTor.Utility.Server.Exceptions.ExceptionWrongUserOrPassword;
+using CallState = SoldeTor.Utility.Server.Models.CallState;
+using SoftphoneState = WebClientApi.Dto.Telephony.SoftphoneState;
+using SdpReceivedEvent = SoldeTor.Utility.Server.EventHub.V2.Events.SdpReceivedEvent;
+using PresenceChangedEvent = SoldeTor.Utility.Server.EventHub.V2.Events.PresenceChangedEvent;
+using TelephonyDeviceId = SoldeTor.Utility.Server.Models.TelephonyDeviceId;
+using CallForwardingType = SoldeTor.Utility.Server.Models.CallForwardingType;
+using GetTelephonyDeviceResult = SoldeTor.Utility.ClientApiDtos.GetTelephonyDeviceResult;
+using GetCallForwardingResult = SoldeTor.Utility.ClientApiDtos.GetCallForwardingResult;
+using GetParallelRingingResult = SoldeTor.Utility.ClientApiDtos.GetParallelRingingResult;
+using SetParallelRingingResult = SoldeTor.Utility.ClientApiDtos.SetParallelRingingResult;
 
 namespace SoldeTor.Utility.API
 {
+	// HttpHelper throws this one; inside the namespace so that SoldeTor.Utility.HttpResponseException does not hide it.
+	using HttpResponseException = SoldeTor.Environment.Core.Environment.HttpResponseException;
+
 	/// <summary>
 	/// Thin wrapper over the server's REST interface. Each service client is created lazily and
 	/// dropped (set to null) after a timeout or failure, so the next access builds a fresh
@@ -179,7 +188,7 @@ namespace SoldeTor.Utility.API
 			// A reply whose Result is not Succeeded means the supported versions are unknown. This
 			// is reported differently from a version mismatch.
 			var versions = await _versionApi.GetVersion();
-			if (versions.Result != ConfigurationSetResult.Succeeded)
+			if (versions.Result != GetVersionInfoResult.Succeeded)
 			{
 				throw new ExceptionApiSupportedVersionsUnknown();
 			}
@@ -871,7 +880,7 @@ namespace SoldeTor.Utility.API
 			{
 				var request = new RegisterPushSubscriptionRequest
 				{
-					Platform = (byte) PushNotificationPlattform.Ios,
+					Platform = (byte) MobilePlatforms.iOS,
 					SubscriptionId = pushSubscriptionId
 				};
 
@@ -892,7 +901,7 @@ namespace SoldeTor.Utility.API
 				_log?.Info2("PushSubscriptionId:" + pushSubscriptionId);
 				var request = new UnregisterPushSubscriptionRequest
 				{
-					Platform = (byte) PushNotificationPlattform.Ios,
+					Platform = (byte) MobilePlatforms.iOS,
 					SubscriptionId = pushSubscriptionId
 				};
 
@@ -910,26 +919,35 @@ namespace SoldeTor.Utility.API
 		/// Used when no session is active. It signs in with the given credentials and builds
 		/// one-off clients that use that token. The shared clients and fields are left untouched.
 		/// </summary>
-		public async Task UnregisterPushSubscriptionApi(string pushSubscriptionId, string userName, string password,
+		public Task UnregisterPushSubscriptionApi(string pushSubscriptionId, string userName, string password,
 			string clientGuid)
+		{
+			return UnregisterPushSubscriptionApi(_webServiceUrl, _clientFactory, pushSubscriptionId, userName, password, clientGuid);
+		}
+
+		/// <summary>
+		/// Same as above for a server and handler factory given by the caller, e.g. after logout.
+		/// </summary>
+		public async Task UnregisterPushSubscriptionApi(string webServiceUrl, IHttpClientHandlerFactory clientFactory,
+			string pushSubscriptionId, string userName, string password, string clientGuid)
 		{
 			try
 			{
-				var apiUrl = _webServiceUrl + "/api/v1.0";
-				var usersApi = RestService.For<IUsersRestService2>(new HttpClient(_clientFactory.CreateUnSecureHandler(TimeSpan.FromSeconds(10), true))
+				var apiUrl = webServiceUrl + "/api/v1.0";
+				var usersApi = RestService.For<IUsersRestService2>(new HttpClient(clientFactory.CreateUnSecureHandler(TimeSpan.FromSeconds(10), true))
 				{
 					BaseAddress = new Uri(apiUrl + "/user")
 				});
 				var token = await ApiAuthenticate(userName, password, clientGuid, usersApi);
 				// The token is captured once. The force flag is ignored, so no refresh happens for
 				// this request.
-				var telephoneApi = RestService.For<ITelephonyRestService2>(new HttpClient(_clientFactory.CreateSecureHandler(force => Task.FromResult(token?.AccessToken), TimeSpan.FromSeconds(DEFAULT_API_TIMEOUT), true))
+				var telephoneApi = RestService.For<ITelephonyRestService2>(new HttpClient(clientFactory.CreateSecureHandler(force => Task.FromResult(token?.AccessToken), TimeSpan.FromSeconds(DEFAULT_API_TIMEOUT), true))
 				{
 					BaseAddress = new Uri(apiUrl + "/softphone")
 				});
 				var request = new UnregisterPushSubscriptionRequest
 				{
-					Platform = (byte) PushNotificationPlattform.Ios,
+					Platform = (byte) MobilePlatforms.iOS,
 					SubscriptionId = pushSubscriptionId
 				};
 
@@ -1082,7 +1100,7 @@ namespace SoldeTor.Utility.API
 		/// retrieve devices available for call forwarding from ClientApi-Service. Requires the REST-API call "GetTelephonyDevices" for supporting of this call.
 		/// </summary>
 		/// <returns>A List containing all available device for call forwarding.</returns>
-		public async Task<(int description, TelephonyDeviceId activeDeviceId, SoldeTor.Utility.Server.Models.TelephonyDevice[] devices)> GetTelephonyDevicesAsync()
+		public async Task<(int numberOfRowsFromWhole, TelephonyDeviceId activTelephonyDeviceId, SoldeTor.Utility.Server.Models.TelephonyDevice[] devices)> GetTelephonyDevicesAsync()
 		{
 			try
 			{
@@ -1284,7 +1302,7 @@ namespace SoldeTor.Utility.API
 				var result = await ContactApi.GetContactsLite();
 				// A failure result is recorded, but the return below still runs first. The list,
 				// or null, is returned and the recorded exception is not thrown.
-				if (result.Result != GetContactListLiteResult.Succeeded)
+				if (result.Result != GetContactListResult.Succeeded)
 				{
 					e = result.Result.ToException();
 				}
@@ -1627,7 +1645,7 @@ namespace SoldeTor.Utility.API
 		/// Same as IsApiConnected, but also returns the caught exception so the caller can inspect
 		/// it.
 		/// </summary>
-		public async Task<(bool success, Exception exception)> IsApiConnectedWithExceptionDetails()
+		public async Task<(bool isConnected, Exception exception)> IsApiConnectedWithExceptionDetails()
 		{
 			try
 			{

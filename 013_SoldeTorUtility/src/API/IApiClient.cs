@@ -94,6 +94,8 @@ namespace SoldeTor.Utility.API
         /// </summary>
         Task UnregisterPushSubscriptionApi(string pushSubscriptionId, string userName, string password, string clientGuid);
 
+        Task UnregisterPushSubscriptionApi(string webServiceUrl, IHttpClientHandlerFactory clientFactory, string pushSubscriptionId, string userName, string password, string clientGuid);
+
         Task SetCallStateAsync(Guid callId, CallState callState);
 
         Task KeepSoftphoneAliveAsync();

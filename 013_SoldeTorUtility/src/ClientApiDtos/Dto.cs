@@ -10,7 +10,7 @@ namespace SoldeTor.Utility.ClientApiDtos
         /// Maps client API call states one to one by name; any value not listed, including states
         /// added later on the wire, becomes Unknown rather than throwing.
         /// </summary>
-        public static Server.Models.CallState ToSoftphoneModel(CallState callState)
+        public static Server.Models.CallState ToSoftphoneModel(this CallState callState)
         {
             return callState switch
             {
@@ -32,7 +32,7 @@ namespace SoldeTor.Utility.ClientApiDtos
         /// Reverse of the mapping above; unlisted model states become CallState.Unknown, so a round
         /// trip of an unlisted value does not return the original.
         /// </summary>
-        public static CallState ToClientApiDto(Server.Models.CallState callState)
+        public static CallState ToClientApiDto(this Server.Models.CallState callState)
         {
             return callState switch
             {
@@ -50,7 +50,7 @@ namespace SoldeTor.Utility.ClientApiDtos
             };
         }
 
-        public static Server.Models.CallCapability ToSoftphoneModel(long callCapabilities)
+        public static Server.Models.CallCapability ToSoftphoneModel(this long callCapabilities)
         {
             // The long is narrowed to int first, so only the low 32 bits survive; bits above 31
             // are silently dropped before being read as CallCapability flags.
@@ -59,9 +59,9 @@ namespace SoldeTor.Utility.ClientApiDtos
 
         /// <summary>
         /// Only InService is passed through; every other state, whatever it means on the client
-        /// side, is reported as Stopped.
+        /// side, is reported as OutOfService.
         /// </summary>
-        public static WebClientApi.Dto.Telephony.SoftphoneState ToSoftphoneDto(SoftphoneState state)
+        public static WebClientApi.Dto.Telephony.SoftphoneState ToSoftphoneDto(this SoftphoneState state)
         {
             switch (state)
             {
@@ -69,7 +69,7 @@ namespace SoldeTor.Utility.ClientApiDtos
                     return WebClientApi.Dto.Telephony.SoftphoneState.InService;
 
                 default:
-                    return WebClientApi.Dto.Telephony.SoftphoneState.Stopped;
+                    return WebClientApi.Dto.Telephony.SoftphoneState.OutOfService;
             }
         }
 
@@ -77,7 +77,7 @@ namespace SoldeTor.Utility.ClientApiDtos
         /// A null reply yields an empty CallInfo instead of null, so callers never need a null
         /// check but cannot tell a missing reply from an empty call.
         /// </summary>
-        public static Server.Models.CallInfo ToSoftphoneModel(GetCallReply reply)
+        public static Server.Models.CallInfo ToSoftphoneModel(this GetCallReply reply)
         {
             if (reply == null)
             {
@@ -99,7 +99,7 @@ namespace SoldeTor.Utility.ClientApiDtos
         /// Null call gives an empty CallInfo. A malformed CallGuid string makes Guid.Parse throw
         /// FormatException, so this is not safe on unvalidated input.
         /// </summary>
-        public static Server.Models.CallInfo ToSoftphoneModel(Call call)
+        public static Server.Models.CallInfo ToSoftphoneModel(this Call call)
         {
             return call == null
                 ? new Server.Models.CallInfo()
@@ -117,7 +117,7 @@ namespace SoldeTor.Utility.ClientApiDtos
         /// <summary>
         /// Null reply gives a reply DTO with default values rather than null.
         /// </summary>
-        public static WebClientApi.Dto.Telephony.ReplyDtos.OpenSoftphoneReplyDto ToSoftphoneDto(OpenSoftphoneReply reply)
+        public static WebClientApi.Dto.Telephony.ReplyDtos.OpenSoftphoneReplyDto ToSoftphoneDto(this OpenSoftphoneReply reply)
         {
             return reply == null
                 ? new WebClientApi.Dto.Telephony.ReplyDtos.OpenSoftphoneReplyDto()
@@ -166,7 +166,7 @@ namespace SoldeTor.Utility.ClientApiDtos
         /// The server argument is not null-checked; a null input throws NullReferenceException,
         /// unlike the converters that return null or an empty object.
         /// </summary>
-        public static WebClientApi.Dto.Configuration.ReplyDtos.StunTurnServerReplyDto ToWebApiDto(StunTurnServer server)
+        public static WebClientApi.Dto.Configuration.ReplyDtos.StunTurnServerReplyDto ToWebApiDto(this StunTurnServer server)
         {
             return new WebClientApi.Dto.Configuration.ReplyDtos.StunTurnServerReplyDto()
             {
@@ -185,7 +185,7 @@ namespace SoldeTor.Utility.ClientApiDtos
         /// Every relay server type must be listed here; a new enum member added without a case
         /// throws ArgumentException at run time.
         /// </summary>
-        public static WebClientApi.Dto.Configuration.ReplyDtos.StunTurnServerType ToWebApiDto(StunTurnServer.Types.StunTurnServerType type)
+        public static WebClientApi.Dto.Configuration.ReplyDtos.StunTurnServerType ToWebApiDto(this StunTurnServer.Types.StunTurnServerType type)
         {
             switch (type)
             {
@@ -206,7 +206,7 @@ namespace SoldeTor.Utility.ClientApiDtos
         /// Same field copy as ToWebApiDto, but into the softphone model; server must not be null.
         /// Urls is assigned by reference, so both objects share one array.
         /// </summary>
-        public static Server.Models.StunTurnServerDto ToSoftphoneDto(StunTurnServer server)
+        public static Server.Models.StunTurnServerDto ToSoftphoneDto(this StunTurnServer server)
         {
             return new Server.Models.StunTurnServerDto()
             {
@@ -224,7 +224,7 @@ namespace SoldeTor.Utility.ClientApiDtos
         /// <summary>
         /// Kept in step with the web API mapping above; an unlisted type throws ArgumentException.
         /// </summary>
-        public static Server.Models.StunTurnServerType ToSoftphoneDto(StunTurnServer.Types.StunTurnServerType type)
+        public static Server.Models.StunTurnServerType ToSoftphoneDto(this StunTurnServer.Types.StunTurnServerType type)
         {
             switch (type)
             {
@@ -244,7 +244,7 @@ namespace SoldeTor.Utility.ClientApiDtos
         /// <summary>
         /// presenceItem must not be null; an unknown state throws from the state mapping below.
         /// </summary>
-        public static Server.Models.PresenceItem ToSoftphoneDto(PresenceItem presenceItem)
+        public static Server.Models.PresenceItem ToSoftphoneDto(this PresenceItem presenceItem)
         {
             return new Server.Models.PresenceItem
             {
@@ -260,7 +260,7 @@ namespace SoldeTor.Utility.ClientApiDtos
         /// reversed: all speaking and ringing states become Busy, and BeRightBackIdle becomes
         /// BeRightBack.
         /// </summary>
-        public static Server.Models.PresenceState ToSoftphoneDto(PresenceState presenceState)
+        public static Server.Models.PresenceState ToSoftphoneDto(this PresenceState presenceState)
         {
             switch (presenceState)
             {
@@ -286,7 +286,7 @@ namespace SoldeTor.Utility.ClientApiDtos
         /// Unlike the call-reply path, a null sequence yields null rather than an empty list, and
         /// null elements stay null entries in the result.
         /// </summary>
-        public static List<Server.Models.StunTurnServerDto> ToSoftphoneModelClass(IEnumerable<WebClientApi.Dto.Configuration.ReplyDtos.StunTurnServerReplyDto> dto)
+        public static List<Server.Models.StunTurnServerDto> ToSoftphoneModelClass(this IEnumerable<WebClientApi.Dto.Configuration.ReplyDtos.StunTurnServerReplyDto> dto)
         {
             return dto == null ? null : dto.Select(x => ToSoftphoneModelClass(x)).ToList();
         }
@@ -294,7 +294,7 @@ namespace SoldeTor.Utility.ClientApiDtos
         /// <summary>
         /// A null DTO maps to null; an unknown server type throws ArgumentException.
         /// </summary>
-        public static Server.Models.StunTurnServerDto ToSoftphoneModelClass(WebClientApi.Dto.Configuration.ReplyDtos.StunTurnServerReplyDto dto)
+        public static Server.Models.StunTurnServerDto ToSoftphoneModelClass(this WebClientApi.Dto.Configuration.ReplyDtos.StunTurnServerReplyDto dto)
         {
             return dto == null ? null
                 : new Server.Models.StunTurnServerDto
@@ -310,7 +310,7 @@ namespace SoldeTor.Utility.ClientApiDtos
                 };
         }
 
-        public static Server.Models.StunTurnServerType ToSoftphoneModelClass(WebClientApi.Dto.Configuration.ReplyDtos.StunTurnServerType dto)
+        public static Server.Models.StunTurnServerType ToSoftphoneModelClass(this WebClientApi.Dto.Configuration.ReplyDtos.StunTurnServerType dto)
         {
             switch (dto)
             {
@@ -326,7 +326,7 @@ namespace SoldeTor.Utility.ClientApiDtos
         /// Null-propagating: a null device or device id yields null, while an unknown device type
         /// throws.
         /// </summary>
-        public static Server.Models.TelephonyDevice ToSoftphoneModelClass(Utility.ClientApiDtos.TelephonyDevice dto)
+        public static Server.Models.TelephonyDevice ToSoftphoneModelClass(this Utility.ClientApiDtos.TelephonyDevice dto)
         {
             if (dto == null) { return null; }
             return new Server.Models.TelephonyDevice
@@ -341,7 +341,7 @@ namespace SoldeTor.Utility.ClientApiDtos
         /// <summary>
         /// Type is copied as a raw int without validation.
         /// </summary>
-        public static Server.Models.TelephonyDeviceId ToSoftphoneModelClass(Utility.ClientApiDtos.TelephonyDeviceId dto)
+        public static Server.Models.TelephonyDeviceId ToSoftphoneModelClass(this Utility.ClientApiDtos.TelephonyDeviceId dto)
         {
             if (dto == null) { return null; }
             return new Server.Models.TelephonyDeviceId
@@ -351,7 +351,7 @@ namespace SoldeTor.Utility.ClientApiDtos
             };
         }
 
-        public static Utility.ClientApiDtos.TelephonyDeviceId ToClientApiDto(Server.Models.TelephonyDeviceId model)
+        public static Utility.ClientApiDtos.TelephonyDeviceId ToClientApiDto(this Server.Models.TelephonyDeviceId model)
         {
             if (model == null) { return null; }
             return new Utility.ClientApiDtos.TelephonyDeviceId
@@ -365,7 +365,7 @@ namespace SoldeTor.Utility.ClientApiDtos
         /// Every device type, including the custom ones, needs an explicit case; anything else
         /// throws ArgumentException.
         /// </summary>
-        public static Server.Models.TelephonyDeviceType ToSoftphoneModelClass(Utility.ClientApiDtos.TelephonyDeviceType dto)
+        public static Server.Models.TelephonyDeviceType ToSoftphoneModelClass(this Utility.ClientApiDtos.TelephonyDeviceType dto)
         {
             switch (dto)
             {
@@ -386,7 +386,7 @@ namespace SoldeTor.Utility.ClientApiDtos
         /// Used for both forwarding slots of the active device; an unmapped type makes the whole
         /// active-device conversion throw.
         /// </summary>
-        public static Server.Models.CallForwardingType ToSoftphoneModelClass(Utility.ClientApiDtos.CallForwardingType dto)
+        public static Server.Models.CallForwardingType ToSoftphoneModelClass(this Utility.ClientApiDtos.CallForwardingType dto)
         {
             switch (dto)
             {
@@ -403,7 +403,7 @@ namespace SoldeTor.Utility.ClientApiDtos
         /// Inverse of the mapping above, with the same set of members; both switches must be kept
         /// in step when a type is added.
         /// </summary>
-        public static Utility.ClientApiDtos.CallForwardingType ToClientApiDto(Server.Models.CallForwardingType dto)
+        public static Utility.ClientApiDtos.CallForwardingType ToClientApiDto(this Server.Models.CallForwardingType dto)
         {
             switch (dto)
             {
@@ -416,7 +416,7 @@ namespace SoldeTor.Utility.ClientApiDtos
             }
         }
 
-        public static Server.Models.CallForwardingNumberType ToSoftphoneModelClass(Utility.ClientApiDtos.CallForwardingNumberType dto)
+        public static Server.Models.CallForwardingNumberType ToSoftphoneModelClass(this Utility.ClientApiDtos.CallForwardingNumberType dto)
         {
             switch (dto)
             {
@@ -434,7 +434,7 @@ namespace SoldeTor.Utility.ClientApiDtos
         /// Only three arrow states are accepted; any other value throws, which aborts conversion of
         /// the whole GetActiveTelephonyDeviceReply.
         /// </summary>
-        public static Server.Models.TelephonyDeviceArrows ToSoftphoneModelClass(TelephonyDeviceArrows dto)
+        public static Server.Models.TelephonyDeviceArrows ToSoftphoneModelClass(this TelephonyDeviceArrows dto)
         {
             switch (dto)
             {
@@ -449,7 +449,7 @@ namespace SoldeTor.Utility.ClientApiDtos
         /// A null forwarding maps to null, so an absent first or second forwarding stays null in
         /// the model.
         /// </summary>
-        public static Server.Models.CallForwarding ToSoftphoneModelClass(Utility.ClientApiDtos.CallForwarding dto)
+        public static Server.Models.CallForwarding ToSoftphoneModelClass(this Utility.ClientApiDtos.CallForwarding dto)
         {
             if (dto == null) { return null; }
             return new Server.Models.CallForwarding
@@ -467,7 +467,7 @@ namespace SoldeTor.Utility.ClientApiDtos
         /// A null reply maps to null. A failing nested conversion, such as an unknown arrow or
         /// result value, throws instead of returning a partial model.
         /// </summary>
-        public static Server.Models.ActiveTelephonyDevice ToSoftphoneModelClass(GetActiveTelephonyDeviceReply dto)
+        public static Server.Models.ActiveTelephonyDevice ToSoftphoneModelClass(this GetActiveTelephonyDeviceReply dto)
         {
             if (dto == null) { return null; }
             return new Server.Models.ActiveTelephonyDevice
@@ -480,7 +480,7 @@ namespace SoldeTor.Utility.ClientApiDtos
             };
         }
 
-        public static Server.Models.GetTelephonyDeviceResult ToSoftphoneModelClass(Utility.ClientApiDtos.GetTelephonyDeviceResult dto)
+        public static Server.Models.GetTelephonyDeviceResult ToSoftphoneModelClass(this Utility.ClientApiDtos.GetTelephonyDeviceResult dto)
         {
             switch (dto)
             {
@@ -494,7 +494,7 @@ namespace SoldeTor.Utility.ClientApiDtos
             }
         }
 
-        public static Server.Models.SetActiveTelephonyDeviceResult ToSoftphoneModelClass(Utility.ClientApiDtos.SetActiveTelephonyDeviceResult dto)
+        public static Server.Models.SetActiveTelephonyDeviceResult ToSoftphoneModelClass(this Utility.ClientApiDtos.SetActiveTelephonyDeviceResult dto)
         {
             switch (dto)
             {
@@ -511,7 +511,7 @@ namespace SoldeTor.Utility.ClientApiDtos
         /// Missing lists stay null rather than becoming empty, so callers must handle null
         /// CallForwardings and RecentCallForwardings.
         /// </summary>
-        public static Server.Models.MDTOGetCallForwardingsReply ToSoftphoneModelClass(GetCallForwardingsReply dto)
+        public static Server.Models.MDTOGetCallForwardingsReply ToSoftphoneModelClass(this GetCallForwardingsReply dto)
         {
             if (dto == null) { return null; }
             return new Server.Models.MDTOGetCallForwardingsReply
@@ -523,7 +523,7 @@ namespace SoldeTor.Utility.ClientApiDtos
             };
         }
 
-        public static Server.Models.CallForwardingFollowMe ToSoftphoneModelClass(CallForwardingFollowMe dto)
+        public static Server.Models.CallForwardingFollowMe ToSoftphoneModelClass(this CallForwardingFollowMe dto)
         {
             if (dto == null) { return null; }
             return new Server.Models.CallForwardingFollowMe
@@ -537,7 +537,7 @@ namespace SoldeTor.Utility.ClientApiDtos
         /// The source is fixed to GarveNix, and ContactGuid is passed to the constructor as given,
         /// including when it is null or empty.
         /// </summary>
-        public static Server.Models.ContactLite ToSoftphoneModelClass(ContactItemLite dto)
+        public static Server.Models.ContactLite ToSoftphoneModelClass(this ContactItemLite dto)
         {
             if (dto == null) { return null; }
             return new Server.Models.ContactLite(Server.Models.ContactLite.SourceType.GarveNix, dto.ContactGuid)
@@ -561,7 +561,7 @@ namespace SoldeTor.Utility.ClientApiDtos
         /// <summary>
         /// dto is not null-checked; a missing CallGuidConsultation gives Guid.Empty, not an error.
         /// </summary>
-        public static Server.Models.StartConsultationReplyModel ToSoftphoneModel(StartConsultationReply dto)
+        public static Server.Models.StartConsultationReplyModel ToSoftphoneModel(this StartConsultationReply dto)
         {
             return new Server.Models.StartConsultationReplyModel
             {

@@ -395,7 +395,13 @@ namespace SoldeTor.Utility.ClientApiDtos
         OnHoldCallNotFound,
         ConnectedCallNotFound,
         InvalidOnHoldCallStateCapability,
-        InvalidConnectedCallStateCapability
+        InvalidConnectedCallStateCapability,
+        NotAuthenticated,
+        CallNotFound,
+        CallGuidIdMalformed,
+        ContactServiceTimeout,
+        TelephonyServiceNotAvailable,
+        SubscriptionCannotBeCreated
     }
 
     /// <summary>

@@ -11,7 +11,6 @@ namespace SoldeTor.Utility.Hub
     using System.Threading;
     using System.Threading.Tasks;
 
-    using SoldeTor.Base.Shared.Http;
     using SoldeTor.Environment.Core.Environment.Contracts;
     using SoldeTor.Utility.ClientApiDtos;
     using SoldeTor.Utility.Server;

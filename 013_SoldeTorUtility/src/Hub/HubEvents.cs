@@ -29,7 +29,9 @@ namespace SoldeTor.Utility.Hub
         None = 0,
         SoftPhone = 1,
         DeviceSelection = 2,
-        Presence = 4
+        Presence = 4,
+        Signalling = SoftPhone,
+        TelephonyDevice = DeviceSelection
     }
 
     /// <summary>

@@ -106,7 +106,7 @@ namespace SoldeTor.Utility.Server
             _log = log;
             _deviceGuid = deviceGuid;
             _apiClient = new ApiClient(this, log, deviceGuid, clientInfo);
-            _eventHub = new EventHub(this, deviceGuid, log);
+            _eventHub = new Hub.EventHub(this, deviceGuid, log);
             //Use TLS 1.2
             System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
 
@@ -130,7 +130,7 @@ namespace SoldeTor.Utility.Server
         /// Init an ServerCommunicationManagement instance to set up an ApiClient which works with an anonym session to call uptionAuthorize-Api, e.g. TestConnection-method.
         /// Other Hub will not be initialized.
         /// </summary>
-        public static void InitApiClient(Guid deviceGuid, ILogWithLevel log, IMobileDevice clientInfo)
+        public static void InitApiClient(Guid deviceGuid, ILogWithLevel log, IMobileDevice clientInfo = null)
         {
             if (Instance != null)
                 return;

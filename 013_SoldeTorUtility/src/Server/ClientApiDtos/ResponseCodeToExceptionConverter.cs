@@ -23,7 +23,7 @@ namespace SoldeTor.Utility.Server.ClientApiDtos
         /// Each ToException returns null on success and an ExceptionApi otherwise; unknown codes
         /// map to the base type.
         /// </summary>
-        public static ExceptionApi ToException(DropResult resultCode)
+        public static ExceptionApi ToException(this DropResult resultCode)
         {
             switch (resultCode)
             {
@@ -45,7 +45,7 @@ namespace SoldeTor.Utility.Server.ClientApiDtos
         /// <summary>
         /// Failed and unknown codes both become the generic exception.
         /// </summary>
-        public static ExceptionApi ToException(GetSoftphoneStateResult resultCode)
+        public static ExceptionApi ToException(this GetSoftphoneStateResult resultCode)
         {
             switch (resultCode)
             {
@@ -59,7 +59,7 @@ namespace SoldeTor.Utility.Server.ClientApiDtos
             }
         }
 
-        public static ExceptionApi ToException(BlindTransferResult resultCode)
+        public static ExceptionApi ToException(this BlindTransferResult resultCode)
         {
             switch (resultCode)
             {
@@ -80,7 +80,7 @@ namespace SoldeTor.Utility.Server.ClientApiDtos
             }
         }
 
-        public static ExceptionApi ToException(RedirectResult resultCode)
+        public static ExceptionApi ToException(this RedirectResult resultCode)
         {
             switch (resultCode)
             {
@@ -105,7 +105,7 @@ namespace SoldeTor.Utility.Server.ClientApiDtos
         /// <summary>
         /// InvalidCallNumber maps to ExceptionInvalidNumber, not the destination variant.
         /// </summary>
-        public static ExceptionApi ToException(SetCallForwardingResult resultCode)
+        public static ExceptionApi ToException(this SetCallForwardingResult resultCode)
         {
             switch (resultCode)
             {
@@ -122,7 +122,7 @@ namespace SoldeTor.Utility.Server.ClientApiDtos
             }
         }
 
-        public static ExceptionApi ToException(GetCallForwardingResult resultCode)
+        public static ExceptionApi ToException(this GetCallForwardingResult resultCode)
         {
             switch (resultCode)
             {
@@ -137,7 +137,7 @@ namespace SoldeTor.Utility.Server.ClientApiDtos
             }
         }
 
-        public static ExceptionApi ToException(GetParallelRingingResult resultCode)
+        public static ExceptionApi ToException(this GetParallelRingingResult resultCode)
         {
             switch (resultCode)
             {
@@ -153,7 +153,7 @@ namespace SoldeTor.Utility.Server.ClientApiDtos
             }
         }
 
-        public static ExceptionApi ToException(SetParallelRingingResult resultCode)
+        public static ExceptionApi ToException(this SetParallelRingingResult resultCode)
         {
             switch (resultCode)
             {
@@ -169,7 +169,7 @@ namespace SoldeTor.Utility.Server.ClientApiDtos
             }
         }
 
-        public static ExceptionApi ToException(GetTelephonyDeviceResult resultCode)
+        public static ExceptionApi ToException(this GetTelephonyDeviceResult resultCode)
         {
             switch (resultCode)
             {
@@ -187,7 +187,7 @@ namespace SoldeTor.Utility.Server.ClientApiDtos
             }
         }
 
-        public static ExceptionApi ToException(GetContactListResult resultCode)
+        public static ExceptionApi ToException(this GetContactListResult resultCode)
         {
             switch (resultCode)
             {
@@ -202,7 +202,7 @@ namespace SoldeTor.Utility.Server.ClientApiDtos
             }
         }
 
-        public static ExceptionApi ToException(GetContactItemLiteResult resultCode)
+        public static ExceptionApi ToException(this GetContactItemLiteResult resultCode)
         {
             switch (resultCode)
             {
@@ -220,7 +220,7 @@ namespace SoldeTor.Utility.Server.ClientApiDtos
         /// <summary>
         /// Unlike most overloads, an unknown code throws instead of returning a generic exception.
         /// </summary>
-        public static ExceptionApi ToException(StartConsultationResult result)
+        public static ExceptionApi ToException(this StartConsultationResult result)
         {
             switch (result)
             {
@@ -244,7 +244,7 @@ namespace SoldeTor.Utility.Server.ClientApiDtos
             }
         }
 
-        public static ExceptionApi ToException(SubscribePresenceResult resultCode)
+        public static ExceptionApi ToException(this SubscribePresenceResult resultCode)
         {
             switch (resultCode)
             {
@@ -257,7 +257,7 @@ namespace SoldeTor.Utility.Server.ClientApiDtos
             }
         }
 
-        public static ExceptionApi ToException(UnsubscribePresenceResult resultCode)
+        public static ExceptionApi ToException(this UnsubscribePresenceResult resultCode)
         {
             switch (resultCode)
             {
@@ -274,7 +274,7 @@ namespace SoldeTor.Utility.Server.ClientApiDtos
         /// Matches on the enum member name, so it works for any result enum whose members use these
         /// names; e.g. SetCallForwardingResult.DeviceNotFound throws ExceptionDeviceNotFound.
         /// </summary>
-        public static void ThrowIfNotSucceeded<T>(T enumValue) where T : Enum
+        public static void ThrowIfNotSucceeded<T>(this T enumValue) where T : Enum
         {
             // Unfortunately this approach allows to throw this exception for every enum value
             // not just for those which belong to DropResult,
@@ -346,7 +346,7 @@ namespace SoldeTor.Utility.Server.ClientApiDtos
         /// Unknown codes throw ArgumentOutOfRangeException instead of returning a generic
         /// exception.
         /// </summary>
-        public static ExceptionApi ToException(GetContactPhotoResult result)
+        public static ExceptionApi ToException(this GetContactPhotoResult result)
         {
             switch (result)
             {

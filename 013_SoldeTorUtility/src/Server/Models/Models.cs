@@ -30,7 +30,19 @@ namespace SoldeTor.Utility.Server.Models
 
         CanConsultationTransfer = 512,
 
-        CanRetrieve = 1024
+        CanRetrieve = 1024,
+
+        CanSendDtmf = 2048,
+
+        All = CanDial | CanDrop | CanAnswer | CanRedirect | CanBlindTransfer | CanHold | CanUnhold | CanStartConsultation | CanSwapHold | CanConsultationTransfer | CanRetrieve | CanSendDtmf,
+
+        None = Empty,
+        Accept = CanAnswer,
+        Reject = CanDrop,
+        CanHangup = CanDrop,
+        CanDisconnect = CanDrop,
+        CanDeflect = CanRedirect,
+        CanTransfer = CanBlindTransfer
     }
 
     public enum CallForwardingNumberType
@@ -78,7 +90,12 @@ namespace SoldeTor.Utility.Server.Models
 
         Disconnected = 9,
 
-        Failed = 10
+        Failed = 10,
+
+        /// <summary>
+        /// Not sent by the server: the app's value for a call the server could not report.
+        /// </summary>
+        NotFound = -1
     }
 
     public enum NamedServer
@@ -91,7 +108,11 @@ namespace SoldeTor.Utility.Server.Models
 
         Server3 = 3,
 
-        Server4 = 4
+        Server4 = 4,
+
+        Jade = 5,
+
+        None = Unknown
     }
 
     public enum PresenceState
