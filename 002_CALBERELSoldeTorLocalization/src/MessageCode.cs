@@ -38,5 +38,38 @@ namespace CALBEREL.SoldeTor.Localization
         /// The highest code; the sixteen bits set together give 65535.
         /// </summary>
         OutboundCallFailed = 32768,
+
+        /// <summary>
+        /// Codes of the softphone engine; each takes the next bit.
+        /// </summary>
+        AppServiceDisconnected = 1 << 16,
+        AppOutgoingCall = 1 << 17,
+        WebRtcMediaServerApiError = 1 << 18,
+        WebRtcMediaUdpTimeout = 1 << 19,
+        REQUEST_FAILED = 1 << 20,
+        ConnectionToCallPartnerFailed = 1 << 21,
+        ON_HOLD_FAILED = 1 << 22,
+        CallStateTryUnholdingOnServerFailed = 1 << 23,
+        SOFTPHONE_RELEASE_COMPLETE = 1 << 24,
+        ReframeMuteCtrlTitle = 1 << 25,
+        NetworkDisturbed_no_audio = 1 << 26,
+        ExceptionManager_RejectFailed = 1 << 27,
+        DisconnectionRejected = 1 << 28,
+
+        /// <summary>
+        /// Older names of the codes above.
+        /// </summary>
+        Empty = NoError,
+        None = NoError,
+        LblNone = NoError,
+        CallFailedSignalling = PoorSignallingConnection,
+        Call_cannot_connect = CallCannotConnect,
+        Call_timeout = NoAnswer,
+        MicConnectionLost = NoMicrophone,
+        Fatal = GeneralError,
+        ApiUnavailable = ApiError,
+        SoftphoneInOutOfService = SoftphoneNotInService,
+        InvalidCallState = InvalidCallStateCapability,
+        SOFTPHONE_OUTBOUND_CALL_FAILED = OutboundCallFailed,
     }
 }

@@ -8,6 +8,11 @@ namespace CALBEREL.SoldeTor.Localization
         /// <summary>
         /// Messages from Client
         /// </summary>
-        SoftPhone = 0
+        SoftPhone = 0,
+
+        /// <summary>
+        /// The app's own messages: the same source as SoftPhone.
+        /// </summary>
+        App = SoftPhone
     }
 }

@@ -48,7 +48,33 @@ namespace CALBEREL.SoldeTor.Localization
             { MessageCode.OutboundCallFailed, (
                 Texts.ExceptionGenericTitle, Texts.ExceptionGenericMessage, MessageLevel.Error,  MessageSource.SoftPhone) },
             { MessageCode.NoMicrophone, (
-                Texts.Error_NoMicrophonePermission_title, Texts.Error_NoMicrophonePermission_text, MessageLevel.Error,  MessageSource.SoftPhone) }
+                Texts.Error_NoMicrophonePermission_title, Texts.Error_NoMicrophonePermission_text, MessageLevel.Error,  MessageSource.SoftPhone) },
+            { MessageCode.AppServiceDisconnected, (
+                Texts.ExceptionTelephonyServiceNotConnectedTitle, Texts.ExceptionTelephonyServiceNotConnectedMessage, MessageLevel.Warning, MessageSource.App) },
+            { MessageCode.AppOutgoingCall, (
+                string.Empty, Texts.ViewSoftphone_OutgoingCallInfo, MessageLevel.Info, MessageSource.App) },
+            { MessageCode.WebRtcMediaServerApiError, (
+                Texts.ViewSoftphone_ConnectionErrorTitle, "Cannot connect.", MessageLevel.Error, MessageSource.App) },
+            { MessageCode.WebRtcMediaUdpTimeout, (
+                Texts.ViewSoftphone_ConnectionFailedTitle, Texts.ViewSoftphone_ConnectionFailedMessage, MessageLevel.Error, MessageSource.App) },
+            { MessageCode.REQUEST_FAILED, (
+                Texts.ExceptionTelephonyServiceNotConnectedTitle, Texts.ExceptionTelephonyServiceNotConnectedMessage, MessageLevel.Error, MessageSource.App) },
+            { MessageCode.ConnectionToCallPartnerFailed, (
+                Texts.ViewSoftphone_ConnectionFailedTitle, Texts.ViewSoftphone_ConnectionFailedMessage, MessageLevel.Error, MessageSource.App) },
+            { MessageCode.ON_HOLD_FAILED, (
+                "Hold", "The call could not be put on hold.", MessageLevel.Warning, MessageSource.App) },
+            { MessageCode.CallStateTryUnholdingOnServerFailed, (
+                "Hold", "The call could not be taken off hold.", MessageLevel.Warning, MessageSource.App) },
+            { MessageCode.SOFTPHONE_RELEASE_COMPLETE, (
+                string.Empty, Texts.ViewSoftphone_CallEndingTextInfo, MessageLevel.Info, MessageSource.App) },
+            { MessageCode.ReframeMuteCtrlTitle, (
+                Texts.ViewSoftphone_ConnectionErrorTitle, Texts.ViewSoftphone_ConnectionErrorMessage, MessageLevel.Error, MessageSource.App) },
+            { MessageCode.NetworkDisturbed_no_audio, (
+                Texts.ViewSoftphone_ConnectionErrorTitle, Texts.ViewSoftphone_ConnectionErrorMessage, MessageLevel.Warning, MessageSource.App) },
+            { MessageCode.ExceptionManager_RejectFailed, (
+                "Reject", "The call could not be rejected.", MessageLevel.Error, MessageSource.App) },
+            { MessageCode.DisconnectionRejected, (
+                Texts.ViewSoftphone_ConnectionFailedTitle, Texts.ViewSoftphone_ConnectionFailedMessage, MessageLevel.Error, MessageSource.App) }
         };
     }
 

@@ -11,6 +11,14 @@ namespace CALBEREL.Atlas.Web.ServerPush.Base
     EventList = 3000,
     Info = 4000,
     KeepAlive = 5000,
-    Unknown = 9999
+    NoPermit = 6000,
+    Unknown = 9999,
+
+    // Older names of the same values.
+    Ok = Success,
+    NoError = Success,
+    Failure = Error,
+    ActionFailed = Error,
+    Exception = Error
   }
 }

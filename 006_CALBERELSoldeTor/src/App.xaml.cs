@@ -40,6 +40,9 @@ using SoldeTor.Softphone.Core.Logging;
 using CALBEREL.SoldeTor.Environment.Core;
 using SoldeTor.Utility.Server;
 using SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls;
+using Device = Xamarin.Forms.Device;
+using MultiStates = SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates;
+using SoftphoneDtos = SoldeTor.Softphone.Core.Engine.SoftphoneDtos;
 
 namespace CALBEREL.SoldeTor
 {
@@ -541,7 +544,7 @@ namespace CALBEREL.SoldeTor
 
                     if (exception is AuthenticateException authenticateException)
                     {
-                        NavigationManager.Instance.DisplayViewConnect(goneFromBackground: false, exception: null, validationResult: authenticateException.ValidationResult);
+                        NavigationManager.Instance.DisplayViewConnect(authenticateOnAppearing: false, exception: null, validationResult: authenticateException.ValidationResult);
                     }
                     else
                     {
@@ -551,7 +554,7 @@ namespace CALBEREL.SoldeTor
             }
             else
             {
-                NavigationManager.Instance.DisplayViewConnect(goneFromBackground: true, exception: new SubscribeEventsSucceededWithWrongResultException($"{result.ResultType}:{result.ResultCode}"));
+                NavigationManager.Instance.DisplayViewConnect(authenticateOnAppearing: true, exception: new SubscribeEventsSucceededWithWrongResultException($"{result.ResultType}:{result.ResultCode}"));
             }
 
             LogEntriesCollector.Instance.AddLogEntry(LogEntriesCollector.AppStarting_Collection_Key);
@@ -666,7 +669,7 @@ namespace CALBEREL.SoldeTor
             // The event hub is restarted only if it is not alive.
             if (!ServerCommunicationManagement.Instance.EventHub.IsAlive)
             {
-                ServerCommunicationManagement.Instance.TryToStarting(isFirstStart: true).Forget();
+                ServerCommunicationManagement.Instance.TryToStarting(forceToReStart: true).Forget();
             }
 
             CallService.Instance.Start();
@@ -786,7 +789,7 @@ namespace CALBEREL.SoldeTor
             {
                 if (exception is AuthenticateException authenticateException)
                 {
-                    NavigationManager.Instance.DisplayViewConnect(goneFromBackground: false, exception: null, validationResult: authenticateException.ValidationResult);
+                    NavigationManager.Instance.DisplayViewConnect(authenticateOnAppearing: false, exception: null, validationResult: authenticateException.ValidationResult);
                 }
                 else
                 {
@@ -833,7 +836,7 @@ namespace CALBEREL.SoldeTor
             ModelInitializationState = ModelInitializationStates.ContactsLoaded | ModelInitializationStates.JournalItemsLoaded | ModelInitializationStates.PatternsLoaded;
             NumberOfServerEventsInQueue = 0;
 
-            ServerCommunicationManagement.Instance.TryToStarting(isFirstStart: false).Forget();
+            ServerCommunicationManagement.Instance.TryToStarting(forceToReStart: false).Forget();
 
             NavigationManager.Instance.SetConnectionState(ConnectionStates.Connecting);
 
@@ -882,6 +885,37 @@ namespace CALBEREL.SoldeTor
             {
                 ContactSourceGarveNix.Instance.UpdateContactsIfNecessary(TimeSpan.FromSeconds(60));
             }
+        }
+
+        /// <summary>
+        /// Answer of the event subscription made after a successful authentication. A successful
+        /// result configures the model from its data, starts waiting for events and shows the main
+        /// view; any other result reconnects.
+        /// </summary>
+        private void SubscribeEventsResponded(Result result)
+        {
+            if (result.ResultType != ResultTypes.Success)
+            {
+                ReConnect(result);
+                return;
+            }
+
+            NumberOfServerEventsInQueue = ParseNumberOfServerEventsInQueue(result);
+            ConfigureFeaturesAndLicenses(result);
+            UpdateVersions();
+
+            // With events still queued on the server, Connected follows once they have arrived
+            // (AcknowledgeReceivedEvents).
+            if (NumberOfServerEventsInQueue == 0)
+            {
+                NavigationManager.Instance.SetConnectionState(ConnectionStates.Connected);
+            }
+
+            EventController.Instance.StartWaitingForEvents();
+
+            Initialized?.Invoke(this, new Environment.EventArgsVersions(VersionInformation.Instance.Build, VersionInformation.Instance.ServiceVersionRaw));
+
+            NavigationManager.Instance.DisplayViewMain();
         }
 
         /// <summary>
@@ -2129,7 +2163,7 @@ namespace CALBEREL.SoldeTor
             await Settings.Settings.SetLoggedOutUserCredential(ServerCommunicationManagement.Instance.CheckClientApiUrl());
             ServerCommunicationManagement.Instance.CleanUp();
 
-            NavigationManager.Instance.DisplayViewConnect(goneFromBackground: false);
+            NavigationManager.Instance.DisplayViewConnect(authenticateOnAppearing: false);
         }
 
         private void NetworkReachability_Changed(object sender, NetworkReachabilityEventArgs e)

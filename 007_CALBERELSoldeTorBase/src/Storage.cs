@@ -18,7 +18,24 @@ namespace CALBEREL.SoldeTor.Base
 		XL,
 		XXL,
 		XXXL,
-		XXXXL
+		XXXXL,
+		XtraSmall = XXXXS,
+		Small = XXXS,
+		Medium = XXS,
+		Large = XS,
+		XtraLarge = S,
+		Larger = M,
+		Larger8 = L,
+		Largest = XL,
+		Largest10 = XXL,
+		Largest12 = XXXL,
+		Largest14 = XXXXL,
+		Tiny = XXXXS,
+		VerySmall = XXXXS,
+		Mini = XXXS,
+		Normal = XS,
+		VeryLarge = S,
+		GarveNixCoreViewMax = XXXXL
 	}
 
 	public interface IStorageManagement

@@ -3,7 +3,6 @@
 namespace CALBEREL.SoldeTor.Android {
 	
 	
-	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.2.120")]
 	public partial class Resource {
 		
 		public partial class Styleable {

@@ -8,7 +8,13 @@ namespace CALBEREL.Atlas.PushNotifications.Client
         [EnumMember]Unknown,
         [EnumMember]Android,
         [EnumMember]iOS,
-        [EnumMember]WindowsPhone
+        [EnumMember]WindowsPhone,
+
+        // Older names of the same values.
+        ANDROID = Android,
+        IOS = iOS,
+        None = Unknown,
+        Undefined = Unknown
     }
 
     /// <summary>
@@ -37,7 +43,14 @@ namespace CALBEREL.Atlas.PushNotifications.Client
         [EnumMember]External = (1 << 5),
         [EnumMember]Incoming = 64,
         [EnumMember]Outgoing = 128,
-        [EnumMember]Main = (1 << 28)
+        [EnumMember]Main = (1 << 28),
+        /// <summary>
+        /// Marks an alternate number of a call announcement; such entries expire after a while.
+        /// </summary>
+        [EnumMember]CallTypeHasInterrupts = (1 << 29),
+
+        // Older name of the same value.
+        CallTypeNone = Unknown
     }
 
 
@@ -61,7 +74,17 @@ namespace CALBEREL.Atlas.PushNotifications.Client
         /// <summary>
         /// Background kinds sit at bits 16 and 17, outside All, so they are selected separately.
         /// </summary>
-        [EnumMember]AllBackground = (int)(CallAnnouncement | CallSignalling)
+        [EnumMember]AllBackground = (int)(CallAnnouncement | CallSignalling),
+
+        // Older names of the same values.
+        None = Unknown,
+        Undefined = Unknown,
+        VOICEITEM = Call,
+        FAXITEM = Fax,
+        VOICEMSG = Voicemail,
+        CONFERENCE_START = Meeting,
+        REMINDER = Reminder,
+        Softphone = CallSignalling
     }
 
 

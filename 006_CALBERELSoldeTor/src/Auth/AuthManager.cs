@@ -8,6 +8,7 @@ using CALBEREL.SoldeTor.Net;
 using CALBEREL.SoldeTor.Settings;
 using System;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 using SoldeTor.Utility.Server;
 
 namespace CALBEREL.SoldeTor.Auth

@@ -139,6 +139,15 @@ namespace CALBEREL.SoldeTor.Environment
 		WriteContacts,
 		WriteExternalStorage,
 		ReorderTasks,
-		Unknown
+		Unknown,
+
+		// Older names of the same values.
+		ConnectionService = BindTelecomConnectionService,
+		CallLog = ReadCallLog,
+		Contacts = ReadContacts,
+		PhoneState = ReadPhoneState,
+		Microphone = RecordAudio,
+		Storage = WriteExternalStorage,
+		SwitchChannel = ReorderTasks
 	}
 }

@@ -123,6 +123,13 @@ namespace CALBEREL.SoldeTor.Environment {
 		ModelReminders = 8001000,
 		CallAnnouncmentWithNormalPushV8 = 8001001,
 		WebClient = 9000000,
-		Softphone = 9000000
+		Softphone = 9000000,
+
+		// Older names of the same values.
+		V6_0_5 = 6000005,
+		V7_0_0_0 = 7000000,
+		V8_0_0 = 8000000,
+		V8_1_0_0 = 8001000,
+		SupportsWidgetsPresence = WidgetsPresence
 	}
 }

@@ -1,4 +1,3 @@
-using CALBEREL.Atlas.Net;
 using CALBEREL.Atlas.Web.ServerPush.Base;
 using CALBEREL.SoldeTor.Logging;
 using CALBEREL.SoldeTor.Net;
@@ -40,7 +39,7 @@ namespace CALBEREL.SoldeTor.Journal
             EventController.Instance.SendCommand("SetAllChatEntriesToNotNew", null, result =>
             {
                 // Only Error results are logged. Every other result type is ignored.
-                if (result.ResultType == EnumResultType.Error)
+                if (result.ResultType == ResultTypes.Error)
                 {
                     LogLogin.Instance.Write(() => $"JournalManager.SetAllChatEntriesToNotNew.ResultType.Error: {result.ResultMessage}");
                 }
@@ -55,7 +54,7 @@ namespace CALBEREL.SoldeTor.Journal
         {
             EventController.Instance.SendCommand("SetAllChatEntriesToRead", null, result =>
             {
-                if (result.ResultType == EnumResultType.Error)
+                if (result.ResultType == ResultTypes.Error)
                 {
                     LogLogin.Instance.Write(() => $"JournalManager.SetAllChatEntriesToRead.ResultType.Error: {result.ResultMessage}");
                 }
@@ -70,7 +69,7 @@ namespace CALBEREL.SoldeTor.Journal
         {
             EventController.Instance.SendCommand("SetAllFaxAndVoiceEntriesToNotNew", null, result =>
             {
-                if (result.ResultType == EnumResultType.Error)
+                if (result.ResultType == ResultTypes.Error)
                 {
                     LogLogin.Instance.Write(() => $"JournalManager.SetAllFaxAndVoiceEntriesToNotNew.ResultType.Error: {result.ResultMessage}");
                 }
@@ -85,7 +84,7 @@ namespace CALBEREL.SoldeTor.Journal
         {
             EventController.Instance.SendCommand("SetAllFaxAndVoiceEntriesToRead", null, result =>
             {
-                if (result.ResultType == EnumResultType.Error)
+                if (result.ResultType == ResultTypes.Error)
                 {
                     LogLogin.Instance.Write(() => $"JournalManager.SetAllFaxAndVoiceEntriesToRead.ResultType.Error: {result.ResultMessage}");
                 }

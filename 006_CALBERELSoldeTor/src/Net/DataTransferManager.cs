@@ -6,7 +6,6 @@ namespace CALBEREL.SoldeTor.Net
     using Base;
     using UI.Navigation;
     using Xamarin.Forms;
-    using ServerPush;
 
     public class DataTransferManager
     {

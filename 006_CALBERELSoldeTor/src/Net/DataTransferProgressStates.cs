@@ -5,6 +5,9 @@ namespace CALBEREL.SoldeTor.Net {
 	public enum DataTransferProgressStates {
 		Error,
 		Running,
-		Success
+		Success,
+
+		// Older name of the same value.
+		Completed = Success
 	}
 }

@@ -56,8 +56,8 @@ namespace CALBEREL.SoldeTor.Net
         /// </summary>
         public void AcknowledgeEvents<T>(
             IEnumerable<T> eventIds,
-            Action<Result> onAcknowledgeEventsSucceeded,
-            Action<Exception> onAcknowledgeEventsFailed)
+            Action<Result> onAcknowledgeEventsSucceeded = null,
+            Action<Exception> onAcknowledgeEventsFailed = null)
         {
             LogServerEvents.Instance.Write(() => string.Concat("EventController.AcknowledgeEvents"));
             try
@@ -105,9 +105,9 @@ namespace CALBEREL.SoldeTor.Net
         /// </summary>
         public void SendCommand(
             string commandName,
-            string commandArgument,
-            Action<Result> onSendCommandSucceeded,
-            Action<Exception> onSendCommandFailed
+            string commandArgument = null,
+            Action<Result> onSendCommandSucceeded = null,
+            Action<Exception> onSendCommandFailed = null
         )
         {
             // For Dial and SendTextMessage, only the first three characters of the argument go
@@ -279,7 +279,7 @@ namespace CALBEREL.SoldeTor.Net
                     var result = new Result(taskCompletionSource.Task.Result.ResultType, taskCompletionSource.Task.Result.ResultCode, taskCompletionSource.Task.Result.ResultData, taskCompletionSource.Task.Result.ResultMessage);
                     // A completed poll can still carry a system error. It is treated like a
                     // timeout: show Connecting and back off before the next poll.
-                    if (result.ResultType == ResultType.SystemErrorOccured)
+                    if (result.ResultType == ResultTypes.Error)
                     {
                         NavigationManager.Instance.SetConnectionState(ConnectionStates.Connecting);
 

@@ -13,10 +13,10 @@ namespace CALBEREL.SoldeTor.Net {
 		/// <summary>
 		/// Takes any id type because event ids may be numbers or strings.
 		/// </summary>
-		void AcknowledgeEvents<T>(IEnumerable<T> eventIds, Action<Result> onAcknowledgeEventsSucceeded, Action<Exception> onAcknowledgeEventsFailed);
+		void AcknowledgeEvents<T>(IEnumerable<T> eventIds, Action<Result> onAcknowledgeEventsSucceeded = null, Action<Exception> onAcknowledgeEventsFailed = null);
 		void CancelAllRequests();
 		void Init();
-		void SendCommand(string commandName, string commandArgument, Action<Result> onSendCommandSucceeded, Action<Exception> onSendCommandFailed);
+		void SendCommand(string commandName, string commandArgument = null, Action<Result> onSendCommandSucceeded = null, Action<Exception> onSendCommandFailed = null);
 		void StartWaitingForEvents();
 		void StopWaitingForEvents();
 		void SubscribeEvents(Action<Result> onSubscribeEventsSucceeded, Action<Exception> onSubscribeEventsFailed);

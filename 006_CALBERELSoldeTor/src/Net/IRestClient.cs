@@ -8,7 +8,7 @@ namespace CALBEREL.SoldeTor.Net {
 		void CancelAllRequests();
 		void Execute(string apiUri, string apiMethod);
 		void Execute(string apiUri, string apiMethod, object body);
-		void Execute(string apiUri, string apiMethod, Action onExecuteSucceeded, Action<Exception> onExecuteFailed, bool includeClientCredentials = false);
+		void Execute(string apiUri, string apiMethod, Action onExecuteSucceeded, Action<Exception> onExecuteFailed, bool includeClientCredentials = false, bool auto400Handling = true);
 		/// <summary>
 		/// The retry count defaults to 1.
 		/// </summary>
@@ -16,8 +16,8 @@ namespace CALBEREL.SoldeTor.Net {
 		/// <summary>
 		/// By default the success callback runs on the main thread.
 		/// </summary>
-		void Execute<T>(string apiUri, string apiMethod, Action<T> onExecuteSucceeded, Action<Exception> onExecuteFailed, bool includeClientCredentials = false, bool continueInMainThread = true);
-		void Execute<T>(string apiUri, string apiMethod, object body, Action<T> onExecuteSucceeded, Action<Exception> onExecuteFailed, bool includeClientCredentials = false, int retry = 1, bool continueInMainThread = true);
+		void Execute<T>(string apiUri, string apiMethod, Action<T> onExecuteSucceeded, Action<Exception> onExecuteFailed, bool includeClientCredentials = false, bool continueInMainThread = true, bool auto400Handling = true, bool ignore404 = false);
+		void Execute<T>(string apiUri, string apiMethod, object body, Action<T> onExecuteSucceeded, Action<Exception> onExecuteFailed, bool includeClientCredentials = false, int retry = 1, bool continueInMainThread = true, bool ignore404 = false);
 		void Init();
 	}
 }

@@ -27,6 +27,7 @@ using CALBEREL.SoldeTor.UI.Views;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Clipboard = CALBEREL.SoldeTor.Environment.Clipboard;
+using Device = Xamarin.Forms.Device;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using SoldeTor.Environment.Core;
@@ -931,7 +932,7 @@ namespace CALBEREL.SoldeTor.Net
             {
                 returnResult = null;
             }
-            else if (telephoneDeviceType == TelephonyDeviceType.SoftPhone)
+            else if (telephoneDeviceType == TelephonyDeviceType.Softphone)
             {
                 returnResult = await ExecuteDialSoftphone(phoneNumber);
             }
@@ -947,9 +948,9 @@ namespace CALBEREL.SoldeTor.Net
         {
             Result returnResult = null;
 
-            // Any type other than softphone, including the Fax default from
+            // Any type other than softphone, including the Unknown default from
             // GetTelephonyDeviceType, goes to DialActiveDevice.
-            if (telephoneDeviceType == TelephonyDeviceType.SoftPhone)
+            if (telephoneDeviceType == TelephonyDeviceType.Softphone)
             {
                 returnResult = await ExecuteDialSoftphone(phoneNumber);
             }
@@ -981,22 +982,22 @@ namespace CALBEREL.SoldeTor.Net
 
         /// <summary>
         /// Maps the "type" string to a device type. Anything other than "64" or "1", or a missing
-        /// type, gives Fax, which later counts as "not softphone".
+        /// type, gives Unknown, which later counts as "not softphone".
         /// </summary>
         static TelephonyDeviceType GetTelephonyDeviceType(Dictionary<string, string> values)
         {
-            var telephoneDeviceType = TelephonyDeviceType.Fax;
+            var telephoneDeviceType = TelephonyDeviceType.Unknown;
 
             if (values.TryGetValue("type", out var t))
             {
                 switch (t)
                 {
                     case "64": //TelephonyDeviceType_Softphone - not exposed to javascript
-                        telephoneDeviceType = TelephonyDeviceType.SoftPhone;
+                        telephoneDeviceType = TelephonyDeviceType.Softphone;
                         break;
 
                     case "1":
-                        telephoneDeviceType = TelephonyDeviceType.DeskPhone;
+                        telephoneDeviceType = TelephonyDeviceType.Office;
                         break;
                 }
             }

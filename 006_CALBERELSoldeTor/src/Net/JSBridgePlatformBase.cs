@@ -6,11 +6,9 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 
 using CALBEREL.Atlas.Web.ServerPush.Base;
-using CALBEREL.Atlas.Web.ServerPush.ClientServices;
 
 using CALBEREL.SoldeTor.Mvc.Dto.Contacts;
 using CALBEREL.SoldeTor.Settings;
-using CALBEREL.SoldeTor.Net.Responses;
 using CALBEREL.SoldeTor.UI.Navigation;
 using CALBEREL.SoldeTor.Environment;
 using CALBEREL.SoldeTor.TelephonyDevices;
@@ -311,7 +309,7 @@ namespace CALBEREL.SoldeTor.Net
 
                 return new Result(ResultTypes.Success, JsonConvert.SerializeObject(new
                 {
-                    Result = GetCallForwardingResult.Success,
+                    Result = GetCallForwardingResult.Succeeded,
                     CallForwardings = reply.CallForwardings,
                     RecentCallForwardings = reply.RecentCallForwardings
                 }));
@@ -327,14 +325,14 @@ namespace CALBEREL.SoldeTor.Net
             {
                 return new Result(ResultTypes.Success, JsonConvert.SerializeObject(new
                 {
-                    Result = GetCallForwardingResult.ServiceNotConnected,
+                    Result = GetCallForwardingResult.TelephonyServiceNotConnected,
                 }));
             }
             catch(ExceptionApi)
             {
                 return new Result(ResultTypes.Success, JsonConvert.SerializeObject(new
                 {
-                    Result = GetCallForwardingResult.ApiError,
+                    Result = GetCallForwardingResult.Failed,
                 }));
             }
             catch

@@ -4,11 +4,7 @@ using Newtonsoft.Json;
 
 using Xamarin.Forms;
 
-using SoldeTor.Base.Device;
-
 using CALBEREL.SoldeTor.Settings;
-
-using CALBEREL.SoldeTor.Net.Responses;
 
 using SoldeTor.Softphone.Core.Logging;
 

@@ -7,13 +7,13 @@ using System.Net.Http.Headers;
 using System.Security.Authentication;
 using System.Threading;
 using System.Threading.Tasks;
-using CALBEREL.SoldeTor.ApiResources;
 using CALBEREL.SoldeTor.Auth;
 using CALBEREL.SoldeTor.Base;
 using CALBEREL.SoldeTor.Environment;
 using CALBEREL.SoldeTor.Logging;
 using Newtonsoft.Json;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 
 namespace CALBEREL.SoldeTor.Net
 {
@@ -117,7 +117,11 @@ namespace CALBEREL.SoldeTor.Net
             }
         }
 
-        public void Execute(string apiUri, string apiMethod, Action onExecuteSucceeded, Action<Exception> onExecuteFailed, bool includeClientCredentials = false)
+        /// <summary>
+        /// No automatic handling of 400 responses exists here; auto400Handling is accepted for the
+        /// callers that turn it off.
+        /// </summary>
+        public void Execute(string apiUri, string apiMethod, Action onExecuteSucceeded, Action<Exception> onExecuteFailed, bool includeClientCredentials = false, bool auto400Handling = true)
         {
             // Behaviour if it's not possible to reach server: ignore
             try
@@ -203,12 +207,17 @@ namespace CALBEREL.SoldeTor.Net
 
         #region generic
 
-        public void Execute<T>(string apiUri, string apiMethod, Action<T> onExecuteSucceeded, Action<Exception> onExecuteFailed, bool includeClientCredentials = false, bool continueInMainThread = true)
+        /// <summary>
+        /// With ignore404 a 404 reaches the failure callback as a plain WebException instead of a
+        /// WebAppNotFoundException. No automatic handling of 400 responses exists here;
+        /// auto400Handling is accepted for the callers that turn it off.
+        /// </summary>
+        public void Execute<T>(string apiUri, string apiMethod, Action<T> onExecuteSucceeded, Action<Exception> onExecuteFailed, bool includeClientCredentials = false, bool continueInMainThread = true, bool auto400Handling = true, bool ignore404 = false)
         {
-            this.Execute<T>(apiUri, apiMethod, null, onExecuteSucceeded, onExecuteFailed, includeClientCredentials, 1, continueInMainThread);
+            this.Execute<T>(apiUri, apiMethod, null, onExecuteSucceeded, onExecuteFailed, includeClientCredentials, 1, continueInMainThread, ignore404);
         }
 
-        public void Execute<T>(string apiUri, string apiMethod, object body, Action<T> onExecuteSucceeded, Action<Exception> onExecuteFailed, bool includeClientCredentials = false, int retry = 1, bool continueInMainThread = true)
+        public void Execute<T>(string apiUri, string apiMethod, object body, Action<T> onExecuteSucceeded, Action<Exception> onExecuteFailed, bool includeClientCredentials = false, int retry = 1, bool continueInMainThread = true, bool ignore404 = false)
         {
             if (retry > 1)
             {
@@ -228,7 +237,7 @@ namespace CALBEREL.SoldeTor.Net
                 {
                     // Content is required here, so 204 NoContent counts as a failure and is
                     // retried like any other unexpected status.
-                    if (this.ExecuteSucceeded(cancellationTokenSource.IsCancellationRequested, t, true, ref retry, onExecuteFailed) == true)
+                    if (this.ExecuteSucceeded(cancellationTokenSource.IsCancellationRequested, t, true, ref retry, onExecuteFailed, ignore404) == true)
                     {
                         if (onExecuteSucceeded != null)
                         {
@@ -290,7 +299,7 @@ namespace CALBEREL.SoldeTor.Net
 
                         if (++retry <= Base.Net.REQUEST_RETRIES)
                         {
-                            this.Execute(apiUri, apiMethod, body, onExecuteSucceeded, onExecuteFailed, includeClientCredentials, retry, true);
+                            this.Execute(apiUri, apiMethod, body, onExecuteSucceeded, onExecuteFailed, includeClientCredentials, retry, true, ignore404);
                         }
                     }
                 });
@@ -301,7 +310,7 @@ namespace CALBEREL.SoldeTor.Net
 
                 if (++retry <= Base.Net.REQUEST_RETRIES)
                 {
-                    this.Execute(apiUri, apiMethod, body, onExecuteSucceeded, onExecuteFailed, includeClientCredentials, retry, true);
+                    this.Execute(apiUri, apiMethod, body, onExecuteSucceeded, onExecuteFailed, includeClientCredentials, retry, true, ignore404);
                 }
                 else
                 {
@@ -457,7 +466,7 @@ namespace CALBEREL.SoldeTor.Net
         /// 408 and 504 are reported at once and stop further attempts. Other failures are reported
         /// only when retry has reached REQUEST_RETRIES.
         /// </summary>
-        bool ExecuteSucceeded(bool isCancellationRequested, Task<HttpResponseMessage> responseTask, bool responseNeedsContent, ref int retry, Action<Exception> onExecuteFailed)
+        bool ExecuteSucceeded(bool isCancellationRequested, Task<HttpResponseMessage> responseTask, bool responseNeedsContent, ref int retry, Action<Exception> onExecuteFailed, bool ignore404 = false)
         {
             bool result = false;
 
@@ -476,7 +485,7 @@ namespace CALBEREL.SoldeTor.Net
                 {
                     // The exception is unwrapped so the callback sees the real error and not the
                     // AggregateException around it.
-                    Device.BeginInvokeOnMainThread(() => { onExecuteFailed(responseTask.Exception?.InnerException ?? responseTask.Exception ?? new WebException("Faulted")); });
+                    Device.BeginInvokeOnMainThread(() => { onExecuteFailed(responseTask.Exception?.InnerException ?? (Exception)responseTask.Exception ?? new WebException("Faulted")); });
                 }
             }
             else
@@ -508,7 +517,7 @@ namespace CALBEREL.SoldeTor.Net
                 {
                         switch (response.StatusCode)
                         {
-                            case HttpStatusCode.NotFound:
+                            case HttpStatusCode.NotFound when !ignore404:
                                 // 404 and 503 map to their own exception types, and every other
                                 // status becomes a WebException that carries the formatted status.
                                 Device.BeginInvokeOnMainThread(() => { onExecuteFailed(new WebAppNotFoundException()); });

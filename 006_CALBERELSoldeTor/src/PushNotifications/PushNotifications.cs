@@ -8,7 +8,6 @@ namespace CALBEREL.SoldeTor.PushNotifications
     using Logging;
     using Newtonsoft.Json;
     using Settings;
-    using Softphone;
     using System;
     using System.Collections.Generic;
     using Xamarin.Forms;
@@ -210,7 +209,7 @@ namespace CALBEREL.SoldeTor.PushNotifications
         }
     }
 
-    public abstract class PushNotificationsManager : Net.RestManager, IPushNotificationsManager
+    public abstract class PushNotificationsManager : CALBEREL.SoldeTor.Net.RestManager, IPushNotificationsManager
     {
         public static IPushNotificationsManager Instance { get; set; }
 
@@ -267,7 +266,7 @@ namespace CALBEREL.SoldeTor.PushNotifications
             {
                 LogPushNotifications.Instance.Write(() => $"PushNotificationsManager.UnregisterDirtySubscriptions: Starting");
 
-                var loggedOutCredentials = Settings.Settings.LoggedOutUserCredential;
+                var loggedOutCredentials = CALBEREL.SoldeTor.Settings.Settings.LoggedOutUserCredential;
                 // Nothing to clean up when no logged-out user credential has been stored.
                 if (loggedOutCredentials == UserCredential.Empty || loggedOutCredentials == null) return;
 
@@ -285,7 +284,7 @@ namespace CALBEREL.SoldeTor.PushNotifications
 
 
                 LogPushNotifications.Instance.Write(() => $"PushNotificationsManager.UnregisterDirtySubscriptions: Finished");
-                await Settings.Settings.ClearLoggedOutUserCredential();
+                await CALBEREL.SoldeTor.Settings.Settings.ClearLoggedOutUserCredential();
 
             }
             catch (Exception exception)

@@ -896,9 +896,9 @@ namespace CALBEREL.SoldeTor.Settings
             if (PushNotificationsMessageTypeCallEnabled) enabledPushMessageTypes |= Atlas.PushNotifications.Client.PNMessageTypes.Call;
             if (PushNotificationsMessageTypeFaxEnabled) enabledPushMessageTypes |= Atlas.PushNotifications.Client.PNMessageTypes.Fax;
             if (PushNotificationsMessageTypeIMEnabled) enabledPushMessageTypes |= Atlas.PushNotifications.Client.PNMessageTypes.IM;
-            // A meeting maps to the App flag. Meetings and reminders are added only when the
+            // A meeting maps to the Meeting flag. Meetings and reminders are added only when the
             // service version check passes, so an older service never gets these types requested.
-            if (PushNotificationsMessageTypeMeetingEnabled && SoldeTor.Environment.VersionInformation.Instance.CheckServiceVersion(SoldeTor.Environment.ServiceVersions.GetState)) enabledPushMessageTypes |= Atlas.PushNotifications.Client.PNMessageTypes.App;
+            if (PushNotificationsMessageTypeMeetingEnabled && SoldeTor.Environment.VersionInformation.Instance.CheckServiceVersion(SoldeTor.Environment.ServiceVersions.GetState)) enabledPushMessageTypes |= Atlas.PushNotifications.Client.PNMessageTypes.Meeting;
             if (PushNotificationsMessageTypeReminderEnabled && SoldeTor.Environment.VersionInformation.Instance.CheckServiceVersion(SoldeTor.Environment.ServiceVersions.GetState)) enabledPushMessageTypes |= Atlas.PushNotifications.Client.PNMessageTypes.Reminder;
             if (PushNotificationsMessageTypeVoicemailEnabled) enabledPushMessageTypes |= Atlas.PushNotifications.Client.PNMessageTypes.Voicemail;
             return enabledPushMessageTypes;
@@ -1005,7 +1005,7 @@ namespace CALBEREL.SoldeTor.Settings
                 // stored form is not used.
                 if (value == null) { return defaultValue; }
 
-                if (!(defaultValue is String) && typeof(T) is System.Runtime.Serialization.ISerializable)
+                if (!(defaultValue is String) && typeof(System.Runtime.Serialization.ISerializable).IsAssignableFrom(typeof(T)))
                 {
                     return JsonConvert.DeserializeObject<T>(value);
                 }
@@ -1029,7 +1029,7 @@ namespace CALBEREL.SoldeTor.Settings
 
                 // Strings are stored as they are. Other values are turned into a string here, so a
                 // null value that is not a string yields null.
-                String value=(valueNew as String) ?? (!(typeof(T) is System.Runtime.Serialization.ISerializable) ? (valueNew?.ToString()) : (JsonConvert.SerializeObject(valueNew)));
+                String value=(valueNew as String) ?? (!typeof(System.Runtime.Serialization.ISerializable).IsAssignableFrom(typeof(T)) ? (valueNew?.ToString()) : (JsonConvert.SerializeObject(valueNew)));
                 // While the app is paused nothing is written and no event is raised. The Set
                 // methods still update their fields after this returns.
                 if (App.Paused) { return;}

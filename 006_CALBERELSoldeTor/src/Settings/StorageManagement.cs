@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 
 namespace CALBEREL.SoldeTor.Settings
 {
-    public class StorageManagement: IStorageManagement
+    public class StorageManagement: IStorageManagement, global::SoldeTor.Utility.Storage.IStorageManagement
     {
         private static StorageManagement _instance;
         
@@ -30,6 +30,17 @@ namespace CALBEREL.SoldeTor.Settings
         public T GetValueSecure<T>(T defaultValue, string key)
         {
             return Settings.GetValueSecure<T>(defaultValue, key);
+        }
+
+        public Task SaveWebServiceUrl(string newValue)
+        {
+            Settings.WebServiceUrl = newValue;
+            return Task.CompletedTask;
+        }
+
+        public string GetWebServiceUrl()
+        {
+            return Settings.WebServiceUrl;
         }
     }
 }

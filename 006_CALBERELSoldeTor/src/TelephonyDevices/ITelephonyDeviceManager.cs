@@ -20,7 +20,7 @@ namespace CALBEREL.SoldeTor.TelephonyDevices
         /// <summary>
         /// The error code comes back in the tuple, beside the devices.
         /// </summary>
-        Task<(int error, TelephonyDeviceId virtualLineId, TelephonyDevice[] telephonyDevices)> GetTelephonyDevicesAsync();
+        Task<(int Result, TelephonyDeviceId ActiveDevice, TelephonyDevice[] Devices)> GetTelephonyDevicesAsync();
         Task<TelephonyDevice> TryToGetActiveTelephonyDeviceAsync();
         /// <summary>
         /// By default the active device is read again first.

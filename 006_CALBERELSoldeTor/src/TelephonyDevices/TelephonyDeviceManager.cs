@@ -75,7 +75,7 @@ namespace CALBEREL.SoldeTor.TelephonyDevices
             {
                 // Null unless the last server reply carried NoError. A missing or error reply
                 // counts as no device.
-                if (_activeTelephonyDevice?.Result != GetTelephonyDeviceResult.NoError)
+                if (_activeTelephonyDevice?.Result != GetTelephonyDeviceResult.Succeeded)
                 {
                     return null;
                 }
@@ -108,7 +108,7 @@ namespace CALBEREL.SoldeTor.TelephonyDevices
         private void EventHub_HubConnectionChangedEvent(
             bool isConnected, HubConnectionChangeReason reason, Exception error)
         {
-            _loggerNetworkReachability.Info();
+            _loggerNetworkReachability.Info2();
             // Hub subscriptions are renewed on every reconnect. The web interface is told to
             // re-query the device whether or not the hub is connected.
             if (isConnected)
@@ -133,7 +133,7 @@ namespace CALBEREL.SoldeTor.TelephonyDevices
 
         private void EventHub_TelephonyServiceStateChanged()
         {
-            _loggerNetworkReachability.Info();
+            _loggerNetworkReachability.Info2();
             _navigationManager.EvaluateJavascript(JS_TELEPHONY_SERVICE_STATE_CHANGED_NAME);
         }
 
@@ -143,7 +143,7 @@ namespace CALBEREL.SoldeTor.TelephonyDevices
         /// </summary>
         private async void EventHub_ActiveDeviceChangedEvent()
         {
-            _loggerNetworkReachability.Info();
+            _loggerNetworkReachability.Info2();
             await GetTelephonyDevicesAsync();
             _navigationManager.EvaluateJavascript(JS_TELEPHONY_DEVICE_CHANGED_NAME);
         }
@@ -164,9 +164,9 @@ namespace CALBEREL.SoldeTor.TelephonyDevices
 
                 // Only a successful switch queues the call or missed-call request for the call
                 // state machine.
-                if (result == SetActiveTelephonyDeviceResult.NoError)
+                if (result == SetActiveTelephonyDeviceResult.Succeeded)
                 {
-                    _callService.AddEventToQueue(StateMachineEvents.EventNames.CallOrMissedCallRequest, null);
+                    _callService.AddEventToQueue(global::SoldeTor.Softphone.Core.Engine.StateMachines.StateMachineEvents.EventNames.CallOrMissedCallRequest, null);
                 }
 
                 // Any reply, even an error result, means the server answered, so the connection is
@@ -216,7 +216,7 @@ namespace CALBEREL.SoldeTor.TelephonyDevices
         {
             try
             {
-                _loggerSoftphone.Info();
+                _loggerSoftphone.Info2();
                 // Without a started API, the cached reply is cleared and null is returned. No
                 // server call is made and no re-check is scheduled.
                 if (_apiClient?.IsApiStarted != true)
@@ -241,7 +241,7 @@ namespace CALBEREL.SoldeTor.TelephonyDevices
                 }
                 // Waiters are released only on a NoError reply. TrySetResult ignores a source that
                 // is already completed.
-                if (_activeTelephonyDevice?.Result == GetTelephonyDeviceResult.NoError)
+                if (_activeTelephonyDevice?.Result == GetTelephonyDeviceResult.Succeeded)
                 {
                     _tcsForActiveDevice?.TrySetResult(_activeTelephonyDevice.Device);
                     _loggerNetworkReachability.Info($"tcsForActiveDevice is set");
@@ -327,19 +327,19 @@ namespace CALBEREL.SoldeTor.TelephonyDevices
 
             // Any device other than the softphone app gets an empty permission argument. If the
             // softphone app is active but the softphone is disabled, nothing is sent.
-            if ((ActiveTelephonyDevice?.DeviceType != TelephonyDeviceType.SoftphoneApp))
+            if ((ActiveTelephonyDevice?.DeviceType != TelephonyDeviceType.SoftphoneMobile))
             {
-                _navigationManager.EvaluateJavascript(JS_SERVER_MICROPHONE_PERMISSION_CHANGED_NAME, "");
+                _navigationManager.EvaluateJavascript(JS_SERVER_MICROPHONE_PERMISSION_CHANGED_NAME, new[] { "" });
             }
             else if (_callService.IsSoftPhoneEnabled 
-                && _activeTelephonyDevice?.Device?.DeviceType == TelephonyDeviceType.SoftphoneApp)
+                && _activeTelephonyDevice?.Device?.DeviceType == TelephonyDeviceType.SoftphoneMobile)
             {
                 var permissionStatus = await PermissionManager.Instance
                     .CheckPermissionAsync(GarveNixPermission.Microphone);
                 _navigationManager.EvaluateJavascript(
                     JS_SERVER_MICROPHONE_PERMISSION_CHANGED_NAME, 
-                    permissionStatus == Xamarin.Essentials.PermissionStatus.Granted
-                        ? "granted" : "denied");
+                    new[] { permissionStatus == Xamarin.Essentials.PermissionStatus.Granted
+                        ? "granted" : "denied" });
             }
         }
 
@@ -347,7 +347,7 @@ namespace CALBEREL.SoldeTor.TelephonyDevices
         {
             try
             {
-                var result = await _apiClient.GetTelephonyDevicesAsync();
+                (int Result, TelephonyDeviceId ActiveDevice, TelephonyDevice[] Devices) result = await _apiClient.GetTelephonyDevicesAsync();
                 _loggerNetworkReachability.Info(
                      $"Result: {result.Result}," +
                     $"\r\n                             Active device id: {result.ActiveDevice?.VirtualLineId}," +
@@ -357,7 +357,7 @@ namespace CALBEREL.SoldeTor.TelephonyDevices
                 if (result.Result == 0)
                 {
                     var softphoneEnabled = result.Devices.Any(
-                        device => device.DeviceType == TelephonyDeviceType.SoftphoneApp);
+                        device => device.DeviceType == TelephonyDeviceType.SoftphoneMobile);
                     SetSoftphoneStatus(softphoneEnabled);
                 }
                 SetServerConnectionChanged(true);
@@ -416,7 +416,7 @@ namespace CALBEREL.SoldeTor.TelephonyDevices
             _loggerNetworkReachability.Info($"{Tag} Send onServerConnectionChanged to JS");
             // Disconnected is sent as a null argument, not "false".
             var js = isConnected ? "true" : null;
-            _navigationManager.EvaluateJavascript(JS_SERVER_CONNECTION_CHANGED_NAME, js);
+            _navigationManager.EvaluateJavascript(JS_SERVER_CONNECTION_CHANGED_NAME, new[] { js });
         }
 
         public void Dispose()

@@ -9,6 +9,15 @@ namespace CALBEREL.SoldeTor.Mvc.Dto.Contacts
         User,
         VDir,
 
-        Unknown
+        Unknown,
+
+        /// <summary>
+        /// The device address book.
+        /// </summary>
+        Native,
+
+        // Older names of the same values.
+        PhoneBook = Native,
+        Uncategorized = Unknown
     }
 }

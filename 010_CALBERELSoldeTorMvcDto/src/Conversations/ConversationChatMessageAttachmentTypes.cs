@@ -11,6 +11,8 @@ namespace CALBEREL.SoldeTor.Mvc.Dto.Conversations
 
         Image,
 
+        ImageJpeg = Image,
+
         Location,
 
         Unknown

@@ -24,6 +24,9 @@ namespace CALBEREL.SoldeTor.Mvc.Dto.Conversations
 
         Chat = 1,
 
-        Unknown = 5
+        Unknown = 5,
+
+        // Older name of the same value.
+        Voice = Call
     }
 }

@@ -5,5 +5,10 @@ namespace CALBEREL.SoldeTor.Mvc.Dto.Meetings
 	[DataContract]
 	public class Meeting
 	{
+		[DataMember]
+		public bool IsActiveModerator { get; set; }
+
+		[DataMember]
+		public int NumberOfActiveModerators { get; set; }
 	}
 }

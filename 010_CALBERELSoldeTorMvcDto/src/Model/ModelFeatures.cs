@@ -25,6 +25,20 @@ namespace CALBEREL.SoldeTor.Mvc.Dto.Model
 
         AnyDevice,
 
-        Presence = 11
+        Presence = 11,
+
+        FeatureChat_IM = 12,
+        FeatureChat_Rooms = 13,
+        FeatureChat_Folders = 14,
+        CallCenterAgentMode = 15,
+        EmailAccess = 16,
+
+        // Older names of the same values.
+        FeatureChat = Chat,
+        FeatureChat_SMS = Sms,
+        StartChat = Chat,
+        FaxAccess = Fax,
+        VoiceboxAccess = VoiceMail,
+        MeetAccess = Conference
     }
 }

@@ -13,5 +13,7 @@ namespace CALBEREL.SoldeTor.Mvc.Dto.Model
         ContactsLoaded = 1,
         JournalItemsLoaded = 2,
         PatternsLoaded = 4,
+        BeginInit = ContactsLoaded | JournalItemsLoaded | PatternsLoaded,
+        Init = BeginInit,
     }
 }

@@ -8,7 +8,7 @@ namespace SoldeTor.Softphone.Core.DependencyInjection
     public class DependencyContainer : DependencyContainerBase
     {
         public DependencyContainer()
-            : base(LogSoftphone.Instance)
+            : base(Logging.LogSoftphone.Instance)
         {
         }
     }

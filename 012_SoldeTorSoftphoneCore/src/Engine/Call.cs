@@ -1,13 +1,9 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using Base.Assets.Localization;
-using WebClientApi.Dto.Messages.RequestResponse.Participant;
-using SoldeTor.Base;
 using SoldeTor.Softphone.Core.DependencyInjection;
 using SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MonoStates;
 using SoldeTor.Softphone.Core.Logging;
-using SoldeTor.Softphone.Core.Utils;
 using SoldeTor.Softphone.Core.ViewModels;
 using SoldeTor.Utility;
 using SoldeTor.Utility.Server.Models;

@@ -11,6 +11,7 @@ namespace SoldeTor.Softphone.Core.Engine
         Duplicate,
         EarlyCallAdded,
         EarlyCallUpdated,
-        None
+        None,
+        CallRemoved = Removed
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using CALBEREL.SoldeTor.Logging;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
@@ -65,7 +66,7 @@ namespace SoldeTor.Softphone.Core.Engine
         /// <param name="callFactory">factory method to create new call</param>
         /// <param name="updatePartner">factory method to update callee / caller fields</param>
         /// <returns>new call, the earlyCall or the previously existing call </returns>
-        public virtual (ICall newOrExistingCall, CallChangeActionType addResult) AddCall(Guid newCallId, Func<Guid, ICall> callFactory, Func<ICall, ICall> updatePartner = null)
+        public virtual (ICall call, CallChangeActionType changeType) AddCall(Guid newCallId, Func<Guid, ICall> callFactory, Func<ICall, ICall> updatePartner = null)
         {
             try
             {
@@ -94,7 +95,7 @@ namespace SoldeTor.Softphone.Core.Engine
         /// <param name="callFactory">factory method to create new call</param>
         /// <param name="updatePartner">factory method to update callee / caller fields</param>
         /// <returns>new call, the earlyCall or the previously existing call </returns>
-        public virtual (ICall newOrExistingCall, CallChangeActionType addResult) TryAddCall(Guid newCallId, Func<Guid, ICall> callFactory, Func<ICall, ICall> updatePartner = null)
+        public virtual (ICall call, CallChangeActionType changeType) TryAddCall(Guid newCallId, Func<Guid, ICall> callFactory, Func<ICall, ICall> updatePartner = null)
         {
             try
             {

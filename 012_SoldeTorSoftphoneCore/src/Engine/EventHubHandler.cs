@@ -1,8 +1,6 @@
 using WebClientApi.Dto.Configuration.Events;
 using WebClientApi.Dto.Telephony.Events;
 using SoldeTor.Softphone.Core.DependencyInjection;
-using SoldeTor.Softphone.Core.Engine.Call;
-using SoldeTor.Softphone.Core.Engine.ServerCommunication.SoftphoneService;
 using SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls;
 using SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates;
 using SoldeTor.Softphone.Core.Engine.StateMachines.StateMachineEvents;
@@ -10,8 +8,6 @@ using SoldeTor.Softphone.Core.Logging;
 using SoldeTor.Utility.Hub;
 using SoldeTor.Utility.Server.EventHub.V2.Events;
 using System;
-using SoldeTor.Softphone.Core.BusyReasons;
-using SoldeTor.Softphone.Core.Mvvm;
 
 namespace SoldeTor.Softphone.Core.Engine
 {
@@ -83,7 +79,7 @@ namespace SoldeTor.Softphone.Core.Engine
             _dependencyResolver.ServerCommunication.EventHub.HubReceivedPingEvent -= EventHub_HubReceivedPingEvent;
 
             // Detaches the published events that were attached when the connection came up.
-            _dependencyResolver.ServerCommunication.EventHub.DetachEvents(HubEventsType.Published);
+            _dependencyResolver.ServerCommunication.EventHub.DetachEvents(HubEventsType.SoftPhone);
         }
 
         /// <summary>
@@ -187,7 +183,7 @@ namespace SoldeTor.Softphone.Core.Engine
             {
                 // Published events are attached on every connect, which pairs with the detach in
                 // CleanHub.
-                _dependencyResolver.ServerCommunication.EventHub?.AttachEvents(HubEventsType.Published);
+                _dependencyResolver.ServerCommunication.EventHub?.AttachEvents(HubEventsType.SoftPhone);
 
                 // The queued parameter is the connection state read now; it is null if EventHub is
                 // null.

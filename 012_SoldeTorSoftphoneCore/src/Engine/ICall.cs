@@ -104,8 +104,8 @@ namespace SoldeTor.Softphone.Core.Engine
     {
         ICall FindCall(Guid callId);
         ICall FindAnyCall(Guid callId);
-        (ICall, CallChangeActionType) TryAddCall(Guid newCallId, Func<Guid, ICall> callFactory, Func<ICall, ICall> updatePartner = null);
-        (ICall, CallChangeActionType) AddCall(Guid newCallId, Func<Guid, ICall> callFactory, Func<ICall, ICall> updatePartner = null);
+        (ICall call, CallChangeActionType changeType) TryAddCall(Guid newCallId, Func<Guid, ICall> callFactory, Func<ICall, ICall> updatePartner = null);
+        (ICall call, CallChangeActionType changeType) AddCall(Guid newCallId, Func<Guid, ICall> callFactory, Func<ICall, ICall> updatePartner = null);
         void RemoveCall(Guid callId);
         List<ICall> GetAll();
         void Clear();

@@ -1,15 +1,7 @@
-using CALBEREL.Base;
-using CALBEREL.ExceptionHandling;
 using CALBEREL.SoldeTor.Environment.Core;
 using CALBEREL.SoldeTor.Localization;
 using CALBEREL.SoldeTor.Logging;
-using CALBEREL.SoldeTor.Softphone.Base.SoftphoneDtos;
-using CALBEREL.SoldeTor.Softphone.Base.StateMachines;
-using CALBEREL.SoldeTor.Softphone.Base.StateMachines.Calls;
-using CALBEREL.SoldeTor.Softphone.Base.StateMachines.Calls.CallStates;
-using CALBEREL.SoldeTor.Utility.Disposable;
 using SoldeTor.Utility.Hub;
-using FM;
 using System;
 using System.ComponentModel;
 using System.Linq;
@@ -645,7 +637,7 @@ namespace SoldeTor.Softphone.Core.ViewModels
             // is looked up.
             var resultLevel = MessageLevel.Warning; //You have to be more important
 
-             foreach (var code in messageCodes.GetFlags())
+             foreach (MessageCode code in messageCodes.GetFlags())
              {
                 var (_, _, level, source) = MessageTexts.MESSAGES[code];
                 if (source != MessageSource.App || level < resultLevel) continue;

@@ -1,8 +1,6 @@
-using CALBEREL.Base;
 using CALBEREL.SoldeTor.Environment.Core;
 using CALBEREL.SoldeTor.Localization;
 using CALBEREL.SoldeTor.Logging;
-using CALBEREL.SoldeTor.Softphone.Base.StateMachines.Calls.CallStates;
 using System.Linq;
 using SoldeTor.Softphone.Core.DependencyInjection;
 using SoldeTor.Softphone.Core.Engine;

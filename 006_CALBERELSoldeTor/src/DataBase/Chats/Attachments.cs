@@ -10,7 +10,7 @@ namespace CALBEREL.SoldeTor.DataBase.Chats
     {
         private static readonly IAttachments instance =
             new Attachments(
-                    Path.Combine(
+                    System.IO.Path.Combine(
                         System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), 
                         "Attachments.db"
                     )

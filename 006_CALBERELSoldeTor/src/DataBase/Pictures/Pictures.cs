@@ -25,7 +25,7 @@ namespace CALBEREL.SoldeTor.DataBase.Pictures
 
     static Pictures()
     {
-      Instance = new Pictures(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), DbFileName), new LogAdapterWithLevel(LogUncategorized.Instance));
+      Instance = new Pictures(System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), DbFileName), new LogAdapterWithLevel(LogUncategorized.Instance));
     }
 
 

@@ -4,7 +4,7 @@ namespace CALBEREL.SoldeTor.DataBase.SettingsDb
     using System.IO;
     using System.Linq;
 
-    using DataBase.Settings.Tables;
+    using CALBEREL.SoldeTor.DataBase.Settings.Tables;
 
     using Newtonsoft.Json;
 
@@ -24,7 +24,7 @@ namespace CALBEREL.SoldeTor.DataBase.SettingsDb
         {
             // Runs once per process, so every caller shares one database file named Settings.db in
             // the local application data folder.
-            instance = new SettingsDb(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Settings.db"));
+            instance = new SettingsDb(System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "Settings.db"));
         }
 
         private SettingsDb(string path)
@@ -67,7 +67,7 @@ namespace CALBEREL.SoldeTor.DataBase.SettingsDb
                     return defaultValue;
                 }
 
-                if (defaultValue is string || typeof(T) is System.Runtime.Serialization.ISerializable == false)
+                if (defaultValue is string || typeof(System.Runtime.Serialization.ISerializable).IsAssignableFrom(typeof(T)) == false)
                 {
                     return (T)Convert.ChangeType(strValue, typeof(T));
                 }
@@ -108,7 +108,7 @@ namespace CALBEREL.SoldeTor.DataBase.SettingsDb
 
             if (str == null)
             {
-                str = typeof(T) is System.Runtime.Serialization.ISerializable ? JsonConvert.SerializeObject(valueNew) : valueNew?.ToString();
+                str = typeof(System.Runtime.Serialization.ISerializable).IsAssignableFrom(typeof(T)) ? JsonConvert.SerializeObject(valueNew) : valueNew?.ToString();
             }
 
             try

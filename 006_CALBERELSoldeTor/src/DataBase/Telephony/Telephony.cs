@@ -25,7 +25,7 @@ namespace CALBEREL.SoldeTor.DataBase.Telephony
 
     static Telephony()
     {
-      instance = new Telephony(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "Telephony.db"));
+      instance = new Telephony(System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "Telephony.db"));
     }
 
 

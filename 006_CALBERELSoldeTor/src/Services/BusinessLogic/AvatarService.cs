@@ -224,11 +224,11 @@ namespace CALBEREL.SoldeTor.Services.BusinessLogic
 
                     switch (result.Result)
                     {
-                        case GetAvatarResult.Result_t.Ok:
+                        case GetAvatarResult.Result_t.Success:
                         // A hash mismatch is treated as a new image only when nothing was cached
                         // or the cached entry holds image data. A cached empty entry (no picture)
                         // with a mismatch falls to the next case and is only confirmed.
-                        case GetAvatarResult.Result_t.ErrorHashNotMatching
+                        case GetAvatarResult.Result_t.HasNoPhoto
                           when picture == null || !String.IsNullOrEmpty(picture.Data):
                         {
                             status |= LoadStatus_t.FetchedNewFromServer;
@@ -244,13 +244,13 @@ namespace CALBEREL.SoldeTor.Services.BusinessLogic
                             OnPictureLoaded(id, picture, avatarLoadedCallback);
                             break;
                         }
-                        case GetAvatarResult.Result_t.ErrorHashNotMatching
+                        case GetAvatarResult.Result_t.HasNoPhoto
                           when String.IsNullOrEmpty(picture.Data):
-                        case GetAvatarResult.Result_t.ErrorNotModified:
+                        case GetAvatarResult.Result_t.IsUpToDate:
                             status |= LoadStatus_t.NoNewerVersionOnServer;
                             ConfirmCachedPicture(id);
                             break;
-                        case GetAvatarResult.Result_t.ErrorNotFound:
+                        case GetAvatarResult.Result_t.NotFound:
                             status |= LoadStatus_t.NotFoundOnServer;
                             // The cached copy is deleted only when one was actually found, so a
                             // contact removed on the server loses its stale avatar.

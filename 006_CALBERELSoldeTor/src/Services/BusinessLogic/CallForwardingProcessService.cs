@@ -40,7 +40,7 @@ namespace CALBEREL.SoldeTor.Services.BusinessLogic
             // result throws.
             if (activeTelephonyDevice is { })
             {
-                if (activeTelephonyDevice.Result == GetTelephonyDeviceResult.Ok &&
+                if (activeTelephonyDevice.Result == GetTelephonyDeviceResult.Succeeded &&
                     activeTelephonyDevice.Device is { DeviceId: { } })
                 {
                     // The device is stored before its forwardings are fetched; SetCallForwarding
@@ -79,7 +79,7 @@ namespace CALBEREL.SoldeTor.Services.BusinessLogic
                     {
                         throw new ExceptionDeviceNotFound();
                     }
-                    else if (activeTelephonyDevice.Result == GetTelephonyDeviceResult.ConnectionToGarveNixFailed)
+                    else if (activeTelephonyDevice.Result == GetTelephonyDeviceResult.TelephonyServiceNotConnected)
                     {
                         throw new ExceptionTelephonyServiceNotConnected();
                     }

@@ -26,7 +26,7 @@ namespace CALBEREL.SoldeTor.Services.Data
         public override string SourceName => Dependencies.ServerCommunication.UserId.ToString();
 
         public ContactSourceGarveNix(IServicesDependencyContainer dependencies)
-            : base(dependencies, ContactLite.SourceType.ContactFromGarveNixServer)
+            : base(dependencies, ContactLite.SourceType.GarveNix)
         {
             SyncInterval = TimeSpan.FromHours(24);    // the contacts on the server will be updated on a daily basis
         }

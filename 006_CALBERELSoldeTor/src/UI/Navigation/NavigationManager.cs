@@ -18,7 +18,6 @@ using CALBEREL.SoldeTor.Logging;
 using CALBEREL.SoldeTor.Mvc.Dto.Chats;
 using CALBEREL.SoldeTor.Mvc.Dto.Contacts;
 using CALBEREL.SoldeTor.Mvc.Dto.Conversations;
-using CALBEREL.SoldeTor.Mvc.Dto.JournalItems;
 using CALBEREL.SoldeTor.Mvc.Dto.Meetings;
 using CALBEREL.SoldeTor.Mvc.Dto.Model;
 using CALBEREL.SoldeTor.Net;
@@ -179,7 +178,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
     public Task<string> DisplayActionSheetAttachment()
     {
       List<string> stringList = new List<string>();
-      if (App.OpenedWithSharedFile != null && App.OpenedWithSharedFile.Type == FileTypes.Image)
+      if (App.OpenedWithSharedFile != null && App.OpenedWithSharedFile.Type == SharedFileTypes.Image)
         stringList.Add(Texts.ActionSheet_Attachment_PhotoVideoShared);
       // Private reflection hook: Xamarin.Forms keeps the navigation stack in a private field named
       // "_list". If the field is absent, observation is silently skipped, so the shown/unload
@@ -301,7 +300,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       }
       // On Android the background and connect screens pan the window when the soft keyboard opens.
       // The main view uses resize mode instead.
-      IPlatformElementConfiguration<Android, Application> platformConfiguration = Application.Current.On<Android>();
+      IPlatformElementConfiguration<Xamarin.Forms.PlatformConfiguration.Android, Application> platformConfiguration = Application.Current.On<Xamarin.Forms.PlatformConfiguration.Android>();
       if (platformConfiguration != null)
         platformConfiguration.UseWindowSoftInputModeAdjust(WindowSoftInputModeAdjust.Pan);
     }
@@ -441,7 +440,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         this.ObserveNavigation();
         this.RaiseOnShown((object) this.CurrentView);
       }
-      IPlatformElementConfiguration<Android, Application> platformConfiguration = Application.Current.On<Android>();
+      IPlatformElementConfiguration<Xamarin.Forms.PlatformConfiguration.Android, Application> platformConfiguration = Application.Current.On<Xamarin.Forms.PlatformConfiguration.Android>();
       if (platformConfiguration == null)
         return;
       platformConfiguration.UseWindowSoftInputModeAdjust(WindowSoftInputModeAdjust.Pan);
@@ -641,7 +640,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
 
     public void DisplayViewMain()
     {
-      IPlatformElementConfiguration<Android, Application> platformConfiguration;
+      IPlatformElementConfiguration<Xamarin.Forms.PlatformConfiguration.Android, Application> platformConfiguration;
       if (this.CurrentViewTypeMain == ViewTypes.Main)
       {
         // Only the first open chat is checked. If that chat no longer exists on the server, or the
@@ -669,7 +668,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         this.ObserveNavigation();
         this.RaiseOnShown((object) this.CurrentView);
       }
-      if ((platformConfiguration = Application.Current.On<Android>()) == null)
+      if ((platformConfiguration = Application.Current.On<Xamarin.Forms.PlatformConfiguration.Android>()) == null)
         return;
       platformConfiguration.UseWindowSoftInputModeAdjust(WindowSoftInputModeAdjust.Resize);
     }
@@ -761,7 +760,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         this.SetCurrentView((Page) viewConsultation);
         // This sets pan mode for the consultation screen. Nothing here restores resize mode; that
         // only happens the next time DisplayViewMain runs.
-        IPlatformElementConfiguration<Android, Application> platformConfiguration = Application.Current.On<Android>();
+        IPlatformElementConfiguration<Xamarin.Forms.PlatformConfiguration.Android, Application> platformConfiguration = Application.Current.On<Xamarin.Forms.PlatformConfiguration.Android>();
         if (platformConfiguration != null)
           platformConfiguration.UseWindowSoftInputModeAdjust(WindowSoftInputModeAdjust.Pan);
         return this.PushCurrentViewAsSoftphoneModal();
@@ -919,7 +918,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       }
       catch (Exception ex)
       {
-        LogUncategorized.Instance.Write((Func<string>) (() => "NavigationManager.DisplayViewSoftphoneDebug"), ex);
+        LogUncategorized.Instance.Write((Func<string>) (() => "NavigationManager.DisplayViewDeveloperSettings"), ex);
       }
       return Task.FromResult<bool>(true);
     }
@@ -979,7 +978,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       // only child tabs whose Id overlaps the tabs flag mask are called.
       foreach (Page page in navigation.ModalStack.Concat<Page>((IEnumerable<Page>) navigation.NavigationStack))
       {
-        if (!(page is TabbedPage tabbedPage))
+        if (!(page is Xamarin.Forms.TabbedPage tabbedPage))
         {
           this.EvaluateJavascript(functionName, args, page, force);
         }
@@ -1254,7 +1253,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
           return;
         foreach (Page page in navigation.ModalStack.Concat<Page>((IEnumerable<Page>) navigation.NavigationStack))
         {
-          if (page is TabbedPage tabbedPage)
+          if (page is Xamarin.Forms.TabbedPage tabbedPage)
           {
             foreach (ViewMainTabPage viewMainTabPage in tabbedPage.Children.Cast<ViewMainTabPage>())
             {
@@ -1328,7 +1327,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
           return;
         foreach (Page page in navigation.ModalStack.Concat<Page>((IEnumerable<Page>) navigation.NavigationStack))
         {
-          if (page is TabbedPage tabbedPage)
+          if (page is Xamarin.Forms.TabbedPage tabbedPage)
           {
             foreach (Page child in tabbedPage.Children)
             {
@@ -1361,7 +1360,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       // instead of their containers.
       if (currentView is NavigationPage)
         currentView = ((NavigationPage) currentView).CurrentPage;
-      else if (currentView is TabbedPage)
+      else if (currentView is Xamarin.Forms.TabbedPage)
         currentView = Application.Current.MainPage;
       // Setting the same page again is ignored, so view-type messages and handler rewiring do not
       // run twice.
@@ -1396,6 +1395,15 @@ namespace CALBEREL.SoldeTor.UI.Navigation
           break;
         case ViewContact _:
           this.CurrentViewType = ViewTypes.Contact;
+          break;
+        case ViewJournalItemMessageFax _:
+          this.CurrentViewType = ViewTypes.JournalItemMessageFax;
+          break;
+        case ViewCallForwarding _:
+          this.CurrentViewType = ViewTypes.CallForwarding;
+          break;
+        case ViewConnectionTest _:
+          this.CurrentViewType = ViewTypes.ConnectionTest;
           break;
         case ViewEasterEgg _:
           this.CurrentViewType = ViewTypes.EasterEgg;
@@ -1444,7 +1452,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
           this.CurrentViewType = ViewTypes.Softphone;
           break;
         case ViewDeveloperSettings _:
-          this.CurrentViewType = ViewTypes.SoftphoneDebug;
+          this.CurrentViewType = ViewTypes.DeveloperSettings;
           break;
         case ViewSearchContacts _:
           this.CurrentViewType = ViewTypes.ViewSearchContacts;

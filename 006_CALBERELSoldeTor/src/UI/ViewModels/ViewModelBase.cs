@@ -1,14 +1,10 @@
 using System.Reflection;
 using System.Windows.Input;
-using PushNotificationsCltExport;
-using CALBEREL.SoldeTor.DependencyServices;
 using CALBEREL.SoldeTor.UI.Navigation;
 using CALBEREL.SoldeTor.UI.Resources;
 using Xamarin.Forms;
-using SoldeTor.Environment.Diagnostics;
 using SoldeTor.Softphone.Core.Extensions;
 using SoldeTor.Softphone.Core.ViewModels;
-using SoldeTor.Utility.Exceptions;
 using SoldeTor.Utility.Server.Exceptions;
 using Colors = CALBEREL.SoldeTor.UI.Resources.Colors;
 using VersionInformation = CALBEREL.SoldeTor.Environment.VersionInformation;

@@ -12,6 +12,7 @@ using SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls;
 using SoldeTor.Softphone.Core.Engine.StateMachines.StateMachineEvents;
 using SoldeTor.Softphone.Core.Logging;
 using SoldeTor.Utility.Server;
+using MultiStates = SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates;
 
 namespace CALBEREL.SoldeTor.UI.ViewModels
     {

@@ -13,7 +13,7 @@ using SoldeTor.Utility.Server;
 using SoldeTor.Utility.Server.EventHub.V2.Events;
 using SoldeTor.Utility.Server.Exceptions;
 using SoldeTor.Utility.Server.Models;
-using SoldeTor.Utility.Server.WebApi;
+using StateMachineEvents = SoldeTor.Softphone.Core.Engine.StateMachines.StateMachineEvents;
 
 namespace CALBEREL.SoldeTor.UI.ViewModels
 {
@@ -22,7 +22,7 @@ namespace CALBEREL.SoldeTor.UI.ViewModels
     /// construction; a tapped number starts a consultation call or redirects the selected call,
     /// depending on Relayer.
     /// </summary>
-    public class ViewModelConsultationContactDetail : ViewModelConsultationBase
+    public class ViewModelConsultationContactDetail : ViewModelConsultationBase, IViewModelConsultPage
     {
         #region Fields
 
@@ -287,13 +287,13 @@ namespace CALBEREL.SoldeTor.UI.ViewModels
                         switch( Relayer )
                         {
                             case Relayers.Consultation:
-                                _dependencyResolver.CallService.AddEventToQueue(StateMachineEvents.EventNames.NEW_CALL, strDest);
+                                _dependencyResolver.CallService.AddEventToQueue(StateMachineEvents.EventNames.Dial, strDest);
                                 break;
                             case Relayers.Redirect:
                                 // With no selected call the redirect is queued with Guid.Empty as
                                 // the call id.
                                 _dependencyResolver.CallService.AddEventToQueue(
-                                    StateMachineEvents.EventNames.REDIRECT_CALL,
+                                    StateMachineEvents.EventNames.Redirect,
                                     new RedirectEventArgs(_dependencyResolver.CallService.SelectedCall?.Id ?? Guid.Empty, strDest));
                                 break;
                         }

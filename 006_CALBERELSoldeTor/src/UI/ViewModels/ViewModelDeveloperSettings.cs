@@ -18,10 +18,10 @@ namespace CALBEREL.SoldeTor.UI.ViewModels
     {
         public bool UseIpV6
         {
-            get => Settings.UseIpV6;
+            get => Settings.Settings.UseIpV6;
             set
             {
-                Settings.UseIpV6 = value;
+                Settings.Settings.UseIpV6 = value;
                 // The call engine is told right away, so the new IP version applies without a
                 // restart.
                 CallService.Instance.OnIpV6UsageChanged(value);
@@ -32,16 +32,16 @@ namespace CALBEREL.SoldeTor.UI.ViewModels
 
         public bool UseAndroidConnectionService
         {
-            get => Settings.UseAndroidConnectionService;
+            get => Settings.Settings.UseAndroidConnectionService;
             set
             {
                 // Setting the current value again does nothing, so bindings echoing the value do
                 // not start another override.
-                if (value != Settings.UseAndroidConnectionService)
+                if (value != Settings.Settings.UseAndroidConnectionService)
                 {
                     // Runs without waiting; the getter can report the old value until the override
                     // has completed.
-                    Settings.OverrideUseAndroidConnectionService(value).Forget();
+                    Settings.Settings.OverrideUseAndroidConnectionService(value).Forget();
                 }
             }
         }
@@ -50,12 +50,12 @@ namespace CALBEREL.SoldeTor.UI.ViewModels
 
         public bool UseAndroidVoiceCommunication
         {
-            get => Settings.UseAndroidVoiceCommunication;
+            get => Settings.Settings.UseAndroidVoiceCommunication;
             set
             {
-                if (value != Settings.UseAndroidVoiceCommunication)
+                if (value != Settings.Settings.UseAndroidVoiceCommunication)
                 {
-                    Settings.OverrideUseAndroidVoiceCommunication(value).Forget();
+                    Settings.Settings.OverrideUseAndroidVoiceCommunication(value).Forget();
                 }
             }
         }

@@ -5,7 +5,6 @@ using CALBEREL.SoldeTor.Localization;
 using CALBEREL.SoldeTor.Settings;
 using System.Windows.Input;
 using Xamarin.Forms;
-using CALBEREL.SoldeTor.Messages;
 
 #endregion
 
@@ -27,14 +26,14 @@ namespace CALBEREL.SoldeTor.UI.ViewModels
 
         public bool HideInfoCallAnnouoncement
         {
-            get => Settings.HideInfoCallAnnouoncement;
+            get => Settings.Settings.HideInfoCallAnnouoncement;
             set
             {
                 // An unchanged value skips the write and both change notifications.
-                if (value.Equals(Settings.HideInfoCallAnnouoncement))
+                if (value.Equals(Settings.Settings.HideInfoCallAnnouoncement))
                     return;
 
-                Settings.HideInfoCallAnnouoncement = value;
+                Settings.Settings.HideInfoCallAnnouoncement = value;
                 RaisePropertyChanged(nameof(HideInfoCallAnnouoncement));
                 RaisePropertyChanged(nameof(Dismiss));
             }

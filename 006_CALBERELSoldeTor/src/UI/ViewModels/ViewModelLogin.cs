@@ -6,7 +6,6 @@ using CALBEREL.SoldeTor.Net;
 using CALBEREL.SoldeTor.Settings;
 using CALBEREL.SoldeTor.UI.Navigation;
 using Xamarin.Forms;
-using SoldeTor.Mvc.Dto.Messages;
 using SoldeTor.Utility.Server;
 
 namespace CALBEREL.SoldeTor.UI.ViewModels

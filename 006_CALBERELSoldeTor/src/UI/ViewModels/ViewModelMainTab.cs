@@ -57,16 +57,17 @@ namespace CALBEREL.SoldeTor.UI.ViewModels
 						{
 							if (this.Id == Tabs.Chats)
 							{
-								if (tuple.Item1 == (int)BadgeNotificationTypes.Chat)
+								if (((NavigationManager.Instance.CurrentViewMain as Views.ViewMain)?.Tabs ?? new Page[0]).ElementAtOrDefault(tuple.Item1)?.BindingContext == this)
 								{
-									// The tuple's first item is the badge type and the second is
-									// the count; any count above zero shows the button.
+									// The tuple's first item is the index of the tab in the main
+									// view and the second is the count; any count above zero
+									// shows the button.
 									this.MarkAllAsReadButtonVisible = tuple.Item2 > 0;
 								}
 							}
 							else if (this.Id == Tabs.JournalItems)
 							{
-								if (tuple.Item1 == (int)BadgeNotificationTypes.Call)
+								if (((NavigationManager.Instance.CurrentViewMain as Views.ViewMain)?.Tabs ?? new Page[0]).ElementAtOrDefault(tuple.Item1)?.BindingContext == this)
 								{
 									this.MarkAllAsReadButtonVisible = tuple.Item2 > 0;
 								}

@@ -465,7 +465,7 @@ namespace CALBEREL.SoldeTor.UI.ViewModels
 				RaisePropertyChanged(nameof(SearchContacts));
 				// Pushes the change to the web UI as a JSON object, for example
 				// {"searchContacts":true}.
-				NavigationManager.Instance.EvaluateJavascript("$.app.settings.update", JsonConvert.SerializeObject(new { searchContacts = value }));
+				NavigationManager.Instance.EvaluateJavascript("$.app.settings.update", new[] { JsonConvert.SerializeObject(new { searchContacts = value }) });
 			}
 		}
 

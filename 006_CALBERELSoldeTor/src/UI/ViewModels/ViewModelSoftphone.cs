@@ -1,9 +1,8 @@
-using CALBEREL.GUI.Framework.Scheduling;
+using CALBEREL.SoldeTor.Logging;
 using CALBEREL.SoldeTor.Environment.Core;
 using CALBEREL.SoldeTor.Localization;
 using CALBEREL.SoldeTor.Settings;
 using CALBEREL.SoldeTor.UI.Controls;
-using CALBEREL.SoldeTor.UI.Interface;
 using CALBEREL.SoldeTor.UI.Navigation;
 using CALBEREL.SoldeTor.UI.Views;
 using System;

@@ -2,7 +2,6 @@
 
 using System;
 using System.ComponentModel;
-using CALBEREL.SoldeTor.UI.Utils;
 using CALBEREL.SoldeTor.UI.ViewItems;
 using CALBEREL.SoldeTor.UI.ViewModels;
 using Xamarin.Forms;

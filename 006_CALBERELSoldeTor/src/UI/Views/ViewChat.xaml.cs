@@ -24,6 +24,7 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using BaseUI = CALBEREL.SoldeTor.Base.UI;
+using Device = Xamarin.Forms.Device;
 
 namespace CALBEREL.SoldeTor.UI.Views
 {
@@ -185,7 +186,7 @@ namespace CALBEREL.SoldeTor.UI.Views
         /// </summary>
         public async void DisplayViewMembers()
         {
-            await NavigationManager.Instance.DisplayViewMembers((this.isMeeting ? ViewTypes.Meeting : ViewTypes.ViewChat), Tabs.Unknown);
+            await NavigationManager.Instance.DisplayViewMembers((this.isMeeting ? ViewTypes.Meeting : ViewTypes.Chat), Tabs.Unknown);
         }
 
         /// <summary>
@@ -1053,7 +1054,7 @@ namespace CALBEREL.SoldeTor.UI.Views
         {
             if (typeAccessPhoto == AccessPhoto.Pick)
             {
-                if (!await PermissionManager.Instance.RequestPermissionAsync(GarveNixPermission.Photos))
+                if (!await PermissionManager.Instance.RequestPermissionAsync(GarveNixPermission.ReadPhotos))
                 {
                     await NavigationManager.Instance.DisplayAlert(Texts.AlertCannotPickPhoto_PermissionTitle, this.GetPermissionDeniedMessageText(typeAccessPhoto), Texts.OK);
                     return false;

@@ -3,7 +3,6 @@ using System.Linq;
 using CALBEREL.SoldeTor.Base;
 using CALBEREL.SoldeTor.Chats;
 using CALBEREL.SoldeTor.Environment;
-using CALBEREL.SoldeTor.Helpers;
 using CALBEREL.SoldeTor.Logging;
 using CALBEREL.SoldeTor.Net;
 using CALBEREL.SoldeTor.Mvc.Dto.Conversations;
@@ -14,6 +13,7 @@ using Newtonsoft.Json.Linq;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Device = Xamarin.Forms.Device;
 
 namespace CALBEREL.SoldeTor.UI.Views
 {

@@ -5,13 +5,13 @@ using System.Threading;
 using System.Threading.Tasks;
 using CALBEREL.SoldeTor.Base;
 using CALBEREL.SoldeTor.Environment;
-using CALBEREL.SoldeTor.Helpers;
 using CALBEREL.SoldeTor.Net;
 using CALBEREL.SoldeTor.UI.Decorators;
 using CALBEREL.SoldeTor.UI.Navigation;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Device = Xamarin.Forms.Device;
 
 namespace CALBEREL.SoldeTor.UI.Views
 {

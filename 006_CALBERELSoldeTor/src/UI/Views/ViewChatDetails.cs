@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using CALBEREL.SoldeTor.Base;
 using CALBEREL.SoldeTor.Logging;
 using CALBEREL.SoldeTor.Environment;
-using CALBEREL.SoldeTor.Helpers;
 using CALBEREL.SoldeTor.Net;
 using CALBEREL.SoldeTor.UI.Controls;
 using CALBEREL.SoldeTor.UI.Navigation;

@@ -1,7 +1,6 @@
 using CALBEREL.SoldeTor.Localization;
 using CALBEREL.SoldeTor.Logging;
 using CALBEREL.SoldeTor.Net;
-using CALBEREL.SoldeTor.Services.Notification;
 using CALBEREL.SoldeTor.UI.Models;
 using CALBEREL.SoldeTor.UI.ViewModels;
 using CALBEREL.SoldeTor.UI.Views;

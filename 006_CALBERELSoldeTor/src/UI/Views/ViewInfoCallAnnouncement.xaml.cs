@@ -61,11 +61,11 @@ namespace CALBEREL.SoldeTor.UI.Views
                             // The settings check runs in a continuation after the page is popped,
                             // so the settings page opens on top of the remaining stack rather than
                             // over this page.
-                            await Navigation.NavigationManager.Instance.PopModalAsync(true).ContinueWith(async (t) =>
+                            await UI.Navigation.NavigationManager.Instance.PopModalAsync(true).ContinueWith(async (t) =>
                                    {
                                        if (await Environment.Device.Instance.GetCallAnnouncementStatusAsync() != Environment.AuthorizationStatus.Authorized)
                                        {
-                                           Navigation.NavigationManager.Instance.OpenSettingsCallAnnouncement();
+                                           UI.Navigation.NavigationManager.Instance.OpenSettingsCallAnnouncement();
                                        }
                                    });
                         }
@@ -73,7 +73,7 @@ namespace CALBEREL.SoldeTor.UI.Views
                         {
                             // Any missing permission leaves the page open and shows the alert, so
                             // the user can try again or dismiss.
-                            await Navigation.NavigationManager.Instance.DisplayAlert(Localization.Texts.App, Localization.Texts.AlertMissingPermissionCallAnnouncement, Localization.Texts.OK);
+                            await UI.Navigation.NavigationManager.Instance.DisplayAlert(Localization.Texts.App, Localization.Texts.AlertMissingPermissionCallAnnouncement, Localization.Texts.OK);
                         }
                     });
                 }
@@ -145,10 +145,10 @@ namespace CALBEREL.SoldeTor.UI.Views
                         {
                             // With all permissions granted the page closes before the settings
                             // page for call announcement is opened, if that is still needed.
-                            await Navigation.NavigationManager.Instance.PopModalAsync(true);
+                            await UI.Navigation.NavigationManager.Instance.PopModalAsync(true);
                             if (Environment.Device.Instance.CallAnnouncement != Environment.AuthorizationStatus.Authorized)
                             {
-                                Navigation.NavigationManager.Instance.OpenSettingsCallAnnouncement();
+                                UI.Navigation.NavigationManager.Instance.OpenSettingsCallAnnouncement();
                             }
                         }
                         else if (Environment.VersionInformation.Instance.VersionSdk < Environment.VersionInformation.Instance.VersionSdkPie)
@@ -175,17 +175,17 @@ namespace CALBEREL.SoldeTor.UI.Views
                     // is not authorized, and this page is closed in either case.
                     if (await Environment.Device.Instance.GetCallAnnouncementStatusAsync() != Environment.AuthorizationStatus.Authorized)
                     {
-                        Navigation.NavigationManager.Instance.OpenSettingsCallAnnouncement();
+                        UI.Navigation.NavigationManager.Instance.OpenSettingsCallAnnouncement();
                     }
 
-                    await Navigation.NavigationManager.Instance.PopModalAsync(true);
+                    await UI.Navigation.NavigationManager.Instance.PopModalAsync(true);
                     break;
             }
         }
 
         protected async void ButtonDismiss_Clicked(object sender, EventArgs args)
         {
-            await Navigation.NavigationManager.Instance.PopModalAsync(true);
+            await UI.Navigation.NavigationManager.Instance.PopModalAsync(true);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using CALBEREL.SoldeTor.Journal;
 using CALBEREL.SoldeTor.Localization;
+using CALBEREL.SoldeTor.Mvc.Dto.Journal;
 using CALBEREL.SoldeTor.Net;
 using CALBEREL.SoldeTor.UI.Decorators;
 using CALBEREL.SoldeTor.UI.Navigation;

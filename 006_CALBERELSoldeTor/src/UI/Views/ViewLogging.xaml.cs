@@ -20,7 +20,7 @@ namespace CALBEREL.SoldeTor.UI.Views
 
 		    // Copies the existing items once; later entries come only from InsertedLogItem while
 		    // the page is shown.
-		    this.observableCollection = new ObservableCollection<Log>(Logging.Instance.LogItems);
+		    this.observableCollection = new ObservableCollection<Log>(DataBase.Logging.Logging.Instance.LogItems);
 
 		    this.ListView.ItemsSource = this.observableCollection;
 		}
@@ -32,7 +32,7 @@ namespace CALBEREL.SoldeTor.UI.Views
         public void OnShown()
         {
             // Entries logged while the page is not shown are not added to this list.
-            Logging.Instance.InsertedLogItem += Instance_InsertedLogItem;
+            DataBase.Logging.Logging.Instance.InsertedLogItem += Instance_InsertedLogItem;
 
             SetConnectionState(NavigationManager.Instance.ConnectionState);
         }
@@ -43,7 +43,7 @@ namespace CALBEREL.SoldeTor.UI.Views
 
         public void OnUnload()
         {
-            try { Logging.Instance.InsertedLogItem -= Instance_InsertedLogItem;  }
+            try { DataBase.Logging.Logging.Instance.InsertedLogItem -= Instance_InsertedLogItem;  }
             catch { }
         }
 

@@ -21,7 +21,7 @@ namespace CALBEREL.SoldeTor.UI.Views
 
 		    // Snapshot of the current items; new ones arrive through InsertedLogItem between
 		    // OnShown and OnUnload.
-		    this.observableCollection = new ObservableCollection<Log>(Logging.Instance.LogItems);
+		    this.observableCollection = new ObservableCollection<Log>(DataBase.Logging.Logging.Instance.LogItems);
 
 		    this.ListView.ItemsSource = this.observableCollection;
 		}
@@ -32,7 +32,7 @@ namespace CALBEREL.SoldeTor.UI.Views
 
         public void OnShown()
         {
-            Logging.Instance.InsertedLogItem += Instance_InsertedLogItem;
+            DataBase.Logging.Logging.Instance.InsertedLogItem += Instance_InsertedLogItem;
         }
 
         #endregion
@@ -41,7 +41,7 @@ namespace CALBEREL.SoldeTor.UI.Views
 
         public void OnUnload()
         {
-            try { Logging.Instance.InsertedLogItem -= Instance_InsertedLogItem;  }
+            try { DataBase.Logging.Logging.Instance.InsertedLogItem -= Instance_InsertedLogItem;  }
             catch { }
         }
 
@@ -52,7 +52,7 @@ namespace CALBEREL.SoldeTor.UI.Views
         protected async void ButtonBack_Clicked(object sender, System.EventArgs args)
         {
             // Closes this modal page with an animation.
-            await NavigationManager.Instance.PopModalAsync(animated: true);
+            await NavigationManager.Instance.PopModalAsync(animate: true);
         }
 
         #endregion

@@ -20,6 +20,8 @@ using CALBEREL.SoldeTor.UI.Navigation;
 using CALBEREL.SoldeTor.UI.ViewModels;
 using Xamarin.Forms;
 using ZXing;
+using Device = Xamarin.Forms.Device;
+using Label = Xamarin.Forms.Label;
 
 namespace CALBEREL.SoldeTor.UI.Views
 {
@@ -201,7 +203,7 @@ namespace CALBEREL.SoldeTor.UI.Views
             }
             else if (this.Exception.GetType().Name == "UriFormatException")
             {
-                if (!string.IsNullOrEmpty(details = ExtensionMethods.ExtensionMethodsException.Format(this.Exception, false)))
+                if (!string.IsNullOrEmpty(details = Base.ExtensionMethods.ExtensionMethodsException.Format(this.Exception, false)))
                 {
                     this.LabelException.Text = string.Format(Texts.ViewLogin_Exception, details);
                 }
@@ -211,7 +213,7 @@ namespace CALBEREL.SoldeTor.UI.Views
             else if ((this.Exception is Net.SubscribeEventsFailedException) ||
                      (this.Exception is Net.SubscribeEventsSucceededWithWrongResultException))
             {
-                if (!string.IsNullOrEmpty(details = ExtensionMethods.ExtensionMethodsException.Format(this.Exception, false)))
+                if (!string.IsNullOrEmpty(details = Base.ExtensionMethods.ExtensionMethodsException.Format(this.Exception, false)))
                 {
                     this.LabelException.Text = string.Format(Texts.ViewLogin_Exception, details);
                 }
@@ -240,7 +242,7 @@ namespace CALBEREL.SoldeTor.UI.Views
             }
             else if (this.Exception is WebException)
             {
-                if (!string.IsNullOrEmpty(details = ExtensionMethods.ExtensionMethodsException.Format(this.Exception, false)))
+                if (!string.IsNullOrEmpty(details = Base.ExtensionMethods.ExtensionMethodsException.Format(this.Exception, false)))
                 {
                     this.LabelException.Text = string.Format(Texts.ViewLogin_Exception, details);
                 }
@@ -249,7 +251,7 @@ namespace CALBEREL.SoldeTor.UI.Views
             }
             else
             {
-                if (!string.IsNullOrEmpty(details = ExtensionMethods.ExtensionMethodsException.Format(this.Exception, false)))
+                if (!string.IsNullOrEmpty(details = Base.ExtensionMethods.ExtensionMethodsException.Format(this.Exception, false)))
                 {
                     this.LabelException.Text = string.Format(Texts.ViewLogin_Exception, details);
                 }

@@ -18,7 +18,6 @@ using Device = Xamarin.Forms.Device;
 
 namespace CALBEREL.SoldeTor.UI.Views
 {
-    [XamlFilePath("UI\\Views\\ViewLoginScan.xaml")]
     public partial class ViewLoginScan : ContentPage, IViewShown, IViewUnload
     {
         // animation state while paused

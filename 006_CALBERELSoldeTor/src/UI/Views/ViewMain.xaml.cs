@@ -17,9 +17,9 @@ using CALBEREL.SoldeTor.Mvc.Dto.Model;
 using CALBEREL.SoldeTor.Net;
 using SoldeTor.Softphone.Core.Engine;
 using CALBEREL.SoldeTor.UI.Controls;
-using CALBEREL.SoldeTor.UI.Logic;
 using CALBEREL.SoldeTor.UI.Navigation;
 using CALBEREL.SoldeTor.UI.ViewModels;
+using Device = Xamarin.Forms.Device;
 
 namespace CALBEREL.SoldeTor.UI.Views
 {

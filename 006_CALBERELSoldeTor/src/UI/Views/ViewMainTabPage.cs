@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CALBEREL.SoldeTor.Base;
 using CALBEREL.SoldeTor.Environment;
-using CALBEREL.SoldeTor.Environment.Graphics;
 using CALBEREL.SoldeTor.Localization;
 using CALBEREL.SoldeTor.Net;
 using CALBEREL.SoldeTor.UI.Controls;
@@ -13,6 +12,8 @@ using CALBEREL.SoldeTor.UI.Resources;
 using CALBEREL.SoldeTor.UI.ViewModels;
 using Xamarin.Forms;
 using LineBreakMode = Xamarin.Forms.LineBreakMode;
+using Device = Xamarin.Forms.Device;
+using Label = Xamarin.Forms.Label;
 
 namespace CALBEREL.SoldeTor.UI.Views
 {

@@ -1,15 +1,24 @@
 using CALBEREL.SoldeTor.UI.Navigation;
 using CALBEREL.SoldeTor.UI.Resources;
 using CALBEREL.SoldeTor.UI.ViewModels;
-using CALBEREL.SoldeTor.UI.ViewModels.Softphone;
 using Xamarin.Forms;
 using Xamarin.Forms.Shapes;
-using SoldeTor.Softphone.Core.Models;
 
 namespace CALBEREL.SoldeTor.UI.Views
 {
 	public partial class ViewSoftphoneCall : ContentPage, IModalPage
 	{
+		/// <summary>
+		/// The call screen over ViewModelSoftphone; each call of the softphone is a row built by
+		/// LoadDataTemplate.
+		/// </summary>
+		public ViewSoftphoneCall()
+		{
+			InitializeComponent();
+
+			BindableLayout.SetItemTemplate(StackLayoutCalls, new DataTemplate(LoadDataTemplate));
+		}
+
 		/// <summary>
 		/// Builds the row for one call. Bindings resolve against each row's item, so the item must
 		/// expose PartnerAvatar, Partner, Header, FontSize and Opacity.

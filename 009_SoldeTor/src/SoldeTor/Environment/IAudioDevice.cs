@@ -12,7 +12,18 @@ namespace SoldeTor.Environment
         AirPlay,
         Avb,
         CarAudio,
-        WiredOutput
+        WiredOutput,
+
+        /// <summary>
+        /// The normal route of a call, speaker and microphone of the device.
+        /// </summary>
+        OutputToSpeakerAndMicrophone = Default,
+        Receiver = Earpiece,
+        Speaker = LoudSpeaker,
+        BtHeadset = Bluetooth,
+        BluetoothHeadset = Bluetooth,
+        HeadsetBluetooth = Bluetooth,
+        Headset = WiredOutput
     }
 
     public enum AudioMode

@@ -52,7 +52,8 @@ namespace SoldeTor.Utility.Server.Models
         Mobile = 2,
         HomeOffice = 3,
         Private = 4,
-        Voicemail = 5
+        Voicemail = 5,
+        Custom = 6
     }
 
     public enum CallForwardingType
@@ -61,7 +62,11 @@ namespace SoldeTor.Utility.Server.Models
         DoNotDisturb = 1,
         AllCalls = 2,
         InternalCalls = 3,
-        ExternalCalls = 4
+        ExternalCalls = 4,
+        None = Off,
+        Manual = AllCalls,
+        Automatic = 5,
+        FollowMe = 6
     }
 
     /// <summary>
@@ -132,7 +137,13 @@ namespace SoldeTor.Utility.Server.Models
 
         Unavailable = 6,
 
-        LoggedOff = 7
+        LoggedOff = 7,
+
+        Unknown = None,
+
+        Away = BeRightBack,
+
+        Invisible = LoggedOff
     }
 
     public enum StunTurnServerType

@@ -17,6 +17,8 @@ namespace CALBEREL.SoldeTor.Softphone2
     using global::SoldeTor.Softphone.Shared.Softphone2;
     using global::SoldeTor.Softphone.Shared.Softphone2.ConnectionQualityAssessment;
     using global::SoldeTor.Utility.Server.Models;
+    using IceConnectionState = global::SoldeTor.Softphone.Core.Engine.IceConnectionState;
+    using static CALBEREL.SoldeTor.Logging.LogWithLevelExtensions;
 
     public abstract partial class CallNative : Call
     {
@@ -884,7 +886,7 @@ namespace CALBEREL.SoldeTor.Softphone2
             if (connection?.AudioStream != null)
             {
                 LogSoftphone.Instance.Info($"CallId:{Id} AudioStream new State:{connection.AudioStream.State}");
-                AudioStreamState = connection.AudioStream.State;
+                AudioStreamState = IceLinkMapper.MapStreamStateToCallStreamState(connection.AudioStream.State);
             }
         }
 

@@ -15,7 +15,7 @@ namespace CALBEREL.SoldeTor.Softphone2
         /// Stream ids are added before the description is wrapped, so every media section carries
         /// one.
         /// </summary>
-        public static SessionDescription DeserializeSdp(string sdp, bool offer)
+        public static SessionDescription DeserializeSdp(this string sdp, bool offer)
         {
             var message = Message.Parse(sdp);
             AddMediaStreamIds(message);

@@ -1,5 +1,5 @@
-using Nito.AsyncEx;
 using System;
+using CALBEREL.SoldeTor.Logging;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using SoldeTor.Softphone.Core.DependencyInjection;

@@ -1,5 +1,4 @@
 using System;
-using SoldeTor.Softphone.Core.Engine.StateMachines.StateMachines.IceConnection;
 
 namespace SoldeTor.Softphone.Core.Engine.StateMachines.StateMachineEvents
 {

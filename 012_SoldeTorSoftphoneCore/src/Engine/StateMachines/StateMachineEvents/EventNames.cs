@@ -175,6 +175,7 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.StateMachineEvents
         /// Event for reopen softphone view only.
         /// </summary>
         ReopenSoftphone,
+        Multi_DestroyAndReInitialize = ReopenSoftphone,
         
         MicrophonePermissionFailed,
 
@@ -183,5 +184,8 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.StateMachineEvents
         RetryRepair,
 
         OpeningSoftphoneStateTimeout,
+        AnyMonoStateStopped,
+        CallStateChangedForMonoState,
+        CallOrMissedCallRequest,
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using SoldeTor.Utility.Server.EventHub.V2.Events;
 using SoldeTor.Softphone.Core.Logging;
-using SoldeTor.Softphone.Core.Engine.StateMachines.StateMachines.IceConnection;
 
 namespace SoldeTor.Softphone.Core.Engine.StateMachines.StateMachineEvents
 {

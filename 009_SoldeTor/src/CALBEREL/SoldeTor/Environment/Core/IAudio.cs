@@ -53,6 +53,13 @@ namespace CALBEREL.SoldeTor.Environment.Core
         SoftphoneEndCall = 5,
         SoftphoneCallConnected = 6,
 
+        // Names the softphone engine uses for the call sounds above.
+        BusyTone = SoftphoneBusy,
+        OutgoingRingtone = SoftphoneOutgoingRingtone,
+        Call = SoftphoneOutgoingRingtone,
+        EndCallTone = SoftphoneEndCall,
+        CallConnectedTone = SoftphoneCallConnected,
+
         Dtmf_0 = 1200,
         Dtmf_1 = 1201,
         Dtmf_2 = 1202,

@@ -63,6 +63,8 @@ namespace CALBEREL.SoldeTor.Environment.Core
         Camera,
 
         // Required for android background if user, user goes to Settings>Apps & notifications>Special app access>Battery optimization and turn off battery optimization restrictions.
-        IgnoreBackgroundDataRestrictions
+        IgnoreBackgroundDataRestrictions,
+
+        ReadContacts
     }
 }

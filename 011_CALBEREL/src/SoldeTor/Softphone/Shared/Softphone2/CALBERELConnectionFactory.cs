@@ -1,5 +1,5 @@
 using System;
-using SoldeTor.Utility.Server.Helpers;
+using System.Linq;
 using VALMEBEX.IceLink;
 using SoldeTor.Utility.Server.Models;
 using CALBEREL.SoldeTor.Logging;
@@ -33,6 +33,52 @@ namespace SoldeTor.Softphone.Shared.Softphone2
             _networkHelper = networkHelper;
             _customServer = customServer;
             _logger = logger;
+        }
+
+        /// <summary>
+        /// Builds a controlling connection with one audio stream between the given media. With
+        /// useWifiIpOnly the candidates are gathered on the Wi-Fi addresses only; when none can be
+        /// found the library chooses the addresses itself.
+        /// </summary>
+        public Connection CreateConnection(
+            LocalMedia localMedia,
+            RemoteMedia remoteMedia,
+            AddressType[] addressTypes,
+            IceServer[]? stunTurnServers = null,
+            TrickleIcePolicy tricklePolicy = TrickleIcePolicy.FullTrickle,
+            bool useWifiIpOnly = true)
+        {
+            _logger.Info2($"CallId:{_callId} Creating connection, server:{_customServer}, addressTypes:{string.Join(",", addressTypes ?? new AddressType[0])}, useWifiIpOnly:{useWifiIpOnly}");
+
+            var audioStream = new AudioStream(localMedia, remoteMedia);
+            var connection = new CALBERELConnectionControlling(new Stream[] { audioStream })
+            {
+                AddressTypes = addressTypes,
+                TrickleIcePolicy = tricklePolicy
+            };
+
+            if (stunTurnServers != null)
+            {
+                foreach (var server in stunTurnServers)
+                {
+                    LogIceServer(server);
+                }
+
+                connection.IceServers = stunTurnServers;
+            }
+
+            if (useWifiIpOnly)
+            {
+                _networkHelper.LogNetworkInterfaces();
+                var wifiIps = _networkHelper.DetermineWifiIps(addressTypes)?.ToArray();
+                if (wifiIps?.Length > 0)
+                {
+                    _logger.Info2($"CallId:{_callId} Local addresses: {string.Join(",", wifiIps)}");
+                    connection.LocalAddresses = wifiIps;
+                }
+            }
+
+            return connection;
         }
 
         private void LogIceServer(IceServer s)

@@ -28,3 +28,17 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.DelayedTasks
         Guid Guid { get; }
     }
 }
+
+namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.DelayedTasks
+{
+    /// <summary>
+    /// Timeout of a state; the Guid of the queued event tells whether it is still the current one.
+    /// </summary>
+    interface IStateTimeOutTask : IStateTimeOutTaskBase, IDelayedTask
+    {
+    }
+
+    interface IStateTimeOutTask<T> : IStateTimeOutTaskBase, IDelayedTask<T>
+    {
+    }
+}

@@ -10,6 +10,7 @@ public enum MonoState
     /// No data
     /// </summary>
     Empty,
+    None = Empty,
     /// <summary>
     /// Outbound call initializing
     /// </summary>
@@ -18,6 +19,7 @@ public enum MonoState
     /// Inbound call is pushed
     /// </summary>
     Signaling = 3,
+    Ringing = Signaling,
     /// <summary>
     /// Call is accepting
     /// </summary>
@@ -62,6 +64,9 @@ public enum MonoState
     /// User requested unhold.
     /// </summary>
     Unholding,
+    Held = OnHold,
+    Held_Puttingheld = Holding,
+    Held_Hung = Unholding,
 
     /// <summary>
     /// Error sits at int.MaxValue so that later members never collide with it.

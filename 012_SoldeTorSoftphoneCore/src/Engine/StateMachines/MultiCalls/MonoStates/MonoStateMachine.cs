@@ -1,4 +1,5 @@
 using System;
+using CALBEREL.SoldeTor.Logging;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -42,7 +43,7 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MonoStates
                     }
                     catch(Exception e)
                     {
-                        LogSoftphone.Error(e);
+                        LogSoftphone.Instance.Error(e);
                         throw;
                     }
                 },

@@ -6,6 +6,7 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates;
 public enum MultiState
 {
     Empty,
+    Unknown = Empty,
     /// <summary>
     /// Service stopped
     /// </summary>
@@ -24,10 +25,15 @@ public enum MultiState
     /// API interaction is possible
     /// </summary>
     LineInService,
+    Idle = LineInService,
+    IDLE = LineInService,
+    Connected = LineInService,
+    ServiceStarted = LineInService,
     /// <summary>
     /// XCC processing call
     /// </summary>
     Processing,
+    CallConnected = Processing,
     /// <summary>
     /// Call offered
     /// </summary>
@@ -40,6 +46,13 @@ public enum MultiState
     /// Some problem with call found on API server and device.
     /// </summary>
     Synchronizing,
+
+    /// <summary>
+    /// Call states of the older single-call machine that 006's bridge still reads; the multi machine does not enter them.
+    /// </summary>
+    CallDialing,
+    CallOnHold,
+    ConferenceCall,
 
     /// <summary>
     /// Error sits at int.MaxValue so that later members never collide with it.

@@ -304,9 +304,9 @@ namespace SoldeTor.Softphone.Shared.Softphone2.ConnectionQualityAssessment
             return stats.MediaStreams.Select((ms) => ms.Sender).Where(x => x != null).ToList();
         }
 
-        private static readonly IEqualityComparer<MediaReceiverStats> CompareReceiverStats = new CALBEREL.Common.LambdaEqualityComparer2<MediaReceiverStats>((s1, s2) => string.Equals(s1?.Id, s2?.Id));
+        private static readonly IEqualityComparer<MediaReceiverStats> CompareReceiverStats = new CALBEREL.Common.LambdaEqualityComparer<MediaReceiverStats>((s1, s2) => string.Equals(s1?.Id, s2?.Id));
 
-        private static readonly IEqualityComparer<MediaSenderStats> CompareSenderStats = new CALBEREL.Common.LambdaEqualityComparer2<MediaSenderStats>((s1, s2) => string.Equals(s1?.Id, s2?.Id));
+        private static readonly IEqualityComparer<MediaSenderStats> CompareSenderStats = new CALBEREL.Common.LambdaEqualityComparer<MediaSenderStats>((s1, s2) => string.Equals(s1?.Id, s2?.Id));
 
         /// <summary>
         /// Rates are worked out from the sums over all senders. Only the first sender present in

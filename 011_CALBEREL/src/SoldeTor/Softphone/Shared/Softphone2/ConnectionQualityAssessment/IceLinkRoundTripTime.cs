@@ -205,6 +205,23 @@ namespace SoldeTor.Softphone.Shared.Softphone2.ConnectionQualityAssessment
             return fallback;
         }
 
+        /// <summary>
+        /// Feeds the RTCP report blocks among the raised control frames to the filter of the
+        /// stream each block reports on, creating that filter on its first block.
+        /// </summary>
+        public void ProcessOnRaiseControlFrames(MediaControlFrame[] frames)
+        {
+            if (frames == null)
+                return;
+
+            var transportSystemTimestamp = ManagedStopwatch.GetTimestamp();
+            foreach (var reportBlock in frames.OfType<ReportControlFrame>().SelectMany(f => f.ReportBlocks ?? new ReportBlock[0]))
+            {
+                if (reportBlock != null)
+                    _filters.GetOrAdd(reportBlock.SynchronizationSource, CreateFilter).ProcessReportBlock(reportBlock, transportSystemTimestamp);
+            }
+        }
+
         private readonly RoundTripTimeFilter.FilterType _type;
         private readonly ConcurrentDictionary<long, RoundTripTimeFilter> _filters = new ConcurrentDictionary<long, RoundTripTimeFilter>();
 

@@ -5,7 +5,6 @@ using CALBEREL.SoldeTor.Localization;
 using Refit;
 using SoldeTor.Softphone.Core.DependencyInjection;
 using SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MonoStates.EventArgs;
-using SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MonoStates.Logging;
 using SoldeTor.Softphone.Core.Engine.StateMachines.StateMachineEvents;
 using SoldeTor.Utility.Server.EventHub.V2.Events;
 using SoldeTor.Utility.Server.Exceptions;

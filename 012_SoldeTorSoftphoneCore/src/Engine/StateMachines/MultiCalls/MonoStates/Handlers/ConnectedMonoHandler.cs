@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using CALBEREL.SoldeTor.Localization;
-using SoldeTor.Logging;
 using SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MonoStates.EventArgs;
 using SoldeTor.Softphone.Core.Engine.StateMachines.StateMachineEvents;
 using SoldeTor.Softphone.Core.DependencyInjection;
@@ -130,19 +129,19 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MonoStates.Han
 
             switch (callStateChangedEvent.State)
             {
-                // Unknown, idle, disconnected and offline all end the call the same way; held
+                // Unknown, idle, disconnected and failed all end the call the same way; held
                 // moves to on hold without any local hold request.
                 case CallState.Unknown:
                 case CallState.Idle:
                     return Task.FromResult(MonoTransition.ToIdle());
 
-                case CallState.Held:
+                case CallState.OnHold:
                     return Task.FromResult(MonoTransition.ToOnHold());
 
                 case CallState.Disconnected:
                     return Task.FromResult(MonoTransition.ToIdle());
 
-                case CallState.Offline:
+                case CallState.Failed:
                     return Task.FromResult(MonoTransition.ToIdle());
 
                 default:

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using CALBEREL.SoldeTor.Localization;
-using SoldeTor.Logging;
 using SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MonoStates.EventArgs;
 using SoldeTor.Softphone.Core.Engine.StateMachines.StateMachineEvents;
 using SoldeTor.Softphone.Core.DependencyInjection;

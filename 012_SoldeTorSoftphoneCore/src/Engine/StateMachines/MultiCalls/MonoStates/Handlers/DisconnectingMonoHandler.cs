@@ -7,7 +7,6 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MonoStates.Han
 
     using Utility.Server.EventHub.V2.Events;
     using Utility.Server.Exceptions;
-    using Utility.Shared.Logging;
 
     using SoldeTor.Softphone.Core.DependencyInjection;
 
@@ -94,7 +93,7 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MonoStates.Han
                 case Utility.Server.Models.CallState.OnHold:
                     return await this.TryUnholdApiAsync();
 
-                case Utility.Server.Models.CallState.Released:
+                case Utility.Server.Models.CallState.Disconnected:
                     return MonoTransition.ToIdle();
 
                 default:

@@ -11,7 +11,6 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MonoStates.Han
     using StateMachineEvents;
 
     using Utility.Server.EventHub.V2.Events;
-    using Utility.Shared.Logging;
 
     using SoldeTor.Softphone.Core.DependencyInjection;
 

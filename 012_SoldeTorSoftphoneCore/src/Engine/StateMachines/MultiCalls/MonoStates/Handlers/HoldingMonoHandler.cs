@@ -8,7 +8,6 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MonoStates.Han
     using StateMachineEvents;
 
     using Utility.Server.EventHub.V2.Events;
-    using Utility.Shared.Logging;
 
     using SoldeTor.Softphone.Core.DependencyInjection;
 
@@ -160,16 +159,14 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MonoStates.Han
                 case Utility.Server.Models.CallState.OnHold:
                     return Task.FromResult<ITransition<MonoState>>(MonoTransition.ToOnHold());
 
-                case Utility.Server.Models.CallState.Active:
+                case Utility.Server.Models.CallState.Connected:
                     // The server reports the call as still active, so the hold did not take
                     // effect.
                     this.CallService.SetMessage(MessageCode.ON_HOLD_FAILED, 2);
                     return Task.FromResult<ITransition<MonoState>>(MonoTransition.ToConnected());
 
-                case Utility.Server.Models.CallState.Settling:
-                case Utility.Server.Models.CallState.Null:
-                case Utility.Server.Models.CallState.Released:
-                case Utility.Server.Models.CallState.TransferAccepted:
+                case Utility.Server.Models.CallState.Idle:
+                case Utility.Server.Models.CallState.Disconnected:
 
                     return Task.FromResult<ITransition<MonoState>>(MonoTransition.ToIdle());
             }

@@ -6,7 +6,6 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MonoStates.Han
     using CALBEREL.SoldeTor.Localization;
 
     using Utility.Server.EventHub.V2.Events;
-    using Utility.Shared.Logging;
 
     using SoldeTor.Softphone.Core.DependencyInjection;
     using SoldeTor.Softphone.Core.Engine.StateMachines.StateMachineEvents;

@@ -183,7 +183,7 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MonoStates.Han
 						isInbound: Call.IsInbound,
 						clientLookup: string.IsNullOrEmpty(callPartnerChangedParam.PartnerNumber) ? Texts.Call_UnknownNumber : callPartnerChangedParam.PartnerNumber,
 						partnerName: callPartnerChangedParam.PartnerName,
-						capabilities: Call.Capabilities | CallCapability.CanUnhold | CallCapability.CanTransfer | CallCapability.CanDisconnect);
+						capabilities: Call.Capabilities | CallCapability.CanUnhold | CallCapability.CanBlindTransfer | CallCapability.CanDrop);
 			}
 			else
 			{

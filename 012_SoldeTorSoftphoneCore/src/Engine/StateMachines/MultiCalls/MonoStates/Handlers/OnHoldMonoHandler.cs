@@ -121,19 +121,18 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MonoStates.Han
 
 			switch (callStateChangedEvent.State)
 			{
-				case CallState.Held:
+				case CallState.OnHold:
 					// Call stays on Hold at the moment.
 					// Hmm... This is not nice. For Blind Transfer, the other call might have not yet been established.
 					return Task.FromResult<ITransition<MonoState>>(MonoTransition.Empty);
 
-				case CallState.Active:
+				case CallState.Connected:
 					// Typically this happens when transfer/consultcall is cancelled and this call processes
 					// unhold, for example as a consequence of server response or client logic.
 					return MonoTransition.ToConnectedAsync();
-				case CallState.Cleared:
-				case CallState.Error:
-				case CallState.Rejected:
-				case CallState.Released:
+				case CallState.Idle:
+				case CallState.Failed:
+				case CallState.Disconnected:
 					// Call is gone already for example if it was disconnected from remote side.
 					return MonoTransition.ToIdleAsync();
 			}

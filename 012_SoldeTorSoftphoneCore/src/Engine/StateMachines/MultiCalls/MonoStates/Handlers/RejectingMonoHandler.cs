@@ -5,6 +5,7 @@ using SoldeTor.Softphone.Core.Engine.StateMachines.StateMachineEvents;
 using SoldeTor.Utility.Server.EventHub.V2.Events;
 using CALBEREL.SoldeTor.Localization;
 using SoldeTor.Utility.Server.Exceptions;
+using SoldeTor.Utility.Server.Models;
 
 namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MonoStates.Handlers
 {
@@ -114,8 +115,8 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MonoStates.Han
 			LogInfo($"Call state changed: {callstateChangedEvent.State} (Call {callstateChangedEvent.CallId})");
 			Call.Capabilities = callstateChangedEvent.Capabilities;
 
-			// Only Cleared ends rejecting. Other states keep waiting until the state timeout.
-			if (callstateChangedEvent.State == CallState.Cleared)
+			// Only Disconnected ends rejecting. Other states keep waiting until the state timeout.
+			if (callstateChangedEvent.State == CallState.Disconnected)
 			{
 				return MonoTransition.ToIdle();
 			}

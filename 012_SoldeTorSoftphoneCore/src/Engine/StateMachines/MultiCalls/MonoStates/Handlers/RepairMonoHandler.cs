@@ -82,14 +82,13 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MonoStates.Han
 
             LogInfo($"{nameof(HandleCallStateChanged)} with {nameof(CallStateChangedEvent.State)}: '{e.State}'");
 
-            // Connecting or Connected from the server starts a repair, DisconnectedByCaller ends
+            // Connected from the server starts a repair, Disconnected ends
             // the call, and every other state leaves Repair unchanged.
             switch (e.State)
             {
-                case CallState.Connecting:
                 case CallState.Connected:
                     return TryRepairAsync();
-                case CallState.DisconnectedByCaller:
+                case CallState.Disconnected:
                     return MonoTransition.ToIdleAsync();
             }
 
@@ -155,7 +154,7 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MonoStates.Han
 
         private bool IsCallInServerConnected(CallState? callState)
         {
-            return callState == CallState.Connecting || callState == CallState.Connected;
+            return callState == CallState.Connected;
         }
 
         internal virtual Task<ITransition<MonoState>> TryRepairAsync()

@@ -417,7 +417,7 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MonoStates.Han
             {
                 case CallState.Disconnected:
                     return MonoTransition.ToIdle();
-                case CallState.Accepted:
+                case CallState.Connected:
                     return CallAnsweredOnAnotherDevice();
                 case CallState.Signalling:
                     // The server still reports ringing but this device may no longer answer. That

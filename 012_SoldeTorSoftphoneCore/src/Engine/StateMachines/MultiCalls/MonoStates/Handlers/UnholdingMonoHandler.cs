@@ -87,7 +87,7 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MonoStates.Han
                             return Task.FromResult(HandleInvalidEvent(eventName));
                     }
                 case StateMachineEvents.EventNames.MediaConnectionCancelled:
-                    return HandleMediaConnectionCancelled(guardForAcceptingState: true);
+                    return HandleMediaConnectionCancelled(true);
 
                 case StateMachineEvents.EventNames.DisposeCall:
                     return Task.FromResult<ITransition<MonoState>>(MonoTransition.ToIdle());
@@ -129,16 +129,15 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MonoStates.Han
             {
                 case Utility.Server.Models.CallState.OnHold:
                     // The server still reports the call as held, so the handler keeps waiting for
-                    // Accepted or for the timeout.
+                    // Connected or for the timeout.
                     return Task.FromResult<ITransition<MonoState>>(MonoTransition.Empty);
-                case Utility.Server.Models.CallState.Accepted:
+                case Utility.Server.Models.CallState.Connected:
                     return Task.FromResult<ITransition<MonoState>>(MonoTransition.ToConnected());
                 case Utility.Server.Models.CallState.Disconnected:
                 // Each of these states means the call is no longer a held call that can be
                 // resumed, so it is dropped to Idle.
-                case Utility.Server.Models.CallState.Ringing:
-                case Utility.Server.Models.CallState.Undefined:
-                case Utility.Server.Models.CallState.Connecting:
+                case Utility.Server.Models.CallState.Unknown:
+                case Utility.Server.Models.CallState.Idle:
                     return Task.FromResult<ITransition<MonoState>>(MonoTransition.ToIdle());
                 default:
                     return Task.FromResult<ITransition<MonoState>>(MonoTransition.Empty);

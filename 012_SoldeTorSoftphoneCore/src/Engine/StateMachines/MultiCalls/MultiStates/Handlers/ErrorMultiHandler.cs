@@ -101,7 +101,7 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates.Ha
         {
             LogSoftphone.Info2($"Scheduling next retry in {error.IntervalToRetry}");
             // Each call replaces the previous timer, giving the new one a fresh Guid.
-            _stateTimeOutTask = new StateTimeOutTask<ErrorMultiStateParam>(error.IntervalToRetry, CallService, EventNames.ErrorStateRetry);
+            _stateTimeOutTask = new StateTimeOutTask<ErrorMultiStateParam>(error.IntervalToRetry, CallService, EventNames.ErrorStateRetry, Guid.Empty);
             _stateTimeOutTask.Start(error);
         }
 

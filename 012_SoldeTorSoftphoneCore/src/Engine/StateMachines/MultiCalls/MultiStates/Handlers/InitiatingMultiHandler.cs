@@ -1,4 +1,5 @@
 using System;
+using CALBEREL.SoldeTor.Logging;
 using System.Threading.Tasks;
 using WebClientApi.Dto.Telephony;
 using WebClientApi.Dto.Telephony.Events;
@@ -70,7 +71,7 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates.Ha
 
         internal virtual Task<ITransition<MultiState>> HandleEventHubConnectedAsync(SoftphoneState state)
         {
-            if (state == SoftphoneState.SpLineInService)
+            if (state == SoftphoneState.InService)
             {
                 return MultiTransition.ToLineInServiceAsync();
             }
@@ -107,8 +108,8 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates.Ha
 
             return state switch
             {
-                SoftphoneState.SpLineInService => MultiTransition.ToLineInService(),
-                SoftphoneState.SpLineOutOfService => MultiTransition.ToLineOutOfService(),
+                SoftphoneState.InService => MultiTransition.ToLineInService(),
+                SoftphoneState.OutOfService => MultiTransition.ToLineOutOfService(),
                 _ => MultiTransition.Empty,
             };
         }

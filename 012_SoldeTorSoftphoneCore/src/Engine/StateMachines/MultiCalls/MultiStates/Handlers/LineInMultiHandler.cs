@@ -1,4 +1,5 @@
 using System;
+using CALBEREL.SoldeTor.Logging;
 using System.Threading.Tasks;
 using WebClientApi.Dto.Telephony;
 using WebClientApi.Dto.Telephony.Events;
@@ -8,6 +9,7 @@ using SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates.Transi
 using SoldeTor.Utility.Server.EventHub.V2.Events;
 using SoldeTor.Utility.Server.Models;
 using CallStateChangedEvent = SoldeTor.Utility.Server.EventHub.V2.Events.CallStateChangedEvent;
+using CallState = SoldeTor.Utility.Server.Models.CallState;
 
 namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates.Handlers
 {
@@ -122,7 +124,7 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates.Ha
         {
             // Only an explicit out of service state leaves this state; any other reported state is
             // ignored.
-            if (state != SoftphoneState.SpLineOutOfService)
+            if (state != SoftphoneState.OutOfService)
             {
                 return MultiTransition.Empty;
             }
@@ -189,7 +191,7 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates.Ha
         {
             // Only Incoming call states start processing; other call state changes are ignored
             // here.
-            if (evt.State != CallState.Incoming)
+            if (evt.State != CallState.Signalling)
             {
                 return MultiTransition.Empty;
             }
@@ -211,9 +213,8 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates.Ha
                 // When a call push is received we don't know what type of call it is,
                 // so we assume that it's one that supports all operations.
                 Capabilities =
-                    CallCapability.CanDeflect |
-                    CallCapability.CanHangup |
-                    CallCapability.CanSendDtmf,
+                    CallCapability.CanRedirect |
+                    CallCapability.CanDrop,
             });
         }
 

@@ -1,4 +1,5 @@
 using System;
+using CALBEREL.SoldeTor.Logging;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading.Tasks;
 using WebClientApi.Dto.Telephony;
@@ -160,7 +161,7 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates.Ha
         internal virtual ITransition<MultiState> TryToLineInServiceState(SoftphoneState softphoneState)
         {
             // Returns to line in service only with a connected hub and an in-service state.
-            if (!EventHub.IsHubConnected || softphoneState != SoftphoneState.SpLineInService)
+            if (!EventHub.IsHubConnected || softphoneState != SoftphoneState.InService)
             {
                 return MultiTransition.Empty;
             }

@@ -1,7 +1,7 @@
 using System.Threading.Tasks;
 using SoldeTor.Softphone.Core.DependencyInjection;
 using SoldeTor.Utility.Hub;
-using static SoldeTor.Softphone.Core.Engine.StateMachines.StateMachineEvents;
+using SoldeTor.Softphone.Core.Engine.StateMachines.StateMachineEvents;
 
 namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates.Handlers
 {
@@ -21,7 +21,7 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates.Ha
         {
             // Detached on entry so no incoming call signals reach the machine while out of
             // service.
-            EventHub?.DetachEvents(HubEventsType.Signalling);
+            EventHub?.DetachEvents(HubEventsType.SoftPhone);
             return Task.FromResult(MultiTransition.Empty);
         }
 
@@ -34,7 +34,7 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates.Ha
             {
                 // Reattached before moving to opening so signalling events are not missed during
                 // startup.
-                EventHub?.AttachEvents(HubEventsType.Signalling);
+                EventHub?.AttachEvents(HubEventsType.SoftPhone);
                 return MultiTransition.ToSoftphoneOpeningAsync();
             }
 

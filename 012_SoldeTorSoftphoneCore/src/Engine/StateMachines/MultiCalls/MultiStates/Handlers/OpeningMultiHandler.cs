@@ -104,7 +104,7 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates.Ha
 
         internal virtual async Task OpenSoftphoneAsync()
         {
-            SoftphoneState? state = SoftphoneState.NotCreated;
+            SoftphoneState? state = SoftphoneState.OutOfService;
             try
             {
                 state = await ApiClient.GetSoftphoneState();
@@ -118,7 +118,7 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates.Ha
                 LogSoftphone.Info2($"GetSoftphoneState failed. {e}");
             }
 
-            // A failed or missing state read leaves the value NotCreated, so any lookup error
+            // A failed or missing state read leaves the value OutOfService, so any lookup error
             // falls through to opening the softphone rather than aborting.
             if (state != SoftphoneState.InService)
             {

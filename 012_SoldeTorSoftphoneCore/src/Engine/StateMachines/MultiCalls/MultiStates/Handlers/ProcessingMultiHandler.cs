@@ -15,6 +15,7 @@ using SoldeTor.Utility.Server.Exceptions;
 using SoldeTor.Utility.Server.EventHub.V2.Events;
 using SoldeTor.Utility.Server.Models;
 using Xamarin.Essentials;
+using CallState = SoldeTor.Utility.Server.Models.CallState;
 
 namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates.Handlers
 {
@@ -207,7 +208,7 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates.Ha
         {
             // Local media is created only when microphone permission is already granted. When it
             // is not granted, nothing is created and the line stays in Processing.
-            var permissionStatus = await PermissionManager.Instance.CheckPermissionAsync(GarveNixPermission.Mirophone);
+            var permissionStatus = await PermissionManager.Instance.CheckPermissionAsync(GarveNixPermission.Microphone);
             if (permissionStatus == PermissionStatus.Granted)
             {
                 await CallService.CreateLocalMediaAsync();
@@ -262,14 +263,14 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates.Ha
             {
                 // The selection moves to the holding call even when the event itself is deferred
                 // below.
-                if (ev.State == CallState.Holding)
+                if (ev.State == CallState.OnHold)
                 {
                     _dependencies.CallService.ChangeSelectedCall(ev.CallId);
                 }
                 // The Holding event is deferred only when this call's machine is already OnHold
                 // and some other call is Connected. Forwarding it then would push this call out of
                 // its OnHold state while the swap is still running on the other call.
-                if (ev.State == CallState.Holding && CallMachines.TryGetMachine(ev.CallId, out var stateMachine) && stateMachine.CurrentState == MonoState.OnHold && CallMachines.GetAll().Any(x => x.CurrentState == MonoState.Connected && x.CallId != stateMachine.CallId))
+                if (ev.State == CallState.OnHold && CallMachines.TryGetMachine(ev.CallId, out var stateMachine) && stateMachine.CurrentState == MonoState.OnHold && CallMachines.GetAll().Any(x => x.CurrentState == MonoState.Connected && x.CallId != stateMachine.CallId))
                 {
                     //Bug Fixing: So that the call doesn't appear in Close Call state, the Holding state is ignored until connected state is complete.
                     LogSoftphone.Info2($"Waiting for holding other call.{ev.CallId}");
@@ -556,7 +557,7 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates.Ha
                     CallId = callSignallingPushDto.CallId,
                     Number = callSignallingPushDto.CallerNumber,
                     PartnerName = callSignallingPushDto.CallPartnerDisplayName,
-                    Capabilities = CallCapability.Reject | CallCapability.Accept
+                    Capabilities = CallCapability.CanDrop | CallCapability.CanAnswer
                 };
 
                 await CallMachines.AddAsync(inboundCallCreatedParam);

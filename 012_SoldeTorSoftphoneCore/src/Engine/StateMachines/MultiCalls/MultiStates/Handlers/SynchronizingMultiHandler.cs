@@ -1,19 +1,17 @@
 using System;
+using CALBEREL.SoldeTor.Logging;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using CALBEREL.SoldeTor.Localization;
 using ObjectiveCharlie.PhoneEngine;
-using SoldeTor.Base.CallManagement;
 using SoldeTor.Softphone.Core.DependencyInjection;
 using SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.DelayedTasks;
 using SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MonoStates;
-using SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates.Utils.Context;
 using SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates.Utils.Synchronization;
 using SoldeTor.Softphone.Core.Engine.StateMachines.StateMachineEvents;
 using SoldeTor.Softphone.Core.Logging;
-using SoldeTor.Softphone.Core.SecondaryPorts.ProfileConfiguration;
 using SoldeTor.Utility.Server.Exceptions;
 using SoldeTor.Utility.Server.Models;
 

@@ -39,7 +39,7 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates.Ut
 
             // Only calls ringing on the server (Signaling) are created locally; any other leftover
             // state is ignored.
-            return server.State != CallState.Signaling
+            return server.State != CallState.Signalling
                 ? Task.CompletedTask
                 : CreateCallStateMachineAsync(server, token);
         }

@@ -14,15 +14,15 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates.Ut
             switch (local)
             {
                 case MonoState.Dialing:
-                    return server == CallState.Dialing || server == CallState.Initiating;
+                    return server == CallState.Dialing || server == CallState.New;
 
                 case MonoState.Rejecting:
                 case MonoState.Disconnecting:
-                    return server == CallState.Disconnecting;
+                    return server == CallState.Disconnected;
 
                 case MonoState.Signaling:
                 case MonoState.Accepting:
-                    return server == CallState.Signaling;
+                    return server == CallState.Signalling;
 
                 case MonoState.Connected:
                 case MonoState.Holding:
@@ -37,17 +37,17 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates.Ut
                     return server == CallState.Busy;
 
                 case MonoState.Idle:
-                    return server == CallState.Ended;
+                    return server == CallState.Idle;
 
                 case MonoState.Initiating:
-                    return server == CallState.Created;
+                    return server == CallState.New;
 
                 case MonoState.OnHold:
                 case MonoState.Unholding:
                     return server == CallState.OnHold;
 
                 case MonoState.Error:
-                    return server == CallState.Error;
+                    return server == CallState.Failed;
 
                 default:
                     return false;
@@ -61,8 +61,8 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates.Ut
             // states differ in capabilities only, this clause still ends the call.
             return IsMatchServerToRemoving(server) ||
                    IsMatchLocalToRemoving(local) ||
-                   (local == MonoState.Dialing && server == CallState.Initiating) ||
-                   (local == MonoState.Accepting && server == CallState.Signaling);
+                   (local == MonoState.Dialing && server == CallState.New) ||
+                   (local == MonoState.Accepting && server == CallState.Signalling);
         }
 
         /// <summary>
@@ -73,11 +73,11 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates.Ut
             switch (state)
             {
                 case CallState.Dialing:
-                case CallState.Ended:
-                case CallState.Created:
+                case CallState.Idle:
+                case CallState.New:
                 case CallState.Busy:
-                case CallState.Disconnecting:
-                case CallState.Error:
+                case CallState.Disconnected:
+                case CallState.Failed:
                     return true;
 
                 default:

@@ -1,0 +1,9 @@
+namespace CALBEREL.SoldeTor.Logging
+{
+	/// <summary>
+	/// Log writer for the login area.
+	/// </summary>
+	public interface ILogLogin : ILog
+	{
+	}
+}

@@ -1,0 +1,107 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using CALBEREL.SoldeTor.DataBase.Contacts;
+using CALBEREL.SoldeTor.Logging;
+using CALBEREL.SoldeTor.Services;
+using CALBEREL.SoldeTor.Services.Data;
+using CALBEREL.SoldeTor.Settings;
+using SoldeTor.Utility.API;
+using SoldeTor.Utility.Server;
+using SoldeTor.Utility.Server.Models;
+using Xunit;
+
+namespace SoldeTor.Tests
+{
+	/// <summary>
+	/// 006 core through its own classes: settings store, log writers with the SQLite log table, contact cache.
+	/// The app's data folders point into a fresh temp folder.
+	/// </summary>
+	[Collection("Core")]
+	public class CoreTests
+	{
+		static readonly string root = Path.Combine(Path.GetTempPath(), "SoldeTor.CoreTests." + Guid.NewGuid().ToString("N"));
+
+		static CoreTests()
+		{
+			Directory.CreateDirectory(root);
+			// LocalApplicationData (the SQLite files) and the Essentials data folder (preferences, secure storage).
+			System.Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(root, "localappdata"));
+			Directory.CreateDirectory(Path.Combine(root, "localappdata"));
+			Xamarin.Essentials.FileSystem.AppDataDirectory = Path.Combine(root, "appdata");
+		}
+
+		[Fact]
+		public async Task SettingWrittenThroughSettingsReadsBackAfterTheStoreRestarts()
+		{
+			var home = Xamarin.Essentials.FileSystem.AppDataDirectory;
+			Settings.IsLoggedOn = true;
+			var deviceGuid = Settings.DeviceGuid;
+			await Settings.SetLoggedOutUserCredential("https://server.example/WebClientApi");
+
+			// Another data folder is another store: nothing there.
+			Xamarin.Essentials.FileSystem.AppDataDirectory = Path.Combine(root, "other");
+			Assert.False(Settings.IsLoggedOn);
+
+			// Back in the app's folder, the values come from the files again.
+			Xamarin.Essentials.FileSystem.AppDataDirectory = home;
+			Assert.True(Settings.IsLoggedOn);
+			var credential = Settings.GetValueSecure(UserCredential.Empty, "LoggedOutUserCredential");
+			Assert.Equal("https://server.example/WebClientApi", credential.ServiceUrl);
+			Assert.Equal(deviceGuid, credential.DeviceGuid);
+		}
+
+		[Fact]
+		public void LogWritersHonourTheirSwitch()
+		{
+			var off = "off " + Guid.NewGuid().ToString("N");
+			var on = "on " + Guid.NewGuid().ToString("N");
+
+			Settings.LoggingEnabledForUncategorized = false;
+			LogUncategorized.Instance.Write(() => off);
+			Settings.LoggingEnabledForUncategorized = true;
+			LogUncategorized.Instance.Write(() => on + "...");
+			Settings.LoggingEnabledForUncategorized = false;
+
+			var items = CALBEREL.SoldeTor.DataBase.Logging.Logging.Instance.LogItems;
+			Assert.DoesNotContain(items, l => l.Description.StartsWith(off));
+			var item = Assert.Single(items, l => l.Description.StartsWith(on));
+			Assert.Equal(on + ".", item.Description);
+			Assert.Equal(LogSources.Uncategorized, item.Source);
+			Assert.Equal(nameof(LogLevels.Information), item.LogLevel);
+		}
+
+		[Fact]
+		public async Task ContactCacheAnswersASearchFromStoredLiteContacts()
+		{
+			ServerCommunicationManagement.InitApiClient(Guid.NewGuid(), new LogAdapterWithLevel(LogUncategorized.Instance));
+			var dependencies = new Dependencies(new ContactCache(new ContactItems(Path.Combine(root, "Contacts.db"))));
+			var source = new ContactSourceGarveNix(dependencies);
+
+			await dependencies.ContactCache.SaveContactsAsync(ContactLite.SourceType.GarveNix, new[]
+			{
+				new ContactLite(ContactLite.SourceType.GarveNix, "1") { FirstName = "Anna", LastName = "Schmidt", MobileNumber = "+49 170 1234567" },
+				new ContactLite(ContactLite.SourceType.GarveNix, "2") { FirstName = "Bernd", LastName = "Maier", Company = "Schmidt AG" },
+				new ContactLite(ContactLite.SourceType.GarveNix, "3") { FirstName = "Carla", LastName = "Huber" },
+			}, new CacheStatus(source.SourceName, DateTime.UtcNow));
+
+			// The source has no server: the answer comes from the stored contacts.
+			var found = (await source.GetContacts("schmidt -bernd")).ToList();
+			Assert.Equal(new[] { "1" }, found.Select(c => c.Id));
+			Assert.Equal("+49 170 1234567", found[0].MobileNumber);
+			Assert.Equal(new[] { "3" }, (await source.GetContacts("hub")).Select(c => c.Id));
+		}
+
+		sealed class Dependencies : IServicesDependencyContainer
+		{
+			public Dependencies(IContactCache contactCache) { ContactCache = contactCache; }
+			public IServerCommunicationManagement ServerCommunication => ServerCommunicationManagement.Instance;
+			public IApiClient ApiClient => ServerCommunicationManagement.Instance.ApiClient;
+			public ICallForwardingDataService CallForwardingDataService => null;
+			public IContactCache ContactCache { get; }
+			public global::SoldeTor.Softphone.Core.Services.IAvatarProvider AvatarProvider => null;
+			public ILogWithLevel Log { get; } = new LogAdapterWithLevel(LogUncategorized.Instance);
+		}
+	}
+}
