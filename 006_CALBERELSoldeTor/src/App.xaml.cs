@@ -51,7 +51,10 @@ namespace CALBEREL.SoldeTor
         public enum ApplicationStates
         {
             Active,
-            Background
+            Background,
+
+            // Older name of the same value.
+            Started = Active
         }
 
         /// <summary>

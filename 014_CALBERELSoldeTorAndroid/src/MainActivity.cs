@@ -212,7 +212,7 @@ namespace CALBEREL.SoldeTor.Android
     {
       try
       {
-        var log = default(List<Log>);
+        var log = default(List<CALBEREL.SoldeTor.DataBase.Logging.Log>);
         var bytes = zip.Item1;
         var fileName = zip.Item2;
         try
@@ -448,7 +448,7 @@ namespace CALBEREL.SoldeTor.Android
         }
         else
         {
-          LogPushNotifications.Instance.Write(() => string.Format($"{nameof(MainActivity)}.{nameof(HandleMessageRegisterForRemoteNotifications)}: {Texts.FailedToRegisterForRemoteNotifications}, {global::Android.OS.Build.Manufacturer}, {global::Android.OS.Build.Brand}, {global::Android.OS.Build.Model}", global::Android.Gms.Common.GoogleApiAvailability.Instance.GetErrorString(connectionResult) ?? "NULL"));
+          LogPushNotifications.Instance.Write(() => string.Format($"{nameof(MainActivity)}.{nameof(HandleMessageRegisterForRemoteNotifications)}: {Texts.FailedToRegisterForRemoteNotifications}, {(global::Android.OS.Build.Manufacturer)}, {(global::Android.OS.Build.Brand)}, {(global::Android.OS.Build.Model)}", global::Android.Gms.Common.GoogleApiAvailability.Instance.GetErrorString(connectionResult) ?? "NULL"));
 
           // HUAWEI devices are excluded from the Play Services error dialog, but the failure is
           // still logged.
@@ -878,7 +878,7 @@ namespace CALBEREL.SoldeTor.Android
     // always included.
     private void InitShortcutInfos()
     {
-      LogUncategorized.Instance.Write(() => $"MainActivity.InitShortcutInfos: Build.VERSION.SdkInt = [{global::Android.OS.Build.VERSION.SdkInt}]");
+      LogUncategorized.Instance.Write(() => $"MainActivity.InitShortcutInfos: Build.VERSION.SdkInt = [{(global::Android.OS.Build.VERSION.SdkInt)}]");
 
       try
       {
@@ -990,7 +990,7 @@ namespace CALBEREL.SoldeTor.Android
           // The widget reads these preferences from its own "Widget" file. Features and licenses
           // are stored as enum integer strings, so renumbering those enums breaks the widget until
           // this method runs again.
-          if ((settings = GetSharedPreferences(nameof(Widget), global::Android.Content.FileCreationMode.Private)) != null && (editor = settings.Edit()) != null)
+          if ((settings = GetSharedPreferences("Widget", global::Android.Content.FileCreationMode.Private)) != null && (editor = settings.Edit()) != null)
           {
             var features = new List<string>();
             foreach (var feature in App.ModelFeatures)

@@ -41,7 +41,7 @@ namespace CALBEREL.SoldeTor.Android
 			// already set when it reads them.
 			WidgetProvider.HandleIntent(Intent);
 
-			StartActivity(new Intent(Application.Context, typeof(MainActivity)));
+			StartActivity(new Intent(global::Android.App.Application.Context, typeof(MainActivity)));
 			// Finish right away; this activity only shows the splash theme and forwards the
 			// intent.
 			Finish();

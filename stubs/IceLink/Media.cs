@@ -87,7 +87,7 @@ namespace VALMEBEX.IceLink
         }
 
         public DataBuffer DataBuffer { get; }
-        internal AudioFormat Format { get; }
+        public AudioFormat Format { get; }
     }
 
     public class AudioFrame

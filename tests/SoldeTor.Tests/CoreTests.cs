@@ -35,7 +35,8 @@ namespace SoldeTor.Tests
 		[Fact]
 		public async Task SettingWrittenThroughSettingsReadsBackAfterTheStoreRestarts()
 		{
-			var home = Xamarin.Essentials.FileSystem.AppDataDirectory;
+			// The store lives in the Essentials data folder, which booting the platform stand-in moves too.
+			var home = Xamarin.Essentials.FileSystem.AppDataDirectory = Path.Combine(root, "appdata");
 			Settings.IsLoggedOn = true;
 			var deviceGuid = Settings.DeviceGuid;
 			await Settings.SetLoggedOutUserCredential("https://server.example/WebClientApi");

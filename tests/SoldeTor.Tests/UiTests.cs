@@ -15,20 +15,17 @@ using Settings = CALBEREL.SoldeTor.Settings.Settings;
 namespace SoldeTor.Tests
 {
 	/// <summary>
-	/// Boots the phone stand-in with an empty data folder and starts the app's Xamarin.Forms part on
-	/// its main thread, as the launcher activity does (Forms.Init, then new App()).
+	/// Boots the phone stand-in with an empty data folder and taps the app's icon: the launcher
+	/// activity starts MainActivity, which wires the platform and loads the App.
 	/// </summary>
 	public sealed class UiApp
 	{
 		public UiApp()
 		{
 			AndroidHost.Boot(typeof(App).Assembly, Path.Combine(Path.GetTempPath(), "soldetor-ui-" + Guid.NewGuid().ToString("N")));
-			AndroidHost.Run(() =>
-			{
-				Forms.Init(AndroidHost.Application, null);
-				Application.Current = new App();
-			});
-			AndroidHost.WaitIdle();
+			AndroidHost.StartLauncher();
+			if (!WaitFor(() => Application.Current is App))
+				throw new InvalidOperationException("The app did not start: " + string.Join("\n", AndroidHost.Crashes));
 		}
 
 		/// <summary>Waits (letting the main thread work) until the condition, read on the main thread, holds.</summary>

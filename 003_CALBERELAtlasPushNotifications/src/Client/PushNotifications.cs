@@ -75,6 +75,13 @@ namespace CALBEREL.Atlas.PushNotifications.Client
         /// Background kinds sit at bits 16 and 17, outside All, so they are selected separately.
         /// </summary>
         [EnumMember]AllBackground = (int)(CallAnnouncement | CallSignalling),
+        [EnumMember]IncomingMessage = (1 << 18),
+        [EnumMember]ReadMessage = (1 << 19),
+        [EnumMember]TextMessage = (1 << 20),
+        [EnumMember]PresenceChanged = (1 << 21),
+        [EnumMember]ServerStatus = (1 << 22),
+        [EnumMember]ConsolidatedCallAnnouncement = (1 << 23),
+        [EnumMember]SofphoneCallAnnouncement = (1 << 24),
 
         // Older names of the same values.
         None = Unknown,

@@ -52,6 +52,7 @@ namespace CALBEREL.SoldeTor.Contacts
 		none = 0,
 		gif,
 		jpeg,
-		png
+		png,
+		Bytes
 	}
 }

@@ -14,7 +14,7 @@ namespace CALBEREL.SoldeTor.Graphics
         /// Scales the longer side down to maxSize and keeps the aspect ratio. For example,
         /// 4000x3000 with maxSize 1280 gives 1280x960. Images that already fit keep their size.
         /// </summary>
-        protected void GetResizeDimensions(int width, int height, int maxSize, ref int dstWidth, ref int dstHeight)
+        protected void GetResizeDimensions(int width, int height, int maxSize, out int dstWidth, out int dstHeight)
         {
             dstWidth = 0;
             dstHeight = 0;

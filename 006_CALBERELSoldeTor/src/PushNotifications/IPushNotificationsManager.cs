@@ -14,5 +14,6 @@ namespace CALBEREL.SoldeTor.PushNotifications {
 		/// Removes subscriptions that are marked dirty.
 		/// </summary>
 		void UnregisterDirtySubscriptions();
+		System.Threading.Tasks.Task RegisteredForRemoteNotifications(string newToken);
 	}
 }

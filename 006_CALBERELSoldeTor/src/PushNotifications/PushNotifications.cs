@@ -214,6 +214,20 @@ namespace CALBEREL.SoldeTor.PushNotifications
         public static IPushNotificationsManager Instance { get; set; }
 
         /// <summary>
+        /// The platform the subscriptions of this device are registered for.
+        /// </summary>
+        protected abstract PNPlatforms GetPlatform();
+
+        /// <summary>
+        /// The platform hands over a new or stored device token.
+        /// </summary>
+        public abstract System.Threading.Tasks.Task RegisteredForRemoteNotifications(string newToken);
+
+        public void Register(string subscriptionId, PNMessageTypes messageTypes, Action onRegisterSucceeded = null, Action<Exception> onRegisterFailed = null) => Register(GetPlatform(), subscriptionId, messageTypes, onRegisterSucceeded, onRegisterFailed);
+
+        public void Unregister(string subscriptionId, Action onUnregisterSucceeded = null, Action<Exception> onUnregisterFailed = null) => Unregister(GetPlatform(), subscriptionId, onUnregisterSucceeded, onUnregisterFailed);
+
+        /// <summary>
         /// The relative path is built from the operation name and the platform, e.g.
         /// "api/pushnotifications/register/{platform}". A synchronous failure is logged. It is
         /// rethrown only when no failure callback exists; otherwise the callback runs on the UI

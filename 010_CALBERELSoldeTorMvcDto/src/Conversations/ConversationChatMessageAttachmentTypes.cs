@@ -15,6 +15,8 @@ namespace CALBEREL.SoldeTor.Mvc.Dto.Conversations
 
         Location,
 
-        Unknown
+        Unknown,
+
+        File
     }
 }

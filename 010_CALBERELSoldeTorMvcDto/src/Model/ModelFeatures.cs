@@ -32,6 +32,7 @@ namespace CALBEREL.SoldeTor.Mvc.Dto.Model
         FeatureChat_Folders = 14,
         CallCenterAgentMode = 15,
         EmailAccess = 16,
+        CallJournal = 17,
 
         // Older names of the same values.
         FeatureChat = Chat,
@@ -39,6 +40,7 @@ namespace CALBEREL.SoldeTor.Mvc.Dto.Model
         StartChat = Chat,
         FaxAccess = Fax,
         VoiceboxAccess = VoiceMail,
-        MeetAccess = Conference
+        MeetAccess = Conference,
+        Meetings = Conference
     }
 }

@@ -12,6 +12,8 @@ namespace SoldeTor.Softphone.Core.Engine
         EarlyCallAdded,
         EarlyCallUpdated,
         None,
-        CallRemoved = Removed
+        CallRemoved = Removed,
+        Add = CallAdded,
+        Delete = Removed
     }
 }

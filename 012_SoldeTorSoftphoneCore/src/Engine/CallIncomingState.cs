@@ -20,6 +20,11 @@ namespace SoldeTor.Softphone.Core.Engine
         /// <summary>
         /// user has rejected the incoming call
         /// </summary>
-        Rejected
+        Rejected,
+        Ringing = Signaling,
+        /// <summary>
+        /// The incoming call could not be set up.
+        /// </summary>
+        Failed
     }
 }

@@ -336,6 +336,8 @@ public enum ShowViewType
     DueToStartRedirect,
     DueToUserAcceptedCall,
     DueToShowInfo,
+    UpdateIncomingCallView,
+    UpdateOutgoingCallView,
 
     // Names the platform uses for the same values.
     Ignore = None,
@@ -346,6 +348,13 @@ public enum ShowViewType
     ShowRedirectView = DueToStartRedirect,
     AcceptedCall = DueToUserAcceptedCall,
     ShowInfoView = DueToShowInfo,
+    AcceptCall = DueToUserAcceptedCall,
+    NONE = None,
+    FullScreen = None,
+    IncomingCall = DueToIncommingCall,
+    CallViewActive = DueToUserRequest,
+    ConsultationCall = DueToStartConsultation,
+    Forward = DueToStartRedirect,
 }
 
 /// <summary>

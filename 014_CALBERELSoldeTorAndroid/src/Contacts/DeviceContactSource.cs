@@ -23,7 +23,7 @@ namespace CALBEREL.SoldeTor.Android.Contacts
 
         }
 
-        public DeviceContactSource(IServicesDependencyContainer dependencies) : base(dependencies, Device.Instance)
+        public DeviceContactSource(IServicesDependencyContainer dependencies) : base(dependencies, CALBEREL.SoldeTor.Environment.Device.Instance)
         {
 
         }

@@ -76,7 +76,7 @@ namespace CALBEREL.SoldeTor.Android.Environment
         public AuthorizationStatus CanDrawOverlays()
         {
             InitVersionInformation();
-            if (!Settings.CanDrawOverlays(context))
+            if (!global::Android.Provider.Settings.CanDrawOverlays(context))
             {
                 return AuthorizationStatus.Denied;
             }

@@ -3,6 +3,7 @@ using CALBEREL.SoldeTor.Base.ExtensionMethods;
 using CALBEREL.SoldeTor.DataBase.Chats;
 using CALBEREL.SoldeTor.Localization;
 using CALBEREL.SoldeTor.Net;
+using CALBEREL.SoldeTor.Logging;
 using Xamarin.Forms;
 using Android.App;
 using Android.Content;

@@ -1,6 +1,6 @@
 using Android.App;
 using CALBEREL.Atlas.Web.ServerPush.Base;
-using CALBEREL.Atlas.Web.ServerPush.Client;
+using Result = CALBEREL.Atlas.Web.ServerPush.Base.Result;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -139,16 +139,16 @@ namespace CALBEREL.SoldeTor.Android.Net
               where (c != null) && ((c.Id ?? string.Empty).Equals(id, StringComparison.OrdinalIgnoreCase))
               select ConvertContact(c);
             if ((contact = linq.FirstOrDefault()) != null)
-              return (new Result(ResultTypes.Success, Newtonsoft.Json.JsonConvert.SerializeObject(contact), methodName: "GetContact"));
+              return (new Result(ResultTypes.Success, Newtonsoft.Json.JsonConvert.SerializeObject(contact), "GetContact"));
           }
           else
-            return (new Result(ResultTypes.NoPermit, methodName: "GetContact"));
+            return (new Result(ResultTypes.NoPermit, null, "GetContact"));
         }
       }
       catch { }
       // Reached on any exception and also when no contact with the id is found, so callers see
       // both as an exception result.
-      return (new Result(ResultTypes.Exception, methodName: "GetContact"));
+      return (new Result(ResultTypes.Exception, null, "GetContact"));
     }
 
     /// <summary>
@@ -179,7 +179,7 @@ namespace CALBEREL.SoldeTor.Android.Net
           // once the search size limit is reached.
           Func<global::Xamarin.Contacts.Contact, bool> matches = contact =>
           {
-            if (SearchContactsCancellationTokenSource.IsCancellationRequested || count >= Contacts.SEARCH_SIZELIMIT)
+            if (SearchContactsCancellationTokenSource.IsCancellationRequested || count >= Base.Contacts.SEARCH_SIZELIMIT)
               return (false);
             // The list is reused across contacts, so it must be cleared before each contact's
             // names are added.

@@ -6,7 +6,6 @@ using Android.OS;
 using AndroidX.Core.App;
 using CALBEREL.Atlas.PushNotifications.Client;
 using CALBEREL.SoldeTor.Android.Environment;
-using CALBEREL.SoldeTor.Android.InteropServices.Firebase.Messaging;
 using CALBEREL.SoldeTor.Android.LocalNotifications;
 using CALBEREL.SoldeTor.Android.Telephony;
 using CALBEREL.SoldeTor.DataBase.Telephony;
@@ -180,7 +179,7 @@ namespace CALBEREL.SoldeTor.Android.PushNotifications
 
                 // Against services older than 8.0.0 the foreground badge is set to int.MaxValue,
                 // not a count taken from the push.
-                if (!VersionInformation.Instance.CheckServiceVersion(ServiceVersions.V8_0_0))
+                if (!CALBEREL.SoldeTor.Environment.VersionInformation.Instance.CheckServiceVersion(ServiceVersions.V8_0_0))
                     Badges.Instance.SetBadge(tab, int.MaxValue, BadgeNotificationTypes.None);
             }            
             catch (System.Exception exception)
@@ -298,7 +297,7 @@ namespace CALBEREL.SoldeTor.Android.PushNotifications
                             AndroidX.Core.Content.ContextCompat.GetColor(global::Android.App.Application.Context, Resource.Color.notification_background));
                 }
 
-                IVersionInformation versionInformation = VersionInformation.Instance;
+                IVersionInformation versionInformation = CALBEREL.SoldeTor.Environment.VersionInformation.Instance;
                 // Only 8.0.0+ services supply a badge that becomes the notification count; an
                 // unparsable badge adds no number.
                 if (versionInformation != null && 

@@ -10,7 +10,6 @@ using Android.Runtime;
 using AndroidX.Core.App;
 using AndroidX.Core.Content;
 using CALBEREL.SoldeTor.Android.Environment;
-using CALBEREL.SoldeTor.Android.InteropServices.Firebase.Messaging;
 using CALBEREL.SoldeTor.Android.LocalNotifications;
 using CALBEREL.SoldeTor.Android.Telephony;
 using CALBEREL.SoldeTor.DataBase.Telephony;
@@ -144,7 +143,7 @@ namespace CALBEREL.SoldeTor.Android.PushNotifications
 
                 // Foreground badge for services older than 8.0.0; int.MaxValue is passed, not the
                 // pushed count.
-                if (!VersionInformation.Instance.CheckServiceVersion(ServiceVersions.V8_0_0))
+                if (!CALBEREL.SoldeTor.Environment.VersionInformation.Instance.CheckServiceVersion(ServiceVersions.V8_0_0))
                     Badges.Instance.SetBadge(tab, int.MaxValue, BadgeNotificationTypes.None);
             }
             catch (System.Exception exception)
@@ -278,7 +277,7 @@ namespace CALBEREL.SoldeTor.Android.PushNotifications
                        ContextCompat.GetColor(global::Android.App.Application.Context, Resource.Color.notification_background));
                 }
 
-                IVersionInformation versionInformation = VersionInformation.Instance;
+                IVersionInformation versionInformation = CALBEREL.SoldeTor.Environment.VersionInformation.Instance;
                 if (versionInformation != null && 
                     versionInformation.CheckServiceVersion(ServiceVersions.V8_0_0))
                 {

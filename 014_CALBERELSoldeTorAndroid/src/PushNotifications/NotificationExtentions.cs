@@ -4,7 +4,6 @@ using CALBEREL.SoldeTor.Android.Environment;
 using CALBEREL.SoldeTor.Base;
 using CALBEREL.SoldeTor.Localization;
 using CALBEREL.SoldeTor.Logging;
-using CALBEREL.SoldeTor.ServerPush;
 using Newtonsoft.Json;
 
 namespace CALBEREL.SoldeTor.Android.PushNotifications

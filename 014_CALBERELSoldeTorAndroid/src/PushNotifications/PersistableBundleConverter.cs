@@ -7,7 +7,7 @@ namespace CALBEREL.SoldeTor.Android.PushNotifications
     /// </summary>
     internal static class PersistableBundleConverter
     {
-        public static PersistableBundle ToPersistable(global::Android.OS.Bundle bundle)
+        public static PersistableBundle ToPersistable(this global::Android.OS.Bundle bundle)
         {
            if (bundle is null)
             return null;

@@ -14,12 +14,9 @@ using CALBEREL.SoldeTor.Android.Telephony;
 using CALBEREL.SoldeTor.DataBase.Telephony;
 using CALBEREL.SoldeTor.Android.Environment;
 using CALBEREL.SoldeTor.Environment;
-using CALBEREL.SoldeTor.Utility;
-using CALBEREL.SoldeTor.Android.InteropServices.Firebase.Messaging;
 using CALBEREL.SoldeTor.Localization;
 using CALBEREL.SoldeTor.Logging;
 using CALBEREL.SoldeTor.Net;
-using CALBEREL.SoldeTor.Android.XamarinForms;
 using CALBEREL.SoldeTor.Android.LocalNotifications;
 using SoldeTor.Softphone.Core.Engine.SoftphoneDtos;
 using SoldeTor.Softphone.Core.Engine;
@@ -103,10 +100,10 @@ namespace CALBEREL.SoldeTor.Android.PushNotifications
         {
             var messageTypes = Settings.Settings.GetEnabledPushMessageTypes();
 
-            if (VersionInformation.Instance.CheckServiceVersion(ServiceVersions.V6_0_5))
+            if (CALBEREL.SoldeTor.Environment.VersionInformation.Instance.CheckServiceVersion(ServiceVersions.V6_0_5))
                 messageTypes = messageTypes |= PNMessageTypes.ConsolidatedCallAnnouncement;
 
-            if (VersionInformation.Instance.UseSoftphone())
+            if (CALBEREL.SoldeTor.Environment.VersionInformation.Instance.UseSoftphone())
                 messageTypes = messageTypes |= PNMessageTypes.SofphoneCallAnnouncement;
 
             return messageTypes;

@@ -9,6 +9,7 @@ using CALBEREL.SoldeTor.DataBase.Telephony;
 using CALBEREL.SoldeTor.Environment;
 using CALBEREL.SoldeTor.Localization;
 using CALBEREL.SoldeTor.Logging;
+using CallEntryType = CALBEREL.Atlas.PushNotifications.Client.PNCallTypes;
 
 namespace CALBEREL.SoldeTor.Android.Telephony
 {

@@ -75,6 +75,8 @@ namespace Android.Host
 				VersionCode = Manifest.VersionCode ?? VersionCode;
 				foreach (var p in Manifest.Permissions.Where(p => !IsRuntimePermission(p))) granted.Add(p);
 				ApplicationInfo = new ApplicationInfo { PackageName = PackageName, DataDir = DataDirectory };
+				Xamarin.Essentials.FileSystem.AppDataDirectory = DataDirectory;
+				Xamarin.Essentials.AppInfo.PackageName = PackageName;
 				AppResources.Load(app, ResourcesDirectory);
 				Looper.StartMainLooper();
 				Application = new Application();

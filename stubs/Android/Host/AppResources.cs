@@ -80,7 +80,7 @@ namespace Android.Host
 
 		/// <summary>A string resource; one declared without text (or not at all) reads as empty.</summary>
 		public static string GetString(int id) => strings.TryGetValue(Require(id, "string"), out var s) ? Resolve(s, strings) : string.Empty;
-		public static Android.Graphics.Color GetColor(int id) => colors.TryGetValue(Require(id, "color"), out var c) ? Android.Graphics.Color.ParseColor(Resolve(c, colors)) : Android.Graphics.Color.Black;
+		public static Android.Graphics.Color GetColor(int id) => colors.TryGetValue(Require(id, "color"), out var c) && Resolve(c, colors) != string.Empty ? Android.Graphics.Color.ParseColor(Resolve(c, colors)) : Android.Graphics.Color.Black;
 		public static bool GetBoolean(int id) => bools.TryGetValue(Require(id, "bool"), out var b) && b == "true";
 
 		static string Resolve(string value, Dictionary<string, string> table)
@@ -100,6 +100,14 @@ namespace Android.Host
 
 		public static string LayoutPath(int id) => FindFile("layout", Require(id, "layout")) ?? throw new Android.Content.Res.Resources.NotFoundException();
 		public static Stream OpenRaw(int id) => File.OpenRead(FindFile("raw", Require(id, "raw")) ?? throw new Android.Content.Res.Resources.NotFoundException());
+		/// <summary>Whether a drawable resource is a shape (an XML &lt;shape&gt;, inflated as a GradientDrawable).</summary>
+		public static bool IsShape(int id)
+		{
+			var n = NameOf(id);
+			var path = n == null ? null : FindFile(n.Value.type, n.Value.name);
+			return path != null && path.EndsWith(".xml") && XDocument.Load(path).Root.Name.LocalName == "shape";
+		}
+
 		public static Stream OpenDrawable(int id)
 		{
 			var n = NameOf(id);

@@ -80,6 +80,15 @@ namespace Android.Host
 			}
 			if (view is LinearLayout linear) linear.Orientation = (string)e.Attribute(android + "orientation") == "vertical" ? Orientation.Vertical : Orientation.Horizontal;
 			if ((string)e.Attribute(android + "enabled") == "false") view.Enabled = false;
+			view.LayoutParameters ??= new ViewGroup.LayoutParams(Dimension((string)e.Attribute(android + "layout_width")), Dimension((string)e.Attribute(android + "layout_height")));
 		}
+
+		/// <summary>A layout_width/layout_height value: match_parent, wrap_content (also when absent) or a number of dp/px.</summary>
+		static int Dimension(string value) => value switch
+		{
+			"match_parent" or "fill_parent" => ViewGroup.LayoutParams.MatchParent,
+			null or "wrap_content" => ViewGroup.LayoutParams.WrapContent,
+			_ => int.TryParse(new string(value.TakeWhile(char.IsDigit).ToArray()), out var n) ? n : ViewGroup.LayoutParams.WrapContent
+		};
 	}
 }

@@ -43,6 +43,8 @@ namespace Xamarin.Forms.Platform.Android
 			platform?.Dispose();
 			platform = null;
 			if (application.MainPage == null) return;
+			// A new main page gets a new platform with an empty modal stack (the old modals go with the old page).
+			while (application.MainPage.Navigation.ModalStack.Count > 0) application.MainPage.Navigation.PopModalAsync(false);
 			platform = new Platform(this, application.MainPage);
 			SetContentView(platform.RootView);
 		}

@@ -11,7 +11,10 @@ namespace CALBEREL.SoldeTor.UI.Controls
     {
         None = 0,
         DefaultSound = 1,
-        Vibrate = 2
+        Vibrate = 2,
+
+        // Older name of the same value.
+        Sound = DefaultSound
     }
 
     public interface IBadges

@@ -9,13 +9,14 @@ namespace CALBEREL.SoldeTor.UI.Controls {
 	}
 
 	/// <summary>
-	/// Flags; the value 4 is not used.
+	/// Flags.
 	/// </summary>
 	[Flags]
 	public enum WebViewOptions {
 		None = 0,
 		AdjustToKeyboardByAdaptingWebViewBottomContentInset = 1,
 		AdjustToKeyboardByAdaptingViewHeight = 2,
+		AutoSize = 4,
         TakeBottomMarginIntoAccountWhenAdjustingToKeyboard = 8,
         ScrollEnabled = 16,
         ScrollToBottomWhenKeyboardWillShow = 32

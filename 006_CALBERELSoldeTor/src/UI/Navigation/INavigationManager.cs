@@ -113,7 +113,11 @@ namespace CALBEREL.SoldeTor.UI.Navigation {
 	public enum StatusBarStyles {
 		Dark,
 		Hidden,
-		Light
+		Light,
+
+		// Older names of the same values.
+		Default = Dark,
+		Localized = Light
 	}
 	
 	/// <summary>
@@ -134,6 +138,16 @@ namespace CALBEREL.SoldeTor.UI.Navigation {
 		/// Appointments groups the three calendar tabs.
 		/// </summary>
 		All = Chats | Contacts | Home | JournalItems | Meetings | Reminders | Agenda,
-		Appointments = Meetings | Reminders | Agenda
+		Appointments = Meetings | Reminders | Agenda,
+		ServerStatus = 128,
+
+		// Older names of the same values.
+		None = Unknown,
+		Connector = Unknown,
+		Dashboard = Home,
+		Presence = Home,
+		Journal = JournalItems,
+		Calls = JournalItems,
+		TextMessages = Chats
 	}
 }

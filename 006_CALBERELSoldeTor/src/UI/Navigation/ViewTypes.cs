@@ -35,7 +35,14 @@ namespace CALBEREL.SoldeTor.UI.Navigation {
 		/// </summary>
 		Unknown = 27,
 		ViewSearchContacts = 28,
-		DeveloperSettings = 29
+		DeveloperSettings = 29,
+		DataTransferHtmlView = 30,
+
+		// Older names of the same values.
+		None = Unknown,
+		ViewMain = Main,
+		ViewConnect = Connect,
+		ViewMembers = Members
 
 	}
 }

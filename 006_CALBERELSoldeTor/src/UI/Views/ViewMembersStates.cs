@@ -3,6 +3,6 @@ namespace CALBEREL.SoldeTor.UI.Views {
 	/// Which part of the members view is shown.
 	/// </summary>
 	public enum ViewMembersStates {
-		Details, Members
+		Details, Members, SelectMembers
 	}
 }

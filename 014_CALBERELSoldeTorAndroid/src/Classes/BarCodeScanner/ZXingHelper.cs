@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using Xamarin.Essentials;
 using ZXing.Mobile;
 
+[assembly: Xamarin.Forms.Dependency(typeof(CALBEREL.SoldeTor.Android.Classes.BarCodeScanner.ZXingHelper))]
+
 namespace CALBEREL.SoldeTor.Android.Classes.BarCodeScanner
 {
     public class ZXingHelper : IZXingHelper

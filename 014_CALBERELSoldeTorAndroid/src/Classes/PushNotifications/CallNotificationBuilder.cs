@@ -148,7 +148,7 @@ namespace CALBEREL.SoldeTor.Android.Classes.PushNotifications
             }
 
             // Analize state of app
-            LogSoftphone.Instance.Info2($"IsViewLess:{IsViewLess()} PhoneIsLocked:{global::SoldeTor.Environment.Android.LockManager.PhoneIsLocked(AApp.Context)}");
+            LogSoftphone.Instance.Info2($"IsViewLess:{IsViewLess()} PhoneIsLocked:{(global::SoldeTor.Environment.Android.LockManager.PhoneIsLocked(AApp.Context))}");
 
             return GetCallActivity();
         }

@@ -4,6 +4,8 @@ using Android.Views.InputMethods;
 using CALBEREL.SoldeTor.Services.Misc;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(CALBEREL.SoldeTor.Android.Classes.Services.AndroidKeyboardHelper))]
+
 namespace CALBEREL.SoldeTor.Android.Classes.Services
 {
     class AndroidKeyboardHelper : IKeyboardHelper

@@ -4,6 +4,8 @@ using Xamarin.Forms.Platform.Android;
 using CALBEREL.SoldeTor.UI.Resources;
 using View = Android.Views.View;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.Button), typeof(CALBEREL.SoldeTor.Android.UI.Controls.ButtonRenderer))]
+
 namespace CALBEREL.SoldeTor.Android.UI.Controls
 {
     public class ButtonRenderer : Xamarin.Forms.Platform.Android.ButtonRenderer

@@ -12,6 +12,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.Editor), typeof(CALBEREL.SoldeTor.Android.UI.Controls.EditorRenderer))]
+
 namespace CALBEREL.SoldeTor.Android.UI.Controls
 {
     public class EditorRenderer : Xamarin.Forms.Platform.Android.EditorRenderer, global::Android.Views.ActionMode.ICallback
@@ -35,7 +37,7 @@ namespace CALBEREL.SoldeTor.Android.UI.Controls
                     Stream image = Clipboard.Instance.Image;
                     if (image != null)
                     {
-                        Device.BeginInvokeOnMainThread(async () =>
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
                         {
                             await NavigationManager.Instance.DisplayViewChatAttachmentAddPhotoVideo(viewChat.ChatId, image);
                         });

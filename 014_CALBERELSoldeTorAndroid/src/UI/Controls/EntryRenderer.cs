@@ -5,6 +5,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Color = Android.Graphics.Color;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.Entry), typeof(CALBEREL.SoldeTor.Android.UI.Controls.EntryRenderer))]
+
 namespace CALBEREL.SoldeTor.Android.UI.Controls
 {
     public class EntryRenderer : Xamarin.Forms.Platform.Android.EntryRenderer

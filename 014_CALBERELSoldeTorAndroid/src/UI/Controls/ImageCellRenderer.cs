@@ -6,6 +6,8 @@ using Xamarin.Forms;
 using AndroidContext = Android.Content.Context;
 using View = Android.Views.View;
 
+[assembly: Xamarin.Forms.ExportCell(typeof(Xamarin.Forms.ImageCell), typeof(CALBEREL.SoldeTor.Android.UI.Controls.ImageCellRenderer))]
+
 namespace CALBEREL.SoldeTor.Android.UI.Controls
 {
     public class ImageCellRenderer : Xamarin.Forms.Platform.Android.ImageCellRenderer

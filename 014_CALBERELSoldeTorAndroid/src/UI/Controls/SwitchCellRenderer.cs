@@ -8,6 +8,8 @@ using Xamarin.Forms.Platform.Android;
 using AndroidContext = Android.Content.Context;
 using View = Android.Views.View;
 
+[assembly: Xamarin.Forms.ExportCell(typeof(Xamarin.Forms.SwitchCell), typeof(CALBEREL.SoldeTor.Android.UI.Controls.SwitchCellRenderer))]
+
 namespace CALBEREL.SoldeTor.Android.UI.Controls
 {
     public class SwitchCellRenderer : Xamarin.Forms.Platform.Android.SwitchCellRenderer

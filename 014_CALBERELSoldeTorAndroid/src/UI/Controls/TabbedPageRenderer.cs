@@ -18,6 +18,8 @@ using Color = Android.Graphics.Color;
 using View = Android.Views.View;
 using CALBEREL.SoldeTor.LocalNotifications;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.TabbedPage), typeof(CALBEREL.SoldeTor.Android.UI.Controls.TabbedPageRenderer))]
+
 namespace CALBEREL.SoldeTor.Android.UI.Controls
 {
     public class TabbedPageRenderer : Xamarin.Forms.Platform.Android.AppCompat.TabbedPageRenderer

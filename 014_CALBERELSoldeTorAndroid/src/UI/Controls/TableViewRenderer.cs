@@ -10,6 +10,8 @@ using CALBEREL.SoldeTor.Environment;
 using CALBEREL.SoldeTor.Base;
 using Android.Util;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.TableView), typeof(CALBEREL.SoldeTor.Android.UI.Controls.TableViewRenderer))]
+
 namespace CALBEREL.SoldeTor.Android.UI.Controls
 {
     public class TableViewRenderer : Xamarin.Forms.Platform.Android.TableViewRenderer

@@ -8,6 +8,9 @@ using CALBEREL.SoldeTor.UI.Navigation;
 using CALBEREL.SoldeTor.Android.UI.Controls;
 using Application = Xamarin.Forms.Application;
 using Xamarin.Forms.Platform.Android;
+using WebViewOption = CALBEREL.SoldeTor.UI.Controls.WebViewOptions;
+
+[assembly: Xamarin.Forms.ExportRenderer(typeof(CALBEREL.SoldeTor.UI.Controls.WebView), typeof(CALBEREL.SoldeTor.Android.UI.Controls.WebViewRenderer))]
 
 namespace CALBEREL.SoldeTor.Android.UI.Controls
 {
@@ -26,8 +29,8 @@ namespace CALBEREL.SoldeTor.Android.UI.Controls
 			// inside this lambda.
 			Device.BeginInvokeOnMainThread(() =>
 				CALBEREL.SoldeTor.Net.JSBridge.Instance.Execute(new Uri(uri, UriKind.Absolute),
-					onSuccess: (args) => NavigationManager.Instance.EvaluateJavascript("onCommandSucceeded", args),
-					onError: (exception) => NavigationManager.Instance.EvaluateJavascript("onCommandFailed", exception.ToString())));
+					onExecuteSucceeded: (args) => NavigationManager.Instance.EvaluateJavascript("onCommandSucceeded", new[] { args }),
+					onExecuteFailed: (exception) => NavigationManager.Instance.EvaluateJavascript("onCommandFailed", new[] { exception.ToString() })));
 		}
 
 		[global::Android.Webkit.JavascriptInterface]

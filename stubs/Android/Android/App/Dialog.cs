@@ -85,6 +85,9 @@ namespace Android.App
 			public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { dialog.buttons.Add((-1, text, handler)); return this; }
 			public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { dialog.buttons.Add((-2, text, handler)); return this; }
 			public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { dialog.buttons.Add((-3, text, handler)); return this; }
+			public Builder SetCustomTitle(View customTitleView) { dialog.Title = (customTitleView as Android.Widget.TextView)?.Text ?? dialog.Title; return this; }
+			/// <summary>A list of choices: each item is a button whose index is reported as Which.</summary>
+			public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) { for (var i = 0; i < items.Length; i++) dialog.buttons.Add((i, items[i], handler)); return this; }
 			public AlertDialog Create() => dialog;
 			public AlertDialog Show() { dialog.Show(); return dialog; }
 		}

@@ -5,10 +5,10 @@ namespace Android.Media
 {
 	public enum AudioContentType { Unknown = 0, Speech = 1, Music = 2, Movie = 3, Sonification = 4 }
 	public enum AudioUsageKind { Unknown = 0, Media = 1, VoiceCommunication = 2, VoiceCommunicationSignalling = 3, Alarm = 4, Notification = 5, NotificationRingtone = 6 }
-	[Flags] public enum AudioFlags { None = 0, AudibilityEnforced = 1 }
+	[Flags] public enum AudioFlags { None = 0, AudibilityEnforced = 1, LowLatency = 256 }
 	public enum Mode { Normal = 0, Ringtone = 1, InCall = 2, InCommunication = 3 }
 	public enum RingerMode { Silent = 0, Vibrate = 1, Normal = 2 }
-	public enum Stream { VoiceCall = 0, System = 1, Ring = 2, Music = 3, Alarm = 4, Notification = 5 }
+	public enum Stream { Null = -1, VoiceCall = 0, System = 1, Ring = 2, Music = 3, Alarm = 4, Notification = 5, Dtmf = 8 }
 	public enum RingtoneType { Ringtone = 1, Notification = 2, Alarm = 4, All = 7 }
 
 	public class AudioAttributes : Java.Lang.Object
@@ -61,5 +61,10 @@ namespace Android.Media
 		public void StopBluetoothSco() => BluetoothScoOn = false;
 		public int GetStreamVolume(Stream streamType) => 5;
 		public int GetStreamMaxVolume(Stream streamType) => 7;
+
+		public const string PropertyOutputFramesPerBuffer = "android.media.property.OUTPUT_FRAMES_PER_BUFFER";
+		public const string PropertyOutputSampleRate = "android.media.property.OUTPUT_SAMPLE_RATE";
+		public static AudioManager FromContext(Android.Content.Context context) => context?.GetSystemService(Android.Content.Context.AudioService) as AudioManager;
+		public string GetProperty(string key) => key == PropertyOutputFramesPerBuffer ? "192" : key == PropertyOutputSampleRate ? "48000" : null;
 	}
 }

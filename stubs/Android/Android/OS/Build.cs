@@ -85,6 +85,7 @@ namespace Android.OS
 	public class Vibrator : Java.Lang.Object
 	{
 		public bool HasVibrator => true;
+		public bool HasAmplitudeControl => true;
 		public bool IsVibrating { get; private set; }
 		public List<long[]> Patterns { get; } = new List<long[]>();
 		public void Vibrate(long milliseconds) { Patterns.Add(new[] { milliseconds }); IsVibrating = true; }

@@ -103,7 +103,7 @@ namespace Android.OS
 				looper.Enqueue(() => { try { d(state); } catch (Exception e) { error = e; } finally { done.Set(); } });
 				done.Wait();
 			}
-			if (error != null) throw error;
+			if (error != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
 		}
 		public override SynchronizationContext CreateCopy() => this;
 	}

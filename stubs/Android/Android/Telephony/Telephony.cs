@@ -25,6 +25,9 @@ namespace Android.Telephony
 
 	public class TelephonyManager : Java.Lang.Object
 	{
+		public const string ExtraStateIdle = "IDLE";
+		public const string ExtraStateOffhook = "OFFHOOK";
+		public const string ExtraStateRinging = "RINGING";
 		readonly List<PhoneStateListener> listeners = new List<PhoneStateListener>();
 		readonly List<(Java.Util.Concurrent.IExecutor executor, TelephonyCallback callback)> callbacks = new List<(Java.Util.Concurrent.IExecutor, TelephonyCallback)>();
 		public CallState CallState { get; private set; }

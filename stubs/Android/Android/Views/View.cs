@@ -144,6 +144,8 @@ namespace Android.Views
 
 		public void SetBackgroundColor(Android.Graphics.Color color) { BackgroundColor = color.ToArgb(); Background = new Android.Graphics.Drawables.ColorDrawable(color); }
 		public void SetBackgroundDrawable(Android.Graphics.Drawables.Drawable d) => Background = d;
+		public void SetBackground(Android.Graphics.Drawables.Drawable d) => Background = d;
+		public Android.Content.Res.Resources Resources => Context?.Resources ?? Android.Host.AndroidHost.Resources;
 		public void SetBackgroundResource(int resid) => Background = new Android.Graphics.Drawables.ResourceDrawable(resid);
 		public void SetPadding(int left, int top, int right, int bottom) { PaddingLeft = left; PaddingTop = top; PaddingRight = right; PaddingBottom = bottom; }
 		public void SetPaddingRelative(int start, int top, int end, int bottom) => SetPadding(start, top, end, bottom);

@@ -234,6 +234,7 @@ namespace Android.Views.InputMethods
 		public bool HideSoftInputFromWindow(Android.Views.IBinderToken windowToken, int flags) => HideSoftInputFromWindow(windowToken, (HideSoftInputFlags)flags);
 		public bool ShowSoftInput(Android.Views.View view, ShowFlags flags) { IsKeyboardShown = true; return true; }
 		public bool ShowSoftInput(Android.Views.View view, int flags) { IsKeyboardShown = true; return true; }
+		public void ToggleSoftInput(ShowFlags showFlags, HideSoftInputFlags hideFlags) => IsKeyboardShown = !IsKeyboardShown;
 		public bool IsActive => true;
 	}
 }

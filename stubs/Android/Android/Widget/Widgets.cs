@@ -93,6 +93,8 @@ namespace Android.Widget
 		public event EventHandler<Android.Text.AfterTextChangedEventArgs> AfterTextChanged;
 
 		public void SetText(string value, TextViewBufferType type) => Text = value;
+		public void SetText(string value, BufferType type) => Text = value;
+		public enum BufferType { Normal, Spannable, Editable }
 		public void SetText(Java.Lang.ICharSequence value, TextViewBufferType type) => Text = value?.ToString();
 		public void SetText(int resId) => Text = Context.GetString(resId);
 		public void SetTextColor(Android.Graphics.Color color) => CurrentTextColor = color.ToArgb();

@@ -25,6 +25,8 @@ namespace Java.IO
 			if (Directory.Exists(AbsolutePath)) { Directory.Delete(AbsolutePath, true); return true; }
 			return false;
 		}
+		/// <summary>The file is deleted when the process (the test host) ends.</summary>
+		public void DeleteOnExit() { var path = AbsolutePath; System.AppDomain.CurrentDomain.ProcessExit += (s, e) => System.IO.File.Delete(path); }
 		public File[] ListFiles() => Directory.Exists(AbsolutePath) ? Directory.EnumerateFileSystemEntries(AbsolutePath).Select(p => new File(p)).ToArray() : null;
 		public Task<File[]> ListFilesAsync() => Task.Run(ListFiles);
 		public static File CreateTempFile(string prefix, string suffix, File directory)

@@ -14,7 +14,7 @@ namespace Java.Util
 		public override string ToString() => culture.Name.Replace('-', '_');
 	}
 
-	public interface IEnumeration
+	public interface IEnumeration : System.IDisposable
 	{
 		bool HasMoreElements { get; }
 		Java.Lang.Object NextElement();

@@ -12,5 +12,13 @@ namespace CALBEREL.SoldeTor.Logging
 		{
 			log.Error2(ex, message, callerMemberName, callerLineNumber, filePath);
 		}
+
+		/// <summary>
+		/// Info without a message: logs where it was called from.
+		/// </summary>
+		public static void Info(this ILogWithLevel log, [CallerMemberName] string callerMemberName = "", [CallerLineNumber] int callerLineNumber = 0, [CallerFilePath] string filePath = "")
+		{
+			log.Info2(string.Empty, callerMemberName, callerLineNumber, filePath);
+		}
 	}
 }

@@ -10,6 +10,7 @@ using AndroidX.Fragment.App;
 using CALBEREL.SoldeTor.Logging;
 using CALBEREL.SoldeTor.Environment.Core;
 using CALBEREL.SoldeTor.Localization;
+using Resource = CALBEREL.SoldeTor.Android.Resource;
 
 namespace SoldeTor.Environment.Android
 {

@@ -11,6 +11,9 @@ namespace SoldeTor.Environment.Android
         INTERACTIVE, 
         IN_CALL,
         IN_HANDS_FREE_CALL,
-        IN_VIDEO
+        IN_VIDEO,
+        Idle = IDLE,
+        Ringing = INTERACTIVE,
+        Active = IN_CALL
     }
 }

@@ -49,7 +49,7 @@ namespace CALBEREL.SoldeTor.Softphone2
             // input. It is then taken off the list again, so the list ends as it began.
             if (!isBlackListed)
             {
-                _audioSource.AudioSource = Android.Media.AudioSource.VoiceCommunication;
+                _audioSource.AudioSource = global::Android.Media.AudioSource.VoiceCommunication;
                 AudioRecordSource.RemoveDeviceFromVoiceCommunicationBlackList(deviceInfo);
             }
 

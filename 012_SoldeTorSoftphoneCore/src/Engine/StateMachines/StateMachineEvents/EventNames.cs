@@ -187,5 +187,10 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.StateMachineEvents
         AnyMonoStateStopped,
         CallStateChangedForMonoState,
         CallOrMissedCallRequest,
+
+        /// <summary>
+        /// The platform asks for the audio session to be activated on its main thread.
+        /// </summary>
+        ActivateAudioSessionInMainThread,
     }
 }

@@ -3,6 +3,8 @@ using CALBEREL.SoldeTor.UI.Resources;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.SearchBar), typeof(CALBEREL.SoldeTor.Android.Classes.UI.Controls.ContactSearchBarRenderer))]
+
 namespace CALBEREL.SoldeTor.Android.Classes.UI.Controls
 {
     public class ContactSearchBarRenderer : SearchBarRenderer

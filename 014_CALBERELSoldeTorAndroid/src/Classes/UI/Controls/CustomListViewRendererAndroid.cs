@@ -4,6 +4,8 @@ using CALBEREL.SoldeTor.UI.Resources;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(CALBEREL.SoldeTor.UI.Controls.ListView), typeof(CALBEREL.SoldeTor.Android.Classes.UI.Controls.CustomListViewRendererAndroid))]
+
 namespace CALBEREL.SoldeTor.Android.Classes.UI.Controls
 {
     class CustomListViewRendererAndroid : ListViewRenderer

@@ -26,7 +26,7 @@ namespace Android.Content.Res
 		public Android.Graphics.Color GetColor(int id) => Android.Host.AppResources.GetColor(id);
 		public Android.Graphics.Color GetColor(int id, Theme theme) => Android.Host.AppResources.GetColor(id);
 		public bool GetBoolean(int id) => Android.Host.AppResources.GetBoolean(id);
-		public Android.Graphics.Drawables.Drawable GetDrawable(int id) => new Android.Graphics.Drawables.ResourceDrawable(id);
+		public Android.Graphics.Drawables.Drawable GetDrawable(int id) => Android.Host.AppResources.IsShape(id) ? new Android.Graphics.Drawables.GradientDrawable() : new Android.Graphics.Drawables.ResourceDrawable(id);
 		public Android.Graphics.Drawables.Drawable GetDrawable(int id, Theme theme) => GetDrawable(id);
 		public System.IO.Stream OpenRawResource(int id) => Android.Host.AppResources.OpenRaw(id);
 

@@ -13,6 +13,7 @@ using SoldeTor.Environment;
 using SoldeTor.Environment.Android;
 using Application = Android.App.Application;
 using Sound = CALBEREL.SoldeTor.Environment.Core.Sound;
+using Resource = CALBEREL.SoldeTor.Android.Resource;
 
 #endregion
 

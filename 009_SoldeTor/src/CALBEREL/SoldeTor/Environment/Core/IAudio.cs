@@ -60,6 +60,17 @@ namespace CALBEREL.SoldeTor.Environment.Core
         EndCallTone = SoftphoneEndCall,
         CallConnectedTone = SoftphoneCallConnected,
 
+        // Names the Android platform uses for the same sounds.
+        Unknown = None,
+        IncomingCallRingTone = RingTone,
+        Ringtone = RingTone,
+        Ringing = RingTone,
+        Busy = SoftphoneBusy,
+        CallLost = SoftphoneDisconnected,
+        OutgoingCallRingTone = SoftphoneOutgoingRingtone,
+        EndCall = SoftphoneEndCall,
+        LineIdle = SoftphoneCallConnected,
+
         Dtmf_0 = 1200,
         Dtmf_1 = 1201,
         Dtmf_2 = 1202,

@@ -65,6 +65,15 @@ namespace CALBEREL.SoldeTor.Environment.Core
         // Required for android background if user, user goes to Settings>Apps & notifications>Special app access>Battery optimization and turn off battery optimization restrictions.
         IgnoreBackgroundDataRestrictions,
 
-        ReadContacts
+        ReadContacts,
+
+        // Phone state and call log for the caller identification shown while the phone rings.
+        CallAnnouncement,
+
+        // Older name of the same value.
+        Storage = StorageWrite,
+        Notification = Notifications,
+        IgnoreBackgroundDataRestriction = IgnoreBackgroundDataRestrictions,
+        Headset = Bluetooth
     }
 }

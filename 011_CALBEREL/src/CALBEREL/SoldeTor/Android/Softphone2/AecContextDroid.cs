@@ -4,6 +4,7 @@ using VALMEBEX.IceLink.AudioProcessing;
 
 using CALBEREL.SoldeTor.Softphone2;
 using SoldeTor.Softphone.Core;
+using AecContext = CALBEREL.SoldeTor.Softphone2.AecContext;
 
 namespace CALBEREL.SoldeTor.Android.Softphone2
 {

@@ -1,5 +1,6 @@
 using CALBEREL.SoldeTor.NativeDependencyInjection;
 using CALBEREL.SoldeTor.Softphone2;
+using CALBEREL.SoldeTor.Logging;
 using VALMEBEX.IceLink;
 using System;
 using System.Linq;
@@ -47,12 +48,12 @@ namespace CALBEREL.SoldeTor.Android.Softphone2 {
                 remoteMedia = await MainThread.InvokeOnMainThreadAsync(() => {
                     // The connection is passed as a delegate so the remote media reads the current
                     // _connection when needed, not its value at creation.
-                    return remoteMedia = new RemoteMediaDroid(early: false, true, isSoundDetection: this.ShouldDetectSound, aecContext: aecContext,
+                    return remoteMedia = new RemoteMediaDroid(disableAudio: false, true, earlyMediaEnabled: this.ShouldDetectSound, aecContext: aecContext,
                         () => this._connection);
                 }).ConfigureAwait(false);
             } catch (Exception ex) {
                 LogSoftphone.Instance.Error(ex, $"CallId:{Id} Failed to create Remote media.");
-                remoteMedia = new RemoteMediaDroid(early: false, true, isSoundDetection: this.ShouldDetectSound, aecContext: aecContext,
+                remoteMedia = new RemoteMediaDroid(disableAudio: false, true, earlyMediaEnabled: this.ShouldDetectSound, aecContext: aecContext,
                     () => this._connection);
             }
 

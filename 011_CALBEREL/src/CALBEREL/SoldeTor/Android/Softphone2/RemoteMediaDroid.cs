@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using CALBEREL.SoldeTor.Softphone2;
 using VALMEBEX.IceLink;
 using SoldeTor.Softphone.Core;
+using AecContext = CALBEREL.SoldeTor.Softphone2.AecContext;
+using RemoteMedia = CALBEREL.SoldeTor.Softphone2.RemoteMedia;
 
 namespace CALBEREL.SoldeTor.Android.Softphone2
 {

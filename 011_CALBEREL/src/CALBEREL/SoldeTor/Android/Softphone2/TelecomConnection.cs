@@ -115,12 +115,12 @@ namespace CALBEREL.SoldeTor.Android.Softphone2
                     break;
 
                 case MonoState.Disconnected:
-                    Log.Info2($"Call '{Call.Id}' state is {state}. Invoke {nameof(SetDisconnected)} with {nameof(DisconnectCause)} {global::Android.Telecom.Causes.Local}.");
+                    Log.Info2($"Call '{Call.Id}' state is {state}. Invoke {nameof(SetDisconnected)} with {nameof(DisconnectCause)} {(global::Android.Telecom.Causes.Local)}.");
                     SetDisconnected(new DisconnectCause(global::Android.Telecom.Causes.Local));
                     break;
 
                 case MonoState.Failed:
-                    Log.Info2($"Call '{Call.Id}' state is {state}. Invoke {nameof(SetDisconnected)} with {nameof(DisconnectCause)} {global::Android.Telecom.Causes.Rejected}.");
+                    Log.Info2($"Call '{Call.Id}' state is {state}. Invoke {nameof(SetDisconnected)} with {nameof(DisconnectCause)} {(global::Android.Telecom.Causes.Rejected)}.");
                     SetDisconnected(new DisconnectCause(global::Android.Telecom.Causes.Rejected));
                     break;
 
@@ -135,7 +135,7 @@ namespace CALBEREL.SoldeTor.Android.Softphone2
                     break;
 
                 case MonoState.Busy:
-                    Log.Info2($"Call '{Call.Id}' state is {state}. Invoke {nameof(SetDisconnected)} with {nameof(DisconnectCause)} {global::Android.Telecom.Causes.Busy}.");
+                    Log.Info2($"Call '{Call.Id}' state is {state}. Invoke {nameof(SetDisconnected)} with {nameof(DisconnectCause)} {(global::Android.Telecom.Causes.Busy)}.");
                     SetDisconnected(new DisconnectCause(global::Android.Telecom.Causes.Busy));
                     break;
 
@@ -451,18 +451,18 @@ namespace CALBEREL.SoldeTor.Android.Softphone2
                 switch (state)
                 {
                     case ConnectionState.Ringing:
-                        Log.Info2($"Setting DisconnectCause {global::Android.Telecom.Causes.Missed} for Call '{Call.Id}'");
+                        Log.Info2($"Setting DisconnectCause {(global::Android.Telecom.Causes.Missed)} for Call '{Call.Id}'");
                         SetDisconnected(new DisconnectCause(global::Android.Telecom.Causes.Missed));
                         break;
 
                     case ConnectionState.Holding:
                     case ConnectionState.Active:
-                        Log.Info2($"Setting DisconnectCause {global::Android.Telecom.Causes.Remote} for Call '{Call.Id}'");
+                        Log.Info2($"Setting DisconnectCause {(global::Android.Telecom.Causes.Remote)} for Call '{Call.Id}'");
                         SetDisconnected(new DisconnectCause(global::Android.Telecom.Causes.Remote));
                         break;
 
                     default:
-                        Log.Info2($"Setting DisconnectCause {global::Android.Telecom.Causes.Unknown} for Call '{Call.Id}'");
+                        Log.Info2($"Setting DisconnectCause {(global::Android.Telecom.Causes.Unknown)} for Call '{Call.Id}'");
                         SetDisconnected(new DisconnectCause(global::Android.Telecom.Causes.Unknown));
                         break;
                 }

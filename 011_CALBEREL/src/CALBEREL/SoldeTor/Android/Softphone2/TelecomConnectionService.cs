@@ -8,6 +8,7 @@ using CALBEREL.SoldeTor.Environment.Core;
 using CALBEREL.SoldeTor.Logging;
 using SoldeTor.Softphone.Core.Engine;
 using SoldeTor.Softphone.Core.Logging;
+using Audio = CALBEREL.SoldeTor.Environment.Core.Audio;
 
 namespace CALBEREL.SoldeTor.Android.Softphone2
 {

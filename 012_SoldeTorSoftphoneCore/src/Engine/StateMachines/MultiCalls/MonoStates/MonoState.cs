@@ -19,7 +19,6 @@ public enum MonoState
     /// Inbound call is pushed
     /// </summary>
     Signaling = 3,
-    Ringing = Signaling,
     /// <summary>
     /// Call is accepting
     /// </summary>
@@ -67,6 +66,33 @@ public enum MonoState
     Held = OnHold,
     Held_Puttingheld = Holding,
     Held_Hung = Unholding,
+
+    // Names the Android platform code uses for the same values.
+    Incoming = Signaling,
+    Null = Empty,
+    IncomingBusy = Busy,
+    Disconnected = Disconnecting,
+    Completed = Idle,
+    Failed = Error,
+    Accepted = Accepting,
+    InitialAndLocalAccept = Accepting,
+    InitialSendAnswer = Accepting,
+    ConnectingBla = Accepting,
+    Alerting = Dialing,
+    UserProgression = Dialing,
+
+    /// <summary>
+    /// Outbound call, the remote side is ringing (told apart from Dialing and Incoming by the telecom connection).
+    /// </summary>
+    Ringing = 15,
+    /// <summary>
+    /// More than one call is in progress.
+    /// </summary>
+    MultipleCalls = 16,
+    /// <summary>
+    /// Swapping between the active and the held call.
+    /// </summary>
+    SwapHold = 17,
 
     /// <summary>
     /// Error sits at int.MaxValue so that later members never collide with it.

@@ -1,3 +1,4 @@
+using CALBEREL.SoldeTor.Logging;
 using System;
 using Android.App;
 using Android.Content;

@@ -1,0 +1,54 @@
+using System.Linq;
+using Android.Content;
+using Android.Host;
+using CALBEREL.SoldeTor;
+using CALBEREL.SoldeTor.Android;
+using CALBEREL.SoldeTor.Environment;
+using CALBEREL.SoldeTor.UI.Navigation;
+using CALBEREL.SoldeTor.UI.Views;
+using Xamarin.Forms;
+using Xunit;
+
+namespace SoldeTor.Tests
+{
+	/// <summary>The Android head (014) on the phone stand-in: launcher, MainActivity's start, share-in and shortcuts.</summary>
+	[Collection("UI")]
+	public class AndroidTests
+	{
+		public AndroidTests(UiApp app) { }
+
+		[Fact]
+		public void TheLauncherStartsMainActivityWhichWiresThePlatformAndShowsTheConnectView()
+		{
+			Assert.True(UiApp.WaitFor(() => AndroidHost.CurrentActivity is MainActivity), "MainActivity was not started");
+			Assert.DoesNotContain(AndroidHost.Activities, a => a is SplashActivity);
+			Assert.Contains(AndroidHost.Events, e => e.Kind == "activity-destroyed" && e.Text == nameof(SplashActivity));
+			AndroidHost.Run(() =>
+			{
+				Assert.IsType<CALBEREL.SoldeTor.Android.Environment.Device>(CALBEREL.SoldeTor.Environment.Device.Instance);
+				Assert.IsType<CALBEREL.SoldeTor.Android.Environment.Globalization>(Globalization.Instance);
+				var root = Assert.IsType<NavigationPage>(Application.Current.MainPage).RootPage;
+				Assert.True(root is ViewConnect || root is ViewLogin, root?.GetType().Name);
+			});
+		}
+
+		[Fact]
+		public void ASharedImageIsHandedToTheApp()
+		{
+			var intent = new Intent(Intent.ActionSend).SetType("image/png");
+			intent.ClipData = ClipData.NewUri(null, "image", Android.Net.Uri.Parse("content://media/external/images/7"));
+			AndroidHost.Deliver(intent);
+
+			Assert.True(UiApp.WaitFor(() => App.OpenedWithSharedFile?.Path == "content://media/external/images/7"), "the shared image was not taken");
+			Assert.Equal(SharedFileTypes.Image, App.OpenedWithSharedFile.Type);
+		}
+
+		[Fact]
+		public void AHomeScreenShortcutSelectsItsTab()
+		{
+			AndroidHost.Deliver(new Intent(Intent.ActionView).AddCategory(Xamarin.Forms.Shortcut.ShortcutChats));
+
+			Assert.True(UiApp.WaitFor(() => App.InitialTab == Tabs.Chats || NavigationManager.Instance.CurrentTab == Tabs.Chats), "the chats tab was not selected");
+		}
+	}
+}
