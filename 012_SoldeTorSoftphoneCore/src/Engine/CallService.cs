@@ -429,7 +429,9 @@ public abstract class CallService : ICallService
         _multiStateMachine = new MultiStateMachine(dependencies);
         _multiStateMachine.StateChanged += (sender, args) => OnStateChanged();
         _eventsQueue = new SoftphoneEventsQueueV2<(EventNames, object)>(
-            item => _multiStateMachine.HandleAsync(item.Item1, item.Item2),
+            item => item.Item1 == EventNames.ActivateAudioSessionInMainThread
+                ? ActivateAudioSessionInMainThread()
+                : _multiStateMachine.HandleAsync(item.Item1, item.Item2),
             dependencies.LogSoftphone);
         _dialCommands = new DialCommands(dependencies.LogSoftphone);
 
@@ -1026,6 +1028,16 @@ public abstract class CallService : ICallService
     public virtual void PrepareWaitingForActivateAudioSession()
     {
         OnAudioSessionActivated();
+    }
+
+    /// <summary>
+    /// A platform that must activate the audio session on its main thread queues
+    /// ActivateAudioSessionInMainThread; it is done there, in the order of the queue.
+    /// </summary>
+    private Task ActivateAudioSessionInMainThread()
+    {
+        Xamarin.Essentials.MainThread.BeginInvokeOnMainThread(OnAudioSessionActivated);
+        return Task.CompletedTask;
     }
 
     protected void OnAudioSessionActivated()
