@@ -42,7 +42,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation {
 		/// <summary>
 		/// Not async; by default it authenticates when shown and starts as a connection error.
 		/// </summary>
-		void DisplayViewConnect(bool authenticateOnAppearing = true, TimeSpan? authenticateDelay = null, Exception exception = null, FRWCredentialsValidationResult validationResult = FRWCredentialsValidationResult.ConnectionError);
+		void DisplayViewConnect(bool authenticateOnAppearing = true, TimeSpan? authenticateDelay = null, Exception exception = null, FRWCredentialsValidationResult validationResult = FRWCredentialsValidationResult.Ok);
 		Task DisplayViewContact(string contactId, bool fromChat = false);
 		Task DisplayViewEasterEgg();
 		Task DisplayViewInfoCallAnnouncement();

@@ -63,10 +63,6 @@ namespace CALBEREL.SoldeTor.UI.ViewModels
             // Not awaited, so the presence subscription runs in the background and its failures
             // stay inside its own catch.
             SubscribePresenceIfNecessary();
-            // SubscribePresenceIfNecessary also adds this handler, so for user contacts it is
-            // registered twice and each change is handled twice; OnDisappearView removes only one
-            // of them.
-            _eventHub.PresenceChangedEvent += EventHub_PresenceChanged;
         }
 
         private async Task SubscribePresenceIfNecessary()

@@ -72,7 +72,7 @@ namespace CALBEREL.SoldeTor.UI.Views
 			{
 				// Exceptions from unsubscribing are swallowed so that the close command is still
 				// sent.
-				MessagingCenter.Unsubscribe<IJSBridge>(this, "UpdateMembers");
+				MessagingCenter.Unsubscribe<IJSBridge, (string[], string)>(this, "UpdateMembers");
 			}
 			catch
 			{ }
