@@ -596,6 +596,12 @@ namespace CALBEREL.SoldeTor
 
             try
             {
+                AuthManager.Instance.OnAuthenticateFailed -= Instance_OnAuthenticateFailed;
+            }
+            catch { }
+
+            try
+            {
                 EventController.Instance.OnEvent -= EventController_OnEvent;
             }
             catch { }

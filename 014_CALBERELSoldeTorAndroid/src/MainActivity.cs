@@ -1194,6 +1194,7 @@ namespace CALBEREL.SoldeTor.Android
       MeetingsManager.Instance.RestClient = new CALBEREL.SoldeTor.Net.RestClient();
       CALBEREL.SoldeTor.Net.JSBridge.Instance.JSBridgePlatform = new CALBEREL.SoldeTor.Android.Net.JSBridgePlatform();
       CALBEREL.SoldeTor.Net.NetworkReachability.Instance = new CALBEREL.SoldeTor.Android.Net.NetworkReachability();
+      CALBEREL.SoldeTor.Net.NetworkReachability.Instance.StartMonitoring();
       CALBEREL.SoldeTor.PushNotifications.PushNotificationsManager.Instance = new CALBEREL.SoldeTor.Android.PushNotifications.PushNotificationsManager();
       CALBEREL.SoldeTor.Storage.Storage.Instance = new CALBEREL.SoldeTor.Android.Storage.Storage();
       ContactSourceDevice.Instance = new DeviceContactSource();
