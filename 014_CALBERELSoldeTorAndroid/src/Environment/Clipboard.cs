@@ -158,8 +158,7 @@ namespace CALBEREL.SoldeTor.Android.Environment
               Java.IO.File file = new Java.IO.File(pathname);
               global::Android.Net.Uri u = global::Android.Net.Uri.FromFile(file);
               Application.Context.GrantUriPermission(Application.Context.PackageName, u, ActivityFlags.GrantReadUriPermission);
-              // The clip is created with an empty URI, not the URI of the written file.
-              clipboardManager.PrimaryClip = ClipData.NewUri(Application.Context.ContentResolver, string.Empty, global::Android.Net.Uri.Empty);
+              clipboardManager.PrimaryClip = ClipData.NewUri(Application.Context.ContentResolver, string.Empty, u);
             }
           }
         }

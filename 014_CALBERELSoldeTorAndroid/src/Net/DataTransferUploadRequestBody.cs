@@ -58,8 +58,7 @@ namespace CALBEREL.SoldeTor.Android.Net
     /// <returns>the content length</returns>
     public override long ContentLength()
     {
-      // Returns the base result rather than the stored file length.
-      return base.ContentLength();
+      return contentLength;
     }
 
     /// <summary>

@@ -1152,9 +1152,9 @@ namespace CALBEREL.SoldeTor.Android.Softphone2
                 // An error is shown only when its message text is non-empty; a title alone does
                 // not show it.
                 _existsError = !string.IsNullOrEmpty(_softphoneViewModel.ErrorMessage);
-                if (txtErrorMessageTitle != null) txtErrorMessageContent.Text = _softphoneViewModel.ErrorMessage;
+                if (txtErrorMessageContent != null) txtErrorMessageContent.Text = _softphoneViewModel.ErrorMessage;
 
-                if (txtErrorMessageContent != null) txtErrorMessageTitle.Text = _softphoneViewModel.ErrorMessageTitle;
+                if (txtErrorMessageTitle != null) txtErrorMessageTitle.Text = _softphoneViewModel.ErrorMessageTitle;
 
                 if (lytErrorMessage != null) lytErrorMessage.Visibility = _existsError ? ViewStates.Visible : ViewStates.Invisible;
 
