@@ -37,9 +37,11 @@ namespace SoldeTor.Tests
 		{
 			// The store lives in the Essentials data folder, which booting the platform stand-in moves too.
 			var home = Xamarin.Essentials.FileSystem.AppDataDirectory = Path.Combine(root, "appdata");
+			// Nothing is written while the app is paused, and a test before may have sent it to the background.
+			CALBEREL.SoldeTor.App.Paused = false;
 			Settings.IsLoggedOn = true;
-			var deviceGuid = Settings.DeviceGuid;
-			await Settings.SetLoggedOutUserCredential("https://server.example/WebClientApi");
+			// A value the running app doesn't write at login (it clears the logged-out credential then).
+			await Settings.SetCachedChatMessages(new System.Collections.Generic.Dictionary<string, string> { ["chat-1"] = "draft" });
 
 			// Another data folder is another store: nothing there.
 			Xamarin.Essentials.FileSystem.AppDataDirectory = Path.Combine(root, "other");
@@ -48,9 +50,8 @@ namespace SoldeTor.Tests
 			// Back in the app's folder, the values come from the files again.
 			Xamarin.Essentials.FileSystem.AppDataDirectory = home;
 			Assert.True(Settings.IsLoggedOn);
-			var credential = Settings.GetValueSecure(UserCredential.Empty, "LoggedOutUserCredential");
-			Assert.Equal("https://server.example/WebClientApi", credential.ServiceUrl);
-			Assert.Equal(deviceGuid, credential.DeviceGuid);
+			var messages = Settings.GetValueSecure(new System.Collections.Generic.Dictionary<string, string>(), "CachedChatMessages");
+			Assert.Equal("draft", messages["chat-1"]);
 		}
 
 		[Fact]
