@@ -205,7 +205,7 @@ namespace CALBEREL.SoldeTor.UI.Views
             {
                 if (!string.IsNullOrEmpty(details = Base.ExtensionMethods.ExtensionMethodsException.Format(this.Exception, false)))
                 {
-                    this.LabelException.Text = string.Format(Texts.ViewLogin_Exception, details);
+                    this.LabelException.Text = string.Format(Texts.ViewLogin_Exception, this.Exception.Message, details);
                 }
 
                 this.LabelMessage.Text = Texts.ViewLogin_InfoUriFormatException;
@@ -215,7 +215,7 @@ namespace CALBEREL.SoldeTor.UI.Views
             {
                 if (!string.IsNullOrEmpty(details = Base.ExtensionMethods.ExtensionMethodsException.Format(this.Exception, false)))
                 {
-                    this.LabelException.Text = string.Format(Texts.ViewLogin_Exception, details);
+                    this.LabelException.Text = string.Format(Texts.ViewLogin_Exception, this.Exception.Message, details);
                 }
 
                 this.LabelMessage.Text = Texts.ViewLogin_InfoSubscribeEventsFailedOrSucceededWithWrongResult;
@@ -244,7 +244,7 @@ namespace CALBEREL.SoldeTor.UI.Views
             {
                 if (!string.IsNullOrEmpty(details = Base.ExtensionMethods.ExtensionMethodsException.Format(this.Exception, false)))
                 {
-                    this.LabelException.Text = string.Format(Texts.ViewLogin_Exception, details);
+                    this.LabelException.Text = string.Format(Texts.ViewLogin_Exception, this.Exception.Message, details);
                 }
 
                 this.LabelMessage.Text = Texts.ViewLogin_InfoWebException;
@@ -253,7 +253,7 @@ namespace CALBEREL.SoldeTor.UI.Views
             {
                 if (!string.IsNullOrEmpty(details = Base.ExtensionMethods.ExtensionMethodsException.Format(this.Exception, false)))
                 {
-                    this.LabelException.Text = string.Format(Texts.ViewLogin_Exception, details);
+                    this.LabelException.Text = string.Format(Texts.ViewLogin_Exception, this.Exception.Message, details);
                 }
 
                 this.LabelMessage.Text = Texts.ViewLogin_InfoException;
