@@ -1,9 +1,14 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
+using CALBEREL.Atlas.Web.ServerPush.Base;
+using CALBEREL.SoldeTor;
 using CALBEREL.SoldeTor.DataBase.Contacts;
 using CALBEREL.SoldeTor.Logging;
+using CALBEREL.SoldeTor.Net;
 using CALBEREL.SoldeTor.Services;
 using CALBEREL.SoldeTor.Services.Data;
 using CALBEREL.SoldeTor.Settings;
@@ -93,6 +98,37 @@ namespace SoldeTor.Tests
 			Assert.Equal(new[] { "1" }, found.Select(c => c.Id));
 			Assert.Equal("+49 170 1234567", found[0].MobileNumber);
 			Assert.Equal(new[] { "3" }, (await source.GetContacts("hub")).Select(c => c.Id));
+		}
+
+		[Fact]
+		public void ServerEventFromTheLongPollIsParsedIntoItsTypeAndData()
+		{
+			// The long-poll's ResultData as the server sends it; the app picks each Event by its Type and reads its Data.
+			var xml = global::SoldeTor.StubServer.Store.EventsXml(new[]
+			{
+				(1L, "IMTemplateChanged", "{\"AttachmentsAllow\":true,\"AttachmentsMaxSize\":4096}"),
+				(2L, "PresenceChanged", "{\"AttachmentsAllow\":false,\"AttachmentsMaxSize\":1}"),
+			});
+			ServerApp.BootPhone();
+			HttpClientFactory.Instance ??= new HttpClientFactory();
+			var changed = 0;
+			EventHandler onChanged = (s, e) => changed++;
+			App.ModelIMAttachmentsChanged += onChanged;
+			try
+			{
+				// App's handler of EventController.OnEvent (on an App without its pages), on the main thread as the long-poll calls it.
+				var app = (App)RuntimeHelpers.GetUninitializedObject(typeof(App));
+				var onEvent = typeof(App).GetMethod("EventController_OnEvent", BindingFlags.NonPublic | BindingFlags.Instance);
+				Android.Host.AndroidHost.Run(() => onEvent.Invoke(app, new object[] { EventController.Instance, new Result(ResultTypes.EventList, ResultCodes.Success, xml, null) }));
+			}
+			finally
+			{
+				App.ModelIMAttachmentsChanged -= onChanged;
+			}
+
+			Assert.Equal(1, changed);
+			Assert.True(App.ModelIMAttachmentsAllow);
+			Assert.Equal(4096, App.ModelIMAttachmentsMaxSize);
 		}
 
 		sealed class Dependencies : IServicesDependencyContainer
