@@ -92,7 +92,8 @@ namespace SoldeTor.Device
 					if (nav.CurrentPage != null) Page(nav.CurrentPage, depth, toolbar);
 					return;
 				case TabbedPage tabs:
-					Line(depth, "tabs: " + string.Join("  ", tabs.Children.Select((child, i) => $"{Add(new Item { Name = child.StyleId, Text = child.Title, Tap = () => SelectTab(tabs, i) })} {child.Title}{(child == tabs.CurrentPage ? " (shown)" : string.Empty)}")));
+					var tabItems = Platform.GetRenderer(tabs)?.View is AView tabsView ? Find<Google.Android.Material.BottomNavigation.BottomNavigationItemView>(tabsView).ToList() : new List<Google.Android.Material.BottomNavigation.BottomNavigationItemView>();
+					Line(depth, "tabs: " + string.Join("  ", tabs.Children.Select((child, i) => $"{Add(new Item { Name = child.StyleId, Text = child.Title, Tap = () => SelectTab(tabs, i) })} {child.Title}{Badge(tabItems.ElementAtOrDefault(i))}{(child == tabs.CurrentPage ? " (shown)" : string.Empty)}")));
 					if (tabs.CurrentPage != null) Page(tabs.CurrentPage, depth, toolbar);
 					return;
 				case FlyoutPage flyout:
@@ -112,6 +113,10 @@ namespace SoldeTor.Device
 			var item = Platform.GetRenderer(tabs)?.View is AView v ? Find<Google.Android.Material.BottomNavigation.BottomNavigationItemView>(v).ElementAtOrDefault(index) : null;
 			if (item == null || !item.PerformClick()) tabs.CurrentPage = tabs.Children[index];
 		}
+
+		/// <summary>What the app shows on a tab's item besides its title (its badge count), as " (n)".</summary>
+		static string Badge(Google.Android.Material.BottomNavigation.BottomNavigationItemView item) =>
+			item == null ? string.Empty : string.Concat(Find<Android.Widget.TextView>(item).Where(t => t.Visibility == Android.Views.ViewStates.Visible && !string.IsNullOrWhiteSpace(t.Text) && t.Text != item.Title).Select(t => $" ({t.Text})"));
 
 		static IEnumerable<T> Find<T>(AView view) where T : AView
 		{
@@ -160,7 +165,10 @@ namespace SoldeTor.Device
 					if (busy.IsRunning) Line(depth, $"(busy{Name(busy)})");
 					return;
 				case Xamarin.Forms.WebView web:
-					WebView(web, depth);
+					WebView(web, web.Source, depth);
+					return;
+				case CALBEREL.SoldeTor.UI.Controls.WebView appWeb:
+					WebView(appWeb, appWeb.Source, depth);
 					return;
 				case ListView list:
 					ListView(list, depth);
@@ -179,10 +187,10 @@ namespace SoldeTor.Device
 			foreach (var child in ((IElementController)view).LogicalChildren) Element(child, depth + (tap != null ? 1 : 0));
 		}
 
-		void WebView(Xamarin.Forms.WebView web, int depth)
+		void WebView(View web, WebViewSource webSource, int depth)
 		{
 			var native = Platform.GetRenderer(web)?.View is AView v ? Find<Android.Webkit.WebView>(v).FirstOrDefault() : null;
-			var source = web.Source is UrlWebViewSource url ? url.Url : web.Source is HtmlWebViewSource html ? $"html ({html.Html?.Length ?? 0} chars, base {html.BaseUrl})" : null;
+			var source = webSource is UrlWebViewSource url ? url.Url : webSource is HtmlWebViewSource html ? $"html ({html.Html?.Length ?? 0} chars, base {html.BaseUrl})" : null;
 			Line(depth, $"web view{Name(web)} {source}");
 			if (native == null) { Line(depth + 1, "(no web view renderer)"); return; }
 			WebViews.Add(native);

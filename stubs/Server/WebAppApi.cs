@@ -45,10 +45,11 @@ namespace SoldeTor.StubServer
 
             api.MapDelete("auth/credentials/DisposeSession", (HttpContext ctx) =>
             {
+                // The app disposes the session before every login from its login view, also when it has none: that is no error.
                 var session = store.SessionOf(ctx.Request);
                 if (session == null)
                 {
-                    return Results.Unauthorized();
+                    return Results.NoContent();
                 }
                 lock (store.Gate)
                 {

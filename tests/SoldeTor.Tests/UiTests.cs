@@ -54,7 +54,7 @@ namespace SoldeTor.Tests
 		static Page TopModal() => Application.Current.MainPage.Navigation.ModalStack.LastOrDefault();
 
 		/// <summary>The app goes to the background and comes back, as App.Activate does, with the stored credential flag given.</summary>
-		static void Restart(bool credentialValid)
+		internal static void Restart(bool credentialValid)
 		{
 			AndroidHost.Run(() =>
 			{

@@ -76,6 +76,8 @@ namespace Android.Host
 				foreach (var p in Manifest.Permissions.Where(p => !IsRuntimePermission(p))) granted.Add(p);
 				ApplicationInfo = new ApplicationInfo { PackageName = PackageName, DataDir = DataDirectory };
 				Xamarin.Essentials.FileSystem.AppDataDirectory = DataDirectory;
+				// The app's LocalApplicationData (its SQLite files) is its private data folder, as on Android (.NET reads XDG_DATA_HOME on each call).
+				System.Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataDirectory);
 				Xamarin.Essentials.AppInfo.PackageName = PackageName;
 				AppResources.Load(app, ResourcesDirectory);
 				Looper.StartMainLooper();

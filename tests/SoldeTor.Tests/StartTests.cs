@@ -1,0 +1,89 @@
+using System;
+using System.IO;
+using System.Linq;
+using Android.Host;
+using CALBEREL.SoldeTor;
+using CALBEREL.SoldeTor.Localization;
+using Badges = CALBEREL.SoldeTor.UI.Controls.Badges;
+using CALBEREL.SoldeTor.UI.Navigation;
+using CALBEREL.SoldeTor.UI.Views;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+using Settings = CALBEREL.SoldeTor.Settings.Settings;
+
+namespace SoldeTor.Tests
+{
+	/// <summary>The server stand-in in this process for the start's login; the stored address and credentials go back as they were.</summary>
+	public sealed class StartServer : IDisposable
+	{
+		public global::SoldeTor.StubServer.StubServer Server { get; } = global::SoldeTor.StubServer.StubServer.Start(0, Path.Combine(AppContext.BaseDirectory, "sample-data.json"));
+		private readonly (string Url, string User, string Password) stored = (Settings.WebAppUrl, Settings.WebAppCredentialUserName, Settings.WebAppCredentialPassword);
+
+		public void Dispose()
+		{
+			Server.Dispose();
+			Settings.SetWebAppUrl(stored.Url).Wait();
+			Settings.SetWebAppCredentialUserName(stored.User).Wait();
+			Settings.SetWebAppCredentialPassword(stored.Password).Wait();
+		}
+	}
+
+	/// <summary>The start as stubs/Device makes it: the launcher started on the booted phone (UiApp), then a person types into the login view and taps Log in.</summary>
+	[Collection("UI")]
+	public class StartTests : IClassFixture<StartServer>
+	{
+		private readonly StartServer server;
+
+		public StartTests(UiApp app, StartServer server) { this.server = server; }
+
+		static Page TopModal() => Application.Current.MainPage.Navigation.ModalStack.LastOrDefault();
+
+		/// <summary>The login view the start shows (after another test, the app comes back from the background without a valid credential).</summary>
+		static ViewLogin LoginView()
+		{
+			if (!UiApp.WaitFor(() => TopModal() is ViewLogin, 2000))
+				UiTests.Restart(credentialValid: false);
+			Assert.True(UiApp.WaitFor(() => TopModal() is ViewLogin), "the start did not show the login view");
+			return AndroidHost.Run(() => (ViewLogin)TopModal());
+		}
+
+		/// <summary>What stubs/Device does for "type" and "tap": through the element's native view.</summary>
+		static Android.Views.View Native(Page page, string name) => (Android.Views.View)AndroidHost.Run(() => { var r = Platform.GetRenderer(page.FindByName<VisualElement>(name)); return r.GetType().GetProperty("Control").GetValue(r); });
+
+		void LogIn(string password)
+		{
+			var login = LoginView();
+			AndroidHost.Run(() => ((Android.Widget.EditText)Native(login, "EntryWebAppUrl")).Text = server.Server.WebAppUrl);
+			AndroidHost.Run(() => ((Android.Widget.EditText)Native(login, "EntryWebAppCredentialUserName")).Text = "alice");
+			AndroidHost.Run(() => ((Android.Widget.EditText)Native(login, "EntryWebAppCredentialPassword")).Text = password);
+			AndroidHost.Run(() => Native(login, "ButtonLogin").PerformClick());
+		}
+
+		[Fact]
+		public void TheSampleUserLogsInToTheMainViewAndTheServersEventsReachItsTabs()
+		{
+			LogIn("alice-secret");
+			try
+			{
+				Assert.True(UiApp.WaitFor(() => Application.Current.MainPage is ViewMain && App.Authenticated, 20000), "the login did not lead to the main view");
+				// The sample user has new voice messages: the event after the subscription puts the journal's badge up.
+				Assert.True(UiApp.WaitFor(() => Badges.Instance.IsBadgeVisible(Tabs.JournalItems), 20000), "no server event reached the tabs");
+			}
+			finally
+			{
+				AndroidHost.Run(App.Logout);
+				UiApp.WaitFor(() => TopModal() is ViewLogin, 20000);
+			}
+		}
+
+		[Fact]
+		public void AWrongPasswordLeavesTheLoginViewWithTheMessageForRefusedCredentials()
+		{
+			LogIn("wrong");
+
+			Assert.True(UiApp.WaitFor(() => TopModal() is ViewLogin view && view.FindByName<Label>("LabelMessage").Text == Texts.ViewLogin_InfoAuthenticationFailed, 20000), "the login view did not show the refusal");
+			Assert.False(App.Authenticated);
+		}
+	}
+}
