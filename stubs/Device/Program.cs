@@ -21,7 +21,8 @@ namespace SoldeTor.Device
   back | home | resume      the phone's Back and Home keys; bring the app back (sleep/resume)
   launch                    tap the app's icon on the home screen
   notification <n> [action] tap a posted notification (n as listed), or one of its actions (number or title)
-  link <url>                the current web view follows a link, e.g. xpc://closeview
+  link <url> [payload]      the current web view follows a link, e.g. xpc://closeview; a bridge command's payload
+                            given as text is sent as the page does (Base64), e.g. link xpc://searchcontacts Carla
   js <name>.<method> [args] the page's script calls a JavaScript interface, e.g. js jsBridge.callxpc xpc://closeview
   push key=value ...        a push message arrives (the FCM broadcast), e.g. push alert=""Hi"" data={""MessageType"":""1""}
   share <file> [mime]       share an image into the app
@@ -159,7 +160,7 @@ namespace SoldeTor.Device
 					case "resume": AndroidHost.Resume(); break;
 					case "launch": AndroidHost.Run(AndroidHost.StartLauncher); break;
 					case "notification": Notification(Words(rest)); break;
-					case "link": Link(Unquote(rest)); break;
+					case "link": Link(rest); break;
 					case "js": Js(Words(rest)); break;
 					case "push": Push(Words(rest)); break;
 					case "share": Share(Words(rest)); break;
@@ -194,20 +195,13 @@ namespace SoldeTor.Device
 
 		static Android.Webkit.WebView CurrentWebView() => screen.WebViews.LastOrDefault() ?? throw new InvalidOperationException("the screen shows no web view");
 
-		/// <summary>The page follows a link: the web view asks its client first, then loads it (where the client may intercept it).</summary>
-		static void Link(string url)
+		/// <summary>The page follows a link; "xpc://command payload" sends the payload as the page's script does, Base64 of its UTF-8 as the query.</summary>
+		static void Link(string rest)
 		{
 			var web = CurrentWebView();
-			AndroidHost.Run(() => { if (!web.WebViewClient.ShouldOverrideUrlLoading(web, new LinkRequest(url))) web.LoadUrl(url); });
-		}
-
-		sealed class LinkRequest : Java.Lang.Object, Android.Webkit.IWebResourceRequest
-		{
-			public LinkRequest(string url) { Url = Android.Net.Uri.Parse(url); }
-			public Android.Net.Uri Url { get; }
-			public string Method => "GET";
-			public bool IsForMainFrame => true;
-			public IDictionary<string, string> RequestHeaders { get; } = new Dictionary<string, string>();
+			var space = rest.IndexOf(' ');
+			var url = space < 0 ? rest : rest.Substring(0, space) + "?" + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(Unquote(rest.Substring(space + 1).Trim())));
+			AndroidHost.Run(() => Screen.Follow(web, url));
 		}
 
 		/// <summary>The page's script calls an interface the app added; like a browser, it runs on the web view's own thread, not the main one.</summary>

@@ -182,6 +182,13 @@ namespace SoldeTor.Device
 					}
 					return;
 			}
+			if (view is MR.Gestures.ContentView touch)
+			{
+				// A finger touches the view and lifts (MR.Gestures raises Down, Up and Tapped from the touches).
+				Line(depth, $"{Add(new Item { Name = touch.StyleId, Text = touch.StyleId, Tap = () => { touch.OnTouchDown(Point.Zero); touch.OnTouchUp(Point.Zero); } })} touch area{Name(touch)}");
+				foreach (var child in ((IElementController)view).LogicalChildren) Element(child, depth + 1);
+				return;
+			}
 			if (tap != null) Line(depth, $"{Add(new Item { Name = view.StyleId, Text = view.StyleId, Tap = () => Tapped(view) })} tap area {view.GetType().Name}{Name(view)}");
 			else if (view is Image image && image.Source != null && !(image.Source is StreamImageSource)) Line(depth, $"image{Name(image)} {image.Source}");
 			foreach (var child in ((IElementController)view).LogicalChildren) Element(child, depth + (tap != null ? 1 : 0));
@@ -195,9 +202,32 @@ namespace SoldeTor.Device
 			if (native == null) { Line(depth + 1, "(no web view renderer)"); return; }
 			WebViews.Add(native);
 			Line(depth + 1, $"loaded {native.Url}{(native.IsLoading ? " (loading)" : string.Empty)}; {native.PageContent?.Length ?? 0} chars; JS interfaces: {string.Join(", ", native.JavascriptInterfaces.Keys)}");
+			// The page as a person reads it: its paragraphs, each link tappable.
+			foreach (System.Text.RegularExpressions.Match p in System.Text.RegularExpressions.Regex.Matches(native.PageContent ?? string.Empty, "<p>(.*?)</p>"))
+				Line(depth + 1, "page: " + System.Net.WebUtility.HtmlDecode(System.Text.RegularExpressions.Regex.Replace(p.Groups[1].Value, "<a href=\"([^\"]*)\">(.*?)</a>", a =>
+				{
+					var href = System.Net.WebUtility.HtmlDecode(a.Groups[1].Value);
+					var url = Uri.TryCreate(new Uri(native.Url), href, out var u) ? u.OriginalString : href;
+					return $"{Add(new Item { Text = System.Net.WebUtility.HtmlDecode(a.Groups[2].Value), Tap = () => Follow(native, url) })} link {a.Groups[2].Value}";
+				})));
 			var scripts = native.EvaluatedScripts;
 			foreach (var script in scripts.Skip(Math.Max(0, scripts.Count - 5))) Line(depth + 1, "js sent: " + Shorten(script, 160));
 			if (scripts.Count > 5) Line(depth + 1, $"({scripts.Count} scripts sent in all)");
+		}
+
+		/// <summary>The page follows a link: the web view asks its client first, then loads it (where the client may intercept it).</summary>
+		public static void Follow(Android.Webkit.WebView web, string url)
+		{
+			if (!web.WebViewClient.ShouldOverrideUrlLoading(web, new LinkRequest(url))) web.LoadUrl(url);
+		}
+
+		sealed class LinkRequest : Java.Lang.Object, Android.Webkit.IWebResourceRequest
+		{
+			public LinkRequest(string url) { Url = Android.Net.Uri.Parse(url); }
+			public Android.Net.Uri Url { get; }
+			public string Method => "GET";
+			public bool IsForMainFrame => true;
+			public IDictionary<string, string> RequestHeaders { get; } = new Dictionary<string, string>();
 		}
 
 		static string Shorten(string s, int max) => (s = (s ?? string.Empty).Replace("\n", " ")).Length <= max ? s : s.Substring(0, max) + "…";

@@ -16,7 +16,7 @@ namespace SoldeTor.StubServer
   event <user> <Type> [json]              any server event
   quit";
 
-        static readonly string[] PresenceStates = { "None", "Available", "Busy", "BeRightBack", "BeRightBackIdle", "DoNotDisturb", "Unavailable", "LoggedOff", "SpeakingExternal", "SpeakingInternal", "RingingExternal", "RingingInternal" };
+        internal static readonly string[] PresenceStates = { "None", "Available", "Busy", "BeRightBack", "BeRightBackIdle", "DoNotDisturb", "Unavailable", "LoggedOff", "SpeakingExternal", "SpeakingInternal", "RingingExternal", "RingingInternal" };
 
         public static string Execute(StubServer server, string line)
         {

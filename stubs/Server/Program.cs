@@ -63,6 +63,7 @@ namespace SoldeTor.StubServer
             app.MapHub<SoftphoneMobileHub>("/softphoneMobileHub");
             app.MapHub<SoftphoneMobileHub>("/WebClientApi/softphoneMobileHub");
             WebAppApi.Map(app, server.Store, server.Phone);
+            WebPages.Map(app, server.Store, server.Phone);
             EventObserverApi.Map(app, server.Store, server.Phone);
             Api.Map(app, server.Store, server.Phone);
             app.MapPost("/admin/command", async (HttpContext ctx) =>

@@ -15,7 +15,8 @@ namespace SoldeTor.StubServer
         public List<int> Features { get; set; } = new();
         public List<int> Licenses { get; set; } = new();
         public bool ImAttachmentsAllow { get; set; } = true;
-        public int ImAttachmentsMaxSize { get; set; } = 10 * 1024 * 1024;
+        /// <summary>In MB, as the app reads it.</summary>
+        public int ImAttachmentsMaxSize { get; set; } = 10;
         public bool CommandConversationMeetingNewIsVisible { get; set; } = true;
         public List<string> Patterns { get; set; } = new();
         public List<JsonObject> VDirAdapters { get; set; } = new();

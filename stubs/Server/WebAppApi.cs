@@ -153,7 +153,7 @@ namespace SoldeTor.StubServer
                 }
                 using var buffer = new MemoryStream();
                 await ctx.Request.Body.CopyToAsync(buffer);
-                if (buffer.Length > store.Data.ImAttachmentsMaxSize)
+                if (buffer.Length > store.Data.ImAttachmentsMaxSize * 1024L * 1024)
                 {
                     return Results.StatusCode((int)HttpStatusCode.InternalServerError);
                 }

@@ -40,7 +40,7 @@ namespace SoldeTor.Tests
 		static Page TopModal() => Application.Current.MainPage.Navigation.ModalStack.LastOrDefault();
 
 		/// <summary>The login view the start shows (after another test, the app comes back from the background without a valid credential).</summary>
-		static ViewLogin LoginView()
+		internal static ViewLogin LoginView()
 		{
 			if (!UiApp.WaitFor(() => TopModal() is ViewLogin, 2000))
 				UiTests.Restart(credentialValid: false);
@@ -49,12 +49,12 @@ namespace SoldeTor.Tests
 		}
 
 		/// <summary>What stubs/Device does for "type" and "tap": through the element's native view.</summary>
-		static Android.Views.View Native(Page page, string name) => (Android.Views.View)AndroidHost.Run(() => { var r = Platform.GetRenderer(page.FindByName<VisualElement>(name)); return r.GetType().GetProperty("Control").GetValue(r); });
+		internal static Android.Views.View Native(Page page, string name) => (Android.Views.View)AndroidHost.Run(() => { var r = Platform.GetRenderer(page.FindByName<VisualElement>(name)); return r.GetType().GetProperty("Control").GetValue(r); });
 
-		void LogIn(string password)
+		internal static void LogIn(string url, string password)
 		{
 			var login = LoginView();
-			AndroidHost.Run(() => ((Android.Widget.EditText)Native(login, "EntryWebAppUrl")).Text = server.Server.WebAppUrl);
+			AndroidHost.Run(() => ((Android.Widget.EditText)Native(login, "EntryWebAppUrl")).Text = url);
 			AndroidHost.Run(() => ((Android.Widget.EditText)Native(login, "EntryWebAppCredentialUserName")).Text = "alice");
 			AndroidHost.Run(() => ((Android.Widget.EditText)Native(login, "EntryWebAppCredentialPassword")).Text = password);
 			AndroidHost.Run(() => Native(login, "ButtonLogin").PerformClick());
@@ -63,7 +63,7 @@ namespace SoldeTor.Tests
 		[Fact]
 		public void TheSampleUserLogsInToTheMainViewAndTheServersEventsReachItsTabs()
 		{
-			LogIn("alice-secret");
+			LogIn(server.Server.WebAppUrl, "alice-secret");
 			try
 			{
 				Assert.True(UiApp.WaitFor(() => Application.Current.MainPage is ViewMain && App.Authenticated, 20000), "the login did not lead to the main view");
@@ -80,7 +80,7 @@ namespace SoldeTor.Tests
 		[Fact]
 		public void AWrongPasswordLeavesTheLoginViewWithTheMessageForRefusedCredentials()
 		{
-			LogIn("wrong");
+			LogIn(server.Server.WebAppUrl, "wrong");
 
 			Assert.True(UiApp.WaitFor(() => TopModal() is ViewLogin view && view.FindByName<Label>("LabelMessage").Text == Texts.ViewLogin_InfoAuthenticationFailed, 20000), "the login view did not show the refusal");
 			Assert.False(App.Authenticated);

@@ -109,6 +109,8 @@ namespace Square.OkHttp3
 				if (type != null) Headers.TryAddWithoutValidation("Content-Type", type.Text);
 			}
 			protected override Task SerializeToStreamAsync(Stream stream, TransportContext context) => Task.Run(() => body.WriteTo(new Square.OkIO.StreamSink(stream)));
+			// A synchronous call (Execute) sends the body synchronously.
+			protected override void SerializeToStream(Stream stream, TransportContext context, System.Threading.CancellationToken cancellationToken) => body.WriteTo(new Square.OkIO.StreamSink(stream));
 			protected override bool TryComputeLength(out long length) { length = body.ContentLength(); return length >= 0; }
 		}
 	}

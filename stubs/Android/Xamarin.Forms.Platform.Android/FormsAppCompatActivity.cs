@@ -70,7 +70,9 @@ namespace Xamarin.Forms.Platform.Android
 
 		protected override void OnStart() { base.OnStart(); }
 		protected override void OnResume() { base.OnResume(); }
-		protected override void OnPause() { base.OnPause(); application?.SendSleep(); }
+		protected override void OnPause() { base.OnPause(); }
+		// The application sleeps when the activity stops (pause then stop), not when a new intent only pauses it.
+		protected override void OnStop() { base.OnStop(); application?.SendSleep(); }
 		protected override void OnRestart() { base.OnRestart(); application?.SendResume(); }
 
 		protected override void OnDestroy()

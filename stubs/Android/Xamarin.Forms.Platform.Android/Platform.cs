@@ -15,6 +15,8 @@ namespace Xamarin.Forms.Platform.Android
 		readonly Context context;
 		readonly List<Page> modals = new List<Page>();
 		readonly global::Android.Widget.FrameLayout root;
+		readonly List<Page> shown = new List<Page>();
+		bool disposed;
 
 		internal Platform(Context context, Page page)
 		{
@@ -22,6 +24,7 @@ namespace Xamarin.Forms.Platform.Android
 			Page = page;
 			root = new global::Android.Widget.FrameLayout(context);
 			Attach(page, root);
+			global::Android.Host.AndroidHost.Post(UpdateShown);
 		}
 
 		public Page Page { get; }
@@ -42,8 +45,24 @@ namespace Xamarin.Forms.Platform.Android
 			}
 		}
 
-		internal void PushModal(Page page) { modals.Add(page); Attach(page, root); }
-		internal void PopModal(Page page) { modals.Remove(page); Detach(page); }
+		internal void PushModal(Page page) { modals.Add(page); Attach(page, root); global::Android.Host.AndroidHost.Post(UpdateShown); }
+		internal void PopModal(Page page) { modals.Remove(page); Detach(page); global::Android.Host.AndroidHost.Post(UpdateShown); }
+
+		/// <summary>As page renderers do when their views come onto and leave the window: the pages now shown (the top page and, within it, the shown page of its navigation, tabs or flyout) appear, the others that were shown disappear.</summary>
+		void UpdateShown()
+		{
+			var now = new List<Page>();
+			for (var p = disposed ? null : modals.LastOrDefault() ?? Page; p != null; p = p is NavigationPage n ? n.CurrentPage : p is TabbedPage t ? t.CurrentPage : p is FlyoutPage f ? (f.IsPresented ? f.Flyout : f.Detail) : null) now.Add(p);
+			foreach (var p in shown.Except(now).Reverse().ToList()) p.SendDisappearing();
+			shown.Clear();
+			shown.AddRange(now);
+			foreach (var p in now) p.SendAppearing();
+		}
+
+		void OnPagePropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+		{
+			if (e.PropertyName is "CurrentPage" or nameof(FlyoutPage.IsPresented) or nameof(FlyoutPage.Detail)) global::Android.Host.AndroidHost.Post(UpdateShown);
+		}
 
 		void Attach(Element element, global::Android.Views.ViewGroup parent)
 		{
@@ -78,6 +97,9 @@ namespace Xamarin.Forms.Platform.Android
 		void CreateTree(Element element, global::Android.Views.ViewGroup parent)
 		{
 			var next = parent;
+			if (element is Page page) { page.PropertyChanged -= OnPagePropertyChanged; page.PropertyChanged += OnPagePropertyChanged; }
+			// On the platform now (a page sends its alerts and action sheets only then).
+			if (element is VisualElement onPlatform) onPlatform.IsPlatformEnabled = true;
 			if (element is VisualElement visual && GetRenderer(visual) == null)
 			{
 				var renderer = CreateRendererWithContext(visual, context);
@@ -95,6 +117,8 @@ namespace Xamarin.Forms.Platform.Android
 		void DisposeTree(Element element)
 		{
 			foreach (var child in ((IElementController)element).LogicalChildren.ToList()) DisposeTree(child);
+			if (element is Page page) page.PropertyChanged -= OnPagePropertyChanged;
+			if (element is VisualElement offPlatform) offPlatform.IsPlatformEnabled = false;
 			if (element is VisualElement visual && GetRenderer(visual) is IVisualElementRenderer renderer)
 			{
 				renderers.Remove(visual);
@@ -117,6 +141,8 @@ namespace Xamarin.Forms.Platform.Android
 
 		public void Dispose()
 		{
+			disposed = true;
+			UpdateShown();
 			foreach (var m in modals.ToList()) Detach(m);
 			modals.Clear();
 			Detach(Page);

@@ -128,6 +128,7 @@ namespace Android.Webkit
 		readonly Dictionary<string, Java.Lang.Object> interfaces = new Dictionary<string, Java.Lang.Object>();
 		readonly List<string> scripts = new List<string>();
 		WebViewClient client = new WebViewClient();
+		string pendingUrl;
 
 		public WebView(Context context) : base(context) { }
 		public WebSettings Settings { get; } = new WebSettings();
@@ -168,7 +169,7 @@ namespace Android.Webkit
 
 		public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl)
 		{
-			Url = baseUrl ?? "about:blank";
+			pendingUrl = Url = baseUrl ?? "about:blank";
 			PageContent = data;
 			client.OnPageStarted(this, Url, null);
 			client.OnPageFinished(this, Url);
@@ -178,17 +179,21 @@ namespace Android.Webkit
 
 		public void LoadUrl(string url) => LoadUrl(url, null);
 
+		/// <summary>Like a real web view, the load commits (the address changes, OnPageStarted) only once a response comes; an intercepted 204 (No Content) commits nothing.</summary>
 		public void LoadUrl(string url, IDictionary<string, string> additionalHttpHeaders)
 		{
-			OriginalUrl = Url = url;
+			pendingUrl = url;
 			IsLoading = true;
-			var looper = Android.OS.Looper.MainLooper;
-			client.OnPageStarted(this, url, null);
 			var request = new Request(url, additionalHttpHeaders);
 			LastLoad = Task.Run(async () =>
 			{
 				WebResourceResponse intercepted = null;
 				try { intercepted = client.ShouldInterceptRequest(this, request); } catch { }
+				if (intercepted?.StatusCode == 204)
+				{
+					Android.Host.AndroidHost.Post(() => { if (pendingUrl == url) { pendingUrl = Url; IsLoading = false; } });
+					return;
+				}
 				if (intercepted != null)
 				{
 					var text = intercepted.Data == null ? string.Empty : await new StreamReader(intercepted.Data).ReadToEndAsync();
@@ -215,7 +220,7 @@ namespace Android.Webkit
 				}
 				catch (HttpRequestException e) when (e.InnerException is System.Security.Authentication.AuthenticationException)
 				{
-					Android.Host.AndroidHost.Post(() => { var handler = new SslErrorHandler(); client.OnReceivedSslError(this, handler, new Android.Net.Http.SslError(3, url)); Finish(url, null, null, null); });
+					Android.Host.AndroidHost.Post(() => Finish(url, null, null, null, () => client.OnReceivedSslError(this, new SslErrorHandler(), new Android.Net.Http.SslError(3, url))));
 				}
 				catch (Exception e)
 				{
@@ -224,9 +229,12 @@ namespace Android.Webkit
 			});
 		}
 
-		void Finish(string url, string content, WebResourceResponse httpError, WebResourceError error)
+		void Finish(string url, string content, WebResourceResponse httpError, WebResourceError error, Action sslError = null)
 		{
-			if (Url != url) return;
+			if (pendingUrl != url) return;
+			OriginalUrl = Url = url;
+			client.OnPageStarted(this, url, null);
+			sslError?.Invoke();
 			PageContent = content;
 			var request = new Request(url, null);
 			if (error != null) client.OnReceivedError(this, request, error);
