@@ -82,6 +82,7 @@ namespace SoldeTor.Tests
 		[Fact]
 		public async Task ContactCacheAnswersASearchFromStoredLiteContacts()
 		{
+			var anonymous = ServerCommunicationManagement.Instance == null;
 			ServerCommunicationManagement.InitApiClient(Guid.NewGuid(), new LogAdapterWithLevel(LogUncategorized.Instance));
 			var dependencies = new Dependencies(new ContactCache(new ContactItems(Path.Combine(root, "Contacts.db"))));
 			var source = new ContactSourceGarveNix(dependencies);
@@ -98,6 +99,8 @@ namespace SoldeTor.Tests
 			Assert.Equal(new[] { "1" }, found.Select(c => c.Id));
 			Assert.Equal("+49 170 1234567", found[0].MobileNumber);
 			Assert.Equal(new[] { "3" }, (await source.GetContacts("hub")).Select(c => c.Id));
+			// The first Init wins: an anonymous instance made here would stay in place of the one the app's start makes in a later test.
+			if (anonymous) typeof(ServerCommunicationManagement).GetProperty(nameof(ServerCommunicationManagement.Instance)).SetValue(null, null);
 		}
 
 		[Fact]

@@ -58,7 +58,7 @@ namespace SoldeTor.Tests
 			var states = new ConcurrentQueue<MultiState>();
 			engine.Service.StateChanged += () => states.Enqueue(engine.Service.CurrentState);
 
-			engine.Service.Start();
+			engine.Service.SetSoftPhoneForUserIsEnabled(true);
 
 			await WaitUntil(() => engine.Service.CurrentState == MultiState.LineInService);
 			Assert.Equal(
@@ -155,7 +155,7 @@ namespace SoldeTor.Tests
 			public static async Task<Engine> InServiceAsync()
 			{
 				var engine = new Engine();
-				engine.Service.Start();
+				engine.Service.SetSoftPhoneForUserIsEnabled(true);
 				await WaitUntil(() => engine.Service.CurrentState == MultiState.LineInService);
 				return engine;
 			}

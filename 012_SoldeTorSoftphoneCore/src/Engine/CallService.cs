@@ -467,7 +467,10 @@ public abstract class CallService : ICallService
 
     public bool IsLocalMediaCreated { get; protected set; }
 
-    public bool IsSoftPhoneEnabled { get; private set; } = true;
+    /// <summary>
+    /// Off until the user's device list shows a mobile softphone (SetSoftPhoneForUserIsEnabled), which starts the service.
+    /// </summary>
+    public bool IsSoftPhoneEnabled { get; private set; }
 
     public bool IsReopenSoftphonePending { get; set; }
 
@@ -559,7 +562,8 @@ public abstract class CallService : ICallService
 
     public void SetSoftPhoneForUserIsEnabled(bool isEnabled)
     {
-        if (IsSoftPhoneEnabled == isEnabled)
+        // Enabled again (a device list after a new login) starts a stopped service; Start is ignored outside NotInService.
+        if (IsSoftPhoneEnabled == isEnabled && !isEnabled)
         {
             return;
         }

@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Android.Host;
+using CALBEREL.SoldeTor;
+using CALBEREL.SoldeTor.Android.UI.Controls;
+using CALBEREL.SoldeTor.Localization;
+using CALBEREL.SoldeTor.UI.Views;
+using SoldeTor.Softphone.Core.Engine;
+using SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MonoStates;
+using SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+using ServerCall = SoldeTor.StubServer.Call;
+using ServerPhone = SoldeTor.StubServer.Phone;
+
+namespace SoldeTor.Tests
+{
+	/// <summary>
+	/// The softphone's calls from the start: the launcher's app logs in to the server stand-in, the page asks for the
+	/// telephony devices (which brings the softphone into service), and calls run through the hub, the WebClientApi and
+	/// the IceLink stand-in.
+	/// </summary>
+	[Collection("UI")]
+	public class CallTests : IClassFixture<StartServer>
+	{
+		private readonly StartServer server;
+
+		public CallTests(UiApp app, StartServer server) { this.server = server; }
+
+		static Page TopModal() => Application.Current.MainPage.Navigation.ModalStack.LastOrDefault();
+
+		static IEnumerable<Element> All(Element element) => new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(All));
+
+		/// <summary>The softphone view, shown in a navigation page over the main view.</summary>
+		static ViewSoftphoneCall CallView() => TopModal() is Page top ? All(top).OfType<ViewSoftphoneCall>().FirstOrDefault() : null;
+
+		/// <summary>What the web page's script does: it calls the bridge's JavaScript interface with an xpc link.</summary>
+		static void Script(string link) => new WebViewJavascriptInterface().callxpc(link);
+
+		/// <summary>A person taps the softphone view's button with this text (through its native view).</summary>
+		static void Tap(string text) => AndroidHost.Run(() =>
+		{
+			var renderer = Platform.GetRenderer(All(CallView()).OfType<Button>().First(b => b.Text == text));
+			((Android.Views.View)renderer.GetType().GetProperty("Control").GetValue(renderer)).PerformClick();
+		});
+
+		static ICall AppCall => CallService.Instance.SelectedCall;
+
+		ServerCall Far => server.Server.Phone.CallsOf(server.Server.Store.UserByName("alice")).SingleOrDefault();
+
+		void InService()
+		{
+			StartTests.LogIn(server.Server.WebAppUrl, "alice-secret");
+			Assert.True(UiApp.WaitFor(() => Application.Current.MainPage is ViewMain && App.Authenticated, 20000), "the login did not lead to the main view");
+			Script("xpc://gettelephonydevices");
+			Assert.True(UiApp.WaitFor(() => CallService.Instance.CurrentState == MultiState.LineInService, 20000), "the softphone did not come into service");
+		}
+
+		void LogOut()
+		{
+			server.Server.Execute("hangup all");
+			AndroidHost.Run(App.Logout);
+			UiApp.WaitFor(() => TopModal() is ViewLogin, 20000);
+		}
+
+		bool Journal(string number, int state)
+		{
+			lock (server.Server.Store.Gate) return server.Server.Store.UserByName("alice").Journal.Any(j => j.Number == number && j.State == state);
+		}
+
+		[Fact]
+		public void AnOutgoingCallFromThePageConnectsHoldsAndHangsUp()
+		{
+			InService();
+			try
+			{
+				Script("xpc://dialsoftphone?" + Convert.ToBase64String(Encoding.UTF8.GetBytes("+49 30 1234567-202")));
+
+				// The offer went to the server, its answer came back (SdpReceived), the media connection and the call connected.
+				Assert.True(UiApp.WaitFor(() => AppCall.State == MonoState.Connected && AppCall.WebRTCState == WebRTCState.Connected && Far?.RemoteSdp != null, 20000), "the call did not connect");
+				Assert.True(UiApp.WaitFor(() => CallView() is ViewSoftphoneCall view && All(view).OfType<Label>().Any(l => l.Text == "Bob Berger"), 10000), "the call view does not show the partner");
+
+				Tap(Texts.ViewSoftphone_HoldLabelText);
+				Assert.True(UiApp.WaitFor(() => AppCall.State == MonoState.OnHold && Far?.State == ServerPhone.OnHold, 10000), "the call was not held");
+				Tap(Texts.ViewSoftphone_HoldLabelText);
+				Assert.True(UiApp.WaitFor(() => AppCall.State == MonoState.Connected && Far?.State == ServerPhone.Connected, 10000), "the call was not taken back");
+
+				Tap(Texts.ViewSoftphone_CallEndingTextInfo);
+				Assert.True(UiApp.WaitFor(() => !CallService.Instance.HasCalls && CallService.Instance.CurrentState == MultiState.LineInService && Far == null, 10000), "the call did not end");
+				Assert.True(Journal("+49 30 1234567-202", 81), "the journal has no outgoing call");
+			}
+			finally
+			{
+				LogOut();
+			}
+		}
+
+		[Fact]
+		public void AnIncomingCallIsAcceptedFromItsNotificationAndEndedByTheFarSide()
+		{
+			InService();
+			try
+			{
+				server.Server.Execute("ring alice +4930123 Bob");
+				var ringing = default((string Tag, int Id, Android.App.Notification Notification));
+				Assert.True(UiApp.WaitFor(() => (ringing = AndroidHost.NotificationManager.Posted.LastOrDefault(p => p.Notification.Actions.Count == 2)).Notification != null, 10000), "no call notification");
+
+				AndroidHost.Run(() => AndroidHost.NotificationManager.Tap(ringing.Id, ringing.Tag, 0));
+				Assert.True(UiApp.WaitFor(() => AppCall.IsInbound && AppCall.State == MonoState.Connected && Far?.State == ServerPhone.Connected, 20000), "the accepted call did not connect");
+				Assert.True(UiApp.WaitFor(() => CallView() is ViewSoftphoneCall view && All(view).OfType<Label>().Any(l => l.Text == "Bob"), 10000), "the call view does not show the caller");
+
+				server.Server.Execute("hangup all");
+				Assert.True(UiApp.WaitFor(() => !CallService.Instance.HasCalls && CallService.Instance.CurrentState == MultiState.LineInService, 10000), "the call did not end");
+				Assert.True(Journal("+4930123", 1), "the journal has no answered call");
+			}
+			finally
+			{
+				LogOut();
+			}
+		}
+	}
+}
