@@ -8,12 +8,14 @@ namespace Xamarin.Essentials
 		static readonly KeyValueFile store = new KeyValueFile("securestorage.json");
 
 		/// <summary>Null when nothing is stored under the key.</summary>
-		public static Task<string> GetAsync(string key) => Task.Run(() => store.TryGet(key, out var value) ? value : null);
+		public static Task<string> GetAsync(string key) => Task.FromResult(store.TryGet(key, out var value) ? value : null);
 
+		/// <summary>Written before it returns, as the phone's own store does.</summary>
 		public static Task SetAsync(string key, string value)
 		{
 			if (value == null) throw new System.ArgumentNullException(nameof(value));
-			return Task.Run(() => store.Set(key, value));
+			store.Set(key, value);
+			return Task.CompletedTask;
 		}
 
 		public static bool Remove(string key) => store.Remove(key);
