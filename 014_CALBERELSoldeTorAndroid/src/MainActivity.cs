@@ -1017,9 +1017,6 @@ namespace CALBEREL.SoldeTor.Android
 
             LogUncategorized.Instance.Write(() => $"{nameof(MainActivity)}.InitWidget: prepared settings. {nameof(App.ModelFeatures)} = [{string.Join(", ", App.ModelFeatures)}], {nameof(App.ModelLicenses)} = [{string.Join(", ", App.ModelLicenses)}]" + $", {nameof(App.PatternAvailableExists)} = [{App.PatternAvailableExists}], {nameof(App.PatternPauseExists)} = [{App.PatternPauseExists}]" + $", {nameof(App.PatternUnavailableExists)} = [{App.PatternUnavailableExists}], SupportsWidgetsPresence = [{VersionInformation.Instance.CheckServiceVersion(ServiceVersions.V7_0_0_0)}]");
           }
-
-          // Runs even when the preferences could not be opened, so the widget is always refreshed.
-          WidgetProvider.Init(this);
         }
         catch { }
       }
@@ -1027,6 +1024,9 @@ namespace CALBEREL.SoldeTor.Android
       {
           try { if ((editor != null)) editor.Commit(); }
           catch (Exception exception) { LogUncategorized.Instance.Write(() => $"{nameof(MainActivity)}.InitWidget: failed to commit settings", exception); }
+
+          // Runs after the commit, even when the preferences could not be opened, so the widget is always refreshed with them.
+          try { WidgetProvider.Init(this); } catch { }
 
           try { if ((editor != null)) editor.Dispose(); } catch { }
           try { if ((settings != null)) settings.Dispose(); } catch { }

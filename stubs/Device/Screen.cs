@@ -135,6 +135,10 @@ namespace SoldeTor.Device
 			var tap = view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
 			switch (view)
 			{
+				case MR.Gestures.Label touchLabel:
+					// A finger touches the label and lifts (MR.Gestures raises Down and Up).
+					Line(depth, $"{Add(new Item { Name = touchLabel.StyleId, Text = touchLabel.Text, Tap = () => { touchLabel.OnTouchDown(Point.Zero); touchLabel.OnTouchUp(Point.Zero); } })} touch label{Name(touchLabel)} {Quote(touchLabel.Text)}");
+					return;
 				case Label label:
 					var labelText = label.FormattedText?.ToString() ?? label.Text;
 					if (string.IsNullOrWhiteSpace(labelText) && tap == null) return;
@@ -260,7 +264,11 @@ namespace SoldeTor.Device
 			if (cell is SwitchCell sw) item.Tap = () => sw.On = !sw.On;
 			if (cell is EntryCell ec) item.Type = s => ec.Text = s;
 			Line(depth, $"{Add(item)} row {Quote(item.Text)}{(cell.ContextActions.Count > 0 ? " (menu: " + string.Join("|", cell.ContextActions.Select(a => a.Text)) + ")" : string.Empty)}");
+			// A row's own buttons and fields are tapped and typed into apart from the row.
+			if (cell is ViewCell vc && vc.View != null && HasInput(vc.View)) Element(vc.View, depth + 1);
 		}
+
+		static bool HasInput(Element element) => !(element is VisualElement v && !v.IsVisible) && (element is Button || element is InputView || ((IElementController)element).LogicalChildren.Any(HasInput));
 
 		static string CellText(Cell cell)
 		{

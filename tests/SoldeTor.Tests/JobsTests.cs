@@ -9,7 +9,7 @@ using Xunit;
 
 namespace SoldeTor.Tests
 {
-	/// <summary>The jobs of the tabs' web views from the start: the launcher's app logs in, a tab loads its page from the server stand-in, and the page's links run through the web view, its client and the bridge.</summary>
+	/// <summary>The jobs of the tabs' web views from the start: the launcher's app logs in, a tab loads its page from the server stand-in, and the page's links run through the web view, its client and the bridge; a push and the home-screen widget go through the app's receivers.</summary>
 	[Collection("UI")]
 	public class JobsTests : IClassFixture<StartServer>
 	{
@@ -48,6 +48,58 @@ namespace SoldeTor.Tests
 				Assert.True(UiApp.WaitFor(() => { lock (server.Server.Store.Gate) return !server.Server.Store.UserByName("alice").Journal.Any(j => j.Id == "J2"); }, 20000), "the server still holds the item");
 				// The bridge's link answered with No Content leaves the page where it was.
 				Assert.Equal(page, AndroidHost.Run(() => web.Url));
+			}
+			finally
+			{
+				AndroidHost.Run(App.Logout);
+				UiApp.WaitFor(() => TopModal() is ViewLogin, 20000);
+			}
+		}
+
+		[Fact]
+		public void AChatPushInTheBackgroundPostsANotificationWhoseTapOpensThatChat()
+		{
+			StartTests.LogIn(server.Server.WebAppUrl, "alice-secret");
+			try
+			{
+				Assert.True(UiApp.WaitFor(() => Application.Current.MainPage is ViewMain && App.Authenticated, 20000), "the login did not lead to the main view");
+				AndroidHost.Home();
+				Assert.True(UiApp.WaitFor(() => App.Paused, 10000), "the app did not go to the background");
+				// Google Play services hands the push to the app's receivers as an ordered broadcast.
+				var push = new Android.Content.Intent("com.google.android.c2dm.intent.RECEIVE");
+				push.PutExtra("alert", "Bob: hi");
+				push.PutExtra("data", "{\"MessageType\":\"IncomingMessage\",\"MessageExtras.Id\":\"C1\"}");
+				AndroidHost.SendBroadcast(AndroidHost.Application, push, true);
+				Assert.True(UiApp.WaitFor(() => AndroidHost.NotificationManager.Posted.Any(p => p.Notification.Text == "Bob: hi"), 10000), "no notification was posted");
+
+				var (tag, id, _) = AndroidHost.NotificationManager.Posted.Last(p => p.Notification.Text == "Bob: hi");
+				AndroidHost.Run(() => AndroidHost.NotificationManager.Tap(id, tag));
+				Assert.True(UiApp.WaitFor(() => AndroidHost.Run(() => NavigationManager.Instance.CurrentView is ViewChat { ChatId: "C1" }), 20000), "the tap did not open the chat");
+			}
+			finally
+			{
+				if (!AndroidHost.IsInForeground) AndroidHost.Resume();
+				AndroidHost.Run(App.Logout);
+				UiApp.WaitFor(() => TopModal() is ViewLogin, 20000);
+			}
+		}
+
+		[Fact]
+		public void TheWidgetShowsThePresenceButtonsAfterTheLoginAndItsPauseButtonSetsThePresenceOnTheServer()
+		{
+			var context = Android.App.Application.Context;
+			Android.Widget.RemoteViews Views() => Android.Appwidget.AppWidgetManager.GetInstance(context).ViewsOf(typeof(CALBEREL.SoldeTor.Android.WidgetProvider));
+			// The widget on a phone where the app never logged in: its own preferences are empty.
+			AndroidHost.Run(() => context.GetSharedPreferences("Widget", Android.Content.FileCreationMode.Private).Edit().Clear().Commit());
+			AndroidHost.Run(() => CALBEREL.SoldeTor.Android.WidgetProvider.Init(context));
+			StartTests.LogIn(server.Server.WebAppUrl, "alice-secret");
+			try
+			{
+				Assert.True(UiApp.WaitFor(() => Application.Current.MainPage is ViewMain && App.Authenticated, 20000), "the login did not lead to the main view");
+				Assert.True(UiApp.WaitFor(() => AndroidHost.Run(() => Views()?.Root.FindViewById(CALBEREL.SoldeTor.Android.Resource.Id.widgetpresencebuttons).Visibility == Android.Views.ViewStates.Visible), 20000), "the widget shows no presence buttons after the login");
+
+				AndroidHost.Run(() => Views().Tap(CALBEREL.SoldeTor.Android.Resource.Id.widgetpresencepausebutton));
+				Assert.True(UiApp.WaitFor(() => { lock (server.Server.Store.Gate) return server.Server.Store.UserByName("alice").Presence.State == 3; }, 20000), "the server's presence is not Pause's");
 			}
 			finally
 			{

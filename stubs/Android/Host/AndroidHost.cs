@@ -313,7 +313,7 @@ namespace Android.Host
 			lock (stack) stack.Add(activity);
 			Record("activity", $"{type.Name} ({intent})");
 			activity.PerformCreate(null);
-			if (activity.IsFinishing) { Destroy(activity); if (top != null && !top.IsFinishing && top == CurrentActivity) ShowOnTop(top, wasStopped: false); return; }
+			if (activity.IsFinishing) { Destroy(activity); if (top != null && !top.IsFinishing && top == CurrentActivity) ShowOnTop(top, wasStopped: !IsInForeground); return; }
 			activity.PerformStart();
 			activity.PerformResume();
 			activity.IsResumed = true;
