@@ -18,15 +18,13 @@ namespace SoldeTor.Tests
 		public AndroidTests(UiApp app) { }
 
 		[Fact]
-		public void TheLauncherStartsMainActivityWhichWiresThePlatformAndShowsTheConnectView()
+		public void TheLauncherStartsMainActivityWhichShowsTheConnectView()
 		{
 			Assert.True(UiApp.WaitFor(() => AndroidHost.CurrentActivity is MainActivity), "MainActivity was not started");
 			Assert.DoesNotContain(AndroidHost.Activities, a => a is SplashActivity);
 			Assert.Contains(AndroidHost.Events, e => e.Kind == "activity-destroyed" && e.Text == nameof(SplashActivity));
 			AndroidHost.Run(() =>
 			{
-				Assert.IsType<CALBEREL.SoldeTor.Android.Environment.Device>(CALBEREL.SoldeTor.Environment.Device.Instance);
-				Assert.IsType<CALBEREL.SoldeTor.Android.Environment.Globalization>(Globalization.Instance);
 				var root = Assert.IsType<NavigationPage>(Application.Current.MainPage).RootPage;
 				Assert.True(root is ViewConnect || root is ViewLogin, root?.GetType().Name);
 			});

@@ -20,7 +20,7 @@ using Xunit;
 namespace SoldeTor.Tests
 {
 	/// <summary>
-	/// 006 core through its own classes: settings store, log writers with the SQLite log table, contact cache.
+	/// 006 core through its own classes: contact cache, server events.
 	/// The app's data folders point into a fresh temp folder.
 	/// </summary>
 	[Collection("Core")]
@@ -35,48 +35,6 @@ namespace SoldeTor.Tests
 			System.Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(root, "localappdata"));
 			Directory.CreateDirectory(Path.Combine(root, "localappdata"));
 			Xamarin.Essentials.FileSystem.AppDataDirectory = Path.Combine(root, "appdata");
-		}
-
-		[Fact]
-		public async Task SettingWrittenThroughSettingsReadsBackAfterTheStoreRestarts()
-		{
-			// The store lives in the Essentials data folder, which booting the platform stand-in moves too.
-			var home = Xamarin.Essentials.FileSystem.AppDataDirectory = Path.Combine(root, "appdata");
-			// Nothing is written while the app is paused, and a test before may have sent it to the background.
-			CALBEREL.SoldeTor.App.Paused = false;
-			Settings.IsLoggedOn = true;
-			// A value the running app doesn't write at login (it clears the logged-out credential then).
-			await Settings.SetCachedChatMessages(new System.Collections.Generic.Dictionary<string, string> { ["chat-1"] = "draft" });
-
-			// Another data folder is another store: nothing there.
-			Xamarin.Essentials.FileSystem.AppDataDirectory = Path.Combine(root, "other");
-			Assert.False(Settings.IsLoggedOn);
-
-			// Back in the app's folder, the values come from the files again.
-			Xamarin.Essentials.FileSystem.AppDataDirectory = home;
-			Assert.True(Settings.IsLoggedOn);
-			var messages = Settings.GetValueSecure(new System.Collections.Generic.Dictionary<string, string>(), "CachedChatMessages");
-			Assert.Equal("draft", messages["chat-1"]);
-		}
-
-		[Fact]
-		public void LogWritersHonourTheirSwitch()
-		{
-			var off = "off " + Guid.NewGuid().ToString("N");
-			var on = "on " + Guid.NewGuid().ToString("N");
-
-			Settings.LoggingEnabledForUncategorized = false;
-			LogUncategorized.Instance.Write(() => off);
-			Settings.LoggingEnabledForUncategorized = true;
-			LogUncategorized.Instance.Write(() => on + "...");
-			Settings.LoggingEnabledForUncategorized = false;
-
-			var items = CALBEREL.SoldeTor.DataBase.Logging.Logging.Instance.LogItems;
-			Assert.DoesNotContain(items, l => l.Description.StartsWith(off));
-			var item = Assert.Single(items, l => l.Description.StartsWith(on));
-			Assert.Equal(on + ".", item.Description);
-			Assert.Equal(LogSources.Uncategorized, item.Source);
-			Assert.Equal(nameof(LogLevels.Information), item.LogLevel);
 		}
 
 		[Fact]

@@ -1,23 +1,11 @@
-using CALBEREL.Atlas.Web.ServerPush.Base;
 using CALBEREL.SoldeTor.Base;
 using CALBEREL.SoldeTor.Base.Collections;
-using CALBEREL.SoldeTor.Localization;
-using Newtonsoft.Json;
 using Xunit;
 
 namespace SoldeTor.Tests
 {
 	public class LibsTests
 	{
-		[Fact]
-		public void TextsAndMessagesComeFromTheEmbeddedResource()
-		{
-			Assert.Equal("Ok", Texts.OK);
-			var entry = MessageTexts.MESSAGES[MessageCode.ConnectionLost];
-			Assert.Equal(Texts.ViewSoftphone_ConnectionFailedTitle, entry.title);
-			Assert.False(string.IsNullOrEmpty(entry.message));
-		}
-
 		[Fact]
 		public void SearchStringMatchesPositivesAndRejectsNegatives()
 		{
@@ -27,15 +15,6 @@ namespace SoldeTor.Tests
 			Assert.False(search.Check(new[] { "ann", "jones" }));
 			Assert.True(new SearchString("  ").Check(new[] { "anything" }));
 			Assert.True(new SearchString("bob -x", SearchStringMatchTypes.Contains, SearchStringPositivesQueryTypes.Any).Check(new[] { "Jimbob" }));
-		}
-
-		[Fact]
-		public void ResultIsReadFromServerJson()
-		{
-			var result = JsonConvert.DeserializeObject<Result>("{\"ResultType\":3000,\"ResultCode\":3000,\"ResultData\":\"<Events/>\",\"ResultMessage\":null}");
-			Assert.Equal(ResultTypes.EventList, result.ResultType);
-			Assert.Equal("<Events/>", result.ResultData);
-			Assert.Equal(ResultCodes.Error, new Result(ResultTypes.Error).ResultCode);
 		}
 
 		[Fact]

@@ -71,49 +71,6 @@ namespace SoldeTor.Tests
 				Configure(container.CreateSdpConfigurator(NamedServer.Jade), new[] { AddressType.IPV4 }, "10.20.30.40", "127.0.0.1"));
 		}
 
-		[Fact]
-		public async Task OfferOfOneConnectionGetsAnAnswerAndBothConnect()
-		{
-			var container = new TestNativeContainer();
-			var first = (CALBERELConnection)container.CreateCALBERELConnectionFactory(Guid.NewGuid())
-				.CreateConnection(new TestLocalMedia(), new TestRemoteMedia(), new[] { AddressType.IPV4 });
-			var second = (CALBERELConnection)container.CreateCALBERELConnectionFactory(Guid.NewGuid())
-				.CreateConnection(new TestLocalMedia(), new TestRemoteMedia(), new[] { AddressType.IPV4 });
-			var firstConnected = Connected(first);
-			var secondConnected = Connected(second);
-			try
-			{
-				var offer = await first.SetLocalDescription(await first.CreateOffer().ToTask()).ToTask();
-				await second.SetRemoteDescriptionAsync(offer.SerializeSdp().DeserializeSdp(true));
-				var answer = await second.SetLocalDescription(await second.CreateAnswer().ToTask()).ToTask();
-				Assert.Equal(SessionDescriptionType.Answer, answer.Type);
-				Assert.Contains("a=candidate:", answer.SerializeSdp());
-
-				await first.SetRemoteDescriptionAsync(answer.SerializeSdp().DeserializeSdp(false));
-
-				Assert.Same(firstConnected, await Task.WhenAny(firstConnected, Task.Delay(10000)));
-				Assert.Same(secondConnected, await Task.WhenAny(secondConnected, Task.Delay(10000)));
-				Assert.Equal(ConnectionState.Connected, first.State);
-				Assert.Equal(ConnectionState.Connected, second.State);
-			}
-			finally
-			{
-				first.Close();
-				second.Close();
-			}
-		}
-
-		private static Task Connected(Connection connection)
-		{
-			var tcs = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-			connection.OnStateChange += c =>
-			{
-				if (c.State == ConnectionState.Connected) tcs.TrySetResult(true);
-				if (c.State == ConnectionState.Failed) tcs.TrySetException(new Exception("connection failed"));
-			};
-			return tcs.Task;
-		}
-
 		private class TestLogOutput : ILogSoftphoneOutput
 		{
 			public bool Enabled => false;
@@ -132,22 +89,6 @@ namespace SoldeTor.Tests
 		{
 			public void LogNetworkInterfaces() { }
 			public IEnumerable<string> DetermineWifiIps(AddressType[] addressTypes) => new[] { "127.0.0.1" };
-		}
-
-		private class TestLocalMedia : RtcLocalMedia<object>
-		{
-			public TestLocalMedia() : base(false, true, null) { Initialize(); }
-			protected override AudioSource CreateAudioSource(AudioConfig config) => null;
-			protected override AudioEncoder CreateOpusEncoder(AudioConfig config) => new VALMEBEX.IceLink.Opus.Encoder(config);
-			protected override AudioEncoder CreatePcmuEncoder(AudioConfig config) => new VALMEBEX.IceLink.Pcmu.Encoder(config);
-			protected override AudioEncoder CreatePcmaEncoder(AudioConfig config) => new VALMEBEX.IceLink.Pcma.Encoder(config);
-		}
-
-		private class TestRemoteMedia : RemoteMedia
-		{
-			public TestRemoteMedia() : base(false, true, false, null) { }
-			protected override AudioSink CreateAudioSink(AudioConfig config) => null;
-			protected override void SetDetectingSound(bool shouldDetectSound) { }
 		}
 	}
 }

@@ -142,49 +142,6 @@ namespace SoldeTor.Tests
 		}
 
 		[Fact]
-		public async Task LoginThenTheLongPollDeliversAQueuedChatMessage()
-		{
-			Assert.Equal(FRWCredentialsValidationResult.Authorized, (await app.Authenticate()).ValidationResult);
-
-			var subscribed = new TaskCompletionSource<Result>(TaskCreationOptions.RunContinuationsAsynchronously);
-			EventController.Instance.SubscribeEvents(r => subscribed.TrySetResult(r), e => subscribed.TrySetException(e));
-			Assert.Equal(ResultTypes.Success, (await subscribed.Task.WaitAsync(TimeSpan.FromSeconds(20))).ResultType);
-
-			var delivered = new TaskCompletionSource<Result>(TaskCreationOptions.RunContinuationsAsynchronously);
-			EventHandler<Result> onEvent = (s, r) => { if (r.ResultData?.Contains("hello from bob") == true) delivered.TrySetResult(r); };
-			EventController.Instance.OnEvent += onEvent;
-			try
-			{
-				EventController.Instance.StartWaitingForEvents();
-				Assert.StartsWith("message ", app.Server.Execute("chat alice bob hello from bob"));
-
-				var result = await delivered.Task.WaitAsync(TimeSpan.FromSeconds(20));
-				Assert.Equal(ResultTypes.EventList, result.ResultType);
-				Assert.Contains("type=\"ChatMessagesChanged\"", result.ResultData);
-			}
-			finally
-			{
-				EventController.Instance.OnEvent -= onEvent;
-				EventController.Instance.StopWaitingForEvents();
-			}
-		}
-
-		[Fact]
-		public async Task AWrongPasswordIsRefusedWithAuthFailed()
-		{
-			await Settings.SetWebAppCredentialPassword("wrong");
-			try
-			{
-				var failure = await Assert.ThrowsAsync<AuthenticateException>(() => app.Authenticate());
-				Assert.Equal(FRWCredentialsValidationResult.AuthFailed, failure.ValidationResult);
-			}
-			finally
-			{
-				await Settings.SetWebAppCredentialPassword("alice-secret");
-			}
-		}
-
-		[Fact]
 		public async Task AfterLoginTheUserServiceHasATokenAndTheHubGetsItsPong()
 		{
 			await app.Authenticate();

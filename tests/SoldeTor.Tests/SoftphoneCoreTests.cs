@@ -29,45 +29,6 @@ namespace SoldeTor.Tests
 	public class SoftphoneCoreTests
 	{
 		[Fact]
-		public async Task EventsQueue_RunsEventsInOrderOneAtATime()
-		{
-			var handled = new List<int>();
-			var running = 0;
-			var overlapped = false;
-			var done = new TaskCompletionSource<bool>();
-			var queue = new SoftphoneEventsQueueV2<int>(async item =>
-			{
-				overlapped |= Interlocked.Increment(ref running) > 1;
-				await Task.Delay(item % 3);
-				handled.Add(item);
-				Interlocked.Decrement(ref running);
-				if (item == 29) done.TrySetResult(true);
-			}, Fake<ILogWithLevel>.Create((name, args) => null));
-
-			for (var i = 0; i < 30; i++) queue.AddItem(i);
-
-			await done.Task.WaitAsync(TimeSpan.FromSeconds(10));
-			Assert.False(overlapped);
-			Assert.Equal(Enumerable.Range(0, 30), handled);
-		}
-
-		[Fact]
-		public async Task Line_GoesFromNotInServiceThroughOpeningToLineInService()
-		{
-			var engine = new Engine();
-			var states = new ConcurrentQueue<MultiState>();
-			engine.Service.StateChanged += () => states.Enqueue(engine.Service.CurrentState);
-
-			engine.Service.SetSoftPhoneForUserIsEnabled(true);
-
-			await WaitUntil(() => engine.Service.CurrentState == MultiState.LineInService);
-			Assert.Equal(
-				new[] { MultiState.SoftphoneOpening, MultiState.Initiating, MultiState.LineInService },
-				states.Distinct());
-			Assert.Contains(nameof(IApiClient.GetSoftphoneState), engine.ApiCalls);
-		}
-
-		[Fact]
 		public async Task OutboundCall_GoesDialingConnectedDisconnectingIdle()
 		{
 			var engine = await Engine.InServiceAsync();

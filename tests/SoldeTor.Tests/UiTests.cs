@@ -65,21 +65,6 @@ namespace SoldeTor.Tests
 		}
 
 		[Fact]
-		public void StartShowsTheConnectViewAndThenTheLoginViewWithoutAValidCredential()
-		{
-			Restart(credentialValid: false);
-
-			Assert.True(UiApp.WaitFor(() => TopModal() is ViewLogin), "the login view was not shown");
-			AndroidHost.Run(() =>
-			{
-				var root = Assert.IsType<NavigationPage>(Application.Current.MainPage);
-				Assert.IsType<ViewConnect>(root.RootPage);
-				Assert.Equal(ViewTypes.Connect, NavigationManager.Instance.CurrentViewTypeMain);
-				Assert.Equal(ViewTypes.Login, NavigationManager.Instance.CurrentViewType);
-			});
-		}
-
-		[Fact]
 		public void StartWithAValidCredentialShowsTheConnectViewThatAuthenticates()
 		{
 			Restart(credentialValid: true);

@@ -1,19 +1,19 @@
 namespace CALBEREL.SoldeTor.Contacts
 {
-    /// <summary>
-    /// The JSON payload of a resolved contact picture for the web view: {"Id": ..., "Picture": ...},
-    /// the same shape as the server's PictureChanged event data.
-    /// </summary>
-    internal class g<TId, TPicture>
-    {
-        public g(TId id, TPicture picture)
-        {
-            Id = id;
-            Picture = picture;
-        }
+	/// <summary>
+	/// The JSON payload of a resolved contact picture for the web view: {"Id": ..., "Picture": ...},
+	/// the same shape as the server's PictureChanged event data.
+	/// </summary>
+	internal class g<TId, TPicture>
+	{
+		public g(TId id, TPicture picture)
+		{
+			Id = id;
+			Picture = picture;
+		}
 
-        public TId Id { get; }
+		public TId Id { get; }
 
-        public TPicture Picture { get; }
-    }
+		public TPicture Picture { get; }
+	}
 }

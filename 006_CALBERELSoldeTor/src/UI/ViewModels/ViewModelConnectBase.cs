@@ -5,21 +5,16 @@ using Xamarin.Forms;
 namespace CALBEREL.SoldeTor.UI.ViewModels
 {
 	/// <summary>
-	/// Layout values shared by the connect and login screens. On iOS the screen type is taken from
-	/// the screen height in points and the matching ConfigureLayout method adjusts the values;
-	/// elsewhere the defaults stay.
+	/// Layout values shared by the connect and login screens. On iOS the matching ConfigureLayout
+	/// method for the screen height in points adjusts the values (the login view asks only whether
+	/// the screen is the 4" one); elsewhere the defaults stay.
 	/// </summary>
 	public class ViewModelConnectBase : ViewModelBase
 	{
 		public enum IPhoneScreenType
 		{
 			Unknown,
-			IPhone5,
-			IPhone6,
-			IPhone6Plus,
-			IPhoneX,
-			IPhoneXSMax,
-			IPhone11
+			IPhone5
 		}
 
 		#region Constructors
@@ -41,17 +36,17 @@ namespace CALBEREL.SoldeTor.UI.ViewModels
 				switch ((int)height)
 				{
 					case 568: ScreenType = IPhoneScreenType.IPhone5; ConfigureLayoutIPhone5(); break;
-					case 667: ScreenType = IPhoneScreenType.IPhone6; ConfigureLayoutIPhone6(); break;
-					case 736: ScreenType = IPhoneScreenType.IPhone6Plus; ConfigureLayoutIPhone6Plus(); break;
-					case 812: ScreenType = IPhoneScreenType.IPhoneX; ConfigureLayoutIPhoneX(); break;
+					case 667: ConfigureLayoutIPhone6(); break;
+					case 736: ConfigureLayoutIPhone6Plus(); break;
+					case 812: ConfigureLayoutIPhoneX(); break;
 					case 896:
 						if (Screen.Instance.Scale >= 3)
 						{
-							ScreenType = IPhoneScreenType.IPhoneXSMax; ConfigureLayoutIPhoneXSMax();
+							ConfigureLayoutIPhoneXSMax();
 						}
 						else
 						{
-							ScreenType = IPhoneScreenType.IPhone11; ConfigureLayoutIPhone11();
+							ConfigureLayoutIPhone11();
 						}
 						break;
 				}
