@@ -225,9 +225,9 @@ namespace CALBEREL.SoldeTor.Services.BusinessLogic
                     switch (result.Result)
                     {
                         case GetAvatarResult.Result_t.Success:
-                        // A hash mismatch is treated as a new image only when nothing was cached
+                        // "No photo" is taken as a new (empty) picture only when nothing was cached
                         // or the cached entry holds image data. A cached empty entry (no picture)
-                        // with a mismatch falls to the next case and is only confirmed.
+                        // with "no photo" falls to the next case and is only confirmed.
                         case GetAvatarResult.Result_t.HasNoPhoto
                           when picture == null || !String.IsNullOrEmpty(picture.Data):
                         {

@@ -40,7 +40,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation {
 		Task DisplayViewChatAttachmentAddPhotoVideo(string chatId, System.IO.Stream imageStream);
 		Task DisplayViewChatDetails();
 		/// <summary>
-		/// Not async; by default it authenticates when shown and starts as a connection error.
+		/// Not async; by default it authenticates when shown and starts with no validation error.
 		/// </summary>
 		void DisplayViewConnect(bool authenticateOnAppearing = true, TimeSpan? authenticateDelay = null, Exception exception = null, FRWCredentialsValidationResult validationResult = FRWCredentialsValidationResult.Ok);
 		Task DisplayViewContact(string contactId, bool fromChat = false);
