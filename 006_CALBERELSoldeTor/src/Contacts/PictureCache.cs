@@ -179,10 +179,11 @@ namespace CALBEREL.SoldeTor.Contacts
 
         private void eventQueue_OnDequeueEvents(List<string> eventDatas)
         {
-            // Ids starting with "Contacts-" are resolved from the device address book after their
-            // first segment is removed; every other id is sent to the server in one batch.
-            var phoneBookSourceIds = eventDatas.Where(e => e.StartsWith("Contacts-")).Select(e => string.Join("-", e.Split('-').Skip(1))).ToList();
-            var serverSideSourceIds = eventDatas.Where(e => !e.StartsWith("Contacts-")).ToList();
+            // Phone-book ids (queued whole, e.g. "Native-12") are resolved from the device address
+            // book after their first segment is removed; every other id is sent to the server in
+            // one batch.
+            var phoneBookSourceIds = eventDatas.Where(e => e.StartsWith(ContactSources.PhoneBook + "-")).Select(e => string.Join("-", e.Split('-').Skip(1))).ToList();
+            var serverSideSourceIds = eventDatas.Where(e => !e.StartsWith(ContactSources.PhoneBook + "-")).ToList();
 
             if (phoneBookSourceIds.Any())
             {

@@ -1291,7 +1291,7 @@ namespace CALBEREL.SoldeTor.Net
             if (values.Value<string>("Type") == "SetupMeeting")
             {
                 var meetingCreator = values.Value<string>("MeetingCreator");
-                var body = string.IsNullOrWhiteSpace(meetingCreator) ? Texts.Notification_SetupMeeting : string.Format(Texts.Notification_SetupMeeting_MeetingCreator, meetingCreator);
+                var body = string.IsNullOrWhiteSpace(meetingCreator) ? Texts.Notification_SetupMeeting_MeetingCreator : string.Format(Texts.Notification_SetupMeeting, meetingCreator);
 
                 LocalNotifications.LocalNotifications.Instance.ShowNotification(string.Empty,
                                                              body);

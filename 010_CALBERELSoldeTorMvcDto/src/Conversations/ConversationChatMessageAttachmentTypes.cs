@@ -17,6 +17,6 @@ namespace CALBEREL.SoldeTor.Mvc.Dto.Conversations
 
         Unknown,
 
-        File
+        File = Image
     }
 }

@@ -3,14 +3,15 @@ using System.Collections.Generic;
 using CALBEREL.SoldeTor.Base;
 using CALBEREL.SoldeTor.Contacts;
 using CALBEREL.SoldeTor.Logging;
+using CALBEREL.SoldeTor.Mvc.Dto.Contacts;
 
 namespace CALBEREL.SoldeTor.Android.Contacts
 {
     public class PictureManager : CALBEREL.SoldeTor.Contacts.PictureManager
     {
         /// <summary>
-        /// Keys are "Contacts-" plus the contact id; an empty result means contacts are turned off
-        /// or nothing could be loaded.
+        /// Keys are the contacts' SourceIds ("Native-" plus the contact id); an empty result means
+        /// contacts are turned off or nothing could be loaded.
         /// </summary>
         public override Dictionary<string, string> GetContactPictures(IEnumerable<string> contactIds)
         {
@@ -30,7 +31,7 @@ namespace CALBEREL.SoldeTor.Android.Contacts
                         // Waits on the async photo load; a failure for one contact is logged and
                         // the loop carries on with the next.
                         byte[] picture = contacts.LoadContactPhotoFromDevice(contactId, Base.Contacts.PICTURE_SIZE, 85).Result;
-                        string key = "Contacts-" + contactId;
+                        string key = ContactSources.Native + "-" + contactId;
                         string value = PictureSerializer.Serialize(picture, ImageFormat.Bytes);
                         // Add throws on a repeated id, which is then logged like any other
                         // per-contact failure.

@@ -202,7 +202,7 @@ namespace CALBEREL.SoldeTor.Android.Net
                                         if ((attachmentId = headers.FirstOrDefault()) != null)
                                         {
                                             // store file
-                                            Attachments.Instance.InsertOrUpdateAttachment(attachmentId, JsonConvert.SerializeObject(new { Type = mimeType, Blobs = new List<byte[]> { System.IO.File.ReadAllBytes(path) } }));
+                                            Attachments.Instance.InsertOrUpdateAttachment(attachmentId, JsonConvert.SerializeObject(new { MimeType = mimeType, Pages = new List<byte[]> { System.IO.File.ReadAllBytes(path) } }));
                                         }
                                     }
                                 }

@@ -320,8 +320,12 @@ namespace CALBEREL.SoldeTor.UI.Views
         /// </summary>
         public void OnShown()
         {
-            // Set title
-            base.Title = this.FromMeeting ? Texts.ViewChat_Title_Meeting : Texts.ViewChat_Title;
+            // Set title (a meeting's chat names the meeting once the server has told its subject)
+            base.Title = Texts.ViewChat_Title;
+            if (this.FromMeeting)
+            {
+                Meetings.MeetingsManager.Instance.GetMeeting(this.ChatId, meeting => base.Title = string.Format(Texts.ViewChat_Title_Meeting, meeting?.Subject), null);
+            }
 
             // Register event handlers
             App.ModelIMAttachmentsChanged += this.App_ModelIMAttachmentsChanged;

@@ -256,7 +256,7 @@ namespace CALBEREL.SoldeTor.UI.Views
                     this.LabelException.Text = string.Format(Texts.ViewLogin_Exception, this.Exception.Message, details);
                 }
 
-                this.LabelMessage.Text = Texts.ViewLogin_InfoException;
+                this.LabelMessage.Text = string.Format(Texts.ViewLogin_InfoException, this.Exception.Message);
             }
 
             // Long messages are recentred on the smallest iPhone screen type so the text still
