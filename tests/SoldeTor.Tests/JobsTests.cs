@@ -107,5 +107,91 @@ namespace SoldeTor.Tests
 				UiApp.WaitFor(() => TopModal() is ViewLogin, 20000);
 			}
 		}
+
+		/// <summary>A 1x1 PNG.</summary>
+		static readonly byte[] Png = System.Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==");
+
+		/// <summary>What the web page's script does: it calls the bridge's JavaScript interface with an xpc link and its Base64 payload.</summary>
+		static void Script(string command, string payload) => new CALBEREL.SoldeTor.Android.UI.Controls.WebViewJavascriptInterface().callxpc($"xpc://{command}?{System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(payload))}");
+
+		/// <summary>Logs the sample user in, runs the job in the main view and logs out.</summary>
+		void LoggedIn(System.Action job)
+		{
+			StartTests.LogIn(server.Server.WebAppUrl, "alice-secret");
+			try
+			{
+				Assert.True(UiApp.WaitFor(() => Application.Current.MainPage is ViewMain && App.Authenticated, 20000), "the login did not lead to the main view");
+				job();
+			}
+			finally
+			{
+				AndroidHost.Run(App.Logout);
+				UiApp.WaitFor(() => TopModal() is ViewLogin, 20000);
+			}
+		}
+
+		[Fact]
+		public void AnUploadedPictureOpensInTheAttachmentViewWhoseShareSendsItsBytes() => LoggedIn(() =>
+		{
+			// The add-photo view's send: the Android head writes the file and its upload service sends it to the chat.
+			AndroidHost.Run(() => CALBEREL.SoldeTor.Net.DataTransferManager.Instance.Upload("C1", System.Guid.NewGuid().ToString(), Png, "image/png", "a dot"));
+			string attachmentId = null;
+			Assert.True(UiApp.WaitFor(() => { lock (server.Server.Store.Gate) return (attachmentId = server.Server.Store.ChatsOf(server.Server.Store.UserByName("alice")).First(c => c.Id == "C1").Messages.LastOrDefault(m => m.Text == "a dot")?.AttachmentId) != null; }, 20000), "the server got no attachment");
+
+			Script("viewchatattachment", attachmentId);
+			ViewChatAttachment view = null;
+			Assert.True(UiApp.WaitFor(() => (view = NavigationManager.Instance.CurrentView as ViewChatAttachment)?.FindByName<Image>("Image").Source != null && view.ToolbarItems.Any(), 20000), "the attachment view shows no picture");
+			AndroidHost.Run(() => ((IMenuItemController)view.ToolbarItems[0]).Activate());
+			Assert.True(UiApp.WaitFor(() => AndroidHost.Dialogs.OfType<ActionSheetDialog>().Any(), 10000), "no share actions");
+			AndroidHost.Run(() => AndroidHost.Dialogs.OfType<ActionSheetDialog>().Last().Tap(CALBEREL.SoldeTor.Localization.Texts.ActionSheet_MoreShareAction_Share));
+
+			Android.Content.Intent Shared() => AndroidHost.ExternalIntents.LastOrDefault(i => i.Action == Android.Content.Intent.ActionChooser)?.GetParcelableExtra(Android.Content.Intent.ExtraIntent) as Android.Content.Intent;
+			Assert.True(UiApp.WaitFor(() => Shared()?.Type == "image/png", 10000), "nothing was shared");
+			Assert.Equal(Png, System.IO.File.ReadAllBytes(((Android.Net.Uri)Shared().GetParcelableExtra(Android.Content.Intent.ExtraStream)).Path));
+		});
+
+		[Fact]
+		public void APhoneBookContactsPictureIsAnsweredFromTheAddressBookUnderItsSourceId() => LoggedIn(() =>
+		{
+			AndroidHost.Grant(Android.Manifest.Permission.ReadContacts);
+			Xamarin.Contacts.AddressBook.Write(new[] { new Xamarin.Contacts.Contact { Id = "7", FirstName = "Paula", LastName = "Phone", Photo = Png } });
+			Script("webviewinitialized", "Home");
+			Script("resolvecontactpicture", "Native-7");
+
+			// The page gets $.app.resolvedContactPicture with the contact's SourceId and its photo.
+			Assert.True(UiApp.WaitFor(() => AndroidHost.Events.Any(e => e.Kind == "javascript" && System.Text.RegularExpressions.Regex.Match(e.Text, @"^invoke\('\$\.app\.resolvedContactPicture', '([^']+)'").Groups[1].Value is var b64 && b64.Length > 0
+				&& Newtonsoft.Json.Linq.JObject.Parse(System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(b64))) is var answer && (string)answer["Id"] == "Native-7" && ((string)answer["Picture"]).StartsWith("data:image")), 20000), "the contact's picture was not answered");
+		});
+
+		[Fact]
+		public void TheMeetingNotificationNamesItsCreatorOrTheUser() => LoggedIn(() =>
+		{
+			Script("notification", "{\"Type\":\"SetupMeeting\",\"MeetingCreator\":\"Bob Berger\"}");
+			Assert.True(UiApp.WaitFor(() => AndroidHost.NotificationManager.Posted.Any(p => p.Notification.Text == "Bob Berger setup a meeting"), 10000), "no notification names the creator");
+			Script("notification", "{\"Type\":\"SetupMeeting\"}");
+			Assert.True(UiApp.WaitFor(() => AndroidHost.NotificationManager.Posted.Any(p => p.Notification.Text == CALBEREL.SoldeTor.Localization.Texts.Notification_SetupMeeting_MeetingCreator), 10000), "no notification for the user's own meeting");
+		});
+
+		[Fact]
+		public void AnActiveMeetingsChatIsTitledWithTheMeeting() => LoggedIn(() =>
+		{
+			var alice = server.Server.Store.UserByName("alice");
+			var meeting = server.Server.Store.MeetingsOf(alice).First();
+			// The meeting's subject as the server gives it with the meeting (its chat's, where it has one).
+			var names = new[] { meeting.Subject, server.Server.Store.ChatsOf(alice).FirstOrDefault(c => c.Id == meeting.ChatId)?.Subject };
+			Script("viewmeeting", Newtonsoft.Json.JsonConvert.SerializeObject(new { GroupId = "0100", meeting.Id, IsActive = true, meeting.ConferenceDbGuid }));
+			Assert.True(UiApp.WaitFor(() => NavigationManager.Instance.CurrentView is ViewChat view && names.Any(n => view.Title == string.Format(CALBEREL.SoldeTor.Localization.Texts.ViewChat_Title_Meeting, n)), 20000), "the meeting's chat is not titled with the meeting");
+		});
+
+		[Fact]
+		public void AServerThatCantBeReachedShowsTheExceptionsMessageInTheLoginView()
+		{
+			var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			listener.Start();
+			var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			StartTests.LogIn($"https://127.0.0.1:{port}/xphoneconnect/mobile/", "alice-secret");
+			Assert.True(UiApp.WaitFor(() => TopModal() is ViewLogin view && view.Exception != null && view.FindByName<Label>("LabelMessage").Text == string.Format(CALBEREL.SoldeTor.Localization.Texts.ViewLogin_InfoException, view.Exception.Message), 20000), "the login view does not show the exception's message");
+		}
 	}
 }
