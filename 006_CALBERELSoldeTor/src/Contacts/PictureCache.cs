@@ -182,8 +182,8 @@ namespace CALBEREL.SoldeTor.Contacts
             // Phone-book ids (queued whole, e.g. "Native-12") are resolved from the device address
             // book after their first segment is removed; every other id is sent to the server in
             // one batch.
-            var phoneBookSourceIds = eventDatas.Where(e => e.StartsWith(ContactSources.PhoneBook + "-")).Select(e => string.Join("-", e.Split('-').Skip(1))).ToList();
-            var serverSideSourceIds = eventDatas.Where(e => !e.StartsWith(ContactSources.PhoneBook + "-")).ToList();
+            var phoneBookSourceIds = eventDatas.Where(e => e.StartsWith(ContactSources.Native + "-")).Select(e => string.Join("-", e.Split('-').Skip(1))).ToList();
+            var serverSideSourceIds = eventDatas.Where(e => !e.StartsWith(ContactSources.Native + "-")).ToList();
 
             if (phoneBookSourceIds.Any())
             {
