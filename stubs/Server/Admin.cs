@@ -4,7 +4,7 @@ namespace SoldeTor.StubServer
     public static class Admin
     {
         const string Help = @"commands:
-  state                                   sessions, softphones and calls
+  state                                   sessions, softphones, calls and push subscriptions
   ring <user> <number> [name]             incoming call to the user's softphone (missed call if none is open)
   hangup <callGuid|all>                   the far side hangs up
   chat <user> <chatId|number|guid> <text> the other side posts a chat message (a 1:1 chat is made when needed)
@@ -52,6 +52,7 @@ namespace SoldeTor.StubServer
                                 store.Sessions.Values.Select(s => $"session {s.ClientId}: {s.User.UserName} subscribed={s.Subscribed} queued={s.Queue.Count} unacked={s.Unacked.Count}")
                                 .Concat(phone.Softphones.Keys.Select(k => $"softphone {store.UserByName(k.Item1)?.UserName} device {k.Item2}"))
                                 .Concat(phone.Calls.Values.Select(c => $"call {c.Id} {c.User.UserName} {(c.Inbound ? "from" : "to")} {c.Number} state {c.State}{(c.Softphone ? "" : " (desk phone)")}"))
+                                .Concat(store.Data.Users.SelectMany(u => u.PushSubscriptions.Select(p => $"push subscription {u.UserName} {p.Key}: {p.Value.ToJsonString()}")))
                                 .DefaultIfEmpty("idle"));
                         }
                     case "ring" when user != null && NumberAt(2).Number.Length > 0:
@@ -115,9 +116,10 @@ namespace SoldeTor.StubServer
                             {
                                 store.Data.Meetings.Add(meeting);
                             }
-                            store.Raise(user, "ActiveMeetingsChanged", new { meeting.Subject, MeetingId = meeting.ConferenceDbGuid, meeting.Id });
+                            var chat = store.AddMeetingChat(meeting);
+                            store.Raise(user, "ActiveMeetingsChanged", new { meeting.Subject, MeetingId = meeting.ConferenceDbGuid, Id = chat.Id });
                             store.RaiseMeetingCount(user);
-                            return "meeting " + meeting.Id;
+                            return $"meeting {meeting.Id} with chat {chat.Id}";
                         }
                     case "relogin" when user != null:
                         store.Raise(user, "ReloginNeeded", new { });

@@ -100,7 +100,7 @@ namespace SoldeTor.StubServer
             string data = JsonSerializer.Serialize(new
             {
                 NumberOfServerEventsInQueue = queued, d.CommandConversationMeetingNewIsVisible, IMAttachmentsAllow = d.ImAttachmentsAllow, IMAttachmentsMaxSize = d.ImAttachmentsMaxSize,
-                d.Features, d.Licenses,
+                d.Features, Licenses = session.User.Licenses ?? d.Licenses,
                 PatternAvailableExists = d.Patterns.Contains("Available", StringComparer.OrdinalIgnoreCase),
                 PatternPauseExists = d.Patterns.Contains("Pause", StringComparer.OrdinalIgnoreCase),
                 PatternUnavailableExists = d.Patterns.Contains("Unavailable", StringComparer.OrdinalIgnoreCase)
@@ -157,7 +157,7 @@ namespace SoldeTor.StubServer
 
         #region Commands
 
-        static readonly string[] ViewCloseCommands = { "ChatClose", "ChatDetailsClose", "ContactClose", "JournalItemClose", "MeetingClose", "MembersClose", "PresenceClose", "ReminderClose", "SearchContactsClose" };
+        static readonly string[] ViewCloseCommands = { "ChatDetailsClose", "ContactClose", "JournalItemClose", "MeetingClose", "MembersClose", "PresenceClose", "ReminderClose", "SearchContactsClose" };
 
         static Reply Command(Store store, Phone phone, Session session, string name, string arg)
         {
@@ -182,7 +182,18 @@ namespace SoldeTor.StubServer
                         }
                         if (item == null)
                         {
-                            return Fail("NotFound");
+                            // The meetings page trashes a meeting by its id the same way: the user leaves it.
+                            var meeting = WebAppApi.FindMeeting(store, user, arg);
+                            if (meeting == null)
+                            {
+                                return Fail("NotFound");
+                            }
+                            lock (store.Gate)
+                            {
+                                meeting.Members.RemoveAll(g => string.Equals(g, user.Guid, StringComparison.OrdinalIgnoreCase));
+                            }
+                            store.RaiseMeetingCount(user);
+                            return Ok();
                         }
                         store.Raise(user, "JournalItemsChanged", new { Action = "Remove", Items = new[] { new { item.Id } } });
                         store.RaiseJournalCounts(user);
@@ -230,9 +241,25 @@ namespace SoldeTor.StubServer
                     lock (store.Gate)
                     {
                         return arg != null && store.Data.Attachments.TryGetValue(arg, out var a)
-                            ? Ok(JsonSerializer.Serialize(new { Type = a.MimeType, Blobs = new[] { a.Data } }, Store.Pascal))
+                            ? Ok(JsonSerializer.Serialize(new { Pages = new[] { a.Data }, a.MimeType }, Store.Pascal))
                             : Fail("NotFound");
                     }
+                case "ResolveJournalItemData":
+                    lock (store.Gate)
+                    {
+                        // The fax's pages as a JSON list of byte arrays (Base64 strings).
+                        var pages = user.Journal.FirstOrDefault(j => j.Id == arg)?.Pages;
+                        return pages?.Count > 0 ? Ok(JsonSerializer.Serialize(pages)) : Fail("NotFound");
+                    }
+                case "ChatClose":
+                    lock (store.Gate)
+                    {
+                        if (session.OpenChat == arg)
+                        {
+                            session.OpenChat = null;
+                        }
+                    }
+                    return Ok();
                 case "ResolveContactPicture":
                     {
                         var pictures = new Dictionary<string, string>();
@@ -405,7 +432,7 @@ namespace SoldeTor.StubServer
             }
             foreach (var member in store.MeetingsOf(user).Contains(meeting) ? meeting.Members.Select(store.UserByName).Where(u => u != null).ToList() : new List<User>())
             {
-                store.Raise(member, "ActiveMeetingsChanged", new { meeting.Subject, MeetingId = meeting.ConferenceDbGuid, meeting.Id });
+                store.Raise(member, "ActiveMeetingsChanged", new { meeting.Subject, MeetingId = meeting.ConferenceDbGuid, Id = chat.Id });
                 store.RaiseMeetingCount(member);
             }
             return Ok();

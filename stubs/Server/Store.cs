@@ -71,6 +71,8 @@ namespace SoldeTor.StubServer
         public string Language { get; set; } = "de-DE";
         public bool ParallelRinging { get; set; }
         public string ActiveDevice { get; set; }
+        /// <summary>The user's own licences (ModelFeatures values) where they differ from the server's, else null.</summary>
+        public List<int> Licenses { get; set; }
         public List<Device> Devices { get; set; } = new();
         public List<JournalItem> Journal { get; set; } = new();
         public List<Reminder> Reminders { get; set; } = new();
@@ -110,6 +112,8 @@ namespace SoldeTor.StubServer
         public bool New { get; set; }
         public bool Unread { get; set; }
         public DateTime Time { get; set; } = DateTime.UtcNow;
+        /// <summary>A fax's pages, each the Base64 of its image bytes.</summary>
+        public List<string> Pages { get; set; } = new();
     }
 
     public class Chat
@@ -150,6 +154,8 @@ namespace SoldeTor.StubServer
         public bool Active { get; set; }
         public string ChatId { get; set; }
         public List<string> Members { get; set; } = new();
+        /// <summary>MeetingInfoDialInNumber objects: DialInNumber, Language.</summary>
+        public List<JsonObject> DialInNumbers { get; set; } = new();
     }
 
     public class Reminder
@@ -177,6 +183,8 @@ namespace SoldeTor.StubServer
     {
         public string ClientId;
         public User User;
+        /// <summary>The chat whose page the client loaded last and has not closed (ChatClose).</summary>
+        public string OpenChat;
         public bool Subscribed;
         public bool Paused;
         public readonly List<(long Id, string Type, string Data)> Queue = new();
@@ -221,6 +229,26 @@ namespace SoldeTor.StubServer
                 u.Guid ??= System.Guid.NewGuid().ToString();
                 u.ActiveDevice ??= u.Devices.FirstOrDefault()?.VirtualLineId;
             }
+            foreach (var m in data.Meetings.Where(m => m.ChatId == null))
+            {
+                AddMeetingChat(m);
+            }
+        }
+
+        /// <summary>The meeting's chat (its members, the organizer moderating), which the app opens by the chat's id.</summary>
+        public Chat AddMeetingChat(Meeting meeting)
+        {
+            var chat = new Chat
+            {
+                Id = NewId("C"), Subject = meeting.Subject, IsMUC = true, IsMeeting = true, ConferenceDbGuid = meeting.ConferenceDbGuid, Members = meeting.Members.ToList(),
+                Moderators = meeting.Members.Where(g => ContactByGuid(g)?.Name == meeting.Organizer).ToList()
+            };
+            lock (Gate)
+            {
+                Data.Chats.Add(chat);
+                meeting.ChatId = chat.Id;
+            }
+            return chat;
         }
 
         public static Store Load(string path) =>

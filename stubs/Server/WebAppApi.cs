@@ -207,6 +207,7 @@ namespace SoldeTor.StubServer
                             return Results.NotFound();
                     }
                 }
+                store.Log($"push {action} {platform} {id} by {session.User.UserName}");
                 return Results.NoContent();
             });
 

@@ -234,10 +234,12 @@ namespace SoldeTor.StubServer
                     {
                         return new { Result = 2 };
                     }
+                    // Off and Do not disturb are always offered, then the active number; the other numbers once as recent ones.
+                    var choices = new[] { new Forwarding { IsActive = !device.Forwardings.Any(f => f.IsActive) }, new Forwarding { Type = 1, IsActive = device.Forwardings.Any(f => f.IsActive && f.Type == 1) } };
                     return new
                     {
-                        Result = 0, CallForwardings = device.Forwardings.Select(ForwardingDto).ToList(),
-                        RecentCallForwardings = device.Forwardings.Where(f => !f.IsActive && !string.IsNullOrEmpty(f.CallNumber)).Select(ForwardingDto).ToList(),
+                        Result = 0, CallForwardings = choices.Concat(device.Forwardings.Where(f => f.IsActive && f.Type >= 2)).Select(ForwardingDto).ToList(),
+                        RecentCallForwardings = device.Forwardings.Where(f => !f.IsActive && f.Type >= 2).Select(ForwardingDto).ToList(),
                         CallForwardingFollowMeOn = new { Device = DeviceDto(device), IsActive = device.FollowMe },
                         CallForwardingFollowMeOff = new { Device = DeviceDto(device), IsActive = !device.FollowMe }
                     };
@@ -417,6 +419,7 @@ namespace SoldeTor.StubServer
                     throw new ApiError("Failed");
                 }
             }
+            store.Log($"push {(register ? "register" : "unregister")} (WebClientApi) {id} by {user.UserName}");
             return null;
         }
 

@@ -23,7 +23,7 @@ namespace SoldeTor.StubServer
                 // The query: the Base64 id first ("X/0?<b64>&<version>"), else the id is the path segment ("X/<b64>?<version>"); name=value parts and flags follow.
                 var parts = (ctx.Request.QueryString.Value ?? "").TrimStart('?').Split('&', StringSplitOptions.RemoveEmptyEntries).ToList();
                 var values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                foreach (var pair in parts.Where(p => p.IndexOf('=') > 0 && !p.EndsWith('=')).Select(p => p.Split('=', 2)))
+                foreach (var pair in parts.Where(p => p.TrimEnd('=').IndexOf('=') > 0).Select(p => p.Split('=', 2)))
                 {
                     values[pair[0]] = WebUtility.UrlDecode(pair[1]);
                 }
@@ -31,15 +31,16 @@ namespace SoldeTor.StubServer
                     : !string.IsNullOrEmpty(id) && id != "0" ? WebAppApi.Decode(id)
                     : parts.Count > 1 && !parts[0].StartsWith("sv-") && !values.ContainsKey(parts[0].Split('=')[0]) ? WebAppApi.Decode(parts[0]) : null;
                 var html = new StringBuilder();
-                Render(store, phone, session.User, page, itemId, parts, values, html);
+                Render(store, phone, session, page, itemId, parts, values, html);
                 return Results.Content($"<!DOCTYPE html>\n<html><head><meta charset=\"utf-8\"><title>{page}</title></head><body>\n<p>{Link("loaded", "webviewinitialized", itemId == null ? page : "")}</p>\n{html}</body></html>\n", "text/html; charset=utf-8");
             });
         }
 
         #region Pages
 
-        static void Render(Store store, Phone phone, User user, string page, string id, List<string> parts, Dictionary<string, string> values, StringBuilder html)
+        static void Render(Store store, Phone phone, Session session, string page, string id, List<string> parts, Dictionary<string, string> values, StringBuilder html)
         {
+            var user = session.User;
             void Line(string text) => html.Append("<p>").Append(text).Append("</p>\n");
             // Choosing a pattern is the presence page's own call to the server (here its links Presence?pattern=...).
             if (page == "Presence" && values.TryGetValue("pattern", out var pattern) && store.Data.Patterns.Contains(pattern, StringComparer.OrdinalIgnoreCase))
@@ -61,13 +62,26 @@ namespace SoldeTor.StubServer
                     case "Contacts" when id == null:
                     case "SearchContacts":
                     case "Members":
-                        // The directory, or (with q=) what it finds: each contact opens (a chosen member of a new chat or meeting opens the contact too).
+                        // The directory, or (with q=) what it finds: each contact opens; on the members page each is chosen (members=) for a new chat, which create= makes.
                         values.TryGetValue("q", out var q);
+                        var chosen = (values.GetValueOrDefault("members") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries).ToList();
+                        string Members(IEnumerable<string> guids, string more = "") =>
+                            $"<a href=\"Members?{string.Join("&", parts.Where(x => !x.StartsWith("members=") && !x.StartsWith("create=")).Append("members=" + string.Join(",", guids)))}{more}\">";
+                        if (page == "Members" && values.ContainsKey("create") && chosen.Count > 0)
+                        {
+                            var members = chosen.Prepend(user.Guid).Where(g => store.ContactByGuid(g) != null).Distinct().ToList();
+                            var newChat = new Chat { Id = store.NewId("C"), Subject = string.Join(", ", members.Skip(1).Select(g => store.ContactByGuid(g).Name)), IsMUC = members.Count > 2, Members = members };
+                            newChat.Moderators = newChat.IsMUC ? new List<string> { user.Guid } : new List<string>();
+                            store.Data.Chats.Add(newChat);
+                            Line($"new chat {E(newChat.Subject)} {Link("open", "viewnewchat", newChat.Id)}");
+                            break;
+                        }
                         foreach (var c in store.AllContacts.Where(c => c != user && (q == null || $"{c.Name} {c.Company} {string.Join(' ', c.Numbers)}".Contains(q, StringComparison.OrdinalIgnoreCase))))
                         {
-                            Line($"{Link(c.Name, "viewcontact", c.Guid)} {E(c.Company)} {E(State(c.Presence.State))}");
+                            bool isChosen = chosen.Contains(c.Guid);
+                            Line($"{Link(c.Name, "viewcontact", c.Guid)} {E(c.Company)} {E(State(c.Presence.State))}{(page != "Members" ? "" : $" {Members(isChosen ? chosen.Where(g => g != c.Guid) : chosen.Append(c.Guid))}{(isChosen ? "chosen" : "choose")}</a>")}");
                         }
-                        Line($"{Link("search the phone's contacts", "searchcontacts", q ?? "")} {(page == "Contacts" ? "" : Link("close", "closeview", ""))}");
+                        Line($"{Link("search the phone's contacts", "searchcontacts", q ?? "")} {(page == "Contacts" ? "" : Link("close", "closeview", ""))} {(page == "Members" && chosen.Count > 0 ? Members(chosen, "&create=1") + "start chat</a>" : "")}");
                         break;
                     case "Contacts":
                         {
@@ -99,8 +113,9 @@ namespace SoldeTor.StubServer
                                 Line("no such chat");
                                 break;
                             }
-                            // What the page tells the app on load: whether the chat takes messages, the user is its moderator, dial-in is offered.
-                            Line($"{E(chat.Subject)} {Link("chat enabled", "updatechatenabled", $"true,{chat.Moderators.Contains(user.Guid).ToString().ToLower()},false")} {Link("details", "viewchatdetails", "")} {Link("members", "viewmembers", "")}");
+                            session.OpenChat = chat.Id;
+                            // What the page tells the app on load: the chat takes messages, whether it is a meeting's, whether it is an audio conference.
+                            Line($"{E(chat.Subject)} {Link("chat enabled", "updatechatenabled", ChatEnabled(store, chat))} {Link("details", "viewchatdetails", "")} {Link("members", "viewmembers", "")}");
                             foreach (var m in chat.Messages)
                             {
                                 Line($"{E(store.ContactByGuid(m.From)?.Name ?? m.From)}: {E(m.Text)} {(m.AttachmentId == null ? "" : Link("attachment", "viewchatattachment", m.AttachmentId))}");
@@ -108,13 +123,23 @@ namespace SoldeTor.StubServer
                         }
                         break;
                     case "ChatDetails":
-                        // The app hands the chat to this page by script ($.app.setChatDetails).
-                        Line($"{Link("members", "viewmembers", "")} {Link("close", "closeview", "")}");
+                        {
+                            // The chat the client has open (its chat page loaded last, not closed).
+                            var chat = WebAppApi.FindChat(store, user, session.OpenChat);
+                            if (chat == null)
+                            {
+                                Line("no chat is open");
+                                break;
+                            }
+                            Line($"{E(chat.Subject)} {Link("chat enabled", "updatechatenableddetails", ChatEnabled(store, chat))} {Link("members", "viewmembers", "")} {Link("close", "closeview", "")}");
+                            Line(string.Join(", ", chat.Members.Select(g => E(store.ContactByGuid(g)?.Name ?? g) + (chat.Moderators.Contains(g) ? " (moderator)" : ""))));
+                        }
                         break;
                     case "JournalItems" when id == null:
                         foreach (var j in user.Journal)
                         {
-                            Line($"{Link($"{j.Type} {j.Subject}", j.Type == "Chat" ? "viewchat" : j.Type == "Fax" ? "viewjournalitemmessage" : "viewjournalitem", j.Type == "Chat" ? j.Number : j.Id)} {E(j.Number)} {j.Time:u} {(j.New ? "(new)" : "")} {Link("trash", "trashjournalitem", j.Id)}");
+                            // A fax opens as a message: its id with ConversationMessageTypes.Fax (5).
+                            Line($"{Link($"{j.Type} {j.Subject}", j.Type == "Chat" ? "viewchat" : j.Type == "Fax" ? "viewjournalitemmessage" : "viewjournalitem", j.Type == "Chat" ? j.Number : j.Type == "Fax" ? JsonSerializer.Serialize(new { j.Id, MessageType = 5 }) : j.Id)} {E(j.Number)} {j.Time:u} {(j.New ? "(new)" : "")} {Link("trash", "trashjournalitem", j.Id)}");
                         }
                         break;
                     case "JournalItems":
@@ -133,7 +158,8 @@ namespace SoldeTor.StubServer
                     case "Meetings" when id == null:
                         foreach (var m in store.MeetingsOf(user))
                         {
-                            Line($"{Link(m.Subject, "viewmeeting", JsonSerializer.Serialize(new { GroupId = "0100", m.Id, IsActive = m.Active, m.ConferenceDbGuid }))} {m.Start:u} {(m.Active ? "(active)" : "")}");
+                            // The meeting is opened and trashed by its chat's id.
+                            Line($"{Link(m.Subject, "viewmeeting", JsonSerializer.Serialize(new { GroupId = "0100", Id = m.ChatId, IsActive = m.Active, m.ConferenceDbGuid }))} {m.Start:u} {(m.Active ? "(active)" : "")} {Link("trash", "trashmeeting", m.ChatId)}");
                         }
                         if (page == "Agenda")
                         {
@@ -150,7 +176,14 @@ namespace SoldeTor.StubServer
                             }
                             Line($"{E(m.Subject)} {m.Start:u} - {m.End:u} {E(m.Organizer)} {(m.Active ? "(active)" : "")}");
                             Line(string.Join(", ", m.Members.Select(g => E(store.ContactByGuid(g)?.Name ?? g))));
-                            Line($"{(m.ChatId == null ? "" : Link("chat", "viewchat", JsonSerializer.Serialize(new { m.ChatId, m.ConferenceDbGuid })))} {Link("close", "closeview", "")}");
+                            bool moderator = WebAppApi.FindChat(store, user, m.ChatId)?.Moderators.Contains(user.Guid) == true;
+                            string share = JsonSerializer.Serialize(new
+                            {
+                                MeetingDate = $"{m.Start:u}", MeetingOrganizer = m.Organizer, MeetingSubject = m.Subject, MeetingInfoIsModerator = moderator,
+                                MeetingInfoIsDialInEnabled = m.DialInNumbers.Count > 0, MeetingInfoIsWebMeetingEnabled = false, MeetingInfoDialInNumbers = m.DialInNumbers,
+                                Type = moderator ? "Moderator" : "Member"
+                            });
+                            Line($"{Link("chat", "viewchat", JsonSerializer.Serialize(new { m.ChatId, m.ConferenceDbGuid }))} {Link("share", "sharemeetinginfo", share)} {Link("trash", "trashmeeting", m.ChatId)} {Link("close", "closeview", "")}");
                         }
                         break;
                     case "Reminders":
@@ -181,6 +214,9 @@ namespace SoldeTor.StubServer
         #region Helpers
 
         static string E(string text) => WebUtility.HtmlEncode(text ?? "");
+
+        /// <summary>What the chat page tells the app (updatechatenabled): enabled, is a meeting's chat, is an audio conference.</summary>
+        static string ChatEnabled(Store store, Chat chat) => $"true,{(chat.IsMeeting || store.Data.Meetings.Any(m => m.ChatId == chat.Id)).ToString().ToLower()},false";
 
         static string State(int state) => state >= 0 && state < Admin.PresenceStates.Length ? Admin.PresenceStates[state] : state.ToString();
 
