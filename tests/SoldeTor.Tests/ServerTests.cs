@@ -194,5 +194,71 @@ namespace SoldeTor.Tests
 			Assert.NotEqual(Guid.Empty, ServerCommunicationManagement.Instance.UserId);
 			Assert.True(await WaitFor(() => app.Log.Lines.Contains("Pong "), 20), "no Pong came over the hub");
 		}
+
+		[Fact]
+		public async Task AFaxOfTheJournalResolvesToItsPagesAsTheFaxViewReadsThem()
+		{
+			await app.Authenticate();
+			var resolved = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+			CALBEREL.SoldeTor.Journal.EventHandlerJournalItemData handler = (s, e) => resolved.TrySetResult(e.Data);
+			CALBEREL.SoldeTor.Journal.JournalCache.Instance.ResolvedJournalItemData += handler;
+			try
+			{
+				AndroidHost.Run(() => CALBEREL.SoldeTor.Journal.JournalCache.Instance.ResolveJournalItemData("J5"));
+				var data = await resolved.Task.WaitAsync(TimeSpan.FromSeconds(20));
+				Assert.Equal(0x89, Assert.Single(Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Generic.List<byte[]>>(data))[0]);
+			}
+			finally
+			{
+				CALBEREL.SoldeTor.Journal.JournalCache.Instance.ResolvedJournalItemData -= handler;
+			}
+		}
+
+		[Fact]
+		public async Task AChatAttachmentResolvesToBase64PagesAndItsMimeType()
+		{
+			await app.Authenticate();
+			var resolved = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+			CALBEREL.SoldeTor.Chats.EventHandlerAttachmentData handler = (s, e) => resolved.TrySetResult(e.Data);
+			CALBEREL.SoldeTor.Chats.AttachmentCache.Instance.ResolvedAttachmentData += handler;
+			try
+			{
+				AndroidHost.Run(() => CALBEREL.SoldeTor.Chats.AttachmentCache.Instance.ResolveAttachmentData("A1"));
+				var data = Newtonsoft.Json.Linq.JObject.Parse(await resolved.Task.WaitAsync(TimeSpan.FromSeconds(20)));
+				Assert.Equal("image/png", data.Value<string>("MimeType"));
+				Assert.Equal(0x89, Convert.FromBase64String(Assert.Single(data.Value<Newtonsoft.Json.Linq.JArray>("Pages").Values<string>()))[0]);
+			}
+			finally
+			{
+				CALBEREL.SoldeTor.Chats.AttachmentCache.Instance.ResolvedAttachmentData -= handler;
+			}
+		}
+
+		[Fact]
+		public async Task CallForwardingListsOffAndDoNotDisturbAndEachNumberOnceAndIsSwitchedOff()
+		{
+			await app.Authenticate();
+			var service = CALBEREL.SoldeTor.Services.BusinessLogic.CallForwardingProcessService.Instance;
+			await service.GetAllCallForwardings();
+			await service.SetCallForwarding("+49 170 2222222", SoldeTor.Utility.Server.Models.CallForwardingType.AllCalls);
+			await service.SetCallForwarding(null, SoldeTor.Utility.Server.Models.CallForwardingType.Off);
+
+			var list = await service.GetAllCallForwardings();
+			Assert.True(Assert.Single(list, f => f.Type == SoldeTor.Utility.Server.Models.CallForwardingType.Off).IsActive);
+			Assert.Single(list, f => f.Type == SoldeTor.Utility.Server.Models.CallForwardingType.DoNotDisturb);
+			Assert.False(Assert.Single(list, f => f.CallNumber == "+49 170 2222222").IsActive);
+		}
+
+		[Fact]
+		public async Task AStartedMeetingIsTrashedByTheIdOfItsChatThatTheAppOpens()
+		{
+			await app.Authenticate();
+			var chatId = app.Server.Execute("meeting alice Standup").Split(' ').Last();
+			var done = new TaskCompletionSource<Result>(TaskCreationOptions.RunContinuationsAsynchronously);
+			EventController.Instance.SendCommand("TrashJournalItem", chatId, r => done.TrySetResult(r), e => done.TrySetException(e));
+
+			Assert.Equal(ResultTypes.Success, (await done.Task.WaitAsync(TimeSpan.FromSeconds(20))).ResultType);
+			Assert.DoesNotContain(app.Server.Store.MeetingsOf(app.Server.Store.UserByName("alice")), m => m.ChatId == chatId);
+		}
 	}
 }
