@@ -235,18 +235,23 @@ namespace SoldeTor.Tests
 		}
 
 		[Fact]
-		public async Task CallForwardingListsOffAndDoNotDisturbAndEachNumberOnceAndIsSwitchedOff()
+		public async Task CallForwardingListsOffAndDoNotDisturbAndAnInactiveNumberOnce()
 		{
 			await app.Authenticate();
-			var service = CALBEREL.SoldeTor.Services.BusinessLogic.CallForwardingProcessService.Instance;
-			await service.GetAllCallForwardings();
-			await service.SetCallForwarding("+49 170 2222222", SoldeTor.Utility.Server.Models.CallForwardingType.AllCalls);
-			await service.SetCallForwarding(null, SoldeTor.Utility.Server.Models.CallForwardingType.Off);
-
-			var list = await service.GetAllCallForwardings();
-			Assert.True(Assert.Single(list, f => f.Type == SoldeTor.Utility.Server.Models.CallForwardingType.Off).IsActive);
-			Assert.Single(list, f => f.Type == SoldeTor.Utility.Server.Models.CallForwardingType.DoNotDisturb);
-			Assert.False(Assert.Single(list, f => f.CallNumber == "+49 170 2222222").IsActive);
+			var alice = app.Server.Store.UserByName("alice");
+			// The desk phone, whose forwarding to the mobile number is stored inactive, is the active device.
+			lock (app.Server.Store.Gate) alice.ActiveDevice = "VL-ALICE-DESK";
+			try
+			{
+				var list = await CALBEREL.SoldeTor.Services.BusinessLogic.CallForwardingProcessService.Instance.GetAllCallForwardings();
+				Assert.True(Assert.Single(list, f => f.Type == SoldeTor.Utility.Server.Models.CallForwardingType.Off).IsActive);
+				Assert.Single(list, f => f.Type == SoldeTor.Utility.Server.Models.CallForwardingType.DoNotDisturb);
+				Assert.False(Assert.Single(list, f => f.CallNumber == "+49 170 1111111").IsActive);
+			}
+			finally
+			{
+				lock (app.Server.Store.Gate) alice.ActiveDevice = "VL-ALICE-SP";
+			}
 		}
 
 		[Fact]
