@@ -85,5 +85,26 @@ namespace SoldeTor.Tests
 			Assert.True(UiApp.WaitFor(() => TopModal() is ViewLogin view && view.FindByName<Label>("LabelMessage").Text == Texts.ViewLogin_InfoAuthenticationFailed, 20000), "the login view did not show the refusal");
 			Assert.False(App.Authenticated);
 		}
+
+		[Fact]
+		public void ASecondStartAfterTheLoginGoesToTheMainViewWithoutTypingAgain()
+		{
+			LogIn(server.Server.WebAppUrl, "alice-secret");
+			try
+			{
+				Assert.True(UiApp.WaitFor(() => Application.Current.MainPage is ViewMain && App.Authenticated, 20000), "the login did not lead to the main view");
+				var first = Application.Current;
+				// The process ends and the icon is tapped again: the new App has only the properties Forms saved.
+				AndroidHost.Quit();
+				AndroidHost.WaitIdle();
+				AndroidHost.StartLauncher();
+				Assert.True(UiApp.WaitFor(() => Application.Current != first && Application.Current.MainPage is ViewMain, 20000), "the second start did not reach the main view");
+			}
+			finally
+			{
+				AndroidHost.Run(App.Logout);
+				UiApp.WaitFor(() => TopModal() is ViewLogin, 20000);
+			}
+		}
 	}
 }

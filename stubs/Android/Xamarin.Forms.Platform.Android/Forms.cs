@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms' Android platform: Forms.Init sets the platform services (main looper, timers, named sizes) and registers renderers and dependencies.
+// Stand-in for Xamarin.Forms' Android platform: Forms.Init sets the platform services (main looper, timers, named sizes) and registers renderers, dependencies and the deserializer that keeps Application.Properties in the app's data folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -26,6 +26,7 @@ namespace Xamarin.Forms
 			Device.SetIdiom(TargetIdiom.Phone);
 			Device.Info = new Platform.Android.AndroidDeviceInfo();
 			DependencyService.Register<ISystemResourcesProvider, Platform.Android.ResourcesProvider>();
+			DependencyService.Register<IDeserializer, Platform.Android.Deserializer>();
 			Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute), typeof(ExportCellAttribute), typeof(ExportImageSourceHandlerAttribute) });
 			IsInitialized = true;
 		}
@@ -114,6 +115,31 @@ namespace Xamarin.Forms.Platform.Android
 			public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(P(path))));
 			public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => Task.FromResult<Stream>(File.Open(P(path), mode, access));
 			public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(File.Open(P(path), mode, access, share));
+		}
+	}
+
+	/// <summary>Application.Properties as a file in the app's data folder (Forms' PropertyStore.forms, a DataContract dictionary), read at the first use and written on each save.</summary>
+	public sealed class Deserializer : IDeserializer
+	{
+		static string FilePath => Path.Combine(global::Android.Host.AndroidHost.DataDirectory, "files", ".config", "PropertyStore.forms");
+		static readonly System.Runtime.Serialization.DataContractSerializer serializer = new System.Runtime.Serialization.DataContractSerializer(typeof(Dictionary<string, object>));
+
+		public Task<IDictionary<string, object>> DeserializePropertiesAsync()
+		{
+			if (!File.Exists(FilePath)) return Task.FromResult<IDictionary<string, object>>(null);
+			using var stream = File.OpenRead(FilePath);
+			return Task.FromResult((IDictionary<string, object>)serializer.ReadObject(stream));
+		}
+
+		public Task SerializePropertiesAsync(IDictionary<string, object> properties)
+		{
+			Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
+			lock (serializer)
+			{
+				using (var stream = File.Create(FilePath + ".tmp")) serializer.WriteObject(stream, new Dictionary<string, object>(properties));
+				File.Move(FilePath + ".tmp", FilePath, true);
+			}
+			return Task.CompletedTask;
 		}
 	}
 
