@@ -131,6 +131,8 @@ namespace SoldeTor.Device
 		void Element(Element element, int depth)
 		{
 			if (element is Page page) { Page(page, depth, new List<ToolbarItem>()); return; }
+			// The connection bar (a BoxView ViewBase colours by the connection state) pulses while connecting, so its opacity says nothing.
+			if (element is BoxView bar && bar.IsVisible && ConnectionBar(bar.BackgroundColor) is string state) { Line(depth, $"connection bar{Name(bar)}: {state}"); return; }
 			if (!(element is View view) || !view.IsVisible || view.Opacity <= 0) return;
 			var tap = view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
 			switch (view)
@@ -197,6 +199,9 @@ namespace SoldeTor.Device
 			else if (view is Image image && image.Source != null && !(image.Source is StreamImageSource)) Line(depth, $"image{Name(image)} {image.Source}");
 			foreach (var child in ((IElementController)view).LogicalChildren) Element(child, depth + (tap != null ? 1 : 0));
 		}
+
+		static string ConnectionBar(Color color) =>
+			color == CALBEREL.SoldeTor.UI.Resources.Colors.NetworkStatusConnecting ? "connecting" : color == CALBEREL.SoldeTor.UI.Resources.Colors.NetworkStatusConnected || color == CALBEREL.SoldeTor.UI.Resources.Colors.NetworkStatusConnectedDark ? "connected" : null;
 
 		void WebView(View web, WebViewSource webSource, int depth)
 		{
