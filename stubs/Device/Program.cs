@@ -27,6 +27,10 @@ namespace SoldeTor.Device
   push key=value ...        a push message arrives (the FCM broadcast), e.g. push alert=""Hi"" data={""MessageType"":""1""}
   gsm <number>|answer|end   an ordinary (GSM) call rings the phone from a number; the person answers it; it ends
   share <file> [mime]       share an image into the app
+  camera <image file>       hold a picture in front of the camera while the app's scanner view is open
+  grant|deny <permission>   in the phone's app settings: allow or deny a permission (camera, RECORD_AUDIO, ...); back returns
+  pick <file>               in the phone's gallery: pick a picture
+  photo <file>              in the phone's camera app: take the picture (it is written where the app asked)
   shortcut [n|label]        list the home-screen shortcuts / use one
   widget [button]           put the widget on the home screen and show it / tap one of its buttons (by id name)
   wait <seconds|text>       wait some seconds, or until the text shows on the screen (at most 30 s)
@@ -166,6 +170,21 @@ namespace SoldeTor.Device
 					case "push": Push(Words(rest)); break;
 					case "gsm": Gsm(Unquote(rest)); break;
 					case "share": Share(Words(rest)); break;
+					case "camera": Camera(Unquote(rest)); break;
+					case "grant": case "deny":
+						PhoneScreen(Android.Provider.Settings.ActionApplicationDetailsSettings, "settings");
+						var permission = rest.Contains('.') ? rest : "android.permission." + rest.ToUpperInvariant();
+						if (command == "grant") AndroidHost.Grant(permission); else AndroidHost.Revoke(permission);
+						break;
+					case "pick":
+						PhoneScreen(Intent.ActionGetContent, "gallery");
+						AndroidHost.ClosePhoneScreen(Android.App.Result.Ok, new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(Existing(rest)))));
+						break;
+					case "photo":
+						var output = PhoneScreen(Android.Provider.MediaStore.ActionImageCapture, "camera").GetParcelableExtra(Android.Provider.MediaStore.ExtraOutput) as Android.Net.Uri ?? throw new InvalidOperationException("the app asked the camera for no output file");
+						using (var photo = File.OpenRead(Existing(rest))) using (var to = AndroidHost.ContentResolver.OpenOutputStream(output)) photo.CopyTo(to);
+						AndroidHost.ClosePhoneScreen(Android.App.Result.Ok, null);
+						break;
 					case "shortcut": Shortcut(Unquote(rest)); break;
 					case "widget": Widget(Unquote(rest)); break;
 					case "wait":
@@ -244,6 +263,21 @@ namespace SoldeTor.Device
 			if (what == "answer") telephony.SetCallState(Android.Telephony.CallState.Offhook, gsmNumber);
 			else if (what == "end") telephony.SetCallState(Android.Telephony.CallState.Idle, gsmNumber);
 			else telephony.SetCallState(Android.Telephony.CallState.Ringing, gsmNumber = what);
+		}
+
+		static string Existing(string file) => File.Exists(file = Path.GetFullPath(Unquote(file))) ? file : throw new FileNotFoundException("no such file: " + file);
+
+		/// <summary>The phone's own screen the person acts in (settings, gallery, camera), when it is in front.</summary>
+		static Intent PhoneScreen(string action, string name) => AndroidHost.PhoneScreen is Intent shown && shown.Action == action ? shown : throw new InvalidOperationException($"the phone's {name} screen is not open");
+
+		/// <summary>The camera sees a picture: the open scanner view gets it as a frame (on the camera's thread, not the main one) and decodes it.</summary>
+		static void Camera(string file)
+		{
+			var scanner = screen.Scanners.LastOrDefault() ?? throw new InvalidOperationException("the screen shows no camera preview");
+			using var bitmap = SkiaSharp.SKBitmap.Decode(Existing(file)) ?? throw new InvalidOperationException("not a picture: " + file);
+			using var bgra = bitmap.Copy(SkiaSharp.SKColorType.Bgra8888);
+			var frame = new ZXing.RGBLuminanceSource(bgra.Bytes, bgra.Width, bgra.Height, ZXing.RGBLuminanceSource.BitmapFormat.BGRA32);
+			if (Task.Run(() => scanner.ProcessFrame(frame)).Result == null) Console.WriteLine("-- camera: the scanner read no code");
 		}
 
 		static void Share(List<string> words)

@@ -29,6 +29,7 @@ namespace SoldeTor.Device
 		readonly StringBuilder text = new StringBuilder();
 		public readonly List<Item> Items = new List<Item>();
 		public readonly List<Android.Webkit.WebView> WebViews = new List<Android.Webkit.WebView>();
+		public readonly List<ZXing.Net.Mobile.Forms.ZXingScannerView> Scanners = new List<ZXing.Net.Mobile.Forms.ZXingScannerView>();
 		public override string ToString() => text.ToString();
 
 		public static Screen Build()
@@ -49,7 +50,8 @@ namespace SoldeTor.Device
 		void BuildAll()
 		{
 			var activity = AndroidHost.CurrentActivity;
-			if (activity == null) Line(0, "(home screen: the app shows no activity)");
+			if (AndroidHost.PhoneScreen is Android.Content.Intent phone) PhoneScreen(phone);
+			else if (activity == null) Line(0, "(home screen: the app shows no activity)");
 			else Line(0, $"== activity {activity.GetType().Name}" + (AndroidHost.IsInForeground ? string.Empty : "  (in the background: the home screen shows)"));
 			if (activity != null && AndroidHost.IsInForeground) Foreground(activity);
 			var posted = AndroidHost.NotificationManager.Posted;
@@ -59,6 +61,16 @@ namespace SoldeTor.Device
 				var n = posted[i].Notification;
 				Line(1, $"({i + 1}) #{posted[i].Id}{(posted[i].Tag == null ? string.Empty : " " + posted[i].Tag)} {Quote(n.Title)}: {Quote(n.Text)}{(n.Actions.Count > 0 ? " actions: " + string.Join(" | ", n.Actions.Select(a => a.Title)) : string.Empty)}");
 			}
+		}
+
+		/// <summary>The phone's own screen in front of the app.</summary>
+		void PhoneScreen(Android.Content.Intent intent)
+		{
+			if (intent.Action == Android.Provider.MediaStore.ActionImageCapture) { Line(0, "== the phone's camera (photo <file> takes the picture; back cancels)"); return; }
+			if (intent.Action != Android.Provider.Settings.ActionApplicationDetailsSettings) { Line(0, "== the phone's gallery (pick <file>; back cancels)"); return; }
+			Line(0, $"== the phone's settings: app info {AndroidHost.PackageName} (grant|deny <permission>; back returns to the app)");
+			foreach (var p in AndroidHost.Manifest.Permissions.Where(AndroidHost.IsRuntimePermission))
+				Line(1, $"permission {p.Substring(p.LastIndexOf('.') + 1)}: {(AndroidHost.CheckPermission(p) == Android.Content.PM.Permission.Granted ? "allowed" : "denied")}");
 		}
 
 		void Foreground(Activity activity)
@@ -175,6 +187,10 @@ namespace SoldeTor.Device
 					return;
 				case CALBEREL.SoldeTor.UI.Controls.WebView appWeb:
 					WebView(appWeb, appWeb.Source, depth);
+					return;
+				case ZXing.Net.Mobile.Forms.ZXingScannerView scanner:
+					Scanners.Add(scanner);
+					Line(depth, $"camera preview{Name(scanner)} {(scanner.IsScanning ? "(scanning)" : "(off)")}");
 					return;
 				case ListView list:
 					ListView(list, depth);

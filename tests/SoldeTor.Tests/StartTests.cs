@@ -106,5 +106,27 @@ namespace SoldeTor.Tests
 				UiApp.WaitFor(() => TopModal() is ViewLogin, 20000);
 			}
 		}
+
+		[Fact]
+		public void TheCameraAllowedInThePhonesSettingsScansTheQrCodeIntoTheLoginView()
+		{
+			AndroidHost.Revoke(Android.Manifest.Permission.Camera);
+			var login = LoginView();
+			AndroidHost.Run(() => Native(login, "ButtonScan").PerformClick());
+			Assert.True(UiApp.WaitFor(() => TopModal() is ViewLoginScan), "the scan view was not shown");
+			var scan = AndroidHost.Run(() => (ViewLoginScan)TopModal());
+			var scanner = AndroidHost.Run(() => scan.FindByName<ZXing.Net.Mobile.Forms.ZXingScannerView>("ZXingScannerView"));
+			// The camera is denied: the info text opens the phone's settings of the app, where the person allows it and comes back.
+			AndroidHost.Run(() => { var info = scan.FindByName<Label>("ZXingOverlayInfo"); info.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(info); });
+			Assert.True(UiApp.WaitFor(() => AndroidHost.PhoneScreen?.Action == Android.Provider.Settings.ActionApplicationDetailsSettings), "the phone's settings did not open");
+			AndroidHost.Grant(Android.Manifest.Permission.Camera);
+			AndroidHost.Back();
+			Assert.True(UiApp.WaitFor(() => scanner.IsScanning), "back in the app, the scanner does not scan");
+
+			// The camera sees the QR code (on its own thread).
+			var code = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 200, Height = 200 } }.Write($"<Setup><User>alice</User><Url>{server.Server.WebAppUrl}</Url></Setup>");
+			System.Threading.Tasks.Task.Run(() => scanner.ProcessFrame(new ZXing.RGBLuminanceSource(code.Pixels, code.Width, code.Height, ZXing.RGBLuminanceSource.BitmapFormat.BGRA32))).Wait();
+			Assert.True(UiApp.WaitFor(() => TopModal() is ViewLogin view && view.FindByName<Entry>("EntryWebAppUrl").Text == server.Server.WebAppUrl && view.FindByName<Entry>("EntryWebAppCredentialUserName").Text == "alice"), "the scanned code did not fill the login view");
+		}
 	}
 }

@@ -84,12 +84,6 @@ namespace AndroidX.Core.Content
 			var dataDir = System.IO.Path.GetFullPath(Android.Host.AndroidHost.DataDirectory);
 			if (!file.AbsolutePath.StartsWith(dataDir)) throw new Java.Lang.IllegalArgumentException("Failed to find configured root that contains " + file.AbsolutePath);
 			var relative = file.AbsolutePath.Substring(dataDir.Length).TrimStart('/');
-			var target = System.IO.Path.Combine(dataDir, "content", authority, relative);
-			if (target != file.AbsolutePath && System.IO.File.Exists(file.AbsolutePath))
-			{
-				System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(target));
-				System.IO.File.Copy(file.AbsolutePath, target, true);
-			}
 			return Android.Net.Uri.Parse("content://" + authority + "/" + relative);
 		}
 	}

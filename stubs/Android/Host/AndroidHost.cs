@@ -1,4 +1,4 @@
-// Stand-in "OS" of the phone: boots the app's process (main looper, manifest, resources), starts activities, services and receivers by intent, and keeps what the screen shows (dialogs, toasts, notifications, intents that leave the app).
+// Stand-in "OS" of the phone: boots the app's process (main looper, manifest, resources), starts activities, services and receivers by intent, and keeps what the screen shows (dialogs, toasts, notifications, intents that leave the app, the phone's own settings, camera and gallery screens in front of the app).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -93,7 +93,7 @@ namespace Android.Host
 			Android.Manifest.Permission.WriteExternalStorage, Android.Manifest.Permission.ReadExternalStorage, "android.permission.ACCESS_FINE_LOCATION",
 		};
 
-		static bool IsRuntimePermission(string permission) => runtimePermissions.Contains(permission);
+		public static bool IsRuntimePermission(string permission) => runtimePermissions.Contains(permission);
 
 		#region Main thread
 
@@ -259,7 +259,7 @@ namespace Android.Host
 		public static ComponentName ResolveActivityComponent(Intent intent)
 		{
 			var type = ResolveActivity(intent);
-			return type == null ? null : new ComponentName(PackageName, type);
+			return type == null ? (IsAnsweredByPhone(intent) ? new ComponentName("android", intent.Action) : null) : new ComponentName(PackageName, type);
 		}
 
 		static Type ResolveActivity(Intent intent)
@@ -280,6 +280,7 @@ namespace Android.Host
 				if (intent.Component != null) throw new ActivityNotFoundException($"Unable to find explicit activity class {intent.Component.FlattenToShortString()}; have you declared this activity in your AndroidManifest.xml?");
 				lock (externalIntents) externalIntents.Add(intent);
 				Record("intent", intent.Action == Intent.ActionChooser ? $"chooser '{intent.GetStringExtra(Intent.ExtraTitle)}': {intent.GetParcelableExtra(Intent.ExtraIntent)}" : intent.ToString());
+				if (IsAnsweredByPhone(intent)) OpenPhoneScreen(intent, requestCode.HasValue && caller != null ? (result, data) => caller.PerformActivityResult(requestCode.Value, result, data) : null);
 				return;
 			}
 			Post(() => Launch(target, new Intent(intent), caller, requestCode));
@@ -367,6 +368,7 @@ namespace Android.Host
 		{
 			Post(() =>
 			{
+				if (PhoneScreen != null) { LeavePhoneScreen(Result.Canceled, null); return; }
 				Dialog dialog;
 				lock (dialogs) dialog = dialogs.LastOrDefault();
 				if (dialog != null) { if (dialog.Cancelable) dialog.Cancel(); return; }
@@ -399,6 +401,51 @@ namespace Android.Host
 				ShowOnTop(top, wasStopped: true);
 				Record("resume", top.GetType().Name);
 			});
+		}
+
+		/// <summary>The phone's own screen in front of the app (app-details settings, camera, gallery), as the intent that opened it; null when none.</summary>
+		public static Intent PhoneScreen { get; private set; }
+		static Action<Result, Intent> phoneScreenAnswer;
+
+		public static bool IsAnsweredByPhone(Intent intent) => intent.Action == Android.Provider.Settings.ActionApplicationDetailsSettings || intent.Action == Android.Provider.MediaStore.ActionImageCapture
+			|| intent.Action == Intent.ActionGetContent && intent.Type?.StartsWith("image/") == true;
+
+		/// <summary>The phone's screen for the intent comes in front (the app's activity stops); the answer goes to the one who asked when the person leaves it.</summary>
+		public static void OpenPhoneScreen(Intent intent, Action<Result, Intent> answer)
+		{
+			Post(() =>
+			{
+				if (PhoneScreen != null) LeavePhoneScreen(Result.Canceled, null);
+				var top = CurrentActivity;
+				if (top != null && IsInForeground) { IsInForeground = false; top.IsResumed = false; top.PerformPause(); top.PerformStop(); }
+				PhoneScreen = intent;
+				phoneScreenAnswer = answer;
+				RaiseScreenChanged();
+			});
+		}
+
+		/// <summary>The person leaves the phone's screen (Back cancels; a picked or taken picture is Ok): the answer is given and the app comes back in front.</summary>
+		public static void ClosePhoneScreen(Result result, Intent data) => Post(() => LeavePhoneScreen(result, data));
+
+		static void LeavePhoneScreen(Result result, Intent data)
+		{
+			if (PhoneScreen == null) return;
+			var answer = phoneScreenAnswer;
+			PhoneScreen = null;
+			phoneScreenAnswer = null;
+			answer?.Invoke(result, data);
+			var top = CurrentActivity;
+			if (top != null && !IsInForeground) ShowOnTop(top, wasStopped: true);
+			RaiseScreenChanged();
+		}
+
+		/// <summary>Asks the phone's screen for the intent from outside an activity (the media pickers); the answer's data, null when cancelled.</summary>
+		public static Task<Intent> AskPhone(Intent intent)
+		{
+			var answer = new TaskCompletionSource<Intent>(TaskCreationOptions.RunContinuationsAsynchronously);
+			Record("intent", intent.ToString());
+			OpenPhoneScreen(intent, (result, data) => answer.TrySetResult(result == Result.Ok ? data ?? new Intent() : null));
+			return answer.Task;
 		}
 
 		public static void FinishAll() { foreach (var a in Activities.AsEnumerable().Reverse()) a.Finish(); }

@@ -1,4 +1,4 @@
-// Stand-in for Plugin.Media (not served): picking a photo from the gallery; the picker is the platform's, which answers with the chosen file or none.
+// Stand-in for Plugin.Media (not served): picking a photo from the gallery; the picker is the phone's gallery screen, which answers with the chosen file or none.
 using System;
 using System.IO;
 using System.Threading.Tasks;
@@ -52,19 +52,12 @@ namespace Plugin.Media
 		public static IMedia Current => implementation.Value;
 	}
 
-	/// <summary>
-	/// PickPhotoAsync opens the gallery picker and waits until the platform (or the person using it)
-	/// chooses a file with Choose or closes the picker with Cancel.
-	/// </summary>
+	/// <summary>PickPhotoAsync opens the phone's gallery and waits until the person picks a file or leaves it.</summary>
 	public class MediaImplementation : IMedia
 	{
-		private TaskCompletionSource<MediaFile> pick;
 		private bool initialized;
 
 		public bool IsPickPhotoSupported => initialized;
-
-		/// <summary>Whether a picker is open and waits for a choice.</summary>
-		public bool IsPicking => pick != null && !pick.Task.IsCompleted;
 
 		public Task<bool> Initialize()
 		{
@@ -72,25 +65,12 @@ namespace Plugin.Media
 			return Task.FromResult(true);
 		}
 
-		public Task<MediaFile> PickPhotoAsync(PickMediaOptions options = null)
+		public async Task<MediaFile> PickPhotoAsync(PickMediaOptions options = null)
 		{
 			if (!initialized)
 				throw new InvalidOperationException("Call Initialize first.");
-			pick?.TrySetResult(null);
-			pick = new TaskCompletionSource<MediaFile>(TaskCreationOptions.RunContinuationsAsynchronously);
-			return pick.Task;
-		}
-
-		public void Choose(string path)
-		{
-			if (!File.Exists(path))
-				throw new FileNotFoundException(path);
-			pick?.TrySetResult(new MediaFile(path));
-		}
-
-		public void Cancel()
-		{
-			pick?.TrySetResult(null);
+			var data = await Android.Host.AndroidHost.AskPhone(new Android.Content.Intent(Android.Content.Intent.ActionGetContent).SetType("image/*"));
+			return data?.Data == null ? null : new MediaFile(Android.Content.ContentResolver.PathOf(data.Data));
 		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Essentials.MediaPicker/FileResult: returns the photo the user picks or takes (the host hands it in), null when cancelled.
+// Stand-in for Xamarin.Essentials.MediaPicker/FileResult: asks the phone's gallery or camera (as Essentials does with GET_CONTENT and IMAGE_CAPTURE) and returns the photo the person picks or takes, null when cancelled.
 using System;
 using System.IO;
 using System.Threading.Tasks;
@@ -26,18 +26,20 @@ namespace Xamarin.Essentials
 
 	public static class MediaPicker
 	{
-		/// <summary>The file the user chooses at the next pick or capture; null means the user cancels. It is used once.</summary>
-		public static string NextPhotoPath { get; set; }
-
-		public static Task<FileResult> PickPhotoAsync(MediaPickerOptions options = null) => Task.FromResult(Take());
-
-		public static Task<FileResult> CapturePhotoAsync(MediaPickerOptions options = null) => Task.FromResult(Take());
-
-		static FileResult Take()
+		public static async Task<FileResult> PickPhotoAsync(MediaPickerOptions options = null)
 		{
-			var path = NextPhotoPath;
-			NextPhotoPath = null;
-			return path == null ? null : new FileResult(path);
+			var data = await global::Android.Host.AndroidHost.AskPhone(new global::Android.Content.Intent(global::Android.Content.Intent.ActionGetContent).SetType("image/*"));
+			return data?.Data == null ? null : new FileResult(global::Android.Content.ContentResolver.PathOf(data.Data));
+		}
+
+		/// <summary>The camera writes the photo to a new file in the app's cache folder.</summary>
+		public static async Task<FileResult> CapturePhotoAsync(MediaPickerOptions options = null)
+		{
+			var path = Path.Combine(global::Android.Host.AndroidHost.DataDirectory, "cache", Guid.NewGuid().ToString("N") + ".jpg");
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			var intent = new global::Android.Content.Intent(global::Android.Provider.MediaStore.ActionImageCapture);
+			intent.PutExtra(global::Android.Provider.MediaStore.ExtraOutput, global::Android.Net.Uri.FromFile(new global::Java.IO.File(path)));
+			return await global::Android.Host.AndroidHost.AskPhone(intent) == null ? null : new FileResult(path);
 		}
 	}
 }

@@ -71,6 +71,8 @@ namespace Android.Content
 		{
 			if (uri == null) return null;
 			if (uri.Scheme == "file") return uri.Path;
+			// The app's FileProvider hands out its own files (paths below its data folder).
+			if (uri.Scheme == "content" && Android.Host.AndroidHost.Manifest.Authorities.Contains(uri.Authority)) return Path.Combine(Android.Host.AndroidHost.DataDirectory, (uri.Path ?? string.Empty).TrimStart('/'));
 			if (uri.Scheme == "content") return Path.Combine(Android.Host.AndroidHost.DataDirectory, "content", uri.Authority ?? string.Empty, (uri.Path ?? string.Empty).TrimStart('/'));
 			return null;
 		}

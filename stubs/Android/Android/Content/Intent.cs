@@ -31,6 +31,7 @@ namespace Android.Content
 		public const string ActionDial = "android.intent.action.DIAL";
 		public const string ActionCall = "android.intent.action.CALL";
 		public const string ActionChooser = "android.intent.action.CHOOSER";
+		public const string ActionGetContent = "android.intent.action.GET_CONTENT";
 		public const string ActionHeadsetPlug = "android.intent.action.HEADSET_PLUG";
 		public const string ActionBootCompleted = "android.intent.action.BOOT_COMPLETED";
 		public const string CategoryDefault = "android.intent.category.DEFAULT";
