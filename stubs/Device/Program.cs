@@ -29,6 +29,9 @@ namespace SoldeTor.Device
   share <file> [mime]       share an image into the app
   camera <image file>       hold a picture in front of the camera while the app's scanner view is open
   grant|deny <permission>   in the phone's app settings: allow or deny a permission (camera, RECORD_AUDIO, ...); back returns
+  contact <name> [[type=]number ...] [[type=]e-mail ...] [photo file]
+                            add a contact to the phone's address book (types: home, work, mobile, other, ...; a number
+                            is mobile, an e-mail home unless typed), e.g. contact ""Dora Diehl"" work=+49301234 work=dora@example.com dora.png
   pick <file>               in the phone's gallery: pick a picture
   photo <file>              in the phone's camera app: take the picture (it is written where the app asked)
   shortcut [n|label]        list the home-screen shortcuts / use one
@@ -171,6 +174,7 @@ namespace SoldeTor.Device
 					case "gsm": Gsm(Unquote(rest)); break;
 					case "share": Share(Words(rest)); break;
 					case "camera": Camera(Unquote(rest)); break;
+					case "contact": Contact(Words(rest)); break;
 					case "grant": case "deny":
 						PhoneScreen(Android.Provider.Settings.ActionApplicationDetailsSettings, "settings");
 						var permission = rest.Contains('.') ? rest : "android.permission." + rest.ToUpperInvariant();
@@ -278,6 +282,28 @@ namespace SoldeTor.Device
 			using var bgra = bitmap.Copy(SkiaSharp.SKColorType.Bgra8888);
 			var frame = new ZXing.RGBLuminanceSource(bgra.Bytes, bgra.Width, bgra.Height, ZXing.RGBLuminanceSource.BitmapFormat.BGRA32);
 			if (Task.Run(() => scanner.ProcessFrame(frame)).Result == null) Console.WriteLine("-- camera: the scanner read no code");
+		}
+
+		/// <summary>The person adds a contact in the phone's contacts app: it goes into the address book the app reads.</summary>
+		static void Contact(List<string> words)
+		{
+			if (words.Count == 0) throw new InvalidOperationException("give the contact's name");
+			var book = new Xamarin.Contacts.AddressBook(AndroidHost.Application).ToList();
+			var name = Unquote(words[0]);
+			var space = name.LastIndexOf(' ');
+			var contact = new Xamarin.Contacts.Contact { Id = (book.Count + 1).ToString(), DisplayName = name, FirstName = space < 0 ? null : name.Substring(0, space), LastName = name.Substring(space + 1) };
+			foreach (var word in words.Skip(1).Select(Unquote))
+			{
+				var eq = word.IndexOf('=');
+				var type = eq > 0 ? word.Substring(0, eq) : null;
+				var value = word.Substring(eq + 1);
+				if (value.Contains('@')) contact.Emails.Add(new Xamarin.Contacts.Email { Address = value, Type = type == null ? Xamarin.Contacts.EmailType.Home : Enum.Parse<Xamarin.Contacts.EmailType>(type, true) });
+				else if (File.Exists(value)) contact.Photo = File.ReadAllBytes(value);
+				else contact.Phones.Add(new Xamarin.Contacts.Phone { Number = value, Type = type == null ? Xamarin.Contacts.PhoneType.Mobile : Enum.Parse<Xamarin.Contacts.PhoneType>(type, true) });
+			}
+			book.Add(contact);
+			Xamarin.Contacts.AddressBook.Write(book);
+			Console.WriteLine($"-- contacts: {name} added (id {contact.Id}, {book.Count} in the address book)");
 		}
 
 		static void Share(List<string> words)

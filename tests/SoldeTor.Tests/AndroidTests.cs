@@ -50,5 +50,19 @@ namespace SoldeTor.Tests
 
 			Assert.True(UiApp.WaitFor(() => App.InitialTab == Tabs.Chats || NavigationManager.Instance.CurrentTab == Tabs.Chats), "the chats tab was not selected");
 		}
+
+		[Fact]
+		public void ThePagesGetContactReadsTheContactFromThePhonesAddressBook()
+		{
+			// The person has added a contact in the phone's contacts app.
+			Xamarin.Contacts.AddressBook.Write(new[] { new Xamarin.Contacts.Contact { Id = "7", DisplayName = "Dora Diehl", FirstName = "Dora", LastName = "Diehl", Phones = { new Xamarin.Contacts.Phone { Number = "+49301234567", Type = Xamarin.Contacts.PhoneType.Work } }, Emails = { new Xamarin.Contacts.Email { Address = "dora@example.com", Type = Xamarin.Contacts.EmailType.Work } } } });
+			string answer = null;
+			AndroidHost.Run(() => CALBEREL.SoldeTor.Net.JSBridge.Instance.Execute(new System.Uri("xpc://getcontact?" + System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("Contacts-7"))), a => answer = a, null));
+
+			Assert.True(UiApp.WaitFor(() => answer != null, 10000), "the bridge gave no answer");
+			Assert.Contains("Dora Diehl", answer);
+			Assert.Contains("+49301234567", answer);
+			Assert.Contains("dora@example.com", answer);
+		}
 	}
 }
