@@ -65,4 +65,47 @@ namespace SoldeTor.Tests
 			Assert.Contains("dora@example.com", answer);
 		}
 	}
+
+	/// <summary>The Android head's jobs after the login: a chat's photo taken with the phone's camera.</summary>
+	[Collection("UI")]
+	public class AndroidChatTests : IClassFixture<StartServer>
+	{
+		private readonly StartServer server;
+
+		public AndroidChatTests(UiApp app, StartServer server) { this.server = server; }
+
+		static void Touch(MR.Gestures.ContentView view) => AndroidHost.Run(() => { view.OnTouchDown(Point.Zero); view.OnTouchUp(Point.Zero); });
+
+		[Fact]
+		public void APhotoTakenWithThePhonesCameraIsSentIntoTheChat()
+		{
+			StartTests.LogIn(server.Server.WebAppUrl, "alice-secret");
+			try
+			{
+				Assert.True(UiApp.WaitFor(() => Application.Current.MainPage is ViewMain && App.Authenticated, 20000), "the login did not lead to the main view");
+				AndroidHost.Run(() => CALBEREL.SoldeTor.Net.JSBridge.Instance.Execute(new System.Uri("xpc://viewchat?" + System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("C1"))), null, null));
+				Assert.True(UiApp.WaitFor(() => NavigationManager.Instance.CurrentView is ViewChat, 20000), "the chat did not open");
+				Touch(AndroidHost.Run(() => ((ViewChat)NavigationManager.Instance.CurrentView).FindByName<MR.Gestures.ContentView>("ContentViewAttachment")));
+				Assert.True(UiApp.WaitFor(() => AndroidHost.Dialogs.OfType<Android.App.AlertDialog>().Any(d => d.ButtonTexts.Contains(CALBEREL.SoldeTor.Localization.Texts.ActionSheet_Attachment_PhotoVideoTake))), "no attachment sheet");
+				AndroidHost.Run(() => AndroidHost.Dialogs.OfType<Android.App.AlertDialog>().Last().Tap(CALBEREL.SoldeTor.Localization.Texts.ActionSheet_Attachment_PhotoVideoTake));
+
+				// The phone's camera app writes the picture to the output the app asked for.
+				Assert.True(UiApp.WaitFor(() => AndroidHost.PhoneScreen?.Action == Android.Provider.MediaStore.ActionImageCapture, 10000), "the camera did not open");
+				using var bitmap = new SkiaSharp.SKBitmap(8, 8);
+				var photo = bitmap.Encode(SkiaSharp.SKEncodedImageFormat.Png, 100).ToArray();
+				using (var output = AndroidHost.ContentResolver.OpenOutputStream((Android.Net.Uri)AndroidHost.PhoneScreen.GetParcelableExtra(Android.Provider.MediaStore.ExtraOutput))) output.Write(photo);
+				AndroidHost.ClosePhoneScreen(Android.App.Result.Ok, null);
+				Assert.True(UiApp.WaitFor(() => NavigationManager.Instance.CurrentView is ViewChatAttachmentAddPhotoVideo, 10000), "the taken photo was not shown to send");
+				var send = AndroidHost.Run(() => ((Page)NavigationManager.Instance.CurrentView).FindByName<MR.Gestures.ContentView>("ContentViewSend"));
+
+				// Send takes the photo once the view has read it; the person taps until it goes.
+				Assert.True(UiApp.WaitFor(() => { Touch(send); lock (server.Server.Store.Gate) return server.Server.Store.Data.Attachments.Values.Any(a => a.Data == System.Convert.ToBase64String(photo)); }, 20000), "the server got no such attachment");
+			}
+			finally
+			{
+				AndroidHost.Run(App.Logout);
+				UiApp.WaitFor(() => Application.Current.MainPage.Navigation.ModalStack.LastOrDefault() is ViewLogin, 20000);
+			}
+		}
+	}
 }
