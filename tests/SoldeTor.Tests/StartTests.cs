@@ -108,7 +108,7 @@ namespace SoldeTor.Tests
 		}
 
 		[Fact]
-		public void TheCameraAllowedInThePhonesSettingsScansTheQrCodeIntoTheLoginView()
+		public async System.Threading.Tasks.Task TheCameraAllowedInThePhonesSettingsScansTheQrCodeIntoTheLoginView()
 		{
 			AndroidHost.Revoke(Android.Manifest.Permission.Camera);
 			var login = LoginView();
@@ -125,7 +125,7 @@ namespace SoldeTor.Tests
 
 			// The camera sees the QR code (on its own thread).
 			var code = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 200, Height = 200 } }.Write($"<Setup><User>alice</User><Url>{server.Server.WebAppUrl}</Url></Setup>");
-			System.Threading.Tasks.Task.Run(() => scanner.ProcessFrame(new ZXing.RGBLuminanceSource(code.Pixels, code.Width, code.Height, ZXing.RGBLuminanceSource.BitmapFormat.BGRA32))).Wait();
+			await System.Threading.Tasks.Task.Run(() => scanner.ProcessFrame(new ZXing.RGBLuminanceSource(code.Pixels, code.Width, code.Height, ZXing.RGBLuminanceSource.BitmapFormat.BGRA32)));
 			Assert.True(UiApp.WaitFor(() => TopModal() is ViewLogin view && view.FindByName<Entry>("EntryWebAppUrl").Text == server.Server.WebAppUrl && view.FindByName<Entry>("EntryWebAppCredentialUserName").Text == "alice"), "the scanned code did not fill the login view");
 		}
 	}
