@@ -25,7 +25,15 @@ namespace SoldeTor.Device
                             given as text is sent as the page does (Base64), e.g. link xpc://searchcontacts Carla
   js <name>.<method> [args] the page's script calls a JavaScript interface, e.g. js jsBridge.callxpc xpc://closeview
   push key=value ...        a push message arrives (the FCM broadcast), e.g. push alert=""Hi"" data={""MessageType"":""1""}
+  gsm <number>|answer|end   an ordinary (GSM) call rings the phone from a number; the person answers it; it ends
   share <file> [mime]       share an image into the app
+  camera <image file>       hold a picture in front of the camera while the app's scanner view is open
+  grant|deny <permission>   in the phone's app settings: allow or deny a permission (camera, RECORD_AUDIO, ...); back returns
+  contact <name> [[type=]number ...] [[type=]e-mail ...] [photo file]
+                            add a contact to the phone's address book (types: home, work, mobile, other, ...; a number
+                            is mobile, an e-mail home unless typed), e.g. contact ""Dora Diehl"" work=+49301234 work=dora@example.com dora.png
+  pick <file>               in the phone's gallery: pick a picture
+  photo <file>              in the phone's camera app: take the picture (it is written where the app asked)
   shortcut [n|label]        list the home-screen shortcuts / use one
   widget [button]           put the widget on the home screen and show it / tap one of its buttons (by id name)
   wait <seconds|text>       wait some seconds, or until the text shows on the screen (at most 30 s)
@@ -101,7 +109,7 @@ namespace SoldeTor.Device
 				Thread.Sleep(100);
 			}
 			var events = AndroidHost.Events;
-			foreach (var (kind, text) in events.Skip(shownEvents).Where(e => trace || e.Kind is "toast" or "intent" or "crash" or "notification" or "permission-request"))
+			foreach (var (kind, text) in events.Skip(shownEvents).Where(e => trace || e.Kind is "toast" or "intent" or "crash" or "notification" or "permission-request" or "gsm"))
 				Console.WriteLine($"-- {kind}: {(kind == "crash" && !trace ? text.Split('\n')[0] : text)}");
 			shownEvents = events.Count;
 			Console.Write(screen.ToString());
@@ -163,7 +171,24 @@ namespace SoldeTor.Device
 					case "link": Link(rest); break;
 					case "js": Js(Words(rest)); break;
 					case "push": Push(Words(rest)); break;
+					case "gsm": Gsm(Unquote(rest)); break;
 					case "share": Share(Words(rest)); break;
+					case "camera": Camera(Unquote(rest)); break;
+					case "contact": Contact(Words(rest)); break;
+					case "grant": case "deny":
+						PhoneScreen(Android.Provider.Settings.ActionApplicationDetailsSettings, "settings");
+						var permission = rest.Contains('.') ? rest : "android.permission." + rest.ToUpperInvariant();
+						if (command == "grant") AndroidHost.Grant(permission); else AndroidHost.Revoke(permission);
+						break;
+					case "pick":
+						PhoneScreen(Intent.ActionGetContent, "gallery");
+						AndroidHost.ClosePhoneScreen(Android.App.Result.Ok, new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(Existing(rest)))));
+						break;
+					case "photo":
+						var output = PhoneScreen(Android.Provider.MediaStore.ActionImageCapture, "camera").GetParcelableExtra(Android.Provider.MediaStore.ExtraOutput) as Android.Net.Uri ?? throw new InvalidOperationException("the app asked the camera for no output file");
+						using (var photo = File.OpenRead(Existing(rest))) using (var to = AndroidHost.ContentResolver.OpenOutputStream(output)) photo.CopyTo(to);
+						AndroidHost.ClosePhoneScreen(Android.App.Result.Ok, null);
+						break;
 					case "shortcut": Shortcut(Unquote(rest)); break;
 					case "widget": Widget(Unquote(rest)); break;
 					case "wait":
@@ -230,6 +255,55 @@ namespace SoldeTor.Device
 			if (!AndroidHost.Manifest.Receivers.Any(r => r.Filters.Any(f => f.Matches(intent, false))))
 				Console.WriteLine($"-- no receiver of the app's manifest takes {PushAction}");
 			AndroidHost.SendBroadcast(AndroidHost.Application, intent, true);
+		}
+
+		static string gsmNumber;
+
+		/// <summary>The phone's own line: a GSM call rings from a number, is answered, ends (the telephony manager tells the app's listeners).</summary>
+		static void Gsm(string what)
+		{
+			var telephony = (Android.Telephony.TelephonyManager)AndroidHost.GetSystemService(Context.TelephonyService);
+			if (what.Length == 0) throw new InvalidOperationException("give the calling number, answer or end");
+			if (what == "answer") telephony.SetCallState(Android.Telephony.CallState.Offhook, gsmNumber);
+			else if (what == "end") telephony.SetCallState(Android.Telephony.CallState.Idle, gsmNumber);
+			else telephony.SetCallState(Android.Telephony.CallState.Ringing, gsmNumber = what);
+		}
+
+		static string Existing(string file) => File.Exists(file = Path.GetFullPath(Unquote(file))) ? file : throw new FileNotFoundException("no such file: " + file);
+
+		/// <summary>The phone's own screen the person acts in (settings, gallery, camera), when it is in front.</summary>
+		static Intent PhoneScreen(string action, string name) => AndroidHost.PhoneScreen is Intent shown && shown.Action == action ? shown : throw new InvalidOperationException($"the phone's {name} screen is not open");
+
+		/// <summary>The camera sees a picture: the open scanner view gets it as a frame (on the camera's thread, not the main one) and decodes it.</summary>
+		static void Camera(string file)
+		{
+			var scanner = screen.Scanners.LastOrDefault() ?? throw new InvalidOperationException("the screen shows no camera preview");
+			using var bitmap = SkiaSharp.SKBitmap.Decode(Existing(file)) ?? throw new InvalidOperationException("not a picture: " + file);
+			using var bgra = bitmap.Copy(SkiaSharp.SKColorType.Bgra8888);
+			var frame = new ZXing.RGBLuminanceSource(bgra.Bytes, bgra.Width, bgra.Height, ZXing.RGBLuminanceSource.BitmapFormat.BGRA32);
+			if (Task.Run(() => scanner.ProcessFrame(frame)).Result == null) Console.WriteLine("-- camera: the scanner read no code");
+		}
+
+		/// <summary>The person adds a contact in the phone's contacts app: it goes into the address book the app reads.</summary>
+		static void Contact(List<string> words)
+		{
+			if (words.Count == 0) throw new InvalidOperationException("give the contact's name");
+			var book = new Xamarin.Contacts.AddressBook(AndroidHost.Application).ToList();
+			var name = Unquote(words[0]);
+			var space = name.LastIndexOf(' ');
+			var contact = new Xamarin.Contacts.Contact { Id = (book.Count + 1).ToString(), DisplayName = name, FirstName = space < 0 ? null : name.Substring(0, space), LastName = name.Substring(space + 1) };
+			foreach (var word in words.Skip(1).Select(Unquote))
+			{
+				var eq = word.IndexOf('=');
+				var type = eq > 0 ? word.Substring(0, eq) : null;
+				var value = word.Substring(eq + 1);
+				if (value.Contains('@')) contact.Emails.Add(new Xamarin.Contacts.Email { Address = value, Type = type == null ? Xamarin.Contacts.EmailType.Home : Enum.Parse<Xamarin.Contacts.EmailType>(type, true) });
+				else if (File.Exists(value)) contact.Photo = File.ReadAllBytes(value);
+				else contact.Phones.Add(new Xamarin.Contacts.Phone { Number = value, Type = type == null ? Xamarin.Contacts.PhoneType.Mobile : Enum.Parse<Xamarin.Contacts.PhoneType>(type, true) });
+			}
+			book.Add(contact);
+			Xamarin.Contacts.AddressBook.Write(book);
+			Console.WriteLine($"-- contacts: {name} added (id {contact.Id}, {book.Count} in the address book)");
 		}
 
 		static void Share(List<string> words)

@@ -29,6 +29,7 @@ namespace SoldeTor.Device
 		readonly StringBuilder text = new StringBuilder();
 		public readonly List<Item> Items = new List<Item>();
 		public readonly List<Android.Webkit.WebView> WebViews = new List<Android.Webkit.WebView>();
+		public readonly List<ZXing.Net.Mobile.Forms.ZXingScannerView> Scanners = new List<ZXing.Net.Mobile.Forms.ZXingScannerView>();
 		public override string ToString() => text.ToString();
 
 		public static Screen Build()
@@ -49,7 +50,8 @@ namespace SoldeTor.Device
 		void BuildAll()
 		{
 			var activity = AndroidHost.CurrentActivity;
-			if (activity == null) Line(0, "(home screen: the app shows no activity)");
+			if (AndroidHost.PhoneScreen is Android.Content.Intent phone) PhoneScreen(phone);
+			else if (activity == null) Line(0, "(home screen: the app shows no activity)");
 			else Line(0, $"== activity {activity.GetType().Name}" + (AndroidHost.IsInForeground ? string.Empty : "  (in the background: the home screen shows)"));
 			if (activity != null && AndroidHost.IsInForeground) Foreground(activity);
 			var posted = AndroidHost.NotificationManager.Posted;
@@ -59,6 +61,16 @@ namespace SoldeTor.Device
 				var n = posted[i].Notification;
 				Line(1, $"({i + 1}) #{posted[i].Id}{(posted[i].Tag == null ? string.Empty : " " + posted[i].Tag)} {Quote(n.Title)}: {Quote(n.Text)}{(n.Actions.Count > 0 ? " actions: " + string.Join(" | ", n.Actions.Select(a => a.Title)) : string.Empty)}");
 			}
+		}
+
+		/// <summary>The phone's own screen in front of the app.</summary>
+		void PhoneScreen(Android.Content.Intent intent)
+		{
+			if (intent.Action == Android.Provider.MediaStore.ActionImageCapture) { Line(0, "== the phone's camera (photo <file> takes the picture; back cancels)"); return; }
+			if (intent.Action != Android.Provider.Settings.ActionApplicationDetailsSettings) { Line(0, "== the phone's gallery (pick <file>; back cancels)"); return; }
+			Line(0, $"== the phone's settings: app info {AndroidHost.PackageName} (grant|deny <permission>; back returns to the app)");
+			foreach (var p in AndroidHost.Manifest.Permissions.Where(AndroidHost.IsRuntimePermission))
+				Line(1, $"permission {p.Substring(p.LastIndexOf('.') + 1)}: {(AndroidHost.CheckPermission(p) == Android.Content.PM.Permission.Granted ? "allowed" : "denied")}");
 		}
 
 		void Foreground(Activity activity)
@@ -131,6 +143,8 @@ namespace SoldeTor.Device
 		void Element(Element element, int depth)
 		{
 			if (element is Page page) { Page(page, depth, new List<ToolbarItem>()); return; }
+			// The connection bar (a BoxView ViewBase colours by the connection state) pulses while connecting, so its opacity says nothing.
+			if (element is BoxView bar && bar.IsVisible && ConnectionBar(bar.BackgroundColor) is string state) { Line(depth, $"connection bar{Name(bar)}: {state}"); return; }
 			if (!(element is View view) || !view.IsVisible || view.Opacity <= 0) return;
 			var tap = view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
 			switch (view)
@@ -174,6 +188,10 @@ namespace SoldeTor.Device
 				case CALBEREL.SoldeTor.UI.Controls.WebView appWeb:
 					WebView(appWeb, appWeb.Source, depth);
 					return;
+				case ZXing.Net.Mobile.Forms.ZXingScannerView scanner:
+					Scanners.Add(scanner);
+					Line(depth, $"camera preview{Name(scanner)} {(scanner.IsScanning ? "(scanning)" : "(off)")}");
+					return;
 				case ListView list:
 					ListView(list, depth);
 					return;
@@ -197,6 +215,9 @@ namespace SoldeTor.Device
 			else if (view is Image image && image.Source != null && !(image.Source is StreamImageSource)) Line(depth, $"image{Name(image)} {image.Source}");
 			foreach (var child in ((IElementController)view).LogicalChildren) Element(child, depth + (tap != null ? 1 : 0));
 		}
+
+		static string ConnectionBar(Color color) =>
+			color == CALBEREL.SoldeTor.UI.Resources.Colors.NetworkStatusConnecting ? "connecting" : color == CALBEREL.SoldeTor.UI.Resources.Colors.NetworkStatusConnected || color == CALBEREL.SoldeTor.UI.Resources.Colors.NetworkStatusConnectedDark ? "connected" : null;
 
 		void WebView(View web, WebViewSource webSource, int depth)
 		{

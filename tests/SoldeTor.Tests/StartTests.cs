@@ -85,5 +85,48 @@ namespace SoldeTor.Tests
 			Assert.True(UiApp.WaitFor(() => TopModal() is ViewLogin view && view.FindByName<Label>("LabelMessage").Text == Texts.ViewLogin_InfoAuthenticationFailed, 20000), "the login view did not show the refusal");
 			Assert.False(App.Authenticated);
 		}
+
+		[Fact]
+		public void ASecondStartAfterTheLoginGoesToTheMainViewWithoutTypingAgain()
+		{
+			LogIn(server.Server.WebAppUrl, "alice-secret");
+			try
+			{
+				Assert.True(UiApp.WaitFor(() => Application.Current.MainPage is ViewMain && App.Authenticated, 20000), "the login did not lead to the main view");
+				var first = Application.Current;
+				// The process ends and the icon is tapped again: the new App has only the properties Forms saved.
+				AndroidHost.Quit();
+				AndroidHost.WaitIdle();
+				AndroidHost.StartLauncher();
+				Assert.True(UiApp.WaitFor(() => Application.Current != first && Application.Current.MainPage is ViewMain, 20000), "the second start did not reach the main view");
+			}
+			finally
+			{
+				AndroidHost.Run(App.Logout);
+				UiApp.WaitFor(() => TopModal() is ViewLogin, 20000);
+			}
+		}
+
+		[Fact]
+		public async System.Threading.Tasks.Task TheCameraAllowedInThePhonesSettingsScansTheQrCodeIntoTheLoginView()
+		{
+			AndroidHost.Revoke(Android.Manifest.Permission.Camera);
+			var login = LoginView();
+			AndroidHost.Run(() => Native(login, "ButtonScan").PerformClick());
+			Assert.True(UiApp.WaitFor(() => TopModal() is ViewLoginScan), "the scan view was not shown");
+			var scan = AndroidHost.Run(() => (ViewLoginScan)TopModal());
+			var scanner = AndroidHost.Run(() => scan.FindByName<ZXing.Net.Mobile.Forms.ZXingScannerView>("ZXingScannerView"));
+			// The camera is denied: the info text opens the phone's settings of the app, where the person allows it and comes back.
+			AndroidHost.Run(() => { var info = scan.FindByName<Label>("ZXingOverlayInfo"); info.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(info); });
+			Assert.True(UiApp.WaitFor(() => AndroidHost.PhoneScreen?.Action == Android.Provider.Settings.ActionApplicationDetailsSettings), "the phone's settings did not open");
+			AndroidHost.Grant(Android.Manifest.Permission.Camera);
+			AndroidHost.Back();
+			Assert.True(UiApp.WaitFor(() => scanner.IsScanning), "back in the app, the scanner does not scan");
+
+			// The camera sees the QR code (on its own thread).
+			var code = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 200, Height = 200 } }.Write($"<Setup><User>alice</User><Url>{server.Server.WebAppUrl}</Url></Setup>");
+			await System.Threading.Tasks.Task.Run(() => scanner.ProcessFrame(new ZXing.RGBLuminanceSource(code.Pixels, code.Width, code.Height, ZXing.RGBLuminanceSource.BitmapFormat.BGRA32)));
+			Assert.True(UiApp.WaitFor(() => TopModal() is ViewLogin view && view.FindByName<Entry>("EntryWebAppUrl").Text == server.Server.WebAppUrl && view.FindByName<Entry>("EntryWebAppCredentialUserName").Text == "alice"), "the scanned code did not fill the login view");
+		}
 	}
 }
