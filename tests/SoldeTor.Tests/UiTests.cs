@@ -123,4 +123,48 @@ namespace SoldeTor.Tests
 			});
 		}
 	}
+
+	/// <summary>The main view's menu from the start: its entries open the settings (whose parallel-ringing switch reaches the server) and the developer settings, and Log out leads to the login view.</summary>
+	[Collection("UI")]
+	public class MenuTests : IClassFixture<StartServer>
+	{
+		private readonly StartServer server;
+
+		public MenuTests(UiApp app, StartServer server) { this.server = server; }
+
+		/// <summary>A person opens the menu and taps its entry with the text (as stubs/Device taps a list row).</summary>
+		static void TapMenu(string text) => AndroidHost.Run(() =>
+		{
+			var main = (ViewMain)Application.Current.MainPage;
+			main.IsPresented = true;
+			var list = main.FindByName<ListView>("ListViewMenu");
+			var rows = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+			var index = Enumerable.Range(0, rows.Count).First(i => ((Tuple<ViewMainMenuItemTypes, string>)rows[i].BindingContext).Item2 == text);
+			list.NotifyRowTapped(index, rows[index]);
+		});
+
+		[Fact]
+		public void TheMenuOpensTheSettingsAndTheDeveloperSettingsAndLogsOut()
+		{
+			StartTests.LogIn(server.Server.WebAppUrl, "alice-secret");
+			Assert.True(UiApp.WaitFor(() => Application.Current.MainPage is ViewMain && App.Authenticated, 20000), "the login did not lead to the main view");
+
+			TapMenu(Texts.ViewSettings_Title);
+			Assert.True(UiApp.WaitFor(() => NavigationManager.Instance.CurrentView is ViewSettings && !((ViewMain)Application.Current.MainPage).IsPresented), "the menu did not open the settings");
+			var parallel = AndroidHost.Run(() => (SwitchCell)NavigationManager.Instance.CurrentView.FindByName<TableSection>("SectionParallelCalls")[0]);
+			Assert.True(UiApp.WaitFor(() => ((ViewModelSettings)parallel.BindingContext).IsVisibleParallelRinging, 10000), "the settings did not load the parallel ringing");
+			AndroidHost.Run(() => parallel.On = true);
+			Assert.True(UiApp.WaitFor(() => { lock (server.Server.Store.Gate) return server.Server.Store.UserByName("alice").ParallelRinging; }, 10000), "the parallel ringing did not reach the server");
+			AndroidHost.Back();
+
+			TapMenu("Dev Settings");
+			Assert.True(UiApp.WaitFor(() => NavigationManager.Instance.CurrentView is ViewDeveloperSettings), "the menu did not open the developer settings");
+			AndroidHost.Back();
+
+			AndroidHost.Run(() => ((TapGestureRecognizer)((ViewMain)Application.Current.MainPage).FindByName<Label>("LabelLogout").GestureRecognizers[0]).SendTapped(null));
+			Assert.True(UiApp.WaitFor(() => Application.Current.MainPage.Navigation.ModalStack.LastOrDefault() is ViewLogin, 20000), "Log out did not lead to the login view");
+			var login = AndroidHost.Run(() => (ViewModelLogin)Application.Current.MainPage.Navigation.ModalStack.Last().BindingContext);
+			Assert.Equal((server.Server.WebAppUrl, "alice"), AndroidHost.Run(() => (login.WebAppUrl, login.WebAppCredentialUserName)));
+		}
+	}
 }

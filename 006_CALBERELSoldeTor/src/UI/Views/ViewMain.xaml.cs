@@ -44,6 +44,8 @@ namespace CALBEREL.SoldeTor.UI.Views
 
 			this.InitializeTabs ();
 
+			this.InitializeMenu ();
+
 			LogEntriesCollector.Instance.AddLogEntry ( LogEntriesCollector.AppStarting_Collection_Key, "ViewMain Initialized" );
 		}
 
@@ -274,6 +276,29 @@ namespace CALBEREL.SoldeTor.UI.Views
 			{
 				this.IsPresented = showMenu;
 			} );
+		}
+
+		/// <summary>
+		/// The entries of the main menu whose screen or action exists; "Log out" follows them.
+		/// </summary>
+		private void InitializeMenu ()
+		{
+			var items = new List<Tuple<ViewMainMenuItemTypes, string>> ();
+			if ( this.UserCanStartNewChat () )
+			{
+				items.Add ( Tuple.Create ( ViewMainMenuItemTypes.NewChat, Texts.ViewMembers_Title_Chats ) );
+			}
+			if ( this.UserHasMeetings () )
+			{
+				items.Add ( Tuple.Create ( ViewMainMenuItemTypes.NewMeeting, Texts.ViewMembers_Title_Meetings ) );
+			}
+			if ( this.UserHasReminders () )
+			{
+				items.Add ( Tuple.Create ( ViewMainMenuItemTypes.NewReminder, Texts.ViewMembers_Title_Reminders ) );
+			}
+			items.Add ( Tuple.Create ( ViewMainMenuItemTypes.Settings, Texts.ViewSettings_Title ) );
+			items.Add ( Tuple.Create ( ViewMainMenuItemTypes.DeveloperSettings, "Dev Settings" ) );
+			this.ListViewMenu.ItemsSource = items;
 		}
 
 		private void InitializeTabs ()
@@ -747,6 +772,39 @@ namespace CALBEREL.SoldeTor.UI.Views
 		private void TabbedPage_CurrentPageChanged ( object sender, EventArgs e )
 		{
 			this.PerformActionsForSelectedTab ();
+		}
+
+		/// <summary>
+		/// An entry closes the menu and opens its target.
+		/// </summary>
+		private void ListViewMenu_ItemTapped ( object sender, ItemTappedEventArgs e )
+		{
+			this.ListViewMenu.SelectedItem = null;
+			this.IsPresented = false;
+			switch ( ( ( Tuple<ViewMainMenuItemTypes, string> ) e.Item ).Item1 )
+			{
+				case ViewMainMenuItemTypes.NewChat:
+					NavigationManager.Instance.DisplayViewMembers ( ViewTypes.Main, UI.Navigation.Tabs.Chats );
+					break;
+				case ViewMainMenuItemTypes.NewMeeting:
+					NavigationManager.Instance.DisplayViewMembers ( ViewTypes.Main, UI.Navigation.Tabs.Meetings );
+					break;
+				case ViewMainMenuItemTypes.NewReminder:
+					NavigationManager.Instance.DisplayViewReminder ( null, null, null, null );
+					break;
+				case ViewMainMenuItemTypes.Settings:
+					NavigationManager.Instance.DisplayViewSettings ();
+					break;
+				case ViewMainMenuItemTypes.DeveloperSettings:
+					NavigationManager.Instance.DisplayViewDeveloperSettings ();
+					break;
+			}
+		}
+
+		private void LabelLogout_Tapped ( object sender, EventArgs e )
+		{
+			this.IsPresented = false;
+			App.Logout ();
 		}
 
 		#endregion
