@@ -925,6 +925,9 @@ namespace CALBEREL.SoldeTor
             Initialized?.Invoke(this, new Environment.EventArgsVersions(VersionInformation.Instance.Build, VersionInformation.Instance.ServiceVersionRaw));
 
             NavigationManager.Instance.DisplayViewMain();
+
+            // Logged in: the platform registers the push token and checks its permissions.
+            MessagingCenter.Send(this, "RegisterForRemoteNotifications");
         }
 
         /// <summary>

@@ -189,18 +189,13 @@ namespace CALBEREL.SoldeTor.Android.PushNotifications
         }
 
         /// <summary>
-        /// HandleMessage runs for every bundle, but the listener is refreshed only after a
-        /// telephony manager has been obtained.
+        /// HandleMessage runs for every bundle; the listener is refreshed when a telephony manager
+        /// can be obtained.
         /// </summary>
         public void Process(global::Android.OS.PersistableBundle bundle)
         {
             LogPushNotifications.Instance.Write(() => $"Process new bundle");
             HandleMessage(bundle);
-
-            // telephonyManager is assigned only inside CreateGarveNixPhoneStateListener, so on a new
-            // instance this check returns before that method can be reached.
-            if (telephonyManager == null)
-                return;
 
             CreateGarveNixPhoneStateListener(bundle.GetString("incoming_number"));
         }

@@ -1010,6 +1010,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
           if (this.BasedOnPlatformShouldDisplayConfirmation() && VersionInformation.Instance.CheckServiceVersion(ServiceVersions.CallAnnouncement) && !CALBEREL.SoldeTor.Settings.Settings.HideInfoCallAnnouoncement)
           {
             await PermissionManager.Instance.RequestPermissionAsync(GarveNixPermission.ReadContacts, true, "");
+            await Xamarin.Forms.Device.InvokeOnMainThreadAsync(this.DisplayViewInfoCallAnnouncement);
             // The flag is set once the request has been made, so the prompt is offered at most
             // once, whatever answer the user gives.
             CALBEREL.SoldeTor.Settings.Settings.HideInfoCallAnnouoncement = true;

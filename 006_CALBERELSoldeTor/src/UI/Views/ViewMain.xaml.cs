@@ -457,6 +457,7 @@ namespace CALBEREL.SoldeTor.UI.Views
 
 		public void OnShown ()
 		{
+			NavigationManager.Instance.RequestForCallerIdPermissionIfNecessary ();
 		}
 
 		public void OnUnload ()

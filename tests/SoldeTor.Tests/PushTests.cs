@@ -1,0 +1,85 @@
+using System.Collections.Generic;
+using System.Linq;
+using Android.Host;
+using CALBEREL.SoldeTor;
+using CALBEREL.SoldeTor.Localization;
+using CALBEREL.SoldeTor.UI.Views;
+using Xamarin.Forms;
+using Xunit;
+using Manifest = Android.Manifest;
+using Settings = CALBEREL.SoldeTor.Settings.Settings;
+
+namespace SoldeTor.Tests
+{
+	/// <summary>The Android head's push jobs from the start: the token's registration after the login and its removal at logout, and caller identification for an ordinary call.</summary>
+	[Collection("UI")]
+	public class PushTests : IClassFixture<StartServer>
+	{
+		private readonly StartServer server;
+
+		public PushTests(UiApp app, StartServer server) { this.server = server; }
+
+		static Page TopModal() => Application.Current.MainPage.Navigation.ModalStack.LastOrDefault();
+
+		static IEnumerable<Element> All(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
+
+		bool Subscribed(string token) { lock (server.Server.Store.Gate) return server.Server.Store.UserByName("alice").PushSubscriptions.ContainsKey(token); }
+
+		static void LogOut()
+		{
+			AndroidHost.Run(App.Logout);
+			UiApp.WaitFor(() => TopModal() is ViewLogin, 20000);
+		}
+
+		[Fact]
+		public void TheLoginRegistersTheFirebaseTokenWithTheServerAndTheLogoutRemovesIt()
+		{
+			// A phone where the person allows the app's notifications.
+			AndroidHost.Grant(Manifest.Permission.PostNotifications);
+			StartTests.LogIn(server.Server.WebAppUrl, "alice-secret");
+			try
+			{
+				Assert.True(UiApp.WaitFor(() => Firebase.Messaging.FirebaseMessaging.Token != null && Subscribed(Firebase.Messaging.FirebaseMessaging.Token), 20000), "the server holds no subscription of the phone's token");
+			}
+			finally
+			{
+				LogOut();
+			}
+			Assert.True(UiApp.WaitFor(() => !Subscribed(Firebase.Messaging.FirebaseMessaging.Token), 20000), "the logout left the subscription on the server");
+		}
+
+		[Fact]
+		public void AfterTheInfoViewsPermissionsAnOrdinaryCallFromAnAnnouncedNumberShowsTheCaller()
+		{
+			// A phone whose person has not yet seen the info nor granted the phone's permissions.
+			AndroidHost.Revoke(Manifest.Permission.ReadPhoneState);
+			AndroidHost.Revoke(Manifest.Permission.ReadCallLog);
+			AndroidHost.Run(() => Settings.HideInfoCallAnnouoncement = false);
+			var telephony = (Android.Telephony.TelephonyManager)AndroidHost.GetSystemService(Android.Content.Context.TelephonyService);
+			StartTests.LogIn(server.Server.WebAppUrl, "alice-secret");
+			try
+			{
+				Assert.True(UiApp.WaitFor(() => TopModal() is ViewInfoCallAnnouncement, 20000), "the login did not show the call-announcement info");
+				AndroidHost.Run(() => ((IButtonController)All(TopModal()).OfType<Button>().First(b => b.Text == Texts.ViewInfoCallAnnouncement_OK)).SendClicked());
+				Assert.True(UiApp.WaitFor(() => !(TopModal() is ViewInfoCallAnnouncement) && AndroidHost.CheckPermission(Manifest.Permission.ReadPhoneState) == Android.Content.PM.Permission.Granted, 10000), "the info view did not get the phone's permissions");
+				// The person lets the app draw over other apps in the phone's settings.
+				AndroidHost.CanDrawOverlays = true;
+
+				var push = new Android.Content.Intent("com.google.android.c2dm.intent.RECEIVE");
+				push.PutExtra("data", "{\"MessageType\":\"ConsolidatedCallAnnouncement\",\"MessageExtras.CallAnnouncement\":\"{\\\"CallType\\\":64,\\\"Company\\\":\\\"Conrad GmbH\\\",\\\"FirstName\\\":\\\"Carla\\\",\\\"Name\\\":\\\"Conrad\\\"}\",\"MessageExtras.CallAnnouncement.PhoneNumbers\":\"4930555123\"}");
+				push.PutExtra("incoming_number", "4930555123");
+				AndroidHost.SendBroadcast(AndroidHost.Application, push, true);
+				AndroidHost.WaitIdle();
+				telephony.SetCallState(Android.Telephony.CallState.Ringing, "4930555123");
+
+				Assert.True(UiApp.WaitFor(() => AndroidHost.Dialogs.Any(d => d.IsShowing && d.FindViewById<Android.Widget.TextView>(CALBEREL.SoldeTor.Android.Resource.Id.title)?.Text == "Carla Conrad"), 10000), "the ringing call did not show the caller");
+			}
+			finally
+			{
+				telephony.SetCallState(Android.Telephony.CallState.Idle, null);
+				AndroidHost.CanDrawOverlays = false;
+				LogOut();
+			}
+		}
+	}
+}
