@@ -25,6 +25,7 @@ namespace SoldeTor.Device
                             given as text is sent as the page does (Base64), e.g. link xpc://searchcontacts Carla
   js <name>.<method> [args] the page's script calls a JavaScript interface, e.g. js jsBridge.callxpc xpc://closeview
   push key=value ...        a push message arrives (the FCM broadcast), e.g. push alert=""Hi"" data={""MessageType"":""1""}
+  gsm <number>|answer|end   an ordinary (GSM) call rings the phone from a number; the person answers it; it ends
   share <file> [mime]       share an image into the app
   shortcut [n|label]        list the home-screen shortcuts / use one
   widget [button]           put the widget on the home screen and show it / tap one of its buttons (by id name)
@@ -101,7 +102,7 @@ namespace SoldeTor.Device
 				Thread.Sleep(100);
 			}
 			var events = AndroidHost.Events;
-			foreach (var (kind, text) in events.Skip(shownEvents).Where(e => trace || e.Kind is "toast" or "intent" or "crash" or "notification" or "permission-request"))
+			foreach (var (kind, text) in events.Skip(shownEvents).Where(e => trace || e.Kind is "toast" or "intent" or "crash" or "notification" or "permission-request" or "gsm"))
 				Console.WriteLine($"-- {kind}: {(kind == "crash" && !trace ? text.Split('\n')[0] : text)}");
 			shownEvents = events.Count;
 			Console.Write(screen.ToString());
@@ -163,6 +164,7 @@ namespace SoldeTor.Device
 					case "link": Link(rest); break;
 					case "js": Js(Words(rest)); break;
 					case "push": Push(Words(rest)); break;
+					case "gsm": Gsm(Unquote(rest)); break;
 					case "share": Share(Words(rest)); break;
 					case "shortcut": Shortcut(Unquote(rest)); break;
 					case "widget": Widget(Unquote(rest)); break;
@@ -230,6 +232,18 @@ namespace SoldeTor.Device
 			if (!AndroidHost.Manifest.Receivers.Any(r => r.Filters.Any(f => f.Matches(intent, false))))
 				Console.WriteLine($"-- no receiver of the app's manifest takes {PushAction}");
 			AndroidHost.SendBroadcast(AndroidHost.Application, intent, true);
+		}
+
+		static string gsmNumber;
+
+		/// <summary>The phone's own line: a GSM call rings from a number, is answered, ends (the telephony manager tells the app's listeners).</summary>
+		static void Gsm(string what)
+		{
+			var telephony = (Android.Telephony.TelephonyManager)AndroidHost.GetSystemService(Context.TelephonyService);
+			if (what.Length == 0) throw new InvalidOperationException("give the calling number, answer or end");
+			if (what == "answer") telephony.SetCallState(Android.Telephony.CallState.Offhook, gsmNumber);
+			else if (what == "end") telephony.SetCallState(Android.Telephony.CallState.Idle, gsmNumber);
+			else telephony.SetCallState(Android.Telephony.CallState.Ringing, gsmNumber = what);
 		}
 
 		static void Share(List<string> words)

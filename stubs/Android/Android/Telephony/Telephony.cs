@@ -1,4 +1,4 @@
-// Stand-in for Android.Telephony: the phone's GSM call state, which the host changes and the registered listeners hear.
+// Stand-in for Android.Telephony: the phone's GSM call state, which the host changes (a call rings from a number, is answered, ends); the registered listeners and callbacks hear it, and the PHONE_STATE broadcast goes out.
 using System;
 using System.Collections.Generic;
 
@@ -46,6 +46,11 @@ namespace Android.Telephony
 		public void SetCallState(CallState state, string number)
 		{
 			CallState = state;
+			Android.Host.AndroidHost.Record("gsm", $"{state} {number}");
+			var broadcast = new Android.Content.Intent("android.intent.action.PHONE_STATE");
+			broadcast.PutExtra("state", state == CallState.Ringing ? ExtraStateRinging : state == CallState.Offhook ? ExtraStateOffhook : ExtraStateIdle);
+			broadcast.PutExtra("incoming_number", number);
+			Android.Host.AndroidHost.SendBroadcast(Android.Host.AndroidHost.Application, broadcast, false);
 			List<PhoneStateListener> l; lock (listeners) l = new List<PhoneStateListener>(listeners);
 			foreach (var listener in l) Android.Host.AndroidHost.Post(() => listener.OnCallStateChanged(state, number));
 			List<(Java.Util.Concurrent.IExecutor executor, TelephonyCallback callback)> c; lock (callbacks) c = new List<(Java.Util.Concurrent.IExecutor, TelephonyCallback)>(callbacks);
