@@ -146,6 +146,8 @@ namespace SoldeTor.Tests
 		[Fact]
 		public void TheMenuOpensTheSettingsAndTheDeveloperSettingsAndLogsOut()
 		{
+			// A phone whose person has already seen the call-announcement info (it would open over the main view).
+			AndroidHost.Run(() => Settings.HideInfoCallAnnouoncement = true);
 			StartTests.LogIn(server.Server.WebAppUrl, "alice-secret");
 			Assert.True(UiApp.WaitFor(() => Application.Current.MainPage is ViewMain && App.Authenticated, 20000), "the login did not lead to the main view");
 
@@ -153,6 +155,8 @@ namespace SoldeTor.Tests
 			Assert.True(UiApp.WaitFor(() => NavigationManager.Instance.CurrentView is ViewSettings && !((ViewMain)Application.Current.MainPage).IsPresented), "the menu did not open the settings");
 			var parallel = AndroidHost.Run(() => (SwitchCell)NavigationManager.Instance.CurrentView.FindByName<TableSection>("SectionParallelCalls")[0]);
 			Assert.True(UiApp.WaitFor(() => ((ViewModelSettings)parallel.BindingContext).IsVisibleParallelRinging, 10000), "the settings did not load the parallel ringing");
+			// Loading writes the server's value back without waiting; the person's switch comes after that.
+			Thread.Sleep(1500);
 			AndroidHost.Run(() => parallel.On = true);
 			Assert.True(UiApp.WaitFor(() => { lock (server.Server.Store.Gate) return server.Server.Store.UserByName("alice").ParallelRinging; }, 10000), "the parallel ringing did not reach the server");
 			AndroidHost.Back();
