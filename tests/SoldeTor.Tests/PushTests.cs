@@ -46,6 +46,7 @@ namespace SoldeTor.Tests
 				LogOut();
 			}
 			Assert.True(UiApp.WaitFor(() => !Subscribed(Firebase.Messaging.FirebaseMessaging.Token), 20000), "the logout left the subscription on the server");
+			AndroidHost.Revoke(Manifest.Permission.PostNotifications);
 		}
 
 		[Fact]
