@@ -159,11 +159,12 @@ namespace SoldeTor.Tests
 			Thread.Sleep(1500);
 			AndroidHost.Run(() => parallel.On = true);
 			Assert.True(UiApp.WaitFor(() => { lock (server.Server.Store.Gate) return server.Server.Store.UserByName("alice").ParallelRinging; }, 10000), "the parallel ringing did not reach the server");
-			AndroidHost.Back();
+			// Back, as the activity does it (the phone's Back would first close the app's notification question).
+			AndroidHost.Run(() => NavigationManager.Instance.PopAsync());
 
 			TapMenu("Dev Settings");
 			Assert.True(UiApp.WaitFor(() => NavigationManager.Instance.CurrentView is ViewDeveloperSettings), "the menu did not open the developer settings");
-			AndroidHost.Back();
+			AndroidHost.Run(() => NavigationManager.Instance.PopAsync());
 
 			AndroidHost.Run(() => ((TapGestureRecognizer)((ViewMain)Application.Current.MainPage).FindByName<Label>("LabelLogout").GestureRecognizers[0]).SendTapped(null));
 			Assert.True(UiApp.WaitFor(() => Application.Current.MainPage.Navigation.ModalStack.LastOrDefault() is ViewLogin, 20000), "Log out did not lead to the login view");
