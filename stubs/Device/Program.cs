@@ -29,6 +29,7 @@ namespace SoldeTor.Device
   share <file> [mime]       share an image into the app
   camera <image file>       hold a picture in front of the camera while the app's scanner view is open
   grant|deny <permission>   in the phone's app settings: allow or deny a permission (camera, RECORD_AUDIO, ...); back returns
+                            (grant|deny overlay: in its display-over-other-apps settings)
   contact <name> [[type=]number ...] [[type=]e-mail ...] [photo file]
                             add a contact to the phone's address book (types: home, work, mobile, other, ...; a number
                             is mobile, an e-mail home unless typed), e.g. contact ""Dora Diehl"" work=+49301234 work=dora@example.com dora.png
@@ -175,6 +176,10 @@ namespace SoldeTor.Device
 					case "share": Share(Words(rest)); break;
 					case "camera": Camera(Unquote(rest)); break;
 					case "contact": Contact(Words(rest)); break;
+					case "grant" when rest == "overlay": case "deny" when rest == "overlay":
+						PhoneScreen(Android.Provider.Settings.ActionManageOverlayPermission, "display-over-other-apps settings");
+						AndroidHost.CanDrawOverlays = command == "grant";
+						break;
 					case "grant": case "deny":
 						PhoneScreen(Android.Provider.Settings.ActionApplicationDetailsSettings, "settings");
 						var permission = rest.Contains('.') ? rest : "android.permission." + rest.ToUpperInvariant();

@@ -67,6 +67,7 @@ namespace SoldeTor.Device
 		void PhoneScreen(Android.Content.Intent intent)
 		{
 			if (intent.Action == Android.Provider.MediaStore.ActionImageCapture) { Line(0, "== the phone's camera (photo <file> takes the picture; back cancels)"); return; }
+			if (intent.Action == Android.Provider.Settings.ActionManageOverlayPermission) { Line(0, $"== the phone's settings: display over other apps, {AndroidHost.PackageName}: {(AndroidHost.CanDrawOverlays ? "allowed" : "denied")} (grant|deny overlay; back returns to the app)"); return; }
 			if (intent.Action != Android.Provider.Settings.ActionApplicationDetailsSettings) { Line(0, "== the phone's gallery (pick <file>; back cancels)"); return; }
 			Line(0, $"== the phone's settings: app info {AndroidHost.PackageName} (grant|deny <permission>; back returns to the app)");
 			foreach (var p in AndroidHost.Manifest.Permissions.Where(AndroidHost.IsRuntimePermission))

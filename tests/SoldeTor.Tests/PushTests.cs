@@ -63,8 +63,10 @@ namespace SoldeTor.Tests
 				Assert.True(UiApp.WaitFor(() => TopModal() is ViewInfoCallAnnouncement, 20000), "the login did not show the call-announcement info");
 				AndroidHost.Run(() => ((IButtonController)All(TopModal()).OfType<Button>().First(b => b.Text == Texts.ViewInfoCallAnnouncement_OK)).SendClicked());
 				Assert.True(UiApp.WaitFor(() => !(TopModal() is ViewInfoCallAnnouncement) && AndroidHost.CheckPermission(Manifest.Permission.ReadPhoneState) == Android.Content.PM.Permission.Granted, 10000), "the info view did not get the phone's permissions");
-				// The person lets the app draw over other apps in the phone's settings.
+				// The app opens the phone's display-over-other-apps settings, where the person allows it and goes back.
+				Assert.True(UiApp.WaitFor(() => AndroidHost.PhoneScreen?.Action == Android.Provider.Settings.ActionManageOverlayPermission, 10000), "the app did not open the overlay settings");
 				AndroidHost.CanDrawOverlays = true;
+				AndroidHost.ClosePhoneScreen(Android.App.Result.Canceled, null);
 
 				var push = new Android.Content.Intent("com.google.android.c2dm.intent.RECEIVE");
 				push.PutExtra("data", "{\"MessageType\":\"ConsolidatedCallAnnouncement\",\"MessageExtras.CallAnnouncement\":\"{\\\"CallType\\\":64,\\\"Company\\\":\\\"Conrad GmbH\\\",\\\"FirstName\\\":\\\"Carla\\\",\\\"Name\\\":\\\"Conrad\\\"}\",\"MessageExtras.CallAnnouncement.PhoneNumbers\":\"4930555123\"}");

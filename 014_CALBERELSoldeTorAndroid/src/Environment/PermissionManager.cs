@@ -18,7 +18,8 @@ namespace CALBEREL.SoldeTor.Environment.Android
     /// <summary>
     /// Android permissions behind the app's GarveNixPermission values: runtime permissions are asked
     /// from the current activity and answered through OnRequestPermissionResult; drawing over other
-    /// apps and ignoring battery optimisation are special settings opened with request code 1000,
+    /// apps (also what call announcement needs: the caller is shown over the phone's call screen)
+    /// and ignoring battery optimisation are special settings opened with request code 1000,
     /// answered through OnActivityResult.
     /// </summary>
     public class PermissionManager : Core.PermissionManager
@@ -36,7 +37,6 @@ namespace CALBEREL.SoldeTor.Environment.Android
             [GarveNixPermission.ReadPhotos] = new[] { global::Android.Manifest.Permission.ReadExternalStorage },
             [GarveNixPermission.Camera] = new[] { global::Android.Manifest.Permission.Camera },
             [GarveNixPermission.ReadContacts] = new[] { global::Android.Manifest.Permission.ReadContacts },
-            [GarveNixPermission.CallAnnouncement] = new[] { global::Android.Manifest.Permission.ReadPhoneState, global::Android.Manifest.Permission.ReadCallLog },
         };
 
         readonly ILogWithLevel _log;
@@ -67,6 +67,7 @@ namespace CALBEREL.SoldeTor.Environment.Android
             switch (permission)
             {
                 case GarveNixPermission.Overlay:
+                case GarveNixPermission.CallAnnouncement:
                     return Task.FromResult(AndroidSettings.CanDrawOverlays(_context) ? PermissionStatus.Granted : PermissionStatus.Denied);
                 case GarveNixPermission.IgnoreBackgroundDataRestrictions:
                     return Task.FromResult((_context.GetSystemService(Context.PowerService) as PowerManager)?.IsIgnoringBatteryOptimizations(_context.PackageName) == true ? PermissionStatus.Granted : PermissionStatus.Denied);
@@ -81,7 +82,7 @@ namespace CALBEREL.SoldeTor.Environment.Android
             if (await CheckPermissionAsync(permission) == PermissionStatus.Granted)
                 return true;
 
-            if (permission == GarveNixPermission.Overlay || permission == GarveNixPermission.IgnoreBackgroundDataRestrictions)
+            if (permission == GarveNixPermission.Overlay || permission == GarveNixPermission.CallAnnouncement || permission == GarveNixPermission.IgnoreBackgroundDataRestrictions)
             {
                 await ShowSettingsPageAsync(permission);
                 return await CheckPermissionAsync(permission) == PermissionStatus.Granted;
@@ -124,6 +125,7 @@ namespace CALBEREL.SoldeTor.Environment.Android
             switch (permission)
             {
                 case GarveNixPermission.Overlay:
+                case GarveNixPermission.CallAnnouncement:
                     intent = new Intent(AndroidSettings.ActionManageOverlayPermission, global::Android.Net.Uri.Parse("package:" + _context.PackageName));
                     break;
                 case GarveNixPermission.IgnoreBackgroundDataRestrictions:

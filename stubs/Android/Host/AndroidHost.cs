@@ -403,11 +403,11 @@ namespace Android.Host
 			});
 		}
 
-		/// <summary>The phone's own screen in front of the app (app-details settings, camera, gallery), as the intent that opened it; null when none.</summary>
+		/// <summary>The phone's own screen in front of the app (app-details or draw-over-apps settings, camera, gallery), as the intent that opened it; null when none.</summary>
 		public static Intent PhoneScreen { get; private set; }
 		static Action<Result, Intent> phoneScreenAnswer;
 
-		public static bool IsAnsweredByPhone(Intent intent) => intent.Action == Android.Provider.Settings.ActionApplicationDetailsSettings || intent.Action == Android.Provider.MediaStore.ActionImageCapture
+		public static bool IsAnsweredByPhone(Intent intent) => intent.Action == Android.Provider.Settings.ActionApplicationDetailsSettings || intent.Action == Android.Provider.Settings.ActionManageOverlayPermission || intent.Action == Android.Provider.MediaStore.ActionImageCapture
 			|| intent.Action == Intent.ActionGetContent && intent.Type?.StartsWith("image/") == true;
 
 		/// <summary>The phone's screen for the intent comes in front (the app's activity stops); the answer goes to the one who asked when the person leaves it.</summary>
