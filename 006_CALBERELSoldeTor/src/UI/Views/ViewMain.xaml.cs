@@ -286,7 +286,7 @@ namespace CALBEREL.SoldeTor.UI.Views
 			var items = new List<Tuple<ViewMainMenuItemTypes, string>> ();
 			if ( this.UserCanStartNewChat () )
 			{
-				items.Add ( Tuple.Create ( ViewMainMenuItemTypes.NewChat, Texts.ViewMembers_Title_Chats ) );
+				items.Add ( Tuple.Create ( ViewMainMenuItemTypes.NewChat, Texts.ActionSheet_MoreJournalItem_NewChat ) );
 			}
 			if ( this.UserHasMeetings () )
 			{
@@ -294,7 +294,7 @@ namespace CALBEREL.SoldeTor.UI.Views
 			}
 			if ( this.UserHasReminders () )
 			{
-				items.Add ( Tuple.Create ( ViewMainMenuItemTypes.NewReminder, Texts.ViewMembers_Title_Reminders ) );
+				items.Add ( Tuple.Create ( ViewMainMenuItemTypes.NewReminder, Texts.ViewReminder_Title ) );
 			}
 			items.Add ( Tuple.Create ( ViewMainMenuItemTypes.Settings, Texts.ViewSettings_Title ) );
 			items.Add ( Tuple.Create ( ViewMainMenuItemTypes.DeveloperSettings, "Dev Settings" ) );
