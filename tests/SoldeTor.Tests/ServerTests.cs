@@ -195,6 +195,8 @@ namespace SoldeTor.Tests
 		public async Task CallForwardingListsOffAndDoNotDisturbAndAnInactiveNumberOnce()
 		{
 			await app.Authenticate();
+			// The login restarts the server connection without waiting (SetWebServiceUrl); the hub connects once it has.
+			Assert.True(await WaitFor(() => ServerCommunicationManagement.Instance.EventHub.IsHubConnected, 20), "the hub did not connect");
 			var alice = app.Server.Store.UserByName("alice");
 			// The desk phone, whose forwarding to the mobile number is stored inactive, is the active device.
 			lock (app.Server.Store.Gate) alice.ActiveDevice = "VL-ALICE-DESK";

@@ -26,8 +26,13 @@ using Xunit;
 
 namespace SoldeTor.Tests
 {
-	public class SoftphoneCoreTests
+	public class SoftphoneCoreTests : IDisposable
 	{
+		// The engine here answers permissions with a fake; the app's own manager comes back for the tests after.
+		private readonly IPermissionManager permissionManager = PermissionManager.Instance;
+
+		public void Dispose() => PermissionManager.Instance = permissionManager;
+
 		[Fact]
 		public async Task OutboundCall_GoesDialingConnectedDisconnectingIdle()
 		{
