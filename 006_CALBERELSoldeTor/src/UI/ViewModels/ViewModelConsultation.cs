@@ -141,7 +141,7 @@ namespace CALBEREL.SoldeTor.UI.ViewModels
 				switch (Relayer)
 				{
 					case Relayers.Consultation:
-						callService.AddEventToQueue(StateMachineEvents.EventNames.Dial, number);
+						callService.AddEventToQueue(StateMachineEvents.EventNames.StartConsultation, number);
 						break;
 					case Relayers.Redirect:
 						callService.AddEventToQueue(StateMachineEvents.EventNames.Redirect, new RedirectEventArgs(callService.SelectedCall?.Id ?? Guid.Empty, number));

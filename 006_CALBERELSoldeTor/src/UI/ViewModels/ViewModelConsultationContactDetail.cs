@@ -283,7 +283,7 @@ namespace CALBEREL.SoldeTor.UI.ViewModels
                         switch( Relayer )
                         {
                             case Relayers.Consultation:
-                                _dependencyResolver.CallService.AddEventToQueue(StateMachineEvents.EventNames.Dial, strDest);
+                                _dependencyResolver.CallService.AddEventToQueue(StateMachineEvents.EventNames.StartConsultation, strDest);
                                 break;
                             case Relayers.Redirect:
                                 // With no selected call the redirect is queued with Guid.Empty as
