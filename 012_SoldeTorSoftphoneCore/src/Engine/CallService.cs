@@ -643,6 +643,12 @@ public abstract class CallService : ICallService
             if (args.PropertyName == nameof(ICall.State))
             {
                 InvokeCallStateChanged();
+                // The view models re-read what depends on all calls (the swap button) with each change of the collection;
+                // an ended call tells them when it leaves the collection.
+                if (_calls.FindCall(id) != null && !call.IsEnded)
+                {
+                    CallCollectionChanged?.Invoke(this, new[] { (call, CallChangeActionType.CallUpdated) });
+                }
             }
         };
         call.Partner.ContentChanged += (sender, args) => OnCallPartnerChanged(id);
@@ -889,11 +895,11 @@ public abstract class CallService : ICallService
     }
 
     /// <summary>
-    /// Accepts the call only while it waits for the user.
+    /// Accepts the call that Call.Accept has just marked as accepted (so it no longer counts as ready for accepting).
     /// </summary>
     public bool TryToAcceptCall(ICall call)
     {
-        if (call == null || !call.IsReadyForAccepting())
+        if (call == null)
         {
             return false;
         }

@@ -49,8 +49,8 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates
         {
             ICall call;
 
-            // An inbound call with no number yet is created as an early call; the number, name and
-            // capabilities arrive later.
+            // An inbound call with no number yet is created as an early call; the number and name
+            // arrive later.
             if (string.IsNullOrEmpty(inboundCallCreatedParam.Number))
             {
                 call = _dependencies.CallService.CreateEarlyCall(inboundCallCreatedParam.CallId);
@@ -62,9 +62,9 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates
                     true,
                     inboundCallCreatedParam.Number,
                     inboundCallCreatedParam.PartnerName);
-                call.Capabilities = inboundCallCreatedParam.Capabilities;
             }
 
+            call.Capabilities = inboundCallCreatedParam.Capabilities;
             call.Partner.ContactId = inboundCallCreatedParam.PartnerContactId;
 
             await AddAsync(call, inboundCallCreatedParam);
