@@ -6,6 +6,7 @@ using Android.Host;
 using CALBEREL.SoldeTor;
 using CALBEREL.SoldeTor.Android.UI.Controls;
 using CALBEREL.SoldeTor.Localization;
+using CALBEREL.SoldeTor.UI.ViewModels;
 using CALBEREL.SoldeTor.UI.Views;
 using SoldeTor.Softphone.Core.Engine;
 using SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MonoStates;
@@ -62,6 +63,7 @@ namespace SoldeTor.Tests
 		void LogOut()
 		{
 			server.Server.Execute("hangup all");
+			UiApp.WaitFor(() => !CallService.Instance.HasCalls, 10000);
 			AndroidHost.Run(App.Logout);
 			UiApp.WaitFor(() => TopModal() is ViewLogin, 20000);
 		}
@@ -115,6 +117,78 @@ namespace SoldeTor.Tests
 				server.Server.Execute("hangup all");
 				Assert.True(UiApp.WaitFor(() => !CallService.Instance.HasCalls && CallService.Instance.CurrentState == MultiState.LineInService, 10000), "the call did not end");
 				Assert.True(Journal("+4930123", 1), "the journal has no answered call");
+			}
+			finally
+			{
+				LogOut();
+			}
+		}
+
+		[Fact]
+		public void AConsultationFromTheCallScreenHoldsTheCallAndTheSwapExchangesThem()
+		{
+			InService();
+			try
+			{
+				Script("xpc://dialsoftphone?" + Convert.ToBase64String(Encoding.UTF8.GetBytes("+49 30 1234567-202")));
+				Assert.True(UiApp.WaitFor(() => AppCall.State == MonoState.Connected && Far?.State == ServerPhone.Connected && CallView() != null, 20000), "the call did not connect");
+				// The call's time runs while it is connected.
+				Assert.True(UiApp.WaitFor(() => All(CallView()).OfType<Label>().Any(l => l.Text is "00:02" or "00:03"), 5000), "the call time does not run");
+
+				// The typed number's own row, after the search is pressed, starts the consultation.
+				Tap(Texts.ViewSoftphone_InquiryLabelText);
+				ListView list = null;
+				Assert.True(UiApp.WaitFor(() => (list = TopModal() is Page top ? All(top).OfType<ListView>().FirstOrDefault() : null) != null, 10000), "no consultation list");
+				var consultation = (ViewModelConsultation)list.BindingContext;
+				AndroidHost.Run(() =>
+				{
+					var search = All(TopModal()).OfType<SearchBar>().Single();
+					search.Text = "+49 40 5555555";
+					search.OnSearchButtonPressed();
+				});
+				Assert.True(UiApp.WaitFor(() => AndroidHost.Run(() => consultation.Contacts.FirstOrDefault()?.FirstOrDefault()?.IsCustomNumberVisible == true), 10000), "the typed number has no row");
+				AndroidHost.Run(() => list.NotifyRowTapped(0, 0, ((ITemplatedItemsView<Cell>)list).TemplatedItems.GetGroup(0)[0]));
+
+				ServerCall Of(string number) => server.Server.Phone.CallsOf(server.Server.Store.UserByName("alice")).FirstOrDefault(c => c.Number == number);
+				Assert.True(UiApp.WaitFor(() => Of("+49 30 1234567-202")?.State == ServerPhone.OnHold && Of("+49 40 5555555")?.State == ServerPhone.Connected
+					&& CallService.Instance.Calls.Count(c => c.State == MonoState.Connected) == 1 && CallView() != null, 20000), "the consultation did not hold the call and connect");
+
+				Tap(Texts.ViewSoftphone_ToggleLabelText);
+				Assert.True(UiApp.WaitFor(() => Of("+49 30 1234567-202")?.State == ServerPhone.Connected && Of("+49 40 5555555")?.State == ServerPhone.OnHold, 10000), "the swap did not exchange the calls");
+			}
+			finally
+			{
+				LogOut();
+			}
+		}
+
+		[Fact]
+		public void TheCallScreenShowsTheCallersPictureAndRejectsOrAcceptsTheRingingCall()
+		{
+			InService();
+			try
+			{
+				void RingAndShow()
+				{
+					server.Server.Execute("ring alice +49 40 5555555");
+					Assert.True(UiApp.WaitFor(() => AppCall.IsInbound && AppCall.State == MonoState.Signaling, 10000), "the call does not ring");
+					// The bar over the main view leads back to the call.
+					AndroidHost.Run(() =>
+					{
+						var bar = All(Application.Current.MainPage).OfType<View>().First(v => v.GestureRecognizers.Count > 0 && All(v).OfType<Image>().Any(i => i.Source is FileImageSource f && f.File == "ReceiverWhite.png"));
+						((TapGestureRecognizer)bar.GestureRecognizers[0]).SendTapped(bar);
+					});
+					Assert.True(UiApp.WaitFor(() => CallView() is ViewSoftphoneCall view && All(view).OfType<Image>().Any(i => i.Source is StreamImageSource), 10000), "the call view does not show the caller's picture");
+				}
+
+				RingAndShow();
+				Tap(Texts.ViewSoftphone_RejectedCallInfo);
+				Assert.True(UiApp.WaitFor(() => Far == null && !CallService.Instance.HasCalls, 10000), "the call was not rejected");
+				Assert.True(Journal("+49 40 5555555", 2), "the rejected call is not in the journal");
+
+				RingAndShow();
+				Tap(Texts.ViewSoftphone_CallAcceptingTextInfo);
+				Assert.True(UiApp.WaitFor(() => AppCall.State == MonoState.Connected && Far?.State == ServerPhone.Connected, 20000), "the accepted call did not connect");
 			}
 			finally
 			{
