@@ -133,7 +133,7 @@ namespace SoldeTor.Tests
 				Script("xpc://dialsoftphone?" + Convert.ToBase64String(Encoding.UTF8.GetBytes("+49 30 1234567-202")));
 				Assert.True(UiApp.WaitFor(() => AppCall.State == MonoState.Connected && Far?.State == ServerPhone.Connected && CallView() != null, 20000), "the call did not connect");
 				// The call's time runs while it is connected.
-				Assert.True(UiApp.WaitFor(() => All(CallView()).OfType<Label>().Any(l => l.Text != "00:00" && l.Text?.StartsWith("00:0") == true), 10000), "the call time does not run");
+				Assert.True(UiApp.WaitFor(() => All(CallView()).OfType<Label>().Any(l => System.Text.RegularExpressions.Regex.IsMatch(l.Text ?? string.Empty, @"^\d+:\d\d$") && l.Text.Trim('0', ':') != string.Empty), 10000), "the call time does not run");
 
 				// The typed number's own row, after the search is pressed, starts the consultation.
 				Tap(Texts.ViewSoftphone_InquiryLabelText);

@@ -37,7 +37,8 @@ namespace SoldeTor.Softphone.Core.ViewModels
             if (_avatarProvider != null)
             {
                 _avatarProvider.AvatarResolved += OnAvatarResolved;
-                _avatarProvider.Request(_call.Partner?.ContactId);
+                _call.Partner.ContactIdChanged += OnContactIdChanged;
+                _avatarProvider.Request(_call.Partner.ContactId);
             }
             RunClock();
         }
@@ -52,15 +53,16 @@ namespace SoldeTor.Softphone.Core.ViewModels
                 nameof(ICall.SentDtmfTones) => nameof(DtmfTones),
                 _ => e.PropertyName
             });
-            if (e.PropertyName == nameof(ICall.Partner))
-            {
-                _avatarProvider?.Request(_call.Partner?.ContactId);
-            }
-            else if (e.PropertyName == nameof(ICall.IsStarted))
+            if (e.PropertyName == nameof(ICall.IsStarted))
             {
                 RunClock();
             }
         });
+
+        /// <summary>
+        /// The partner's contact may be known only after the call came in (an early call).
+        /// </summary>
+        private void OnContactIdChanged(object sender, string contactId) => _avatarProvider.Request(contactId);
 
         /// <summary>
         /// The provider answers the requests of all callers; the picture of this call's partner is kept.
@@ -232,6 +234,7 @@ namespace SoldeTor.Softphone.Core.ViewModels
             if (_avatarProvider != null)
             {
                 _avatarProvider.AvatarResolved -= OnAvatarResolved;
+                _call.Partner.ContactIdChanged -= OnContactIdChanged;
             }
             _clockRunning = false;
             base.Dispose();
