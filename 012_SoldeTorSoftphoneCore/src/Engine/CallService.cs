@@ -643,12 +643,6 @@ public abstract class CallService : ICallService
             if (args.PropertyName == nameof(ICall.State))
             {
                 InvokeCallStateChanged();
-                // The view models re-read what depends on all calls (the swap button) with each change of the collection;
-                // an ended call tells them when it leaves the collection.
-                if (_calls.FindCall(id) != null && !call.IsEnded)
-                {
-                    CallCollectionChanged?.Invoke(this, new[] { (call, CallChangeActionType.CallUpdated) });
-                }
             }
         };
         call.Partner.ContentChanged += (sender, args) => OnCallPartnerChanged(id);
@@ -895,11 +889,11 @@ public abstract class CallService : ICallService
     }
 
     /// <summary>
-    /// Accepts the call that Call.Accept has just marked as accepted (so it no longer counts as ready for accepting).
+    /// Accepts the call only while it waits for the user.
     /// </summary>
     public bool TryToAcceptCall(ICall call)
     {
-        if (call == null)
+        if (call == null || !call.IsReadyForAccepting())
         {
             return false;
         }

@@ -702,16 +702,11 @@ namespace SoldeTor.Softphone.Core.ViewModels
             // Events are detached first so no handler can add calls to the list while it is being
             // cleared.
             DetachSoftphonEvents();
-            // Calls is changed only on the main thread, as in CallService_CallCollectionChanged; a
-            // change posted there before the detach runs first.
-            MainThread.BeginInvokeOnMainThread(() =>
+            foreach (var call in Calls)
             {
-                foreach (var call in Calls)
-                {
-                    call.Dispose();
-                }
-                Calls.Clear();
-            });
+                call.Dispose();
+            }
+            Calls.Clear();
 
             base.Dispose();
         }
