@@ -889,11 +889,11 @@ public abstract class CallService : ICallService
     }
 
     /// <summary>
-    /// Accepts the call only while it waits for the user.
+    /// Accepts the call that Call.Accept has just marked as accepted (so it no longer counts as ready for accepting).
     /// </summary>
     public bool TryToAcceptCall(ICall call)
     {
-        if (call == null || !call.IsReadyForAccepting())
+        if (call == null)
         {
             return false;
         }

@@ -1,8 +1,11 @@
 using System;
 using System.ComponentModel;
+using System.IO;
 using SoldeTor.Softphone.Core.Engine;
 using SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MonoStates;
+using SoldeTor.Softphone.Core.Services;
 using SoldeTor.Utility.Server.Models;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace SoldeTor.Softphone.Core.ViewModels
@@ -23,19 +26,75 @@ namespace SoldeTor.Softphone.Core.ViewModels
 
         private readonly ICall _call;
         private bool _isSelected;
+        private bool _clockRunning;
+        private ImageSource _partnerAvatar;
+        private readonly IAvatarProvider _avatarProvider = AvatarProvider.Instance;
 
         public CallViewModel(ICall call)
         {
             _call = call ?? throw new ArgumentNullException(nameof(call));
             _call.PropertyChanged += OnCallPropertyChanged;
+            if (_avatarProvider != null)
+            {
+                _avatarProvider.AvatarResolved += OnAvatarResolved;
+                _call.Partner.ContactIdChanged += OnContactIdChanged;
+                _avatarProvider.Request(_call.Partner.ContactId);
+            }
+            RunClock();
         }
 
-        private void OnCallPropertyChanged(object sender, PropertyChangedEventArgs e)
+        /// <summary>
+        /// The engine changes the call on its own threads; the screen hears of it on the main thread.
+        /// </summary>
+        private void OnCallPropertyChanged(object sender, PropertyChangedEventArgs e) => MainThread.BeginInvokeOnMainThread(() =>
         {
             RaisePropertyChanged(e.PropertyName switch
             {
                 nameof(ICall.SentDtmfTones) => nameof(DtmfTones),
                 _ => e.PropertyName
+            });
+            if (e.PropertyName == nameof(ICall.IsStarted))
+            {
+                RunClock();
+            }
+        });
+
+        /// <summary>
+        /// The partner's contact may be known only after the call came in (an early call).
+        /// </summary>
+        private void OnContactIdChanged(object sender, string contactId) => _avatarProvider.Request(contactId);
+
+        /// <summary>
+        /// The provider answers the requests of all callers; the picture of this call's partner is kept.
+        /// </summary>
+        private void OnAvatarResolved(object sender, AvatarData avatar)
+        {
+            if (avatar.HasImage && string.Equals(avatar.Id, _call.Partner?.ContactId, StringComparison.OrdinalIgnoreCase))
+            {
+                var image = avatar.Image;
+                MainThread.BeginInvokeOnMainThread(() => PartnerAvatar = ImageSource.FromStream(() => new MemoryStream(image)));
+            }
+        }
+
+        /// <summary>
+        /// While the call is started, its time changes every second.
+        /// </summary>
+        private void RunClock()
+        {
+            if (_clockRunning || !_call.IsStarted)
+            {
+                return;
+            }
+
+            _clockRunning = true;
+            Device.StartTimer(TimeSpan.FromSeconds(1), () =>
+            {
+                _clockRunning = _clockRunning && _call.IsStarted && !_call.IsEnded;
+                if (_clockRunning)
+                {
+                    RaisePropertyChanged(nameof(SpentTime));
+                }
+                return _clockRunning;
             });
         }
 
@@ -53,7 +112,11 @@ namespace SoldeTor.Softphone.Core.ViewModels
         public string Partner
             => string.IsNullOrEmpty(_call.Partner?.DisplayName) ? _call.Partner?.Number : _call.Partner.DisplayName;
 
-        public ImageSource PartnerAvatar => null;
+        public ImageSource PartnerAvatar
+        {
+            get => _partnerAvatar;
+            private set => Set(ref _partnerAvatar, value);
+        }
 
         public string DtmfTones => _call.SentDtmfTones;
 
@@ -150,6 +213,7 @@ namespace SoldeTor.Softphone.Core.ViewModels
         }
 
         [DependsOn(nameof(State))]
+        [DependsOn(nameof(SpentTime))]
         public string Header => IsStarted ? SpentTime : Description;
 
         public bool IsSelected
@@ -167,6 +231,12 @@ namespace SoldeTor.Softphone.Core.ViewModels
         public override void Dispose()
         {
             _call.PropertyChanged -= OnCallPropertyChanged;
+            if (_avatarProvider != null)
+            {
+                _avatarProvider.AvatarResolved -= OnAvatarResolved;
+                _call.Partner.ContactIdChanged -= OnContactIdChanged;
+            }
+            _clockRunning = false;
             base.Dispose();
         }
     }

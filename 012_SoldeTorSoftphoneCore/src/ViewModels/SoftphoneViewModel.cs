@@ -702,11 +702,16 @@ namespace SoldeTor.Softphone.Core.ViewModels
             // Events are detached first so no handler can add calls to the list while it is being
             // cleared.
             DetachSoftphonEvents();
-            foreach (var call in Calls)
+            // Calls is changed only on the main thread, as in CallService_CallCollectionChanged; a
+            // change posted there before the detach runs first.
+            MainThread.BeginInvokeOnMainThread(() =>
             {
-                call.Dispose();
-            }
-            Calls.Clear();
+                foreach (var call in Calls)
+                {
+                    call.Dispose();
+                }
+                Calls.Clear();
+            });
 
             base.Dispose();
         }
