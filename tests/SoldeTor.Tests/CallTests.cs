@@ -123,5 +123,41 @@ namespace SoldeTor.Tests
 				LogOut();
 			}
 		}
+
+		[Fact]
+		public void AConsultationFromTheCallScreenHoldsTheCallWhileTheTimeRuns()
+		{
+			InService();
+			try
+			{
+				Script("xpc://dialsoftphone?" + Convert.ToBase64String(Encoding.UTF8.GetBytes("+49 30 1234567-202")));
+				Assert.True(UiApp.WaitFor(() => AppCall.State == MonoState.Connected && Far?.State == ServerPhone.Connected && CallView() != null, 20000), "the call did not connect");
+				// The call's time runs while it is connected.
+				Assert.True(UiApp.WaitFor(() => All(CallView()).OfType<Label>().Any(l => System.Text.RegularExpressions.Regex.IsMatch(l.Text ?? string.Empty, @"^\d+:\d\d$") && l.Text.Trim('0', ':') != string.Empty), 10000), "the call time does not run");
+
+				// The typed number's own row, after the search is pressed, starts the consultation.
+				Tap(Texts.ViewSoftphone_InquiryLabelText);
+				ListView list = null;
+				Assert.True(UiApp.WaitFor(() => (list = TopModal() is Page top ? All(top).OfType<ListView>().FirstOrDefault() : null) != null, 10000), "no consultation list");
+				var consultation = (ViewModelConsultation)list.BindingContext;
+				AndroidHost.Run(() =>
+				{
+					var search = All(TopModal()).OfType<SearchBar>().Single();
+					search.Text = "+49 40 5555555";
+					search.OnSearchButtonPressed();
+				});
+				Assert.True(UiApp.WaitFor(() => AndroidHost.Run(() => consultation.Contacts.FirstOrDefault()?.FirstOrDefault()?.IsCustomNumberVisible == true), 10000), "the typed number has no row");
+				AndroidHost.Run(() => list.NotifyRowTapped(0, 0, ((ITemplatedItemsView<Cell>)list).TemplatedItems.GetGroup(0)[0]));
+
+				ServerCall Of(string number) => server.Server.Phone.CallsOf(server.Server.Store.UserByName("alice")).FirstOrDefault(c => c.Number == number);
+				Assert.True(UiApp.WaitFor(() => Of("+49 30 1234567-202")?.State == ServerPhone.OnHold && Of("+49 40 5555555")?.State == ServerPhone.Connected
+					&& CallService.Instance.Calls.Count(c => c.State == MonoState.Connected) == 1 && CallView() != null, 20000), "the consultation did not hold the call and connect");
+
+			}
+			finally
+			{
+				LogOut();
+			}
+		}
 	}
 }

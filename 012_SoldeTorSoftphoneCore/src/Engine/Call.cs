@@ -217,15 +217,12 @@ namespace SoldeTor.Softphone.Core.Engine
 
         private void CheckState(MonoState preState, MonoState newState)
         {
-            // Only a transition from Accepting or Dialing to Connected starts the duration clock.
-            // Returning to Connected from OnHold or Repair leaves the original start time in
-            // place.
-            if (preState == MonoState.Accepting || preState == MonoState.Dialing)
+            // Reaching Connected starts the duration clock, also when the call was connected
+            // before it had shown Dialing (a quick answer). Returning to Connected from OnHold or
+            // Repair leaves the original start time in place.
+            if (newState == MonoState.Connected)
             {
-                if (newState == MonoState.Connected)
-                {
-                    IsStarted = true;
-                }
+                IsStarted = true;
             }
         }
 
