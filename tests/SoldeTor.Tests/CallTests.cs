@@ -125,7 +125,7 @@ namespace SoldeTor.Tests
 		}
 
 		[Fact]
-		public void AConsultationFromTheCallScreenHoldsTheCallWhileTheTimeRuns()
+		public void AConsultationFromTheCallScreenHoldsTheCallAndTheSwapExchangesThem()
 		{
 			InService();
 			try
@@ -152,6 +152,9 @@ namespace SoldeTor.Tests
 				ServerCall Of(string number) => server.Server.Phone.CallsOf(server.Server.Store.UserByName("alice")).FirstOrDefault(c => c.Number == number);
 				Assert.True(UiApp.WaitFor(() => Of("+49 30 1234567-202")?.State == ServerPhone.OnHold && Of("+49 40 5555555")?.State == ServerPhone.Connected
 					&& CallService.Instance.Calls.Count(c => c.State == MonoState.Connected) == 1 && CallView() != null, 20000), "the consultation did not hold the call and connect");
+
+				Tap(Texts.ViewSoftphone_ToggleLabelText);
+				Assert.True(UiApp.WaitFor(() => Of("+49 30 1234567-202")?.State == ServerPhone.Connected && Of("+49 40 5555555")?.State == ServerPhone.OnHold, 10000), "the swap did not exchange the calls");
 
 			}
 			finally

@@ -548,7 +548,13 @@ namespace SoldeTor.Softphone.Core.ViewModels
             _dependencyResolver.CallService.SelectedCallChanged += AssignSelectedCallId;
             _dependencyResolver.CallService.StateChanged += CallService_StateChanged;
             _dependencyResolver.CallService.CallEnded += CallService_CallEnded;
+            _dependencyResolver.CallService.CallStateChanged += CallService_CallStateChanged;
         }
+
+        /// <summary>
+        /// Any call's state change can enable or disable the swap, which reads all calls.
+        /// </summary>
+        private void CallService_CallStateChanged() => MainThread.BeginInvokeOnMainThread(() => RaisePropertyChanged(nameof(IsToggleButtonEnabled)));
 
         private void CallService_CallEnded(CallEventArgs obj)
         {
@@ -586,6 +592,7 @@ namespace SoldeTor.Softphone.Core.ViewModels
             _dependencyResolver.CallService.SelectedCallChanged -= AssignSelectedCallId;
             _dependencyResolver.CallService.StateChanged -= CallService_StateChanged;
             _dependencyResolver.CallService.CallEnded -= CallService_CallEnded;
+            _dependencyResolver.CallService.CallStateChanged -= CallService_CallStateChanged;
         }
 
         private void EventHub_HubConnectionChangedEvent(bool isConnected, HubConnectionChangeReason reason, Exception error)
