@@ -14,6 +14,7 @@ using SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
+using static SoldeTor.Tests.UiApp;
 using ServerCall = SoldeTor.StubServer.Call;
 using ServerPhone = SoldeTor.StubServer.Phone;
 
@@ -31,9 +32,7 @@ namespace SoldeTor.Tests
 
 		public CallTests(UiApp app, StartServer server) { this.server = server; }
 
-		static Page TopModal() => Application.Current.MainPage.Navigation.ModalStack.LastOrDefault();
 
-		static IEnumerable<Element> All(Element element) => new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(All));
 
 		/// <summary>The softphone view, shown in a navigation page over the main view.</summary>
 		static ViewSoftphoneCall CallView() => TopModal() is Page top ? All(top).OfType<ViewSoftphoneCall>().FirstOrDefault() : null;

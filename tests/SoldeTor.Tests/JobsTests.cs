@@ -6,6 +6,7 @@ using CALBEREL.SoldeTor.UI.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
+using static SoldeTor.Tests.UiApp;
 
 namespace SoldeTor.Tests
 {
@@ -17,7 +18,6 @@ namespace SoldeTor.Tests
 
 		public JobsTests(UiApp app, StartServer server) { this.server = server; }
 
-		static Page TopModal() => Application.Current.MainPage.Navigation.ModalStack.LastOrDefault();
 
 		/// <summary>The native web view of the shown tab page (what its renderer made).</summary>
 		static Android.Webkit.WebView TabWebView()

@@ -6,6 +6,7 @@ using CALBEREL.SoldeTor.Localization;
 using CALBEREL.SoldeTor.UI.Views;
 using Xamarin.Forms;
 using Xunit;
+using static SoldeTor.Tests.UiApp;
 using Manifest = Android.Manifest;
 using Settings = CALBEREL.SoldeTor.Settings.Settings;
 
@@ -19,9 +20,7 @@ namespace SoldeTor.Tests
 
 		public PushTests(UiApp app, StartServer server) { this.server = server; }
 
-		static Page TopModal() => Application.Current.MainPage.Navigation.ModalStack.LastOrDefault();
 
-		static IEnumerable<Element> All(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
 
 		bool Subscribed(string token) { lock (server.Server.Store.Gate) return server.Server.Store.UserByName("alice").PushSubscriptions.ContainsKey(token); }
 

@@ -10,6 +10,7 @@ using CALBEREL.SoldeTor.UI.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
+using static SoldeTor.Tests.UiApp;
 using Settings = CALBEREL.SoldeTor.Settings.Settings;
 
 namespace SoldeTor.Tests
@@ -37,7 +38,6 @@ namespace SoldeTor.Tests
 
 		public StartTests(UiApp app, StartServer server) { this.server = server; }
 
-		static Page TopModal() => Application.Current.MainPage.Navigation.ModalStack.LastOrDefault();
 
 		/// <summary>The login view the start shows (after another test, the app comes back from the background without a valid credential).</summary>
 		internal static ViewLogin LoginView()

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -10,6 +11,7 @@ using CALBEREL.SoldeTor.UI.ViewModels;
 using CALBEREL.SoldeTor.UI.Views;
 using Xamarin.Forms;
 using Xunit;
+using static SoldeTor.Tests.UiApp;
 using Settings = CALBEREL.SoldeTor.Settings.Settings;
 
 namespace SoldeTor.Tests
@@ -27,6 +29,12 @@ namespace SoldeTor.Tests
 			if (!WaitFor(() => Application.Current is App))
 				throw new InvalidOperationException("The app did not start: " + string.Join("\n", AndroidHost.Crashes));
 		}
+
+		/// <summary>The page shown over all others (the login view, a call view, …).</summary>
+		public static Page TopModal() => Application.Current.MainPage.Navigation.ModalStack.LastOrDefault();
+
+		/// <summary>The element and all its logical descendants.</summary>
+		public static IEnumerable<Element> All(Element element) => new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(All));
 
 		/// <summary>Waits (letting the main thread work) until the condition, read on the main thread, holds.</summary>
 		public static bool WaitFor(Func<bool> condition, int timeoutMillis = 5000)
@@ -51,7 +59,6 @@ namespace SoldeTor.Tests
 	{
 		public UiTests(UiApp app) { }
 
-		static Page TopModal() => Application.Current.MainPage.Navigation.ModalStack.LastOrDefault();
 
 		/// <summary>The app goes to the background and comes back, as App.Activate does, with the stored credential flag given.</summary>
 		internal static void Restart(bool credentialValid)
