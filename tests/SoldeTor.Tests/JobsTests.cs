@@ -173,6 +173,16 @@ namespace SoldeTor.Tests
 		});
 
 		[Fact]
+		public void ANewVoicemailInTheJournalIsAnnouncedInTheApp() => LoggedIn(() =>
+		{
+			// The app announces journal items only from five seconds after its start or resume.
+			var started = typeof(App).GetField("AppStartOrResumeTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			UiApp.WaitFor(() => System.DateTime.UtcNow - (System.DateTime)started.GetValue(Application.Current) > System.TimeSpan.FromSeconds(6), 10000);
+			server.Server.Execute("journal alice voicemail +49 30 999 Please call back");
+			Assert.True(UiApp.WaitFor(() => AndroidHost.NotificationManager.Posted.Any(p => p.Notification.Title == CALBEREL.SoldeTor.Localization.Texts.ViewSettings_PushNotificationsMessageTypeVoicemail && p.Notification.Text == "Please call back"), 10000), "the new voicemail is not announced");
+		});
+
+		[Fact]
 		public void AnActiveMeetingsChatIsTitledWithTheMeeting() => LoggedIn(() =>
 		{
 			var alice = server.Server.Store.UserByName("alice");

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Android.App;
 using Android.Widget;
 using CALBEREL.SoldeTor.Logging;
