@@ -161,5 +161,39 @@ namespace SoldeTor.Tests
 				LogOut();
 			}
 		}
+
+		[Fact]
+		public void TheCallScreenShowsTheCallersPictureAndRejectsOrAcceptsTheRingingCall()
+		{
+			InService();
+			try
+			{
+				void RingAndShow()
+				{
+					server.Server.Execute("ring alice +49 40 5555555");
+					Assert.True(UiApp.WaitFor(() => AppCall.IsInbound && AppCall.State == MonoState.Signaling, 10000), "the call does not ring");
+					// The bar over the main view leads back to the call.
+					AndroidHost.Run(() =>
+					{
+						var bar = All(Application.Current.MainPage).OfType<View>().First(v => v.GestureRecognizers.Count > 0 && All(v).OfType<Image>().Any(i => i.Source is FileImageSource f && f.File == "ReceiverWhite.png"));
+						((TapGestureRecognizer)bar.GestureRecognizers[0]).SendTapped(bar);
+					});
+					Assert.True(UiApp.WaitFor(() => CallView() is ViewSoftphoneCall view && All(view).OfType<Image>().Any(i => i.Source is StreamImageSource), 10000), "the call view does not show the caller's picture");
+				}
+
+				RingAndShow();
+				Tap(Texts.ViewSoftphone_RejectedCallInfo);
+				Assert.True(UiApp.WaitFor(() => Far == null && !CallService.Instance.HasCalls, 10000), "the call was not rejected");
+				Assert.True(Journal("+49 40 5555555", 2), "the rejected call is not in the journal");
+
+				RingAndShow();
+				Tap(Texts.ViewSoftphone_CallAcceptingTextInfo);
+				Assert.True(UiApp.WaitFor(() => AppCall.State == MonoState.Connected && Far?.State == ServerPhone.Connected, 20000), "the accepted call did not connect");
+			}
+			finally
+			{
+				LogOut();
+			}
+		}
 	}
 }

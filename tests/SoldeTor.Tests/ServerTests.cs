@@ -27,6 +27,7 @@ namespace SoldeTor.Tests
 		public global::SoldeTor.StubServer.StubServer Server { get; }
 		public RecordingLog Log { get; } = new RecordingLog();
 		private readonly (string Url, string User, string Password) stored;
+		private readonly ServerCommunicationManagement found = ServerCommunicationManagement.Instance;
 
 		public ServerApp()
 		{
@@ -85,6 +86,8 @@ namespace SoldeTor.Tests
 			Settings.SetWebAppCredentialPassword(stored.Password).Wait();
 			AuthManager.Instance.Init();
 			EventController.Instance.Init();
+			// The app's start made its instance once, and the avatar service keeps its client.
+			if (found != null) typeof(ServerCommunicationManagement).GetProperty(nameof(ServerCommunicationManagement.Instance)).SetValue(null, found);
 		}
 
 		sealed class PhoneVersion : CALBEREL.SoldeTor.Environment.VersionInformation
