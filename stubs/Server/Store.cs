@@ -409,7 +409,9 @@ namespace SoldeTor.StubServer
                 {
                     return null;
                 }
-                Tokens.Remove(old.Value);
+                // The refresh token is spent; the old access token stays valid until it expires, as a signed token would,
+                // so requests already under way with it still pass.
+                old.RefreshExpires = DateTime.MinValue;
                 return IssueToken(old.User, old.Device);
             }
         }
