@@ -463,8 +463,9 @@ namespace CALBEREL.SoldeTor.UI.ViewModels
                 LogSoftphone.Instance.Error(exception);
             }
             // Runs even when navigation failed, so handlers are always released; async void means
-            // callers never see errors here.
-            this.Dispose();
+            // callers never see errors here. A call's end can start this off the main thread, so the
+            // release runs on the main thread, where the screen's bindings read this view model.
+            Device.BeginInvokeOnMainThread(this.Dispose);
         }
 
 
