@@ -925,6 +925,8 @@ namespace CALBEREL.SoldeTor
             Initialized?.Invoke(this, new Environment.EventArgsVersions(VersionInformation.Instance.Build, VersionInformation.Instance.ServiceVersionRaw));
 
             NavigationManager.Instance.DisplayViewMain();
+            // The platform looks again at the intent that started it (a call notification's action).
+            MessagingCenter.Send(this, "MainPageDisplayed");
 
             // Logged in: the platform registers the push token and checks its permissions.
             MessagingCenter.Send(this, "RegisterForRemoteNotifications");

@@ -124,6 +124,29 @@ namespace SoldeTor.Tests
 		}
 
 		[Fact]
+		public void AcceptInTheNotificationOfAClosedAppStartsItAndAnswersOnceTheMainViewShows()
+		{
+			InService();
+			try
+			{
+				server.Server.Execute("ring alice +4930123 Bob");
+				var ringing = default((string Tag, int Id, Android.App.Notification Notification));
+				Assert.True(UiApp.WaitFor(() => (ringing = AndroidHost.NotificationManager.Posted.LastOrDefault(p => p.Notification.Actions.Count == 2)).Notification != null, 10000), "no call notification");
+				var first = Application.Current;
+				AndroidHost.Quit();
+				AndroidHost.WaitIdle();
+
+				AndroidHost.Run(() => AndroidHost.NotificationManager.Tap(ringing.Id, ringing.Tag, 0));
+				Assert.True(UiApp.WaitFor(() => Application.Current != first && Application.Current.MainPage is ViewMain, 20000), "the accept action did not start the app");
+				Assert.True(UiApp.WaitFor(() => AppCall.State == MonoState.Connected && Far?.State == ServerPhone.Connected, 20000), "the call was not answered");
+			}
+			finally
+			{
+				LogOut();
+			}
+		}
+
+		[Fact]
 		public void AConsultationFromTheCallScreenHoldsTheCallAndTheSwapExchangesThem()
 		{
 			InService();
