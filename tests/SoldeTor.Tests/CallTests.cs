@@ -67,6 +67,15 @@ namespace SoldeTor.Tests
 			UiApp.WaitFor(() => TopModal() is ViewLogin, 20000);
 		}
 
+		/// <summary>The server rings alice (number and name); the phone's notification of the ringing call, with its two actions.</summary>
+		(string Tag, int Id, Android.App.Notification Notification) RingWithNotification(string caller)
+		{
+			server.Server.Execute("ring alice " + caller);
+			var ringing = default((string Tag, int Id, Android.App.Notification Notification));
+			Assert.True(UiApp.WaitFor(() => (ringing = AndroidHost.NotificationManager.Posted.LastOrDefault(p => p.Notification.Actions.Count == 2)).Notification != null, 10000), "no call notification");
+			return ringing;
+		}
+
 		bool Journal(string number, int state)
 		{
 			lock (server.Server.Store.Gate) return server.Server.Store.UserByName("alice").Journal.Any(j => j.Number == number && j.State == state);
@@ -105,9 +114,7 @@ namespace SoldeTor.Tests
 			InService();
 			try
 			{
-				server.Server.Execute("ring alice +4930123 Bob");
-				var ringing = default((string Tag, int Id, Android.App.Notification Notification));
-				Assert.True(UiApp.WaitFor(() => (ringing = AndroidHost.NotificationManager.Posted.LastOrDefault(p => p.Notification.Actions.Count == 2)).Notification != null, 10000), "no call notification");
+				var ringing = RingWithNotification("+4930123 Bob");
 
 				AndroidHost.Run(() => AndroidHost.NotificationManager.Tap(ringing.Id, ringing.Tag, 0));
 				Assert.True(UiApp.WaitFor(() => AppCall.IsInbound && AppCall.State == MonoState.Connected && Far?.State == ServerPhone.Connected, 20000), "the accepted call did not connect");
@@ -129,9 +136,7 @@ namespace SoldeTor.Tests
 			InService();
 			try
 			{
-				server.Server.Execute("ring alice +4930123 Bob");
-				var ringing = default((string Tag, int Id, Android.App.Notification Notification));
-				Assert.True(UiApp.WaitFor(() => (ringing = AndroidHost.NotificationManager.Posted.LastOrDefault(p => p.Notification.Actions.Count == 2)).Notification != null, 10000), "no call notification");
+				var ringing = RingWithNotification("+4930123 Bob");
 				var first = Application.Current;
 				AndroidHost.Quit();
 				AndroidHost.WaitIdle();
