@@ -924,12 +924,15 @@ namespace CALBEREL.SoldeTor
 
             Initialized?.Invoke(this, new Environment.EventArgsVersions(VersionInformation.Instance.Build, VersionInformation.Instance.ServiceVersionRaw));
 
+            // A resume re-subscribes while the main view is shown; a login or a start comes from the connect view.
+            var viewMainWasPresented = NavigationManager.Instance.CurrentViewTypeMain == ViewTypes.Main;
             NavigationManager.Instance.DisplayViewMain();
             // The platform looks again at the intent that started it (a call notification's action).
             MessagingCenter.Send(this, "MainPageDisplayed");
 
-            // Logged in: the platform registers the push token and checks its permissions.
-            MessagingCenter.Send(this, "RegisterForRemoteNotifications");
+            // Logged in or started: the platform registers the push token and checks its permissions once.
+            if (!viewMainWasPresented)
+                MessagingCenter.Send(this, "RegisterForRemoteNotifications");
         }
 
         /// <summary>

@@ -49,6 +49,34 @@ namespace SoldeTor.Tests
 		}
 
 		[Fact]
+		public void TheLoginAsksForPushOnceAndAReturnToTheAppDoesNotAskAgain()
+		{
+			int asked = 0, shown = 0;
+			var listener = new object();
+			AndroidHost.Run(() =>
+			{
+				MessagingCenter.Subscribe<App>(listener, "RegisterForRemoteNotifications", _ => asked++);
+				MessagingCenter.Subscribe<App>(listener, "MainPageDisplayed", _ => shown++);
+			});
+			StartTests.LogIn(server.Server.WebAppUrl, "alice-secret");
+			try
+			{
+				Assert.True(UiApp.WaitFor(() => shown == 1 && asked == 1, 20000), "the login did not ask for push");
+				// Home and back: the app authenticates and subscribes again and shows its main view.
+				AndroidHost.Home();
+				Assert.True(UiApp.WaitFor(() => App.Paused, 10000), "the app did not go to the background");
+				AndroidHost.Resume();
+				Assert.True(UiApp.WaitFor(() => shown == 2, 20000), "the return did not subscribe again");
+				Assert.Equal(1, AndroidHost.Run(() => asked));
+			}
+			finally
+			{
+				AndroidHost.Run(() => { MessagingCenter.Unsubscribe<App>(listener, "RegisterForRemoteNotifications"); MessagingCenter.Unsubscribe<App>(listener, "MainPageDisplayed"); });
+				LogOut();
+			}
+		}
+
+		[Fact]
 		public void AfterTheInfoViewsPermissionsAnOrdinaryCallFromAnAnnouncedNumberShowsTheCaller()
 		{
 			// A phone whose person has not yet seen the info nor granted the phone's permissions.
@@ -67,14 +95,26 @@ namespace SoldeTor.Tests
 				AndroidHost.CanDrawOverlays = true;
 				AndroidHost.ClosePhoneScreen(Android.App.Result.Canceled, null);
 
-				var push = new Android.Content.Intent("com.google.android.c2dm.intent.RECEIVE");
-				push.PutExtra("data", "{\"MessageType\":\"ConsolidatedCallAnnouncement\",\"MessageExtras.CallAnnouncement\":\"{\\\"CallType\\\":64,\\\"Company\\\":\\\"Conrad GmbH\\\",\\\"FirstName\\\":\\\"Carla\\\",\\\"Name\\\":\\\"Conrad\\\"}\",\"MessageExtras.CallAnnouncement.PhoneNumbers\":\"4930555123\"}");
-				push.PutExtra("incoming_number", "4930555123");
-				AndroidHost.SendBroadcast(AndroidHost.Application, push, true);
-				AndroidHost.WaitIdle();
-				telephony.SetCallState(Android.Telephony.CallState.Ringing, "4930555123");
+				bool Shows(string caller) => AndroidHost.Dialogs.Any(d => d.IsShowing && d.FindViewById<Android.Widget.TextView>(CALBEREL.SoldeTor.Android.Resource.Id.title)?.Text == caller);
+				void AnnounceAndRing(string firstName, string name, string number)
+				{
+					var push = new Android.Content.Intent("com.google.android.c2dm.intent.RECEIVE");
+					push.PutExtra("data", "{\"MessageType\":\"ConsolidatedCallAnnouncement\",\"MessageExtras.CallAnnouncement\":\"{\\\"CallType\\\":64,\\\"Company\\\":\\\"Conrad GmbH\\\",\\\"FirstName\\\":\\\"" + firstName + "\\\",\\\"Name\\\":\\\"" + name + "\\\"}\",\"MessageExtras.CallAnnouncement.PhoneNumbers\":\"" + number + "\"}");
+					push.PutExtra("incoming_number", number);
+					AndroidHost.SendBroadcast(AndroidHost.Application, push, true);
+					AndroidHost.WaitIdle();
+					telephony.SetCallState(Android.Telephony.CallState.Ringing, number);
+				}
 
-				Assert.True(UiApp.WaitFor(() => AndroidHost.Dialogs.Any(d => d.IsShowing && d.FindViewById<Android.Widget.TextView>(CALBEREL.SoldeTor.Android.Resource.Id.title)?.Text == "Carla Conrad"), 10000), "the ringing call did not show the caller");
+				AnnounceAndRing("Carla", "Conrad", "4930555123");
+				Assert.True(UiApp.WaitFor(() => Shows("Carla Conrad"), 10000), "the ringing call did not show the caller");
+				telephony.SetCallState(Android.Telephony.CallState.Idle, null);
+
+				// A later announcement replaces the earlier caller's callback: its ring shows one dialog, that caller's.
+				AnnounceAndRing("Dora", "Diehl", "4930555124");
+				Assert.True(UiApp.WaitFor(() => Shows("Dora Diehl"), 10000), "the second ringing call did not show its caller");
+				AndroidHost.WaitIdle();
+				Assert.False(AndroidHost.Run(() => Shows("Carla Conrad")), "the earlier announced caller showed too");
 			}
 			finally
 			{

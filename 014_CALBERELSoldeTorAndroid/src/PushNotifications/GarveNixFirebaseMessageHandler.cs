@@ -28,8 +28,6 @@ namespace CALBEREL.SoldeTor.Android.PushNotifications
     {
         public GarveNixFirebaseMessageHandler(Context context)
         {
-            garvenixTelephonyListener = null;
-            garveNixPhoneStateListener = null;
             this.context = context;
         }
 
@@ -77,8 +75,6 @@ namespace CALBEREL.SoldeTor.Android.PushNotifications
                     // never react to the same call.
                     if (garveNixPhoneStateListener != null)
                     {
-                        // This static listener field is shared by every handler instance, unlike
-                        // the instance field for the API 31 callback.
                         telephonyManager.Listen(garveNixPhoneStateListener, global::Android.Telephony.PhoneStateListenerFlags.None);
                         garveNixPhoneStateListener.DismissAlertDialog();
                     }
@@ -307,7 +303,7 @@ namespace CALBEREL.SoldeTor.Android.PushNotifications
         }
 
         private static Telephony.GarveNixPhoneStateListener garveNixPhoneStateListener;
-        private Telephony.GarveNixTelephonyListener garvenixTelephonyListener;
+        private static Telephony.GarveNixTelephonyListener garvenixTelephonyListener;
         private global::Android.Telephony.TelephonyManager telephonyManager;
         private readonly global::Android.Content.Context context;
     }
