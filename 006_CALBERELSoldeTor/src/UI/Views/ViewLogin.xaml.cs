@@ -247,7 +247,7 @@ namespace CALBEREL.SoldeTor.UI.Views
                     this.LabelException.Text = string.Format(Texts.ViewLogin_Exception, this.Exception.Message, details);
                 }
 
-                this.LabelMessage.Text = Texts.ViewLogin_InfoWebException;
+                this.LabelMessage.Text = string.Format(Texts.ViewLogin_InfoWebException, this.Exception.Message);
             }
             else
             {
