@@ -194,6 +194,25 @@ namespace SoldeTor.Tests
 		});
 
 		[Fact]
+		public void ANewChatOpenedOverAChatIsTheOneItsPageUpdates() => LoggedIn(() =>
+		{
+			// The members page of an open chat starts a new chat: it opens over the first, whose details page it replaces.
+			Script("viewchat", "C2");
+			Assert.True(UiApp.WaitFor(() => NavigationManager.Instance.CurrentView is ViewChat, 20000), "the chat did not open");
+			var first = AndroidHost.Run(() => (ViewChat)NavigationManager.Instance.CurrentView);
+			Script("viewchatdetails", "");
+			Assert.True(UiApp.WaitFor(() => NavigationManager.Instance.CurrentView is ViewChatDetails, 20000), "the chat's details did not open");
+			Script("viewnewchat", "C1");
+			Assert.True(UiApp.WaitFor(() => NavigationManager.Instance.CurrentView is ViewChat { ChatId: "C1" } && !(NavigationManager.Instance.GetExistingViews<ViewChatDetails>().Any()), 20000), "the new chat did not open");
+			var shown = AndroidHost.Run(() => (ViewChat)NavigationManager.Instance.CurrentView);
+
+			// The new chat's page tells the app whether its chat is open: here it is closed.
+			Script("updatechatenabled", "false");
+			Assert.True(UiApp.WaitFor(() => shown.FindByName<Label>("LabelEditor").Text == CALBEREL.SoldeTor.Localization.Texts.ViewChat_ClosedChat, 20000), "the shown chat was not told");
+			Assert.NotEqual(CALBEREL.SoldeTor.Localization.Texts.ViewChat_ClosedChat, AndroidHost.Run(() => first.FindByName<Label>("LabelEditor").Text));
+		});
+
+		[Fact]
 		public void AServerThatCantBeReachedShowsTheExceptionsMessageInTheLoginView()
 		{
 			var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);

@@ -1521,10 +1521,10 @@ namespace CALBEREL.SoldeTor.Net
         {
             var viewsChat = NavigationManager.Instance.GetExistingViews<ViewChat>();
 
-            // Only the first open chat view is updated.
+            // The shown (topmost) chat view is updated.
             if (viewsChat.Any())
             {
-                viewsChat[0].SetActiveSpeaker(query);
+                viewsChat.Last().SetActiveSpeaker(query);
             }
         }
 
@@ -1534,7 +1534,7 @@ namespace CALBEREL.SoldeTor.Net
 
             if (viewsChat.Any())
             {
-                viewsChat[0].Contacts = query;
+                viewsChat.Last().Contacts = query;
             }
         }
 
@@ -1573,7 +1573,7 @@ namespace CALBEREL.SoldeTor.Net
                 bool.TryParse(login[2], out isDialInEnabled);
             }
 
-            viewsChat[0].SetEnabled(enabled, isModerator, isDialInEnabled);
+            viewsChat.Last().SetEnabled(enabled, isModerator, isDialInEnabled);
         }
         
         /// <summary>
@@ -1592,7 +1592,7 @@ namespace CALBEREL.SoldeTor.Net
             var chatId = query.Split('\n')[0];
             var contacts = query.Split('\n')[1];
 
-            viewsChat[0].ChatId = chatId;
+            viewsChat.Last().ChatId = chatId;
             NavigationManager.Instance.EvaluateJavascript("$.app.settings.update",
                                                          new[]
                                                          {
@@ -1612,7 +1612,7 @@ namespace CALBEREL.SoldeTor.Net
 
             if (viewsChat.Any())
             {
-                viewsChat[0].SetMediaStatusSpeech(query);
+                viewsChat.Last().SetMediaStatusSpeech(query);
             }
         }
         
