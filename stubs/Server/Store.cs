@@ -488,7 +488,7 @@ namespace SoldeTor.StubServer
             {
                 lock (Gate)
                 {
-                    return user.Journal.Count(j => j.New && types.Contains(j.Type, StringComparer.OrdinalIgnoreCase));
+                    return user.Journal.Count(j => j.New && j.Unread && types.Contains(j.Type, StringComparer.OrdinalIgnoreCase));
                 }
             }
             Raise(user, "JournalNewEntriesChanged", new { NewChatEntriesCount = Count("Chat", "Sms"), NewFaxEntriesCount = Count("Fax"), NewVoiceEntriesCount = Count("Call", "Voicemail") });
