@@ -290,7 +290,7 @@ namespace SoldeTor.Device
 			if (cell is ViewCell vc && vc.View != null && HasInput(vc.View)) Element(vc.View, depth + 1);
 		}
 
-		static bool HasInput(Element element) => !(element is VisualElement v && !v.IsVisible) && (element is Button || element is InputView || ((IElementController)element).LogicalChildren.Any(HasInput));
+		static bool HasInput(Element element) => !(element is VisualElement v && !v.IsVisible) && (element is Button || element is InputView || element is Switch || element is CheckBox || ((IElementController)element).LogicalChildren.Any(HasInput));
 
 		static string CellText(Cell cell)
 		{
