@@ -54,7 +54,7 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates.Ut
                 PartnerName = server.PartnerName,
                 PartnerContactId = server.PartnerContactId,
                 Capabilities = server.Capabilities,
-                StunTurnServers = server.StunTurnServers.ToArray()
+                StunTurnServers = server.StunTurnServers?.ToArray()
             };
             // Cancellation is checked again after building the parameters so no machine is added
             // once the token is set.
