@@ -71,6 +71,12 @@ namespace SoldeTor.Tests
 		(string Tag, int Id, Android.App.Notification Notification) RingWithNotification(string caller)
 		{
 			server.Server.Execute("ring alice " + caller);
+			return CallNotification();
+		}
+
+		/// <summary>The phone's notification of the ringing call, with its two actions.</summary>
+		static (string Tag, int Id, Android.App.Notification Notification) CallNotification()
+		{
 			var ringing = default((string Tag, int Id, Android.App.Notification Notification));
 			Assert.True(UiApp.WaitFor(() => (ringing = AndroidHost.NotificationManager.Posted.LastOrDefault(p => p.Notification.Actions.Count == 2)).Notification != null, 10000), "no call notification");
 			return ringing;
@@ -144,6 +150,32 @@ namespace SoldeTor.Tests
 				AndroidHost.Run(() => AndroidHost.NotificationManager.Tap(ringing.Id, ringing.Tag, 0));
 				Assert.True(UiApp.WaitFor(() => Application.Current != first && Application.Current.MainPage is ViewMain, 20000), "the accept action did not start the app");
 				Assert.True(UiApp.WaitFor(() => AppCall.State == MonoState.Connected && Far?.State == ServerPhone.Connected, 20000), "the call was not answered");
+			}
+			finally
+			{
+				LogOut();
+			}
+		}
+
+		[Fact]
+		public void ACallRingingBeforeTheSoftphoneComesIntoServiceShowsAsIncomingAndAcceptConnectsIt()
+		{
+			InService();
+			LogOut();
+			try
+			{
+				// The app is gone (logged out, its hub closed) while its softphone stays open on the server, which rings it.
+				server.Server.Execute("ring alice +49 30 1234567-205 Eva");
+
+				// Logged in again, the page asks for the telephony devices: the softphone comes into service and finds the ringing call.
+				StartTests.LogIn(server.Server.WebAppUrl, "alice-secret");
+				Assert.True(UiApp.WaitFor(() => Application.Current.MainPage is ViewMain && App.Authenticated, 20000), "the login did not lead to the main view");
+				Script("xpc://gettelephonydevices");
+				var ringing = CallNotification();
+				Assert.True(UiApp.WaitFor(() => AppCall.IsInbound && AppCall.State == MonoState.Signaling && Far?.State == ServerPhone.Signalling, 10000), "the call does not ring in the app");
+
+				AndroidHost.Run(() => AndroidHost.NotificationManager.Tap(ringing.Id, ringing.Tag, 0));
+				Assert.True(UiApp.WaitFor(() => AppCall.State == MonoState.Connected && Far?.State == ServerPhone.Connected, 20000), "the accepted call did not connect");
 			}
 			finally
 			{

@@ -99,6 +99,7 @@ namespace SoldeTor.Tests
 						"get_IsApiStarted" => true,
 						nameof(IApiClient.GetSoftphoneState) => Task.FromResult(SoftphoneState.InService),
 						nameof(IApiClient.DialApiAsync) => Task.FromResult(Guid.NewGuid()),
+						nameof(IApiClient.GetCallsAsync) => Task.FromResult(new CallInfo[0]),
 						_ => null
 					};
 				});

@@ -73,7 +73,7 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates.Ha
         {
             if (state == SoftphoneState.InService)
             {
-                return MultiTransition.ToLineInServiceAsync();
+                return Task.FromResult(MultiTransition.ToSynchronizing());
             }
 
             return TryGetSoftphoneState();
@@ -108,7 +108,7 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates.Ha
 
             return state switch
             {
-                SoftphoneState.InService => MultiTransition.ToLineInService(),
+                SoftphoneState.InService => MultiTransition.ToSynchronizing(),
                 SoftphoneState.OutOfService => MultiTransition.ToLineOutOfService(),
                 _ => MultiTransition.Empty,
             };

@@ -164,7 +164,9 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates.Ha
         #region Local Calls
         internal virtual IList<ICall> GetLocalCalls()
         {
-            return CallService.Calls;
+            // A call that a push made before the line was in service has no machine yet; it is left
+            // to the server pass, which gives it one.
+            return CallService.Calls.Where(call => CallMachines.TryGetMachine(call.Id, out _)).ToList();
         }
         #endregion //Local Calls
         #region Server Calls
@@ -195,7 +197,7 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates.Ha
             // After clearing, the line is usable only if the hub is connected; otherwise it is
             // shown as out of service.
             return EventHub.IsHubConnected
-                       ? await MultiTransition.ToProcessingAsync()
+                       ? await MultiTransition.ToLineInServiceAsync()
                        : await MultiTransition.ToLineOutOfServiceAsync();
         }
 
