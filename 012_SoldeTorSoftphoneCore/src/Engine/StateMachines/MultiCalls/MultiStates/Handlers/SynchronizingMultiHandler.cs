@@ -196,9 +196,7 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates.Ha
             LogSoftphone.Info($"{nameof(EventHub)}.{nameof(EventHub.IsHubConnected)}: {EventHub.IsHubConnected}");
             // After clearing, the line is usable only if the hub is connected; otherwise it is
             // shown as out of service.
-            return EventHub.IsHubConnected
-                       ? await MultiTransition.ToLineInServiceAsync()
-                       : await MultiTransition.ToLineOutOfServiceAsync();
+            return TryToLineIn();
         }
 
         /// <inheritdoc />
