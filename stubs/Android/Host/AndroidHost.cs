@@ -48,7 +48,9 @@ namespace Android.Host
 
 		/// <summary>The answer a person gives to runtime permission prompts (default: allow).</summary>
 		public static Func<string, bool> PermissionAnswer { get; set; } = _ => true;
-		public static bool CanDrawOverlays { get; set; }
+		static bool canDrawOverlays;
+		/// <summary>Whether the person allowed the app to display over other apps (kept with the granted permissions).</summary>
+		public static bool CanDrawOverlays { get => canDrawOverlays; set { canDrawOverlays = value; KeepPermissions(); } }
 		public static bool IgnoresBatteryOptimizations { get; set; }
 		public static bool IsLocked { get; set; }
 		/// <summary>Whether a person unlocks when the app asks to dismiss the lock screen (default: yes).</summary>
@@ -74,6 +76,8 @@ namespace Android.Host
 				VersionName = Manifest.VersionName ?? VersionName;
 				VersionCode = Manifest.VersionCode ?? VersionCode;
 				foreach (var p in Manifest.Permissions.Where(p => !IsRuntimePermission(p))) granted.Add(p);
+				if (File.Exists(PermissionsFile))
+					foreach (var p in File.ReadAllLines(PermissionsFile)) if (p == Android.Provider.Settings.ActionManageOverlayPermission) canDrawOverlays = true; else granted.Add(p);
 				ApplicationInfo = new ApplicationInfo { PackageName = PackageName, DataDir = DataDirectory };
 				Xamarin.Essentials.FileSystem.AppDataDirectory = DataDirectory;
 				// The app's LocalApplicationData (its SQLite files) is its private data folder, as on Android (.NET reads XDG_DATA_HOME on each call).
@@ -200,8 +204,17 @@ namespace Android.Host
 		}
 
 		public static Permission CheckPermission(string permission) { lock (granted) return granted.Contains(permission) || !IsRuntimePermission(permission) && Manifest?.Permissions.Contains(permission) != false ? Permission.Granted : Permission.Denied; }
-		public static void Grant(string permission) { lock (granted) granted.Add(permission); }
-		public static void Revoke(string permission) { lock (granted) granted.Remove(permission); }
+		public static void Grant(string permission) { lock (granted) granted.Add(permission); KeepPermissions(); }
+		public static void Revoke(string permission) { lock (granted) granted.Remove(permission); KeepPermissions(); }
+
+		/// <summary>What the person granted the app stays until revoked, also across starts: a file in the phone's data folder (the overlay setting under its settings action).</summary>
+		static string PermissionsFile => Path.Combine(DataDirectory, "granted-permissions");
+
+		static void KeepPermissions()
+		{
+			if (!IsBooted) return;
+			lock (granted) File.WriteAllLines(PermissionsFile, granted.Where(IsRuntimePermission).Concat(canDrawOverlays ? new[] { Android.Provider.Settings.ActionManageOverlayPermission } : new string[0]));
+		}
 
 		internal static void RequestPermissions(Activity activity, string[] permissions, int requestCode)
 		{
