@@ -87,7 +87,8 @@ namespace Android.Content
 		{
 			var path = PathOf(uri) ?? throw new Java.IO.IOException("No content provider: " + uri);
 			Directory.CreateDirectory(Path.GetDirectoryName(path));
-			return File.Create(path);
+			// Unbuffered, as a content provider's stream: what is written is in the file at once (others may read it).
+			return new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.ReadWrite, 0);
 		}
 
 		public Android.Net.Uri Insert(Android.Net.Uri url, ContentValues values)
