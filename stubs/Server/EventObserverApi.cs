@@ -352,9 +352,10 @@ namespace SoldeTor.StubServer
             {
                 return Fail("NoConversation");
             }
+            string member;
             lock (store.Gate)
             {
-                string member = chat.Members.FirstOrDefault(g => contactId.Contains(g, StringComparison.OrdinalIgnoreCase));
+                member = chat.Members.FirstOrDefault(g => contactId.Contains(g, StringComparison.OrdinalIgnoreCase));
                 if (member == null)
                 {
                     return Fail("NoMember");
@@ -373,7 +374,7 @@ namespace SoldeTor.StubServer
                     chat.Moderators.Add(member);
                 }
             }
-            string text = $"{store.ContactByGuid(contactId[(contactId.IndexOf('-') + 1)..])?.Name ?? contactId} " + (name == "RemoveMember" ? "was removed" : "is moderator");
+            string text = $"{store.ContactByGuid(member)?.Name ?? member} " + (name == "RemoveMember" ? "was removed" : "is moderator");
             var message = new ChatMessage { Id = store.NewId("M"), From = user.Guid, Text = text, IsSystemMessage = true };
             lock (store.Gate)
             {
