@@ -181,6 +181,7 @@ namespace SoldeTor.StubServer
                             {
                                 MeetingDate = $"{m.Start:u}", MeetingOrganizer = m.Organizer, MeetingSubject = m.Subject, MeetingInfoIsModerator = moderator,
                                 MeetingInfoIsDialInEnabled = m.DialInNumbers.Count > 0, MeetingInfoIsWebMeetingEnabled = false, MeetingInfoDialInNumbers = m.DialInNumbers,
+                                MeetingInfoMeetingId = m.Id,
                                 Type = moderator ? "Moderator" : "Member"
                             });
                             Line($"{Link("chat", "viewchat", JsonSerializer.Serialize(new { m.ChatId, m.ConferenceDbGuid }))} {Link("share", "sharemeetinginfo", share)} {Link("trash", "trashmeeting", m.ChatId)} {Link("close", "closeview", "")}");
