@@ -54,6 +54,7 @@ namespace SoldeTor.Device
 			else if (activity == null) Line(0, "(home screen: the app shows no activity)");
 			else Line(0, $"== activity {activity.GetType().Name}" + (AndroidHost.IsInForeground ? string.Empty : "  (in the background: the home screen shows)"));
 			if (activity != null && AndroidHost.IsInForeground) Foreground(activity);
+			else Windows(false);
 			var posted = AndroidHost.NotificationManager.Posted;
 			if (posted.Count > 0) Line(0, "== notifications");
 			for (var i = 0; i < posted.Count; i++)
@@ -84,8 +85,14 @@ namespace SoldeTor.Device
 				Page(modals.LastOrDefault() ?? platform.Page, 0, new List<ToolbarItem>());
 			}
 			else if (activity.Window?.DecorView is AView root) Native(root, 1);
+			Windows(true);
+		}
+
+		/// <summary>The windows over the screen: those added through the window manager and the dialogs; with the app in the background only the ones a phone shows over other apps.</summary>
+		void Windows(bool appInFront)
+		{
 			foreach (var overlay in AndroidHost.Overlays) { Line(0, $"== overlay {overlay.GetType().Name}"); Native(overlay, 1); }
-			foreach (var dialog in AndroidHost.Dialogs)
+			foreach (var dialog in AndroidHost.Dialogs.Where(d => appInFront || d.Window.Attributes.Type is Android.Views.WindowManagerTypes.ApplicationOverlay or Android.Views.WindowManagerTypes.SystemAlert))
 			{
 				Line(0, $"== {dialog.Describe()}");
 				if (dialog is AlertDialog alert) foreach (var b in alert.ButtonTexts) Line(1, $"{Add(new Item { Name = "choice", Text = b, Tap = () => alert.Tap(b) })} choice \"{b}\"");
