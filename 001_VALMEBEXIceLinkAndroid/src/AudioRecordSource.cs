@@ -526,7 +526,7 @@ namespace VALMEBEX.IceLink.Android
         private NoiseSuppressor ns;
         private int bufferLength;
         private Boolean isCapturing;
-        private Boolean isStopped;
+        private Boolean isStopped = true;
 
         /// <summary>
         /// Occurs when starting.
@@ -671,6 +671,11 @@ namespace VALMEBEX.IceLink.Android
                         }
                     }
 
+                    if (audioManager != null)
+                    {
+                        audioManager.Mode = global::Android.Media.Mode.InCommunication;
+                    }
+
                     audioRecord.StartRecording();
 
                     // Both flags are set before the thread starts, so DoStop's wait cannot see a
@@ -708,8 +713,8 @@ namespace VALMEBEX.IceLink.Android
                     // or released while the loop may still be reading.
                     isCapturing = false;
 
-                    // If DoStart failed before the capture thread began, isStopped is never set
-                    // and this loop does not end.
+                    // isStopped starts true, so a stop after a start that failed before the
+                    // capture thread began does not wait here.
                     while (!isStopped)
                     {
                         ManagedThread.Sleep(10);
