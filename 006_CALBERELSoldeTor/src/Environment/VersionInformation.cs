@@ -125,7 +125,9 @@ namespace CALBEREL.SoldeTor.Environment
             List<byte> majorVersion = new List<byte>();
 
             int neededVersions = 3;
-            byte[] versions = version.Split('.').Select(v => byte.Parse(v)).ToArray();
+            string[] parts = version.Split('.');
+            if (parts.Length <= 2 || !parts.Take(3).All(v => byte.TryParse(v, out _))) return version;
+            byte[] versions = parts.Take(3).Select(v => byte.Parse(v)).ToArray();
 
             // Runs only for the third part, dropping it when zero: "8.1.0" → "8.1", "8.0.0" →
             // "8.0". Parts beyond the third are ignored.
