@@ -272,7 +272,10 @@ namespace CALBEREL.SoldeTor
                     {
                         if (queue.Count.Equals(0))
                         {
-                            task = null;
+                            if (cancellationToken.Equals(CancellationToken.None).Equals(false))
+                            {
+                                task = null;
+                            }
                             break;
                         }
                         else
