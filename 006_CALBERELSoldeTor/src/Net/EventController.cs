@@ -16,6 +16,7 @@ namespace CALBEREL.SoldeTor.Net
         private static readonly IEventController instance;
         TaskCompletionSource<Result> taskCompletionSource;
         private volatile bool waitingForEvents;
+        private volatile int loopGeneration;
 
 
         static EventController()
@@ -179,6 +180,7 @@ namespace CALBEREL.SoldeTor.Net
             // The flag is checked and then set in two steps, not atomically. Two threads calling
             // at the same moment could each start a loop.
             waitingForEvents = true;
+            int generation = ++loopGeneration;
 
             // LongRunning gives the loop its own thread, because WaitForEvents blocks on Wait and
             // Thread.Sleep.
@@ -186,7 +188,7 @@ namespace CALBEREL.SoldeTor.Net
                 () =>
                 {
                     LogServerEvents.Instance.Write(() => (string.Concat("EventController.StartWaitingForEvents started")));
-                    while (waitingForEvents)
+                    while (waitingForEvents && generation == loopGeneration)
                     {
                         WaitForEvents();
                     }
