@@ -599,7 +599,7 @@ namespace CALBEREL.SoldeTor.Net
 
                                          Device.BeginInvokeOnMainThread(() => { onExecuteFailed.Invoke(t.Exception); });
                                      }
-                                     else if (!t.IsCanceled)
+                                     else if (!t.IsCanceled && !t.IsFaulted)
                                      {
                                          if (onExecuteSucceeded != null)
                                          {
