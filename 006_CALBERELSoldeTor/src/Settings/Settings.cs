@@ -914,8 +914,8 @@ namespace CALBEREL.SoldeTor.Settings
         {
             get => GetValue(false);
             // The getter reads the app properties on every access. The setter compares against
-            // this field instead, which starts at false whatever is stored.
-            set { SetValue(value, _useIpV6); _useIpV6 = value; }
+            // the stored value and keeps this field in step.
+            set { SetValue(value, UseIpV6); _useIpV6 = value; }
         }
 
         #endregion
