@@ -45,8 +45,10 @@ namespace CALBEREL.SoldeTor.UI.Behaviors
             if ((command = c = ((Xamarin.Forms.Button)sender).Command) is object && command.CanExecute(commandParameter))
             {
                 cancellationTokenSource = new CancellationTokenSource();
-                Task.Delay(500, cancellationTokenSource.Token).ContinueWith(t =>
+                var token = cancellationTokenSource.Token;
+                Task.Delay(500, token).ContinueWith(t =>
                 {
+                    if (token.IsCancellationRequested) return;
                     // The timer keeps running while this flag is true; returning false stops it at
                     // its next tick.
                     repeat = true;
