@@ -77,7 +77,7 @@ namespace CALBEREL.SoldeTor.UI.Controls
                     var limitHeight = this.height + (this.heightLine * (this.AutoSizeLimit - 1));
                     if (!double.IsNaN(limitHeight))
                     {
-                        var request = editorSize.Minimum;
+                        var request = editorSize.Request;
                         if (request.Height > limitHeight)
                         {
                             // Request and Minimum are both capped so the editor stops growing past
