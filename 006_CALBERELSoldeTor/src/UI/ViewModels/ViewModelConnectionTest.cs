@@ -43,6 +43,7 @@ namespace CALBEREL.SoldeTor.UI.ViewModels
 
         private FormattedString _testResultDisplayText;
         private FormattedString _testResultProtocolText;
+        private bool _isTestRunning;
         #endregion - Members
 
         #region - Constructors
@@ -137,6 +138,12 @@ namespace CALBEREL.SoldeTor.UI.ViewModels
         /// </summary>
         public async Task PerformTests()
             {
+            // A run that starts while another is in progress is skipped.
+            if (_isTestRunning)
+                return;
+            _isTestRunning = true;
+            try
+            {
             // Reset
             //  - Site
             TestResultDescription = string.Empty;
@@ -176,6 +183,11 @@ namespace CALBEREL.SoldeTor.UI.ViewModels
 
             // Set final TestResult
             TestResult = testResults.Any(x => x == false) ? ConnectionTestResult.Failed : ConnectionTestResult.Succeeded;
+            }
+            finally
+            {
+            _isTestRunning = false;
+            }
             }
         #endregion - Public Methods
 
