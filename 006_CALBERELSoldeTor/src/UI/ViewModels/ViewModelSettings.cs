@@ -601,6 +601,8 @@ namespace CALBEREL.SoldeTor.UI.ViewModels
 			}
 			catch (Exception exception)
 			{
+				setMessageTypes = true;
+				setMessageTypesBackground = true;
 				SetMessageTypesFailed(exception);
 			}
 		}
