@@ -140,6 +140,8 @@ namespace CALBEREL.SoldeTor.UI.Views
 			ChildTabBadges = new Dictionary<Tabs, Frame>();
 			ChildTabBadgeCounts = new Dictionary<Tabs, Label>();
 			LabelToTab = new Dictionary<Label, View>();
+			ChildTabs.Clear();
+			childTabLabels.Clear();
 			RowDefinition searchbarRow = new RowDefinition { Height = GridLength.Auto };
 			Grid grid = new Grid
 			{
