@@ -50,7 +50,8 @@ namespace CALBEREL.SoldeTor.UI.Views
         /// </summary>
         public void OnShown()
         {
-            // The handler is attached every time the page is shown, but only removed in OnUnload.
+            // Any earlier attachment is removed first, so the handler is attached only once however often the page is shown.
+            DataBase.Logging.Logging.Instance.InsertedLogItem -= Instance_InsertedLogItem;
             DataBase.Logging.Logging.Instance.InsertedLogItem += Instance_InsertedLogItem;
             // The flag is read after subscribing, so an item inserted between the two steps still
             // leaves the buttons enabled.
