@@ -47,6 +47,7 @@ namespace CALBEREL.SoldeTor.UI.Views
             logItemsExist = DataBase.Logging.Logging.Instance.LogItemsExist;
             // Unlike the non-modal page, the flag is read before subscribing, so an insert in
             // between leaves the buttons disabled until the next log item.
+            DataBase.Logging.Logging.Instance.InsertedLogItem -= Instance_InsertedLogItem;
             DataBase.Logging.Logging.Instance.InsertedLogItem += Instance_InsertedLogItem;
             ButtonLoggingShow.IsEnabled = ButtonLoggingSend.IsEnabled = ButtonLoggingDeleteAll.IsEnabled = logItemsExist;
         }
