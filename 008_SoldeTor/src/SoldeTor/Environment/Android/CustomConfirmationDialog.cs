@@ -109,7 +109,7 @@ namespace SoldeTor.Environment.Android
                     iconPermission.SetImageResource(Resource.Drawable.bluetooth);
                }
             }
-            else if (dialogType == GarveNixPermission.Notification)
+            else if (dialogType == GarveNixPermission.Notifications)
             {
                if (textViewMessage != null)
                {
@@ -121,7 +121,7 @@ namespace SoldeTor.Environment.Android
                     iconPermission.SetImageResource(Resource.Drawable.notification);
                }
             }  
-            else if (dialogType == GarveNixPermission.IgnoreBackgroundDataRestriction)
+            else if (dialogType == GarveNixPermission.IgnoreBackgroundDataRestrictions)
             {
                if (textViewMessage != null)
                {

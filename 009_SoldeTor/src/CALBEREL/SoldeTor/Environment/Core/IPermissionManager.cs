@@ -72,8 +72,6 @@ namespace CALBEREL.SoldeTor.Environment.Core
 
         // Older name of the same value.
         Storage = StorageWrite,
-        Notification = Notifications,
-        IgnoreBackgroundDataRestriction = IgnoreBackgroundDataRestrictions,
         Headset = Bluetooth
     }
 }
