@@ -88,8 +88,8 @@ namespace CALBEREL.SoldeTor.Environment.Core
                     {
                         var sendTask = base.SendAsync(request, cts?.Token ?? cancellationToken);
                         // The delay uses only the caller's token; if the caller cancels first, the
-                        // delay task completes as cancelled, wins the race and is reported as a
-                        // timeout.
+                        // delay task completes as cancelled and wins the race, and the caller's
+                        // cancellation is rethrown.
                         if ((await Task.WhenAny(sendTask, Task.Delay(CustomTimeout, cancellationToken))) == sendTask)
                         {
                             var response = await sendTask;
@@ -102,6 +102,8 @@ namespace CALBEREL.SoldeTor.Environment.Core
                         }
                         else
                         {
+                            cancellationToken.ThrowIfCancellationRequested();
+
                             // timeout is reached
                             if (LogHttpRequests)
                             {
