@@ -101,6 +101,8 @@ namespace SoldeTor.Environment.Core.Environment
                     }
                     else
                     {
+                        cancellationToken.ThrowIfCancellationRequested();
+
                         if (LogHttpRequests)
                         {
                             Log.Warn2($"HttpRequest '{request.RequestUri}' timed out after {stopwatch?.ElapsedMilliseconds}ms (Task.Delay)");
