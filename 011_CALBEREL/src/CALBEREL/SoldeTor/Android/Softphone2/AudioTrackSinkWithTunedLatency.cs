@@ -130,12 +130,12 @@ namespace CALBEREL.SoldeTor.Android.Softphone2
 		#region Sink helper
 
 		/// <summary>
-		/// Returns the default buffer size in bytes from the format, used by AecContextDroid as the
-		/// playback delay.
+		/// Returns the default buffer size in milliseconds from the format, used by AecContextDroid
+		/// as the playback delay.
 		/// </summary>
 		public static int getBufferDelay(AudioConfig config)
 		{
-			return GetAudioBufferDefaultSize( new VALMEBEX.IceLink.Pcm.Format( config ), 0);
+			return GetAudioBufferDefaultSize( new VALMEBEX.IceLink.Pcm.Format( config ), 0) * 1000 / (config.ClockRate * config.ChannelCount * 2);
 		}
 
 		private static int GetAudioBufferMinSize(AudioFormat format)
@@ -160,9 +160,9 @@ namespace CALBEREL.SoldeTor.Android.Softphone2
 			}
 
 			if( minBufferSize == 0 )
-				return _audioBufferDefaultSize * sampleRate * channelCount / 1000;
+				return _audioBufferDefaultSize * sampleRate * channelCount * 2 / 1000;
 			else
-				return (_audioBufferDefaultSize * sampleRate * channelCount / 1000 / minBufferSize + 1) * minBufferSize;
+				return (_audioBufferDefaultSize * sampleRate * channelCount * 2 / 1000 / minBufferSize + 1) * minBufferSize;
 		}
 
 		private static int GetAudioBufferMaxSize(AudioFormat format, int minBufferSize = 0)
@@ -177,9 +177,9 @@ namespace CALBEREL.SoldeTor.Android.Softphone2
 			}
 
 			if( minBufferSize == 0)
-				return _audioBufferMaxSize * sampleRate * channelCount / 1000;
+				return _audioBufferMaxSize * sampleRate * channelCount * 2 / 1000;
 			else
-				return (_audioBufferMaxSize * sampleRate * channelCount / 1000 / minBufferSize + 1) * minBufferSize;
+				return (_audioBufferMaxSize * sampleRate * channelCount * 2 / 1000 / minBufferSize + 1) * minBufferSize;
 		}
 
 		private void Initialize()
@@ -192,8 +192,8 @@ namespace CALBEREL.SoldeTor.Android.Softphone2
 			var defaultBufferSize   = GetAudioBufferDefaultSize( base.InputFormat, minBufferSize );
 			var maxBufferSize       = GetAudioBufferMaxSize( base.InputFormat, minBufferSize );
 
-			AudioBufferMinSize = minBufferSize * 1000 / (sampleRate * channelCount);
-			AudioBufferMaxSize = maxBufferSize * 1000 / (sampleRate * channelCount);
+			AudioBufferMinSize = minBufferSize * 1000 / (sampleRate * channelCount * 2);
+			AudioBufferMaxSize = maxBufferSize * 1000 / (sampleRate * channelCount * 2);
 
 			var track_format = new global::Android.Media.AudioFormat.Builder()
 				.SetEncoding( Encoding.Pcm16bit )
