@@ -849,18 +849,21 @@ namespace CALBEREL.SoldeTor.Android.Softphone2
             ImageSource imageSource = _softphoneViewModel?.SelectedCall?.PartnerAvatar;
             if (imageSource is null)
                 return;
-            // The continuation runs on a pool thread, yet it sets the image view directly without
-            // going to the main thread.
+            // The continuation runs on a pool thread, so the image view is set on the main
+            // thread.
             new StreamImagesourceHandler().LoadImageAsync(imageSource, this).ContinueWith(t =>
             {
                 switch (t.Status)
                 {
                     case TaskStatus.RanToCompletion:
                         Bitmap response = t.Result;
-                        if (response is null)
-                            imgPartner.SetImageResource(Resource.Drawable.UserCircle);
-                        else
-                            imgPartner.SetImageBitmap(response);
+                        MainThread.BeginInvokeOnMainThread(() =>
+                        {
+                            if (response is null)
+                                imgPartner.SetImageResource(Resource.Drawable.UserCircle);
+                            else
+                                imgPartner.SetImageBitmap(response);
+                        });
                         break;
 
                     case TaskStatus.Faulted:
