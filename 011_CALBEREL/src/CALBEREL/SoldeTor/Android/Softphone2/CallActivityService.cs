@@ -69,7 +69,7 @@ namespace CALBEREL.SoldeTor.Android.Softphone2 {
 
             // Read on the calling thread, before queuing, so the queued work uses the direction of
             // the call selected when the intent arrived.
-            bool isInbound = CallService.Instance.SelectedCall.IsInbound;
+            bool isInbound = CallService.Instance.SelectedCall?.IsInbound == true;
 
             _serviceExecutor.Execute(new Java.Lang.Runnable(() => {
                 try {
@@ -117,7 +117,7 @@ namespace CALBEREL.SoldeTor.Android.Softphone2 {
                             StartCallActivity(action);
                             break;
                     }
-                } catch (Java.Lang.Exception e) {
+                } catch (System.Exception e) {
                     LogSoftphone.Instance.Error(e);
                 }
             }));
