@@ -33,6 +33,7 @@ namespace CALBEREL.SoldeTor.Android.Softphone2
         private int _currentNotificationType;
         private AvatarLoader _avatarLoader;
         private readonly object _pushLock = new object();
+        private global::Android.Media.ToneGenerator _dtmfToneGenerator;
 
         private Context Context => global::Android.App.Application.Context;
 
@@ -601,6 +602,8 @@ namespace CALBEREL.SoldeTor.Android.Softphone2
             StopCallActivityService();
             CloseOverlayCallView();
             UpdateLockState();
+            _dtmfToneGenerator?.Release();
+            _dtmfToneGenerator = null;
         }
 
         /// <summary>
@@ -662,7 +665,9 @@ namespace CALBEREL.SoldeTor.Android.Softphone2
                 LogSoftphone.Instance.Info2("Play New Dtmf tones: " + newTone);
                 const Stream dtmfStream = Stream.Dtmf;
                 const int toneDuration = 100;
+                _dtmfToneGenerator?.Release();
                 var toneGenerator = new global::Android.Media.ToneGenerator(dtmfStream, toneDuration);
+                _dtmfToneGenerator = toneGenerator;
                 toneGenerator.StopTone();
 
                 foreach (var toneChar in newTone)
