@@ -45,6 +45,7 @@ namespace CALBEREL.SoldeTor.Android.Softphone2
         [return: GeneratedEnum]
         public override StartCommandResult OnStartCommand(Intent intent, [GeneratedEnum] StartCommandFlags flags, int startId)
         {
+            StartService();
             return base.OnStartCommand(intent, flags, startId);
         }
 
