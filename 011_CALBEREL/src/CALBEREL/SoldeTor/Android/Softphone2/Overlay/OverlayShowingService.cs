@@ -206,9 +206,9 @@ namespace CALBEREL.SoldeTor.Android.Softphone2.Overlay
                     int newX = (int)(offsetX + x);
                     int newY = (int)(offsetY + y);
 
-                    // Movement stays ignored until both axes pass the threshold. After the first
+                    // Movement stays ignored until either axis passes the threshold. After the first
                     // move, moving bypasses the check so small steps follow the finger.
-                    if ((Abs(newX - originalXPos) < pixelToIgnoreMovingAction ||
+                    if ((Abs(newX - originalXPos) < pixelToIgnoreMovingAction &&
                          Abs(newY - originalYPos) < pixelToIgnoreMovingAction) &&
                         !moving)
                     {
