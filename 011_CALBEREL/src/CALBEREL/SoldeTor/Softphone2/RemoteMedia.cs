@@ -70,7 +70,7 @@ namespace CALBEREL.SoldeTor.Softphone2
         
         public override void Destroy()
         {
-            
+            base.Destroy();
         }
     }
 

@@ -112,7 +112,7 @@ namespace CALBEREL.SoldeTor.Android.Softphone2
         public override void Destroy()
         {
             // Unsubscribing keeps the analyzers from calling into this instance after it is
-            // destroyed; the sinks themselves are not disposed here.
+            // destroyed; the base class destroys the sinks.
             lock (this._audioSinks)
             {
                 foreach (AudioSink audioSink in this._audioSinks)
@@ -130,6 +130,8 @@ namespace CALBEREL.SoldeTor.Android.Softphone2
 
                 this._audioSinks.Clear();
             }
+
+            base.Destroy();
         }
     }
 }
