@@ -42,9 +42,9 @@ namespace SoldeTor.Softphone.Shared.Softphone2
 
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
-            // The field lookup uses the runtime type, so the chain stops quietly if the field
+            // The field lookup uses the declaring Connection type, so the chain stops quietly if the field
             // cannot be found.
-            var PrimaryCoreTransports = (a.GetType()
+            var PrimaryCoreTransports = (typeof(Connection)
                 .GetField("_PrimaryCoreTransports", flags)
                 ?.GetValue(a) as ICollection);
 
