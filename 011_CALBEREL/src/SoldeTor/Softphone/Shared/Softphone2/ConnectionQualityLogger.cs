@@ -148,13 +148,13 @@ namespace SoldeTor.Softphone.Shared.Softphone2
                             deltaOverrunCount = speakerStats.OverrunCount - _previousSpeakerStats.OverrunCount;
                         }
                     }
-                    // The previous absolute underrun count is subtracted once more from a positive
-                    // delta. If the result falls below zero it is logged as -1, the same marker
-                    // used for an unknown value.
+                    // A positive delta is recomputed from the current and previous absolute
+                    // underrun counts. If the result falls below zero it is logged as -1, the same
+                    // marker used for an unknown value.
                     int speakerPlugInScore = _previousSpeakerStats?.UnderrunCount ?? -1;
                     if ((deltaUnderrunCount > 0) && (speakerPlugInScore > -1))
                     {
-                        deltaUnderrunCount -= speakerPlugInScore;
+                        deltaUnderrunCount = speakerStats.UnderrunCount - speakerPlugInScore;
                         if (deltaUnderrunCount < 0)
                         {
                             deltaUnderrunCount = -1;

@@ -129,11 +129,11 @@ namespace SoldeTor.Softphone.Shared.Softphone2.ConnectionQualityAssessment
 
                 var oldSpeakerUnderruns = _previousSpeakerStats?.UnderrunCount ?? -1;
 
-                // This subtracts the previous total from a value that is already a delta. With
-                // totals 10 and then 15, the delta is 5, then 5 - 10 = -5, which is logged as -1.
+                // This recomputes the delta from the current and previous totals. With totals 10
+                // and then 15, the delta is 15 - 10 = 5.
                 if (speakerUnderruns > 0 && oldSpeakerUnderruns > -1)
                 {
-                    speakerUnderruns = speakerUnderruns - oldSpeakerUnderruns;
+                    speakerUnderruns = speakerStatistics.UnderrunCount - oldSpeakerUnderruns;
                     if (speakerUnderruns < 0)
                     {
                         speakerUnderruns = -1;
