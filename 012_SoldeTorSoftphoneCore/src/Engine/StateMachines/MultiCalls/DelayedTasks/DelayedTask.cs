@@ -46,21 +46,23 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.DelayedTasks
         protected virtual void Start()
         {
             // Each Start makes a new token source, so Stop only cancels the most recent start.
-            _cancellation = new CancellationTokenSource();
+            _cancellation?.Cancel();
+            var cancellation = new CancellationTokenSource();
+            _cancellation = cancellation;
             // do not wait till Delay() will compete since after system will return from current
             // method we won't be able to cancel the task
             // Instead of await we can use ContinueWith()
             Task.Delay(_delay, _cancellation.Token).ContinueWith(task =>
             {
                 // if disposed or cancelled, exit
-                if (task.IsCanceled || _cancellation.IsCancellationRequested)
+                if (task.IsCanceled || cancellation.IsCancellationRequested)
                 {
                     return;
                 }
 
                 // The token is passed on so the action can still see a Stop that comes after the
                 // delay has ended.
-                InvokeAction(_cancellation.Token);
+                InvokeAction(cancellation.Token);
             });
         }
 
