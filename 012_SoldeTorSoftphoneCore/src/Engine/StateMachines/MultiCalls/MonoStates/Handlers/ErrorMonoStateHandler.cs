@@ -186,7 +186,9 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MonoStates.Han
                 return errorParam.FailedTransition;
             }
 
-            return MonoTransition.Empty; // do nothing
+            // schedule one more retry so that the next attempt triggers the restart
+            this.CreateTaskToRunAction(errorParam);
+            return MonoTransition.Empty;
         }
 
         private void ShowErrorMessage(MessageCode errorCode)
