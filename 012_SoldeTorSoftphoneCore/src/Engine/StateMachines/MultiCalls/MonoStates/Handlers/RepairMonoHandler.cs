@@ -45,6 +45,7 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MonoStates.Han
                 case EventNames.CallStateChanged:
                     return HandleCallStateChanged(param as CallStateChangedEvent);
                 case EventNames.EventHubConnected:
+                    return HandleEventHubConnectedAsync();
                 case EventNames.CallConnectionStateChanged:
                 case EventNames.ApiIsConnected:
                 case EventNames.RetryRepair:
@@ -117,8 +118,8 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MonoStates.Han
             {
                 LogInfo($"{nameof(IsCallOnServerExistsAsync)}");
 
-                // The server is the authority: a call it no longer reports as Connecting or
-                // Connected is disconnected locally instead of repaired.
+                // The server is the authority: a call it no longer reports as Connected or
+                // OnHold is disconnected locally instead of repaired.
                 return await CheckIsCallConnectedAsync() ? await TryRepairAsync()
                     : await MonoTransition.ToDisconnectingAsync();
             }
@@ -154,7 +155,7 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MonoStates.Han
 
         private bool IsCallInServerConnected(CallState? callState)
         {
-            return callState == CallState.Connected;
+            return callState == CallState.Connected || callState == CallState.OnHold;
         }
 
         internal virtual Task<ITransition<MonoState>> TryRepairAsync()
