@@ -174,7 +174,7 @@ namespace SoldeTor.Softphone.Core.Logging
 				return;
 			}
 
-			Write(Types.Error, GetFileNameWithoutExtension(filePath), BuildErrorMessage(message, ex), callerMemberName, callerLineNumber);
+			Write(Types.Error, GetFileNameWithoutExtension(filePath), BuildErrorMessage(message, ex), callerMemberName, callerLineNumber, ex);
 		}
 
 		/// <summary>
