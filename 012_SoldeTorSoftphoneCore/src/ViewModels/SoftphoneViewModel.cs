@@ -169,6 +169,7 @@ namespace SoldeTor.Softphone.Core.ViewModels
         private void ReloadCalls()
         {
             ClearCalls();
+            SelectedCallId = Guid.Empty;
             GenerateCallViewModels();
         }
 
