@@ -436,7 +436,10 @@ namespace SoldeTor.Utility.Hub
 
                 // The ping runs without being awaited, so this method returns before the ping
                 // result is known. Failures are logged inside Ping.
-                this.Ping();
+                if (this.IsHubConnected)
+                {
+                    this.Ping();
+                }
 
                 lock (this._pingTimerLock)
                 {
@@ -474,7 +477,10 @@ namespace SoldeTor.Utility.Hub
                     return;
                 }
 
-                this.Ping();
+                if (this.IsHubConnected)
+                {
+                    this.Ping();
+                }
 
                 lock (this._pingTimerLock)
                 {
@@ -659,6 +665,11 @@ namespace SoldeTor.Utility.Hub
             await this._reconnectSemaphore.WaitAsync();
             try
             {
+                if (this.isStopped)
+                {
+                    return;
+                }
+
                 // After waiting on the semaphore, a caller may find that an earlier caller has
                 // already reconnected. Resetting the counter here stops the next timer tick from
                 // starting another restart at once.
