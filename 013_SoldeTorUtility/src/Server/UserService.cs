@@ -70,9 +70,20 @@ namespace SoldeTor.Utility.Server
 
                 if (!forceToRenew && !ShouldRenewToken())
                 {
-                    if (_token.RecommendedToRenew)
+                    if (_token.RecommendedToRenew && _startingSemaphore.Wait(0))
                     {
-                        Task.Factory.StartNew(() => RenewToken(deviceId));
+                        Task.Factory.StartNew(async () =>
+                        {
+                            try
+                            {
+                                if (_token.RecommendedToRenew)
+                                    await RenewToken(deviceId);
+                            }
+                            finally
+                            {
+                                _startingSemaphore.Release();
+                            }
+                        });
                     }
 
                     return _token;
