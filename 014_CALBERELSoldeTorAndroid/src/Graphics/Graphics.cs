@@ -62,9 +62,9 @@ namespace CALBEREL.SoldeTor.Android.Graphics
 
 				while (offset < length)
 				{
-					// BreakText returning 0 (width narrower than one glyph) would stop offset from
-					// advancing and loop forever.
-					offset += textPaint.BreakText(text, offset, length, true, widthInPx, null);
+					// BreakText returns 0 when the width is narrower than one glyph; at least one
+					// character is then taken per line so offset always advances.
+					offset += Math.Max(textPaint.BreakText(text, offset, length, true, widthInPx, null), 1);
 					lines++;
 				}
 
