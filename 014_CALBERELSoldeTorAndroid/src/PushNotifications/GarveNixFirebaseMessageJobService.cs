@@ -258,7 +258,7 @@ namespace CALBEREL.SoldeTor.Android.PushNotifications
             {
                 notificationBuilder
                     .SetAutoCancel(true)                    
-                    .SetContentIntent(PendingIntent.GetActivity(context, 0, settingsIntent, PendingIntentFlags.OneShot | PendingIntentFlags.CancelCurrent | PendingIntentFlags.Immutable))
+                    .SetContentIntent(PendingIntent.GetActivity(context, (int)notification.MessageType, settingsIntent, PendingIntentFlags.OneShot | PendingIntentFlags.CancelCurrent | PendingIntentFlags.Immutable))
                     .SetContentText(notification.Alert)                    
                     .SetSmallIcon(Resource.Drawable.white)                    
                     .SetVisibility(NotificationCompat.VisibilityPublic)
