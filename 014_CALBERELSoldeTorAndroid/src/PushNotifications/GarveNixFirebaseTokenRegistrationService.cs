@@ -144,7 +144,14 @@ namespace CALBEREL.SoldeTor.Android.PushNotifications
                 // stored.
                 if (!string.IsNullOrEmpty(subscriptionId))
                 {
-                    await PushNotificationsManager.Instance.RegisteredForRemoteNotifications(subscriptionId);
+                    try
+                    {
+                        await PushNotificationsManager.Instance.RegisteredForRemoteNotifications(subscriptionId);
+                    }
+                    catch (Exception ex)
+                    {
+                        LogPushNotifications.Instance.Write(() => $"{nameof(GarveNixFirebaseTokenRegistrationService)}.{nameof(RegisteredForRemoteNotifications)}. Device token registration failed. {ex}");
+                    }
                     return;
                 }
                 else
