@@ -156,6 +156,12 @@ namespace SoldeTor.Tests
 		}
 
 		[Fact]
+		public void AServerVersionOfTwoPartsIsKeptAsTheServerNamesIt()
+		{
+			Assert.Equal("9.1", new CALBEREL.SoldeTor.Android.Environment.VersionInformation(null, null) { ServiceVersion = "sv-9.1" }.ServiceVersion);
+		}
+
+		[Fact]
 		public async Task AFaxOfTheJournalResolvesToItsPagesAsTheFaxViewReadsThem()
 		{
 			await app.Authenticate();

@@ -70,6 +70,20 @@ namespace SoldeTor.Tests
 			await WaitUntil(() => call.State == MonoState.Busy);
 		}
 
+		[Fact]
+		public async Task ARestartedTimeoutCountsFromTheLastStart()
+		{
+			int fired = 0;
+			var timeout = SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.DelayedTasks.DelayedTask.Init(TimeSpan.FromMilliseconds(1000), () => Interlocked.Increment(ref fired));
+			timeout.Start();
+			await Task.Delay(500);
+			timeout.Start();
+
+			await Task.Delay(750);
+			Assert.Equal(0, fired);
+			await WaitUntil(() => fired == 1);
+		}
+
 		private static async Task WaitUntil(Func<bool> condition)
 		{
 			var end = DateTime.UtcNow.AddSeconds(10);

@@ -156,6 +156,9 @@ namespace SoldeTor.Tests
 
 			TapMenu("Dev Settings");
 			Assert.True(UiApp.WaitFor(() => NavigationManager.Instance.CurrentView is ViewDeveloperSettings), "the menu did not open the developer settings");
+			// A developer switch stored on at an earlier start turns off.
+			AndroidHost.Run(() => { Application.Current.Properties["UseIpV6"] = true; Settings.UseIpV6 = false; });
+			Assert.False(AndroidHost.Run(() => Settings.UseIpV6));
 			AndroidHost.Run(() => NavigationManager.Instance.PopAsync());
 
 			AndroidHost.Run(() => ((TapGestureRecognizer)((ViewMain)Application.Current.MainPage).FindByName<Label>("LabelLogout").GestureRecognizers[0]).SendTapped(null));

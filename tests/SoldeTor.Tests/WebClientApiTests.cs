@@ -97,6 +97,16 @@ namespace SoldeTor.Tests
 			await Assert.ThrowsAsync<ExceptionCallNotFound>(() => api.DisconnectAsyncApi(Guid.NewGuid()));
 		}
 
+		[Fact]
+		public async Task ACancelledRequestIsReportedAsCancelledAndNotAsATimeout()
+		{
+			var handler = new TransportFactory(new NoLog(), _ => new TaskCompletionSource<HttpResponseMessage>().Task)
+				.CreateSecureHandler(_ => Task.FromResult("token"), TimeSpan.FromSeconds(30));
+			using var cancel = new CancellationTokenSource(100);
+
+			await Assert.ThrowsAnyAsync<OperationCanceledException>(() => new HttpMessageInvoker(handler).SendAsync(new HttpRequestMessage(HttpMethod.Get, Url), cancel.Token));
+		}
+
 		private class TransportFactory : HttpClientHandlerFactory
 		{
 			private readonly Func<HttpRequestMessage, Task<HttpResponseMessage>> _answer;
