@@ -1,4 +1,4 @@
-using VALMEBEX.IceLink.Android;
+using FM.IceLink.Android;
 using System;
 using System.Linq;
 using CALBEREL.SoldeTor.Android.Softphone2;

@@ -1,4 +1,4 @@
-// Stand-in for the WebRTC media library's connection (VALMEBEX.IceLink), written from the app's calls: real SDP offer/answer from the machine's addresses and the configured codecs, states raised in order, no media.
+// Stand-in for the WebRTC media library's connection (FM.IceLink), written from the app's calls: real SDP offer/answer from the machine's addresses and the configured codecs, states raised in order, no media.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -12,10 +12,10 @@ using System.Text;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
-using VALMEBEX.IceLink.Sdp;
-using VALMEBEX.IceLink.Sdp.Ice;
+using FM.IceLink.Sdp;
+using FM.IceLink.Sdp.Ice;
 
-namespace VALMEBEX.IceLink
+namespace FM.IceLink
 {
     public enum ConnectionState
     {

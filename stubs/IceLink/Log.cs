@@ -1,8 +1,8 @@
-// Stand-in for the WebRTC media library's logging (VALMEBEX.IceLink, FM), written from the app's calls.
+// Stand-in for the WebRTC media library's logging (FM.IceLink, FM), written from the app's calls.
 using System;
 using System.Collections.Generic;
 
-namespace VALMEBEX.IceLink
+namespace FM.IceLink
 {
     public enum LogLevel
     {
@@ -129,10 +129,10 @@ namespace VALMEBEX.IceLink
 namespace FM
 {
     /// <summary>
-    /// The vendor's top-level log; it writes into the same providers as VALMEBEX.IceLink.Log.
+    /// The vendor's top-level log; it writes into the same providers as FM.IceLink.Log.
     /// </summary>
     public static class Log
     {
-        public static void Info(string message) => VALMEBEX.IceLink.Log.Info(message);
+        public static void Info(string message) => FM.IceLink.Log.Info(message);
     }
 }

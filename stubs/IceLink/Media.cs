@@ -1,9 +1,9 @@
-// Stand-in for the WebRTC media library's audio pipeline (VALMEBEX.IceLink), written from the app's calls; frames pass through plainly, no signal processing.
+// Stand-in for the WebRTC media library's audio pipeline (FM.IceLink), written from the app's calls; frames pass through plainly, no signal processing.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace VALMEBEX.IceLink
+namespace FM.IceLink
 {
     public class AudioConfig
     {
@@ -575,7 +575,7 @@ namespace VALMEBEX.IceLink
     }
 }
 
-namespace VALMEBEX.IceLink.Pcm
+namespace FM.IceLink.Pcm
 {
     /// <summary>
     /// 16-bit little-endian PCM of the given clock rate and channel count.
@@ -590,7 +590,7 @@ namespace VALMEBEX.IceLink.Pcm
     }
 }
 
-namespace VALMEBEX.IceLink.Pcma
+namespace FM.IceLink.Pcma
 {
     public class Encoder : AudioEncoder
     {
@@ -603,7 +603,7 @@ namespace VALMEBEX.IceLink.Pcma
     }
 }
 
-namespace VALMEBEX.IceLink.Pcmu
+namespace FM.IceLink.Pcmu
 {
     public class Encoder : AudioEncoder
     {
@@ -616,7 +616,7 @@ namespace VALMEBEX.IceLink.Pcmu
     }
 }
 
-namespace VALMEBEX.IceLink.Opus
+namespace FM.IceLink.Opus
 {
     public class EncoderConfig
     {
@@ -656,7 +656,7 @@ namespace VALMEBEX.IceLink.Opus
     }
 }
 
-namespace VALMEBEX.IceLink.AudioProcessing
+namespace FM.IceLink.AudioProcessing
 {
     /// <summary>
     /// Echo canceller for the given config and echo tail in milliseconds. Frames pass through

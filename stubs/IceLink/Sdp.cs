@@ -1,12 +1,12 @@
-// Stand-in for the WebRTC media library's SDP model (VALMEBEX.IceLink.Sdp), written from the app's calls.
+// Stand-in for the WebRTC media library's SDP model (FM.IceLink.Sdp), written from the app's calls.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
-using VALMEBEX.IceLink.Sdp.Ice;
+using FM.IceLink.Sdp.Ice;
 
-namespace VALMEBEX.IceLink
+namespace FM.IceLink
 {
     public enum SessionDescriptionType
     {
@@ -24,7 +24,7 @@ namespace VALMEBEX.IceLink
     }
 }
 
-namespace VALMEBEX.IceLink.Sdp
+namespace FM.IceLink.Sdp
 {
     /// <summary>
     /// An "a=" line: a name and an optional value.
@@ -286,7 +286,7 @@ namespace VALMEBEX.IceLink.Sdp
     }
 }
 
-namespace VALMEBEX.IceLink.Sdp.Ice
+namespace FM.IceLink.Sdp.Ice
 {
     /// <summary>
     /// "a=candidate:" (RFC 8839): foundation, component, transport, priority, address, port, type

@@ -1,9 +1,9 @@
-// Stand-in for the WebRTC media library's streams and RTP/RTCP types (VALMEBEX.IceLink), written from the app's calls; no media flows.
+// Stand-in for the WebRTC media library's streams and RTP/RTCP types (FM.IceLink), written from the app's calls; no media flows.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace VALMEBEX.IceLink
+namespace FM.IceLink
 {
     /// <summary>
     /// Same order and values as a connection's lifecycle.

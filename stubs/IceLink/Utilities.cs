@@ -1,11 +1,11 @@
-// Stand-in for the WebRTC media library (VALMEBEX.IceLink): futures, threads, clocks and helpers, written from the app's calls.
+// Stand-in for the WebRTC media library (FM.IceLink): futures, threads, clocks and helpers, written from the app's calls.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace VALMEBEX.IceLink
+namespace FM.IceLink
 {
     /// <summary>
     /// The result of an operation that completes later. Callbacks added with Then run once, on the

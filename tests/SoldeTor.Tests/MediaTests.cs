@@ -9,7 +9,7 @@ using SoldeTor.Softphone.Core;
 using SoldeTor.Softphone.Core.Logging;
 using SoldeTor.Softphone.Shared.Softphone2;
 using SoldeTor.Utility.Server.Models;
-using VALMEBEX.IceLink;
+using FM.IceLink;
 using Xunit;
 using RemoteMedia = CALBEREL.SoldeTor.Softphone2.RemoteMedia;
 

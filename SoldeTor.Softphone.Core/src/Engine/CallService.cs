@@ -482,9 +482,9 @@ public abstract class CallService : ICallService
     /// <summary>
     /// The address families the media connection gathers candidates for.
     /// </summary>
-    public VALMEBEX.IceLink.AddressType[] UsedIpVersions => UseIpV6
-        ? new[] { VALMEBEX.IceLink.AddressType.IPv4, VALMEBEX.IceLink.AddressType.IPv6 }
-        : new[] { VALMEBEX.IceLink.AddressType.IPv4 };
+    public FM.IceLink.AddressType[] UsedIpVersions => UseIpV6
+        ? new[] { FM.IceLink.AddressType.IPv4, FM.IceLink.AddressType.IPv6 }
+        : new[] { FM.IceLink.AddressType.IPv4 };
 
     /// <summary>
     /// The selected call, else the first call, else Call.Empty.

@@ -1,7 +1,7 @@
 using Android.Content;
 using CALBEREL.SoldeTor.Environment.Core;
-using VALMEBEX.IceLink;
-using VALMEBEX.IceLink.Android;
+using FM.IceLink;
+using FM.IceLink.Android;
 
 namespace CALBEREL.SoldeTor.Softphone
 {
@@ -10,7 +10,7 @@ namespace CALBEREL.SoldeTor.Softphone
 	/// Microphone source that brackets capture with the device audio layer's call state, so Start
 	/// begins a call and stopping ends it.
 	/// </summary>
-	public class AudioRecordSource : VALMEBEX.IceLink.Android.AudioRecordSource
+	public class AudioRecordSource : FM.IceLink.Android.AudioRecordSource
 	{
 		public AudioRecordSource(Context context, AudioConfig config) : base(context, config)
 		{

@@ -1,7 +1,7 @@
 using System;
 using NAudio.Wave;
 using SoldeTor.Softphone.Shared.Sound;
-using VALMEBEX.IceLink;
+using FM.IceLink;
 
 namespace CALBEREL.SoldeTor.Softphone2
 {

@@ -1,7 +1,7 @@
 namespace CALBEREL.SoldeTor.Softphone2
 {
     using CALBEREL.SoldeTor.NativeDependencyInjection;
-    using VALMEBEX.IceLink;
+    using FM.IceLink;
     using System;
     using System.Collections.Generic;
     using System.Linq;
@@ -565,7 +565,7 @@ namespace CALBEREL.SoldeTor.Softphone2
 
                 LogSoftphone.Instance.Info($"CallId:{Id} ice state {connection?.IceConnectionState}");
 
-                var state = IceLinkMapper.MapIceConnectionStateToCallConnectionState(connection?.IceConnectionState ?? VALMEBEX.IceLink.IceConnectionState.New);
+                var state = IceLinkMapper.MapIceConnectionStateToCallConnectionState(connection?.IceConnectionState ?? FM.IceLink.IceConnectionState.New);
                 IceConnectionState = state;
             }
             catch (Exception e)

@@ -1,7 +1,7 @@
 namespace CALBEREL.SoldeTor.Softphone2
 {
     using System.Linq;
-    using VALMEBEX.IceLink;
+    using FM.IceLink;
     using CALBEREL.SoldeTor.Logging;
     using global::SoldeTor.Softphone.Core.Logging;
 

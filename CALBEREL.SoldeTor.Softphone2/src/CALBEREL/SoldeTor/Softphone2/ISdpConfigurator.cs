@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using VALMEBEX.IceLink;
+using FM.IceLink;
 
 namespace CALBEREL.SoldeTor.Softphone2
 {

@@ -11,63 +11,63 @@ namespace CALBEREL.SoldeTor.Softphone2
         /// Connecting is reported as IceConnectionChecking, which the call does not publish, so a
         /// connection falling back from connected to connecting leaves the call state as it is.
         /// </summary>
-        public static WebRTCState MapConnectionStateToCallState(VALMEBEX.IceLink.ConnectionState state)
+        public static WebRTCState MapConnectionStateToCallState(FM.IceLink.ConnectionState state)
         {
             switch (state)
             {
-                case VALMEBEX.IceLink.ConnectionState.Initializing:
+                case FM.IceLink.ConnectionState.Initializing:
                     return WebRTCState.ConnectionInitializing;
-                case VALMEBEX.IceLink.ConnectionState.Connecting:
+                case FM.IceLink.ConnectionState.Connecting:
                     return WebRTCState.IceConnectionChecking;
-                case VALMEBEX.IceLink.ConnectionState.Connected:
+                case FM.IceLink.ConnectionState.Connected:
                     return WebRTCState.Connected;
-                case VALMEBEX.IceLink.ConnectionState.Failing:
+                case FM.IceLink.ConnectionState.Failing:
                     return WebRTCState.ConnectionFailing;
-                case VALMEBEX.IceLink.ConnectionState.Failed:
+                case FM.IceLink.ConnectionState.Failed:
                     return WebRTCState.ConnectionFailed;
-                case VALMEBEX.IceLink.ConnectionState.Closing:
+                case FM.IceLink.ConnectionState.Closing:
                     return WebRTCState.ConnectionClosing;
-                case VALMEBEX.IceLink.ConnectionState.Closed:
+                case FM.IceLink.ConnectionState.Closed:
                     return WebRTCState.Closed;
                 default:
                     return WebRTCState.New;
             }
         }
 
-        public static IceConnectionState MapIceConnectionStateToCallConnectionState(VALMEBEX.IceLink.IceConnectionState state)
+        public static IceConnectionState MapIceConnectionStateToCallConnectionState(FM.IceLink.IceConnectionState state)
         {
             switch (state)
             {
-                case VALMEBEX.IceLink.IceConnectionState.Checking:
+                case FM.IceLink.IceConnectionState.Checking:
                     return IceConnectionState.Checking;
-                case VALMEBEX.IceLink.IceConnectionState.Connected:
+                case FM.IceLink.IceConnectionState.Connected:
                     return IceConnectionState.Connected;
-                case VALMEBEX.IceLink.IceConnectionState.Failed:
+                case FM.IceLink.IceConnectionState.Failed:
                     return IceConnectionState.Failed;
-                case VALMEBEX.IceLink.IceConnectionState.Closed:
+                case FM.IceLink.IceConnectionState.Closed:
                     return IceConnectionState.Closed;
                 default:
                     return IceConnectionState.New;
             }
         }
 
-        public static CallStreamState MapStreamStateToCallStreamState(VALMEBEX.IceLink.StreamState state)
+        public static CallStreamState MapStreamStateToCallStreamState(FM.IceLink.StreamState state)
         {
             switch (state)
             {
-                case VALMEBEX.IceLink.StreamState.Initializing:
+                case FM.IceLink.StreamState.Initializing:
                     return CallStreamState.Initializing;
-                case VALMEBEX.IceLink.StreamState.Connecting:
+                case FM.IceLink.StreamState.Connecting:
                     return CallStreamState.Connecting;
-                case VALMEBEX.IceLink.StreamState.Connected:
+                case FM.IceLink.StreamState.Connected:
                     return CallStreamState.Connected;
-                case VALMEBEX.IceLink.StreamState.Failing:
+                case FM.IceLink.StreamState.Failing:
                     return CallStreamState.Failing;
-                case VALMEBEX.IceLink.StreamState.Failed:
+                case FM.IceLink.StreamState.Failed:
                     return CallStreamState.Failed;
-                case VALMEBEX.IceLink.StreamState.Closing:
+                case FM.IceLink.StreamState.Closing:
                     return CallStreamState.Closing;
-                case VALMEBEX.IceLink.StreamState.Closed:
+                case FM.IceLink.StreamState.Closed:
                     return CallStreamState.Closed;
                 default:
                     return CallStreamState.New;

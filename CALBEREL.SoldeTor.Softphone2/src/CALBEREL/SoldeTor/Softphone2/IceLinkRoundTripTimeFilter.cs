@@ -1,7 +1,7 @@
 namespace CALBEREL.SoldeTor.Softphone2
 {
     using System.Collections.Generic;
-    using VALMEBEX.IceLink;
+    using FM.IceLink;
 
     /// <summary>
     /// Round-trip-time filter class.

@@ -3,8 +3,8 @@ using System.Linq;
 using Android.App;
 using Android.Widget;
 using CALBEREL.SoldeTor.Logging;
-using VALMEBEX.IceLink;
-using VALMEBEX.IceLink.Android;
+using FM.IceLink;
+using FM.IceLink.Android;
 using Xamarin.Essentials;
 using SoldeTor.Softphone.Core;
 using Console = System.Console;
@@ -63,14 +63,14 @@ namespace CALBEREL.SoldeTor.Softphone2
         protected override ViewSink<FrameLayout> CreateViewSink() =>
             null;
         
-        protected override AudioEncoder CreatePcmaEncoder(AudioConfig config) => new VALMEBEX.IceLink.Pcma.Encoder(config);
-        protected override AudioEncoder CreatePcmuEncoder(AudioConfig config) => new VALMEBEX.IceLink.Pcmu.Encoder(config);
+        protected override AudioEncoder CreatePcmaEncoder(AudioConfig config) => new FM.IceLink.Pcma.Encoder(config);
+        protected override AudioEncoder CreatePcmuEncoder(AudioConfig config) => new FM.IceLink.Pcmu.Encoder(config);
         
         /// <summary>
         /// Opus encoder that, once per instance, raises forward error correction and the expected
         /// packet-loss figure after encoding has started.
         /// </summary>
-        private class MyOpusEncoder : VALMEBEX.IceLink.Opus.Encoder
+        private class MyOpusEncoder : FM.IceLink.Opus.Encoder
         {
             private bool _saved;
             private bool _initialized;

@@ -1,7 +1,7 @@
 using System;
 using Android.Widget;
 using CALBEREL.SoldeTor.Logging;
-using VALMEBEX.IceLink;
+using FM.IceLink;
 using SoldeTor.Softphone.Core;
 using Console = System.Console;
 
@@ -44,9 +44,9 @@ namespace CALBEREL.SoldeTor.Softphone2
 
         protected abstract override AudioSink CreateAudioSink(AudioConfig config);
         
-        protected override AudioDecoder CreatePcmaDecoder(AudioConfig config) => new VALMEBEX.IceLink.Pcma.Decoder(config);
-        protected override AudioDecoder CreatePcmuDecoder(AudioConfig config) => new VALMEBEX.IceLink.Pcmu.Decoder(config);
-        protected override AudioDecoder CreateOpusDecoder(AudioConfig config) => new VALMEBEX.IceLink.Opus.Decoder(config);
+        protected override AudioDecoder CreatePcmaDecoder(AudioConfig config) => new FM.IceLink.Pcma.Decoder(config);
+        protected override AudioDecoder CreatePcmuDecoder(AudioConfig config) => new FM.IceLink.Pcmu.Decoder(config);
+        protected override AudioDecoder CreateOpusDecoder(AudioConfig config) => new FM.IceLink.Opus.Decoder(config);
 
         protected override VideoSink CreateVideoRecorder(VideoFormat inputFormat) => null;
         protected override VideoPipe CreateImageConverter(VideoFormat outputFormat) => null;

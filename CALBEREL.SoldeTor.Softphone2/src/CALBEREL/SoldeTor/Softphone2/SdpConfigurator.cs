@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using CALBEREL.SoldeTor.Logging;
-using VALMEBEX.IceLink;
-using VALMEBEX.IceLink.Sdp.Ice;
+using FM.IceLink;
+using FM.IceLink.Sdp.Ice;
 
 namespace CALBEREL.SoldeTor.Softphone2
 {

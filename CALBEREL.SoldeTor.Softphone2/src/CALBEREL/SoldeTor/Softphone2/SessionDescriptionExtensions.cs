@@ -1,5 +1,5 @@
-using VALMEBEX.IceLink;
-using VALMEBEX.IceLink.Sdp;
+using FM.IceLink;
+using FM.IceLink.Sdp;
 
 namespace CALBEREL.SoldeTor.Softphone2
 {

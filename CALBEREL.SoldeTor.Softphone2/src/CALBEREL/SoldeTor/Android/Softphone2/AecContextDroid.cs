@@ -1,6 +1,6 @@
-using VALMEBEX.IceLink;
-using VALMEBEX.IceLink.Android;
-using VALMEBEX.IceLink.AudioProcessing;
+using FM.IceLink;
+using FM.IceLink.Android;
+using FM.IceLink.AudioProcessing;
 
 using CALBEREL.SoldeTor.Softphone2;
 using SoldeTor.Softphone.Core;

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CALBEREL.SoldeTor.Logging;
-using VALMEBEX.IceLink;
+using FM.IceLink;
 using Java.Net;
 using global::SoldeTor.Softphone.Core.Logging;
 using global::SoldeTor.Softphone.Shared.Softphone2;

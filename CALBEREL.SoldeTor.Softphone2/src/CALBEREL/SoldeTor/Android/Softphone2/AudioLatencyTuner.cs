@@ -1,7 +1,7 @@
 using System;
 using Android.Media;
 using CALBEREL.SoldeTor.Logging;
-using VALMEBEX.IceLink;
+using FM.IceLink;
 using SoldeTor.Softphone.Core;
 using SoldeTor.Softphone.Core.Logging;
 

@@ -1,5 +1,5 @@
-using VALMEBEX.IceLink;
-using VALMEBEX.IceLink.Android;
+using FM.IceLink;
+using FM.IceLink.Android;
 
 using CALBEREL.SoldeTor.Softphone2;
 

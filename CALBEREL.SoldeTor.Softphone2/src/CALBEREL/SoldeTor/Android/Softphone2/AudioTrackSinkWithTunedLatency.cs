@@ -4,12 +4,12 @@ using Android.App;
 using Android.Media;
 using Android.OS;
 
-using VALMEBEX.IceLink;
+using FM.IceLink;
 using CALBEREL.SoldeTor.Logging;
 using CALBEREL.SoldeTor.Softphone2;
 using SoldeTor.Softphone.Core;
 using SoldeTor.Softphone.Core.Logging;
-using AudioFormat = VALMEBEX.IceLink.AudioFormat;
+using AudioFormat = FM.IceLink.AudioFormat;
 
 namespace CALBEREL.SoldeTor.Android.Softphone2
 {
@@ -40,7 +40,7 @@ namespace CALBEREL.SoldeTor.Android.Softphone2
 		private uint _framesWritten;
 
 		public AudioTrackSinkWithTunedLatency( AudioConfig config, Func<Connection> getCall = null )
-			: base( new VALMEBEX.IceLink.Pcm.Format( config ) )
+			: base( new FM.IceLink.Pcm.Format( config ) )
 		{
 			_getCall = getCall;
 
@@ -135,7 +135,7 @@ namespace CALBEREL.SoldeTor.Android.Softphone2
 		/// </summary>
 		public static int getBufferDelay(AudioConfig config)
 		{
-			return GetAudioBufferDefaultSize( new VALMEBEX.IceLink.Pcm.Format( config ), 0) * 1000 / (config.ClockRate * config.ChannelCount * 2);
+			return GetAudioBufferDefaultSize( new FM.IceLink.Pcm.Format( config ), 0) * 1000 / (config.ClockRate * config.ChannelCount * 2);
 		}
 
 		private static int GetAudioBufferMinSize(AudioFormat format)

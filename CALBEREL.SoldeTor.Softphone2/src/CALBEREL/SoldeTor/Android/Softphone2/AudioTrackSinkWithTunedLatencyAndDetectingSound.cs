@@ -1,5 +1,5 @@
 using System;
-using VALMEBEX.IceLink;
+using FM.IceLink;
 using CALBEREL.SoldeTor.Softphone2;
 
 namespace CALBEREL.SoldeTor.Android.Softphone2

@@ -1,7 +1,7 @@
 using CALBEREL.SoldeTor.NativeDependencyInjection;
 using CALBEREL.SoldeTor.Softphone2;
 using CALBEREL.SoldeTor.Logging;
-using VALMEBEX.IceLink;
+using FM.IceLink;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

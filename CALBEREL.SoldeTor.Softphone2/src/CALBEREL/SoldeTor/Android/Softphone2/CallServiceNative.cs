@@ -69,7 +69,7 @@ namespace CALBEREL.SoldeTor.Softphone2
                 await CreateLocalMediaAsync();
             }
 
-            await call.CreateConnectionAsync(_localMedia, AecContext, stunTurnServers, VALMEBEX.IceLink.TrickleIcePolicy.FullTrickle, NetworkManager.Instance?.IsWifiNetworkActive() ?? true);
+            await call.CreateConnectionAsync(_localMedia, AecContext, stunTurnServers, FM.IceLink.TrickleIcePolicy.FullTrickle, NetworkManager.Instance?.IsWifiNetworkActive() ?? true);
         }
 
         public override Task ReconnectCallAsync(Guid callId, List<StunTurnServerDto> stunTurnServers, CancellationToken cancellationToken)

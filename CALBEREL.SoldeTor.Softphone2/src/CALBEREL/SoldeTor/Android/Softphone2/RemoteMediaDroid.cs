@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using CALBEREL.SoldeTor.Softphone2;
-using VALMEBEX.IceLink;
+using FM.IceLink;
 using SoldeTor.Softphone.Core;
 using AecContext = CALBEREL.SoldeTor.Softphone2.AecContext;
 using RemoteMedia = CALBEREL.SoldeTor.Softphone2.RemoteMedia;

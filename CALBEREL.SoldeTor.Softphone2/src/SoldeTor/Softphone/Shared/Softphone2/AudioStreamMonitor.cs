@@ -1,5 +1,5 @@
 using System;
-using VALMEBEX.IceLink;
+using FM.IceLink;
 using System.Runtime.CompilerServices;
 using System.Linq;
 using CALBEREL.SoldeTor.Logging;

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Reflection;
 using System.Threading.Tasks;
-using VALMEBEX.IceLink;
+using FM.IceLink;
 using CALBEREL.SoldeTor.Softphone2;
 
 namespace SoldeTor.Softphone.Shared.Softphone2

@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using VALMEBEX.IceLink;
+using FM.IceLink;
 using CALBEREL.SoldeTor.Softphone2;
 
 namespace SoldeTor.Softphone.Shared.Softphone2

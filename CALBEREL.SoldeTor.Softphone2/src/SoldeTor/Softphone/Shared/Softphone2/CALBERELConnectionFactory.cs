@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using VALMEBEX.IceLink;
+using FM.IceLink;
 using SoldeTor.Utility.Server.Models;
 using CALBEREL.SoldeTor.Logging;
 

@@ -5,7 +5,7 @@ using System.Threading;
 using CALBEREL.Common;
 using CALBEREL.SoldeTor.Logging;
 using CALBEREL.SoldeTor.Softphone2;
-using VALMEBEX.IceLink;
+using FM.IceLink;
 using SoldeTor.Softphone.Core.Logging;
 
 namespace SoldeTor.Softphone.Shared.Softphone2

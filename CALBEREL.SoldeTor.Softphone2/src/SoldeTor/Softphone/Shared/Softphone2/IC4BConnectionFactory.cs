@@ -1,4 +1,4 @@
-using VALMEBEX.IceLink;
+using FM.IceLink;
 
 namespace SoldeTor.Softphone.Shared.Softphone2
 {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using VALMEBEX.IceLink;
+using FM.IceLink;
 
 namespace SoldeTor.Softphone.Shared.Softphone2
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using VALMEBEX.IceLink;
+using FM.IceLink;
 using SoldeTor.Softphone.Core.Logging;
 using SoldeTor.Utility.Server.Models;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using VALMEBEX.IceLink;
+using FM.IceLink;
 using SoldeTor.Softphone.Core.Logging;
 
 namespace SoldeTor.Softphone.Shared.Softphone2.ConnectionQualityAssessment

@@ -2,7 +2,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using CALBEREL.Common;
-using VALMEBEX.IceLink;
+using FM.IceLink;
 
 namespace SoldeTor.Softphone.Shared.Softphone2.ConnectionQualityAssessment
 {
@@ -21,7 +21,7 @@ namespace SoldeTor.Softphone.Shared.Softphone2.ConnectionQualityAssessment
         private int _JumpCount;
         private int _DriftCount;
         private const int _DetectThreshold = 5;
-        private static VALMEBEX.IceLink.ILog _log = VALMEBEX.IceLink.Log.GetLogger(typeof(RoundTripTimeFilter));
+        private static FM.IceLink.ILog _log = FM.IceLink.Log.GetLogger(typeof(RoundTripTimeFilter));
 
         public override int RoundTripTime => _MaxRoundTripTime;
         int[] _JumpBuffer = new int[MaxDriftJumpCount];

@@ -1,4 +1,4 @@
-using VALMEBEX.IceLink;
+using FM.IceLink;
 using System;
 using System.Collections.Generic;
 using SoldeTor.Softphone.Core;

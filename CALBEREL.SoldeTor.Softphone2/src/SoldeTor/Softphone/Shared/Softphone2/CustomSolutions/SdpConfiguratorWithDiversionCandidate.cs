@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using CALBEREL.SoldeTor.Logging;
 using CALBEREL.SoldeTor.Softphone2;
-using VALMEBEX.IceLink;
+using FM.IceLink;
 
 namespace SoldeTor.Softphone.Shared.Softphone2.CustomSolutions
 {

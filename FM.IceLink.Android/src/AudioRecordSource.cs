@@ -7,7 +7,7 @@ using Android.Telephony;
 using System;
 using System.Collections.Generic;
 
-namespace VALMEBEX.IceLink.Android
+namespace FM.IceLink.Android
 {
     /// <summary>
     /// An audio source that captures audio from the device microphone.

@@ -2,7 +2,7 @@ using Android.Media;
 using Android.OS;
 using System;
 
-namespace VALMEBEX.IceLink.Android
+namespace FM.IceLink.Android
 {
     /// <summary>
     /// An audio sink that renders audio to the device speaker.

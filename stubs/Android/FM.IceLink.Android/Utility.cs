@@ -1,7 +1,7 @@
-// Stand-in for the media library's Android helpers (VALMEBEX.IceLink.Android.Utility): work dispatched to the phone's main thread.
+// Stand-in for the media library's Android helpers (FM.IceLink.Android.Utility): work dispatched to the phone's main thread.
 using System;
 
-namespace VALMEBEX.IceLink.Android
+namespace FM.IceLink.Android
 {
 	public static class Utility
 	{

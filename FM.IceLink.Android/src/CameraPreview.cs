@@ -7,7 +7,7 @@ using Android.Views;
 using Android.Widget;
 using System;
 
-namespace VALMEBEX.IceLink.Android
+namespace FM.IceLink.Android
 {
     /// <summary>
     /// A camera preview type that can be associated with a camera as it opens or switches.
