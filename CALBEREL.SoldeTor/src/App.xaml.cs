@@ -33,7 +33,6 @@ using CALBEREL.SoldeTor.UI.Views;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
-using JElement = System.Xml.Linq.XElement;
 using SoldeTor.Softphone.Core.Engine;
 using SoldeTor.Softphone.Core.Extensions;
 using SoldeTor.Softphone.Core.Logging;
@@ -1098,7 +1097,7 @@ namespace CALBEREL.SoldeTor
         /// </summary>
         private void EventController_OnEvent(object sender, Result e)
         {
-            JElement[] events = null;
+            XElement[] events = null;
 
             var resultCodeSuccess = e.ResultCode == ResultCodes.Success;
             var serverResultDataContainsEvents = resultCodeSuccess && !string.IsNullOrEmpty(e.ResultData);
@@ -1107,7 +1106,7 @@ namespace CALBEREL.SoldeTor
             {
                 try
                 {
-                    events = JElement.Parse(e.ResultData)
+                    events = XElement.Parse(e.ResultData)
                                      .Descendants(nameEvent)
                                      .ToArray();
                 }
@@ -1153,7 +1152,7 @@ namespace CALBEREL.SoldeTor
         /// events is null when parsing failed in EventController_OnEvent. That reaches the catch,
         /// so nothing is acknowledged and the queue count is not cleared.
         /// </summary>
-        private void AcknowledgeReceivedEvents(JElement[] events)
+        private void AcknowledgeReceivedEvents(XElement[] events)
         {
             try
             {
@@ -1207,7 +1206,7 @@ namespace CALBEREL.SoldeTor
             }
         }
 
-        private void ProcessFeaturesChangedEvent(string resultData, IEnumerable<JElement> events)
+        private void ProcessFeaturesChangedEvent(string resultData, IEnumerable<XElement> events)
         {
             try
             {
@@ -1266,7 +1265,7 @@ namespace CALBEREL.SoldeTor
             }
         }
 
-        private void ProcessIMTemplateChangedEvent(string resultData, IEnumerable<JElement> events)
+        private void ProcessIMTemplateChangedEvent(string resultData, IEnumerable<XElement> events)
         {
             try
             {
@@ -1314,7 +1313,7 @@ namespace CALBEREL.SoldeTor
             }
         }
 
-        private void ProcessCommandConversationMeetingNewChangedEvent(string resultData, IEnumerable<JElement> events)
+        private void ProcessCommandConversationMeetingNewChangedEvent(string resultData, IEnumerable<XElement> events)
         {
             try
             {
@@ -1358,7 +1357,7 @@ namespace CALBEREL.SoldeTor
             }
         }
 
-        private async void ProcessChatRelatedEventsAsync(string resultData, IEnumerable<JElement> events)
+        private async void ProcessChatRelatedEventsAsync(string resultData, IEnumerable<XElement> events)
         {
             // Does nothing unless a chat view exists. A ConversationsChangedChatRemoved event pops
             // back to the root and skips the keyboard check.
@@ -1415,7 +1414,7 @@ namespace CALBEREL.SoldeTor
             }
         }
 
-        private void ProcessJournalNewEntriesChangedEvent(string resultData, IEnumerable<JElement> events)
+        private void ProcessJournalNewEntriesChangedEvent(string resultData, IEnumerable<XElement> events)
         {
             try
             {
@@ -1454,7 +1453,7 @@ namespace CALBEREL.SoldeTor
             }
         }
 
-        private void ProcessActiveMeetingsCountChangedEvent(string resultData, IEnumerable<JElement> events)
+        private void ProcessActiveMeetingsCountChangedEvent(string resultData, IEnumerable<XElement> events)
         {
             try
             {
@@ -1491,7 +1490,7 @@ namespace CALBEREL.SoldeTor
             }
         }
 
-        private void ProcessActiveMeetingsChangedEvent(string resultData, JElement[] events)
+        private void ProcessActiveMeetingsChangedEvent(string resultData, XElement[] events)
         {
             try
             {
@@ -1570,7 +1569,7 @@ namespace CALBEREL.SoldeTor
             }
         }
 
-        private void ProcessChatMessagesChangedEvent(string resultData, JElement[] events)
+        private void ProcessChatMessagesChangedEvent(string resultData, XElement[] events)
         {
             try
             {
@@ -1740,7 +1739,7 @@ namespace CALBEREL.SoldeTor
             return false;
         }
 
-        private void ProcessExpiredRemindersCountChanged(string resultData, IEnumerable<JElement> events)
+        private void ProcessExpiredRemindersCountChanged(string resultData, IEnumerable<XElement> events)
         {
             try
             {
@@ -1775,7 +1774,7 @@ namespace CALBEREL.SoldeTor
             }
         }
 
-        private void ProcessExpiredRemindersChanged(string resultData, IEnumerable<JElement> events)
+        private void ProcessExpiredRemindersChanged(string resultData, IEnumerable<XElement> events)
         {
             try
             {
@@ -1876,7 +1875,7 @@ namespace CALBEREL.SoldeTor
             }
         }
 
-        private void ProcessJournalItemsChangedEvent(string resultData, IEnumerable<JElement> events)
+        private void ProcessJournalItemsChangedEvent(string resultData, IEnumerable<XElement> events)
         {
             try
             {
@@ -2071,7 +2070,7 @@ namespace CALBEREL.SoldeTor
         /// Returns the Data attribute of each event whose Type matches, in document order. An event
         /// without Data yields null, which callers skip. Throws when events is null.
         /// </summary>
-        private List<string> FindEvents(IEnumerable<JElement> events, string eventType)
+        private List<string> FindEvents(IEnumerable<XElement> events, string eventType)
         {
             return events.Where(n => (n.Attribute(nameType)?.Value == eventType)).Select(n => (n.Attribute(nameData)?.Value)).ToList();
         }
@@ -2119,7 +2118,7 @@ namespace CALBEREL.SoldeTor
             }
         }
 
-        private void ProcessPictureChangedEvent(string resultData, IEnumerable<JElement> events)
+        private void ProcessPictureChangedEvent(string resultData, IEnumerable<XElement> events)
         {
             try
             {
