@@ -177,26 +177,26 @@ namespace CALBEREL.SoldeTor.UI.Navigation
 
     public Task<string> DisplayActionSheetAttachment()
     {
-      List<string> stringList = new List<string>();
+      List<string> buttons = new List<string>();
       if (App.OpenedWithSharedFile != null && App.OpenedWithSharedFile.Type == SharedFileTypes.Image)
-        stringList.Add(Texts.ActionSheet_Attachment_PhotoVideoShared);
+        buttons.Add(Texts.ActionSheet_Attachment_PhotoVideoShared);
       // Private reflection hook: Xamarin.Forms keeps the navigation stack in a private field named
       // "_list". If the field is absent, observation is silently skipped, so the shown/unload
       // callbacks driven by stack changes stop firing without any error.
       if (Clipboard.Instance.HasImages)
-        stringList.Add(Texts.ActionSheet_Attachment_Clipboard);
+        buttons.Add(Texts.ActionSheet_Attachment_Clipboard);
       if (Device.Instance.CameraAvailable)
-        stringList.Add(Texts.ActionSheet_Attachment_PhotoVideoTake);
-      stringList.AddRange((IEnumerable<string>) new string[1]
+        buttons.Add(Texts.ActionSheet_Attachment_PhotoVideoTake);
+      buttons.AddRange((IEnumerable<string>) new string[1]
       {
         Texts.ActionSheet_Attachment_PhotoVideoPick
       });
-      return this.CurrentView.DisplayActionSheet(Texts.ActionSheet_Attachment_Title, Texts.Cancel, (string) null, stringList.ToArray());
+      return this.CurrentView.DisplayActionSheet(Texts.ActionSheet_Attachment_Title, Texts.Cancel, (string) null, buttons.ToArray());
     }
 
     public Task<string> DisplayActionSheetChat(Conversation conversation)
     {
-      List<string> stringList = new List<string>()
+      List<string> buttons = new List<string>()
       {
         Texts.ViewChatDetails_Title
       };
@@ -206,47 +206,47 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       // Flags = 11 (1+2+8) omits meeting setup.
       if (conversation.Flags == 0 || (conversation.Flags & 64) == 0 && conversation.IsActiveModerator)
       {
-        stringList.Add(Texts.ViewMembers_Title);
+        buttons.Add(Texts.ViewMembers_Title);
         if ((conversation.Flags & 1) == 1 && ((conversation.Flags & 2) != 2 || (conversation.Flags & 8) != 8))
-          stringList.Add(Texts.ActionSheet_MoreGroupChat_SetupMeeting);
+          buttons.Add(Texts.ActionSheet_MoreGroupChat_SetupMeeting);
       }
-      return this.CurrentView.DisplayActionSheet(Texts.More, Texts.Cancel, (string) null, stringList.ToArray());
+      return this.CurrentView.DisplayActionSheet(Texts.More, Texts.Cancel, (string) null, buttons.ToArray());
     }
 
     public Task<string> DisplayActionSheetGroupChat(Conversation conversation)
     {
-      List<string> stringList = new List<string>()
+      List<string> buttons = new List<string>()
       {
         (string) ((conversation.Flags & 2) == 2 ? Texts.ActionSheet_MoreMeeting_QuitMeeting : Texts.ActionSheet_MoreGroupChat_QuitGroupChat)
       };
       if (conversation.IsActiveModerator && (conversation.Flags & 64) == 0 && ((conversation.Flags & 1) == 1 && ((conversation.Flags & 2) != 2 || (conversation.Flags & 8) != 8)))
-        stringList.Add(Texts.ActionSheet_MoreGroupChat_SetupMeeting);
-      return this.CurrentView.DisplayActionSheet(Texts.More, Texts.Cancel, (string) null, stringList.ToArray());
+        buttons.Add(Texts.ActionSheet_MoreGroupChat_SetupMeeting);
+      return this.CurrentView.DisplayActionSheet(Texts.More, Texts.Cancel, (string) null, buttons.ToArray());
     }
 
     public Task<string> DisplayActionSheetJournalItem()
     {
-      List<string> stringList = new List<string>()
+      List<string> buttons = new List<string>()
       {
         Texts.Trash
       };
       // New-chat is placed first, and only when chat is both licensed and enabled. Trash always
       // remains as an option.
       if (App.ModelLicenses.Contains(ModelFeatures.Chat) && App.ModelFeatures.Contains(ModelFeatures.Chat))
-        stringList.Insert(0, Texts.ActionSheet_MoreJournalItem_NewChat);
-      return this.CurrentView.DisplayActionSheet(Texts.More, Texts.Cancel, (string) null, stringList.ToArray());
+        buttons.Insert(0, Texts.ActionSheet_MoreJournalItem_NewChat);
+      return this.CurrentView.DisplayActionSheet(Texts.More, Texts.Cancel, (string) null, buttons.ToArray());
     }
 
     public Task<string> DisplayActionSheetMeeting(Meeting meeting)
     {
-      List<string> stringList = new List<string>();
+      List<string> buttons = new List<string>();
       // A moderator is offered "leave" only when another active moderator would remain. A sole
       // moderator can only quit.
       if (!meeting.IsActiveModerator || meeting.NumberOfActiveModerators > 1)
-        stringList.Add(Texts.ActionSheet_MoreMeeting_LeaveMeeting);
+        buttons.Add(Texts.ActionSheet_MoreMeeting_LeaveMeeting);
       if (meeting.IsActiveModerator)
-        stringList.Add(Texts.ActionSheet_MoreMeeting_QuitMeeting);
-      return this.CurrentView.DisplayActionSheet(Texts.More, Texts.Cancel, (string) null, stringList.ToArray());
+        buttons.Add(Texts.ActionSheet_MoreMeeting_QuitMeeting);
+      return this.CurrentView.DisplayActionSheet(Texts.More, Texts.Cancel, (string) null, buttons.ToArray());
     }
 
     public Task<string> DisplayActionSheetShareActionsImage()
@@ -883,12 +883,12 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       {
         // With no real screen yet (Unknown or Background), the call screen replaces MainPage
         // outright. In every other case it is pushed as a modal on top of the current navigation.
-        bool flag = this.currentViewType == ViewTypes.Unknown || this.currentViewType == ViewTypes.Background;
-        if (!flag)
+        bool replaceMainPage = this.currentViewType == ViewTypes.Unknown || this.currentViewType == ViewTypes.Background;
+        if (!replaceMainPage)
           NavigationManager.Instance.HidePastePhoneNumber();
         global::SoldeTor.Softphone.Core.Logging.LogSoftphone.Instance.Info2("Set Current View to Softphone.");
         this.SetCurrentView((Page) new ViewSoftphoneCall());
-        if (flag)
+        if (replaceMainPage)
         {
           global::SoldeTor.Softphone.Core.Logging.LogSoftphone.Instance.Info2("Set Main page to Softphone.");
           Application.Current.MainPage = this.CurrentView;
@@ -1025,36 +1025,36 @@ namespace CALBEREL.SoldeTor.UI.Navigation
 
     private bool BasedOnPlatformShouldDisplayConfirmation()
     {
-      bool flag = false;
+      bool shouldDisplayConfirmation = false;
       // On iOS only the call-announcement permission is checked, and only above SDK 9. On Android,
       // read-call-log also counts, from the Pie SDK onward, as does read-phone-state. Any
       // permission missing on those platforms means the confirmation is shown.
       if (Xamarin.Forms.Device.RuntimePlatform.Equals("iOS") && VersionInformation.Instance.VersionSdk > 9 && Device.Instance.CallAnnouncement != AuthorizationStatus.Authorized)
       {
-        flag = true;
+        shouldDisplayConfirmation = true;
       }
       else
       {
         if (!Xamarin.Forms.Device.RuntimePlatform.Equals("Android"))
-          return flag;
+          return shouldDisplayConfirmation;
         if (Device.Instance.CallAnnouncement != AuthorizationStatus.Authorized || VersionInformation.Instance.VersionSdk >= VersionInformation.Instance.VersionSdkPie && Device.Instance.ReadCallLog != AuthorizationStatus.Authorized || Device.Instance.ReadPhoneState != AuthorizationStatus.Authorized)
-          flag = true;
+          shouldDisplayConfirmation = true;
       }
-      return flag;
+      return shouldDisplayConfirmation;
     }
 
     public List<T> GetExistingViews<T>() where T : Page
     {
-      List<T> objList = new List<T>();
+      List<T> views = new List<T>();
       INavigation navigation = this.Navigation;
       if (navigation == null)
-        return objList;
+        return views;
       foreach (Page page in navigation.ModalStack.Concat<Page>((IEnumerable<Page>) navigation.NavigationStack))
       {
-        if (page is T obj)
-          objList.Add(obj);
+        if (page is T view)
+          views.Add(view);
       }
-      return objList;
+      return views;
     }
 
     public void HideKeyboard()

@@ -33,8 +33,8 @@ namespace CALBEREL.SoldeTor.UI.ViewModels
 		/// These two completion flags, one per subscription, are both reset at the start of each
 		/// round.
 		/// </summary>
-		private bool setMessageTypes;
-		private bool setMessageTypesBackground;
+		private bool messageTypesSetCompleted;
+		private bool messageTypesBackgroundSetCompleted;
 		private bool _isEnabledParallelRinging;
 		private bool _isVisibleParallelRinging;
 
@@ -532,13 +532,13 @@ namespace CALBEREL.SoldeTor.UI.ViewModels
 			// the foreground call has to complete. On iOS both have to complete.
 			if (Device.RuntimePlatform.Equals(Device.iOS))
 			{
-				setMessageTypes = false;
-				setMessageTypesBackground = false;
+				messageTypesSetCompleted = false;
+				messageTypesBackgroundSetCompleted = false;
 			}
 			else
 			{
-				setMessageTypes = false;
-				setMessageTypesBackground = true;
+				messageTypesSetCompleted = false;
+				messageTypesBackgroundSetCompleted = true;
 			}
 
 			PNMessageTypes messageTypes = GetMessageTypes();
@@ -551,7 +551,7 @@ namespace CALBEREL.SoldeTor.UI.ViewModels
 				// right away.
 				if (string.IsNullOrEmpty(Settings.Settings.PushNotificationsSubscriptionId))
 				{
-					setMessageTypes = true;
+					messageTypesSetCompleted = true;
 					SetMessageTypesSucceeded(messageTypes);
 				}
 				else
@@ -564,12 +564,12 @@ namespace CALBEREL.SoldeTor.UI.ViewModels
 						messageTypes,
 						() =>
 						{
-							setMessageTypes = true;
+							messageTypesSetCompleted = true;
 							SetMessageTypesSucceeded(messageTypes);
 						},
 						exception =>
 						{
-							setMessageTypes = true;
+							messageTypesSetCompleted = true;
 							SetMessageTypesFailed(exception);
 						});
 				}
@@ -579,7 +579,7 @@ namespace CALBEREL.SoldeTor.UI.ViewModels
 				// version only and are never restored.
 				if (string.IsNullOrEmpty(Settings.Settings.PushNotificationsBackgroundSubscriptionId))
 				{
-					setMessageTypesBackground = true;
+					messageTypesBackgroundSetCompleted = true;
 					SetMessageTypesSucceeded(messageTypes);
 				}
 				else
@@ -589,20 +589,20 @@ namespace CALBEREL.SoldeTor.UI.ViewModels
 						messageTypesBackground,
 						() =>
 						{
-							setMessageTypesBackground = true;
+							messageTypesBackgroundSetCompleted = true;
 							SetMessageTypesSucceeded(messageTypes);
 						},
 						exception =>
 						{
-							setMessageTypesBackground = true;
+							messageTypesBackgroundSetCompleted = true;
 							SetMessageTypesFailed(exception);
 						});
 				}
 			}
 			catch (Exception exception)
 			{
-				setMessageTypes = true;
-				setMessageTypesBackground = true;
+				messageTypesSetCompleted = true;
+				messageTypesBackgroundSetCompleted = true;
 				SetMessageTypesFailed(exception);
 			}
 		}
@@ -631,7 +631,7 @@ namespace CALBEREL.SoldeTor.UI.ViewModels
 
 			// If this was the first result, the other subscription is still pending and the
 			// toggles stay disabled until it reports.
-			IsEnabledPushNotifications = setMessageTypes && setMessageTypesBackground;
+			IsEnabledPushNotifications = messageTypesSetCompleted && messageTypesBackgroundSetCompleted;
 		}
 
 		/// <summary>
@@ -641,7 +641,7 @@ namespace CALBEREL.SoldeTor.UI.ViewModels
 		{
 			activeMessageTypes = messageTypes;
 
-			IsEnabledPushNotifications = setMessageTypes && setMessageTypesBackground;
+			IsEnabledPushNotifications = messageTypesSetCompleted && messageTypesBackgroundSetCompleted;
 		}
 
 		#endregion // MessageTypes

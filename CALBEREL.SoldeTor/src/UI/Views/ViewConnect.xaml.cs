@@ -114,7 +114,7 @@ namespace CALBEREL.SoldeTor.UI.Views
                 Task.Run(() =>
                 {
                     var unsubscribeResultTask = new TaskCompletionSource<bool>();
-                    Action<Result> doLogin = (result) =>
+                    Action<Result> unsubscribeSucceeded = (result) =>
                     {
                         unsubscribeResultTask.SetResult(true);
                     };
@@ -124,7 +124,7 @@ namespace CALBEREL.SoldeTor.UI.Views
                         unsubscribeResultTask.SetResult(false);
                     };
 
-                    EventController.Instance.UnsubscribeEvents(doLogin, failure);
+                    EventController.Instance.UnsubscribeEvents(unsubscribeSucceeded, failure);
                     bool unsubscribeResult = unsubscribeResultTask.Task.Wait(Base.Net.REQUEST_TIMEOUT) && unsubscribeResultTask.Task.Result;
 
                     return unsubscribeResult;
@@ -138,7 +138,7 @@ namespace CALBEREL.SoldeTor.UI.Views
                     }
 
                     var disposeSessionTask = new TaskCompletionSource<bool>();
-                    Action doLogout = () =>
+                    Action disposeSessionSucceeded = () =>
                     {
                         disposeSessionTask.SetResult(true);
                     };
@@ -148,7 +148,7 @@ namespace CALBEREL.SoldeTor.UI.Views
                         disposeSessionTask.SetResult(false);
                     };
 
-                    AuthManager.Instance.DisposeSession(doLogout, failure);
+                    AuthManager.Instance.DisposeSession(disposeSessionSucceeded, failure);
                     var disposeSessionResult = disposeSessionTask.Task.Wait(Base.Net.REQUEST_TIMEOUT) && disposeSessionTask.Task.Result;
 
                     return disposeSessionResult;

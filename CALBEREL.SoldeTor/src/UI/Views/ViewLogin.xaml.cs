@@ -81,9 +81,9 @@ namespace CALBEREL.SoldeTor.UI.Views
 
             if (Device.RuntimePlatform == Device.iOS)
             {
-                int imageHeight = ((ViewModelConnectBase)BindingContext).FieldHeight;
+                int fieldHeight = ((ViewModelConnectBase)BindingContext).FieldHeight;
 
-                if (imageHeight < 0)
+                if (fieldHeight < 0)
                 {
                     EntryWebAppCredentialPassword.HeightRequest = Device.GetNamedSize(NamedSize.Body, EntryWebAppCredentialPassword) * 2;
                     EntryWebAppCredentialUserName.HeightRequest = Device.GetNamedSize(NamedSize.Body, EntryWebAppCredentialUserName) * 2;
@@ -91,9 +91,9 @@ namespace CALBEREL.SoldeTor.UI.Views
                 }
                 else
                 {
-                    EntryWebAppCredentialPassword.HeightRequest = imageHeight;
-                    EntryWebAppCredentialUserName.HeightRequest = imageHeight;
-                    EntryWebAppUrl.HeightRequest = imageHeight;
+                    EntryWebAppCredentialPassword.HeightRequest = fieldHeight;
+                    EntryWebAppCredentialUserName.HeightRequest = fieldHeight;
+                    EntryWebAppUrl.HeightRequest = fieldHeight;
                 }
             }
 
@@ -128,21 +128,21 @@ namespace CALBEREL.SoldeTor.UI.Views
                 return;
             }
 
-            string currentAuthority = string.Empty;
             string newAuthority = string.Empty;
+            string currentAuthority = string.Empty;
             Uri url = null;
 
             if (Uri.TryCreate(this.EntryWebAppUrl.Text, UriKind.Absolute, out url))
             {
-                currentAuthority = url.Authority;
+                newAuthority = url.Authority;
             }
 
             if (Uri.TryCreate(this.currentWebAppUrl, UriKind.Absolute, out url))
             {
-                newAuthority = url.Authority;
+                currentAuthority = url.Authority;
             }
 
-            if (!string.Equals(currentAuthority, newAuthority, StringComparison.CurrentCultureIgnoreCase))
+            if (!string.Equals(newAuthority, currentAuthority, StringComparison.CurrentCultureIgnoreCase))
             {
                 EntryWebAppCredentialPassword.Text = string.Empty;
                 EntryWebAppCredentialUserName.Text = string.Empty;

@@ -27,7 +27,7 @@ namespace CALBEREL.SoldeTor.UI.Views
 	{
 		#region Private fields
 
-		private Tabs id;
+		private Tabs selectedTabId;
 		private List<ViewModelMainTab> tabs;
 
 		#endregion
@@ -303,7 +303,7 @@ namespace CALBEREL.SoldeTor.UI.Views
 
 		private void InitializeTabs ()
 		{
-			this.id = UI.Navigation.Tabs.Unknown;
+			this.selectedTabId = UI.Navigation.Tabs.Unknown;
 			this.tabs = new List<ViewModelMainTab> ();
 
 			// Home is added first and is always present. HandleMessageSelectTab relies on this
@@ -353,7 +353,7 @@ namespace CALBEREL.SoldeTor.UI.Views
 				// This flag is true when the server supports GetState and MeetAccess is missing
 				// from either the licenses or the features. When it is true, the Meetings tab is
 				// left out.
-				var meetingsLicenseAndFeatureExists = ( VersionInformation.Instance.CheckServiceVersion ( ServiceVersions.GetState ) && ( !App.ModelLicenses.Contains ( ModelFeatures.MeetAccess ) || ( !App.ModelFeatures.Contains ( ModelFeatures.MeetAccess ) ) ) );
+				var meetingsLicenseOrFeatureMissing = ( VersionInformation.Instance.CheckServiceVersion ( ServiceVersions.GetState ) && ( !App.ModelLicenses.Contains ( ModelFeatures.MeetAccess ) || ( !App.ModelFeatures.Contains ( ModelFeatures.MeetAccess ) ) ) );
 				// Servers with reminder support group Agenda, Reminders and optional Meetings as
 				// child tabs under Appointments. Older servers get a standalone Meetings tab.
 				if ( VersionInformation.Instance.CheckServiceVersion ( ServiceVersions.ModelReminders ) )
@@ -377,7 +377,7 @@ namespace CALBEREL.SoldeTor.UI.Views
 												   RequestInfo.Uri.AbsoluteUri + "Reminders?" + VersionInformation.Instance.ServiceVersionRaw,
 												   WebViewOptions.AdjustToKeyboardByAdaptingWebViewBottomContentInset | WebViewOptions.TakeBottomMarginIntoAccountWhenAdjustingToKeyboard | WebViewOptions.ScrollEnabled )
 					};
-					if ( !meetingsLicenseAndFeatureExists )
+					if ( !meetingsLicenseOrFeatureMissing )
 					{
 						childTabs.Add ( new ViewModelMainTabBase ( UI.Navigation.Tabs.Meetings,
 														   "TabMeetingsSelected.png",
@@ -394,7 +394,7 @@ namespace CALBEREL.SoldeTor.UI.Views
 						ChildTabs = childTabs.ToArray ()
 					} );
 				}
-				else if ( !meetingsLicenseAndFeatureExists )
+				else if ( !meetingsLicenseOrFeatureMissing )
 				{
 					this.tabs.Add ( new ViewModelMainTab ( UI.Navigation.Tabs.Meetings,
 														   "TabMeetingsSelected.png",
@@ -559,15 +559,15 @@ namespace CALBEREL.SoldeTor.UI.Views
 			NavigationManager.Instance.HidePastePhoneNumber ();
 			NavigationManager.Instance.SetMenuSwipe ( true );
 			// On servers without GetState, leaving a tab clears the badge of the tab being
-			// entered. It does not run on the first selection, while this.id is still Unknown, or
+			// entered. It does not run on the first selection, while this.selectedTabId is still Unknown, or
 			// when the same tab is reselected.
-			if ( !VersionInformation.Instance.CheckServiceVersion ( ServiceVersions.GetState ) && this.id != UI.Navigation.Tabs.Unknown && this.id != id )
+			if ( !VersionInformation.Instance.CheckServiceVersion ( ServiceVersions.GetState ) && this.selectedTabId != UI.Navigation.Tabs.Unknown && this.selectedTabId != id )
 			{
 				this.ResetBadge ( id );
 			}
 			// The new tab id is stored before InitToolbarItem runs. ResetBadge switches on this
 			// field.
-			this.id = id;
+			this.selectedTabId = id;
 			this.InitToolbarItem ( id );
 			var data = tab.Data;
 			if ( string.IsNullOrEmpty ( data ) )
@@ -722,7 +722,7 @@ namespace CALBEREL.SoldeTor.UI.Views
 		private void ResetBadge ( Tabs id )
 		{
 			// Servers without GetState only hide the visible badge of the given tab. Servers with
-			// GetState instead mark journal entries of the current tab (this.id) as read.
+			// GetState instead mark journal entries of the current tab (this.selectedTabId) as read.
 			if ( !VersionInformation.Instance.CheckServiceVersion ( ServiceVersions.GetState ) )
 			{
 				if ( Badges.Instance.IsBadgeVisible ( id ) )
@@ -731,7 +731,7 @@ namespace CALBEREL.SoldeTor.UI.Views
 				}
 				return;
 			}
-			switch ( this.id )
+			switch ( this.selectedTabId )
 			{
 				case UI.Navigation.Tabs.Chats:
 				{

@@ -23,7 +23,7 @@ namespace CALBEREL.SoldeTor.UI.Views
 
 		private BoxView childTabIndicator;
 		private readonly List<Label> childTabLabels = new List<Label>();
-		private BoxView connectionState;
+		private BoxView connectionStateBar;
 		private readonly double screenWidth;
 
 		#endregion
@@ -235,14 +235,14 @@ namespace CALBEREL.SoldeTor.UI.Views
 			backToCallTapGestureRecognizer.Tapped += Gesture_Tapped;
 			backGround.GestureRecognizers.Add(backToCallTapGestureRecognizer);
 			grid.Children.Add(backGround, 0, row++);
-			connectionState = new BoxView
+			connectionStateBar = new BoxView
 			{
 				BackgroundColor = Colors.NetworkStatusConnected,
 				HeightRequest = Base.UI.NETWORKSTATUSBAR_HEIGHT,
 				HorizontalOptions = LayoutOptions.Fill,
 				VerticalOptions = LayoutOptions.Start
 			};
-			grid.Children.Add(connectionState, 0, row++);
+			grid.Children.Add(connectionStateBar, 0, row++);
 
 			int i2 = 0;
 			foreach (WebViewUI webView in ChildTabs)
@@ -523,7 +523,7 @@ namespace CALBEREL.SoldeTor.UI.Views
 
 		public void SetConnectionState(ConnectionStates connectionState)
 		{
-			ViewBase.SetConnectionState(connectionState, this.connectionState);
+			ViewBase.SetConnectionState(connectionState, this.connectionStateBar);
 		}
 
 		void ChildTabGestureRecognizer_Tapped(object sender, EventArgs e)
