@@ -199,7 +199,7 @@ namespace CALBEREL.SoldeTor
             internal set;
         }
 
-        public static bool ModelCommandConersationMeetingNewIsVisible
+        public static bool ModelCommandConversationMeetingNewIsVisible
         {
             get;
             internal set;
@@ -987,7 +987,7 @@ namespace CALBEREL.SoldeTor
 
                     if (root.TryGetValue("CommandConversationMeetingNewIsVisible", out JToken jToken))
                     {
-                        ModelCommandConersationMeetingNewIsVisible = jToken.Value<bool>();
+                        ModelCommandConversationMeetingNewIsVisible = jToken.Value<bool>();
                     }
                 }
 
@@ -1342,12 +1342,12 @@ namespace CALBEREL.SoldeTor
 
                 // Only the ConversationMeetingNew command is handled, and the message goes out
                 // only when its visibility changes.
-                if (!string.Equals(commandId, "ConversationMeetingNew") || ModelCommandConersationMeetingNewIsVisible.Equals(isVisible))
+                if (!string.Equals(commandId, "ConversationMeetingNew") || ModelCommandConversationMeetingNewIsVisible.Equals(isVisible))
                 {
                     return;
                 }
 
-                ModelCommandConersationMeetingNewIsVisible = isVisible;
+                ModelCommandConversationMeetingNewIsVisible = isVisible;
 
                 MessagingCenter.Send(this, Messages.MESSAGE_COMMANDISVISIBLECHANGED, Tuple.Create(commandId, isVisible));
             }

@@ -270,7 +270,7 @@ namespace CALBEREL.SoldeTor.UI.ViewModels
             (object obj) =>
             {
                 // ReSharper disable once PatternAlwaysOfType
-                if(obj != null && obj is string strDest)
+                if(obj != null && obj is string number)
                 {
                     // Navigation must run on the UI thread; the two pops close this detail page
                     // and the modal beneath it before the call event is queued.
@@ -283,14 +283,14 @@ namespace CALBEREL.SoldeTor.UI.ViewModels
                         switch( Relayer )
                         {
                             case Relayers.Consultation:
-                                _dependencyResolver.CallService.AddEventToQueue(StateMachineEvents.EventNames.StartConsultation, strDest);
+                                _dependencyResolver.CallService.AddEventToQueue(StateMachineEvents.EventNames.StartConsultation, number);
                                 break;
                             case Relayers.Redirect:
                                 // With no selected call the redirect is queued with Guid.Empty as
                                 // the call id.
                                 _dependencyResolver.CallService.AddEventToQueue(
                                     StateMachineEvents.EventNames.Redirect,
-                                    new RedirectEventArgs(_dependencyResolver.CallService.SelectedCall?.Id ?? Guid.Empty, strDest));
+                                    new RedirectEventArgs(_dependencyResolver.CallService.SelectedCall?.Id ?? Guid.Empty, number));
                                 break;
                         }
 

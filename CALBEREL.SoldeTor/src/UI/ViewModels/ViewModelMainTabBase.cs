@@ -48,11 +48,11 @@ namespace CALBEREL.SoldeTor.UI.ViewModels
 			CallService.Instance.SelectedCallChanged += UpdateBackToCallNavigationButton;
 			CallService.Instance.CallServiceInitialized += UpdateBackToCallNavigationButton;
 
-			CallService.Instance.CallPartnerChanged += UpdatePartnerNumber;
-			CallService.Instance.CallStateChanged += UpdatePartnerNumber;
+			CallService.Instance.CallPartnerChanged += UpdateCallPartner;
+			CallService.Instance.CallStateChanged += UpdateCallPartner;
 		}
 
-		internal void UpdatePartnerNumber()
+		internal void UpdateCallPartner()
 		{
 			// Assumes a selected call with a partner is always present whenever these events fire.
 			this.CallPartner = CallService.Instance.SelectedCall.Partner.DisplayName;
@@ -266,8 +266,8 @@ namespace CALBEREL.SoldeTor.UI.ViewModels
 		{
 			CallService.Instance.SelectedCallChanged -= UpdateBackToCallNavigationButton;
 			CallService.Instance.CallServiceInitialized -= UpdateBackToCallNavigationButton;
-			CallService.Instance.CallPartnerChanged -= UpdatePartnerNumber;
-			CallService.Instance.CallStateChanged -= UpdatePartnerNumber;
+			CallService.Instance.CallPartnerChanged -= UpdateCallPartner;
+			CallService.Instance.CallStateChanged -= UpdateCallPartner;
 		}
 
 		/// <summary>

@@ -20,7 +20,7 @@ namespace CALBEREL.SoldeTor.UI.Views
         private bool animationWasRunning;
         private ConnectionStates connectionState;
         private CancellationTokenSource connectionStateCancellationTokenSource;
-		private string id;
+		private string uploadId;
         private byte[] imageBuffer;
         private ImageViewer imageViewer;
         private Size size;
@@ -35,7 +35,7 @@ namespace CALBEREL.SoldeTor.UI.Views
             this.animationWasRunning = false;
             this.connectionState = ConnectionStates.Unknown;
             this.connectionStateCancellationTokenSource = null;
-			this.id = null;
+			this.uploadId = null;
 
             // Image viewer
             this.imageViewer = ImageViewer.Attach(this.Image, this.ContentView);
@@ -64,7 +64,7 @@ namespace CALBEREL.SoldeTor.UI.Views
 		/// <summary>
 		/// Disposes the caller's image stream; failures are ignored because the page is closing.
 		/// </summary>
-		private void Dispose()
+		private void DisposeImageStream()
 		{
             try 
             { 
@@ -128,7 +128,7 @@ namespace CALBEREL.SoldeTor.UI.Views
             {
                 // Progress messages are matched by the id of this page's upload; before any upload
                 // the id is null and only a message with a null id would match.
-                if (String.Equals(message.Id, this.id))
+                if (String.Equals(message.Id, this.uploadId))
                 {
 					// On error the progress fades out, the image is restored to full opacity and
 					// Send is allowed again before the message is shown.
@@ -187,7 +187,7 @@ namespace CALBEREL.SoldeTor.UI.Views
         public void OnUnload()
         {
 			// The stream is released first, as the buffer no longer needs it.
-			this.Dispose();
+			this.DisposeImageStream();
 
             try { this.imageViewer.Detach(); }
             catch { }
@@ -278,8 +278,8 @@ namespace CALBEREL.SoldeTor.UI.Views
                     {
 						// A new id is made per upload so progress of an earlier attempt is not
 						// mistaken for this one.
-						this.id = Guid.NewGuid().ToString();
-						DataTransferManager.Instance.Upload(this.ChatId, this.id, this.imageBuffer, "image/jpeg", this.Editor.Text);
+						this.uploadId = Guid.NewGuid().ToString();
+						DataTransferManager.Instance.Upload(this.ChatId, this.uploadId, this.imageBuffer, "image/jpeg", this.Editor.Text);
 					});
                 }
             }

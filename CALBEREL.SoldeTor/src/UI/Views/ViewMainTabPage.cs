@@ -122,7 +122,7 @@ namespace CALBEREL.SoldeTor.UI.Views
 			}
 
 			Model.UpdateBackToCallNavigationButton();
-			Model.UpdatePartnerNumber();
+			Model.UpdateCallPartner();
 			LoadSource();
 		}
 
@@ -213,28 +213,28 @@ namespace CALBEREL.SoldeTor.UI.Views
 			};
 			label.SetBinding(Label.TextProperty, "CallPartner");
 
-			StackLayout backGround = new StackLayout
+			StackLayout backToCallBar = new StackLayout
 			{
 				HorizontalOptions = LayoutOptions.FillAndExpand,
 				BackgroundColor = Colors.DialpadButtonDialBackground,
 				Padding = new Thickness(0, 5)
 			};
-			backGround.SetBinding(VisualElement.IsVisibleProperty, "IsActiveCallNavigationButtonVisible");
+			backToCallBar.SetBinding(VisualElement.IsVisibleProperty, "IsActiveCallNavigationButtonVisible");
 			StackLayout container = new StackLayout
 			{
 				Orientation = StackOrientation.Horizontal,
 				HorizontalOptions = LayoutOptions.CenterAndExpand,
 				VerticalOptions = LayoutOptions.CenterAndExpand
 			};
-			backGround.Children.Add(container);
+			backToCallBar.Children.Add(container);
 			Image receiverWhite = new Image { Source = "ReceiverWhite.png", HeightRequest = 15, WidthRequest = 15, BackgroundColor = Colors.DialpadButtonDialBackground, };
 			container.Children.Add(receiverWhite);
 			container.Children.Add(label);
 			container.BackgroundColor = Colors.DialpadButtonDialBackground;
 			TapGestureRecognizer backToCallTapGestureRecognizer = new TapGestureRecognizer();
-			backToCallTapGestureRecognizer.Tapped += Gesture_Tapped;
-			backGround.GestureRecognizers.Add(backToCallTapGestureRecognizer);
-			grid.Children.Add(backGround, 0, row++);
+			backToCallTapGestureRecognizer.Tapped += BackToCall_Tapped;
+			backToCallBar.GestureRecognizers.Add(backToCallTapGestureRecognizer);
+			grid.Children.Add(backToCallBar, 0, row++);
 			connectionStateBar = new BoxView
 			{
 				BackgroundColor = Colors.NetworkStatusConnected,
@@ -244,10 +244,10 @@ namespace CALBEREL.SoldeTor.UI.Views
 			};
 			grid.Children.Add(connectionStateBar, 0, row++);
 
-			int i2 = 0;
+			int tabIndex = 0;
 			foreach (WebViewUI webView in ChildTabs)
 			{
-				webView.TranslationX = i2++ * screenWidth - index * screenWidth;
+				webView.TranslationX = tabIndex++ * screenWidth - index * screenWidth;
 				grid.Children.Add(webView, 0, row);
 			}
 			if (VersionInformation.Instance.CheckServiceVersion(ServiceVersions.GetState))
@@ -276,7 +276,7 @@ namespace CALBEREL.SoldeTor.UI.Views
 			Content = grid;
 		}
 
-		void Gesture_Tapped(object sender, EventArgs e)
+		void BackToCall_Tapped(object sender, EventArgs e)
 		{
 			NavigationManager.Instance.DisplayViewSoftphone(true);
 		}
