@@ -2010,7 +2010,7 @@ namespace CALBEREL.SoldeTor
                         var placeholders = new Dictionary<string, string>
                         {
                             ["TargetTab"] = ((int)Tabs.JournalItems).ToString(),
-                            ["MessageType"] = ((int)pnType).ToString(),
+                            ["MessageType"] = pnType.ToString(),
                             ["EntityId"] = messageId
                         };
 

@@ -799,7 +799,7 @@ namespace FM.IceLink.Android
                     // framework's ticks. A failed call, meaning a nonzero status, leaves -1.
                     if (audioRecord.GetTimestamp(timestamp, AudioTimebase.Monotonic) == 0)
                     {
-                        systemTimestamp = (long)timestamp.NanoTime / Constants.NanosecondsPerTick;
+                        systemTimestamp = timestamp.NanoTime / Constants.NanosecondsPerTick;
                     }
                 }
 

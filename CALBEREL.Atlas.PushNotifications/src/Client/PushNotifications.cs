@@ -74,7 +74,7 @@ namespace CALBEREL.Atlas.PushNotifications.Client
         /// <summary>
         /// Background kinds sit at bits 16 and 17, outside All, so they are selected separately.
         /// </summary>
-        [EnumMember]AllBackground = (int)(CallAnnouncement | CallSignalling),
+        [EnumMember]AllBackground = CallAnnouncement | CallSignalling,
         [EnumMember]IncomingMessage = (1 << 18),
         [EnumMember]ReadMessage = (1 << 19),
         [EnumMember]TextMessage = (1 << 20),

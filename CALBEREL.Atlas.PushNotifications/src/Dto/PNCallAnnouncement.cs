@@ -101,7 +101,7 @@ namespace CALBEREL.Atlas.PushNotifications.Dto
                                 return phoneNumber;
                         }
 
-                        return (long) 0;
+                        return 0;
                     })
                     .ToArray();
 

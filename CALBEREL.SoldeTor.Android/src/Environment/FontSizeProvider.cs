@@ -13,42 +13,42 @@ namespace CALBEREL.SoldeTor.Android.Environment
             switch (garvenixFontSize)
             {
                 case Base.GarveNixFontSize.XtraSmall:
-                    return (int)8 - 2;
+                    return 8 - 2;
 
                 case Base.GarveNixFontSize.Small:
-                    return (int)10 - 2;
+                    return 10 - 2;
 
                 case Base.GarveNixFontSize.Medium:
-                    return (int)12 - 2;
+                    return 12 - 2;
 
                 case Base.GarveNixFontSize.Large:
-                    return (int)14 - 2;
+                    return 14 - 2;
 
                 case Base.GarveNixFontSize.XtraLarge:
-                    return (int)16 - 2;
+                    return 16 - 2;
 
                 case Base.GarveNixFontSize.Larger:
-                    return (int)18 - 2;
+                    return 18 - 2;
 
                 case Base.GarveNixFontSize.Larger8:
-                    return (int)20 - 2;
+                    return 20 - 2;
 
                 case Base.GarveNixFontSize.Largest:
-                    return (int)22 - 2;
+                    return 22 - 2;
 
                 case Base.GarveNixFontSize.Largest10:
-                    return (int)24 - 2;
+                    return 24 - 2;
 
                 case Base.GarveNixFontSize.Largest12:
-                    return (int)26 - 2;
+                    return 26 - 2;
 
                 case Base.GarveNixFontSize.Largest14:
                     // Largest14 is 26, the same base as Largest12 but without the reduction.
-                    return (int)26;
+                    return 26;
 
                 default:
                     // Any size not listed gets 14 + 2 = 16.
-                    return (int)14 + 2;
+                    return 14 + 2;
             }
         }
     }

@@ -25,12 +25,12 @@ namespace CALBEREL.SoldeTor.Graphics
                 {
                     dstHeight = maxSize;
                     // The cast truncates. For example, 1280 * 1000 / 3000 = 426.67 becomes 426.
-                    dstWidth = (int)((float)maxSize * (float)width / height);
+                    dstWidth = (int)(maxSize * (float)width / height);
                 }
                 else
                 {
                     dstWidth = maxSize;
-                    dstHeight = (int)((float)maxSize * (float)height / width);
+                    dstHeight = (int)(maxSize * (float)height / width);
                 }
             }
             else

@@ -98,7 +98,7 @@ namespace CALBEREL.SoldeTor.Net
             {
                 // ExecuteFailed rethrows when no failure callback is given, and this catch drops
                 // that exception so a server that cannot be reached is ignored.
-                this.Execute(apiUri, apiMethod, (object)null, (Action)null, (Action<Exception>)null);
+                this.Execute(apiUri, apiMethod, null, null, null);
             }
             catch
             {
@@ -110,7 +110,7 @@ namespace CALBEREL.SoldeTor.Net
             // Behaviour if it's not possible to reach server: ignore
             try
             {
-                this.Execute(apiUri, apiMethod, body, (Action)null, (Action<Exception>)null);
+                this.Execute(apiUri, apiMethod, body, null, null);
             }
             catch
             {
@@ -128,7 +128,7 @@ namespace CALBEREL.SoldeTor.Net
             {
                 // The failure callback may be null here, in which case a synchronous failure is
                 // swallowed like in the overloads above.
-                this.Execute(apiUri, apiMethod, (object)null, onExecuteSucceeded, onExecuteFailed, includeClientCredentials);
+                this.Execute(apiUri, apiMethod, null, onExecuteSucceeded, onExecuteFailed, includeClientCredentials);
             }
             catch
             {

@@ -197,7 +197,7 @@ namespace CALBEREL.SoldeTor.UI.Decorators
             animation.Commit(image,
                              nameof(ShowDefaultLayoutFit),
                              16,
-                             (uint)SoldeTor.Base.UI.ANIMATION_GENERAL_LENGTH,
+                             Base.UI.ANIMATION_GENERAL_LENGTH,
                              Easing.CubicOut);
         }
 
@@ -214,7 +214,7 @@ namespace CALBEREL.SoldeTor.UI.Decorators
             animation.Commit(image,
                              nameof(ShowDefaultLayoutZoomed),
                              16,
-                             (uint)SoldeTor.Base.UI.ANIMATION_GENERAL_LENGTH,
+                             Base.UI.ANIMATION_GENERAL_LENGTH,
                              Easing.CubicOut,
                              (p1, p2) =>
                              {
@@ -259,7 +259,7 @@ namespace CALBEREL.SoldeTor.UI.Decorators
             animation.Commit(image,
                              nameof(ShowPage),
                              16,
-                             (uint)SoldeTor.Base.UI.ANIMATION_GENERAL_LENGTH,
+                             Base.UI.ANIMATION_GENERAL_LENGTH,
                              Easing.CubicOut,
                              (p1, p2) =>
                              {
@@ -338,7 +338,7 @@ namespace CALBEREL.SoldeTor.UI.Decorators
                         animation.Commit(image,
                                          "ImageLoaded",
                                          16,
-                                         (uint)SoldeTor.Base.UI.ANIMATION_GENERAL_LENGTH,
+                                         Base.UI.ANIMATION_GENERAL_LENGTH,
                                          Easing.CubicOut);
                     });
                 }
@@ -427,7 +427,7 @@ namespace CALBEREL.SoldeTor.UI.Decorators
                     animation.Commit(image,
                                      "AutoPanning",
                                      16,
-                                     (uint)SoldeTor.Base.UI.ANIMATION_GENERAL_LENGTH,
+                                     Base.UI.ANIMATION_GENERAL_LENGTH,
                                      Easing.CubicOut);
                 }
             }
@@ -518,7 +518,7 @@ namespace CALBEREL.SoldeTor.UI.Decorators
                 animation.Commit(image,
                                  "AutoPanning",
                                  16,
-                                 (uint)SoldeTor.Base.UI.ANIMATION_AUTOPANNING_LENGTH,
+                                 Base.UI.ANIMATION_AUTOPANNING_LENGTH,
                                  Easing.CubicOut);
             }
         }

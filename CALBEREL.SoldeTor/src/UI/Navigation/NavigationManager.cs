@@ -46,14 +46,14 @@ namespace CALBEREL.SoldeTor.UI.Navigation
 
     static NavigationManager()
     {
-      NavigationManager.instance = (INavigationManager) new NavigationManager();
+      NavigationManager.instance = new NavigationManager();
     }
 
     private NavigationManager()
     {
       this.currentViewType = ViewTypes.Unknown;
       this.currentViewTypeMain = ViewTypes.Unknown;
-      this.navigationStack = (ObservableCollection<Element>) null;
+      this.navigationStack = null;
       this.ConnectionState = ConnectionStates.Connected;
     }
 
@@ -86,7 +86,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         // The message is sent before the field changes, and only on a real change, so listeners
         // are not flooded with repeats.
         if (this.currentViewType != value)
-          MessagingCenter.Send<INavigationManager, ViewTypes>((INavigationManager) this, Messages.MESSAGE_VIEWTYPECHANGED, value);
+          MessagingCenter.Send<INavigationManager, ViewTypes>(this, Messages.MESSAGE_VIEWTYPECHANGED, value);
         this.currentViewType = value;
       }
     }
@@ -149,7 +149,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       {
         // Some main pages provide their own INavigation, and that one is used in preference to the
         // page's built-in navigation. This property throws if MainPage is null.
-        return Application.Current.MainPage is IViewCustomNavigation mainPage ? mainPage.CustomNavigation : (INavigation) Application.Current.MainPage.Navigation;
+        return Application.Current.MainPage is IViewCustomNavigation mainPage ? mainPage.CustomNavigation : Application.Current.MainPage.Navigation;
       }
     }
 
@@ -159,7 +159,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       {
         // The continuation is marshalled back onto the UI context. The try block only guards the
         // synchronous start; a fault inside the task is not caught here.
-        NavigationManager.Instance.PopToRootAsync().ContinueWith((Action<Task>) (t => NavigationManager.Instance.InitTab()), TaskScheduler.FromCurrentSynchronizationContext());
+        NavigationManager.Instance.PopToRootAsync().ContinueWith(t => NavigationManager.Instance.InitTab(), TaskScheduler.FromCurrentSynchronizationContext());
       }
       catch
       {
@@ -168,7 +168,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
 
     public Task<string> DisplayActionSheetAddPhoneNumber(string phoneNumber)
     {
-      return this.CurrentView.DisplayActionSheet(string.Format(Texts.ActionSheet_AddPhoneNumber_Title, (object) phoneNumber), Texts.Cancel, (string) null, new string[2]
+      return this.CurrentView.DisplayActionSheet(string.Format(Texts.ActionSheet_AddPhoneNumber_Title, phoneNumber), Texts.Cancel, null, new string[2]
       {
         Texts.ActionSheet_AddPhoneNumber_NewContact,
         Texts.ActionSheet_AddPhoneNumber_ExistingContact
@@ -187,11 +187,11 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         buttons.Add(Texts.ActionSheet_Attachment_Clipboard);
       if (Device.Instance.CameraAvailable)
         buttons.Add(Texts.ActionSheet_Attachment_PhotoVideoTake);
-      buttons.AddRange((IEnumerable<string>) new string[1]
+      buttons.AddRange(new string[1]
       {
         Texts.ActionSheet_Attachment_PhotoVideoPick
       });
-      return this.CurrentView.DisplayActionSheet(Texts.ActionSheet_Attachment_Title, Texts.Cancel, (string) null, buttons.ToArray());
+      return this.CurrentView.DisplayActionSheet(Texts.ActionSheet_Attachment_Title, Texts.Cancel, null, buttons.ToArray());
     }
 
     public Task<string> DisplayActionSheetChat(Conversation conversation)
@@ -210,18 +210,18 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         if ((conversation.Flags & 1) == 1 && ((conversation.Flags & 2) != 2 || (conversation.Flags & 8) != 8))
           buttons.Add(Texts.ActionSheet_MoreGroupChat_SetupMeeting);
       }
-      return this.CurrentView.DisplayActionSheet(Texts.More, Texts.Cancel, (string) null, buttons.ToArray());
+      return this.CurrentView.DisplayActionSheet(Texts.More, Texts.Cancel, null, buttons.ToArray());
     }
 
     public Task<string> DisplayActionSheetGroupChat(Conversation conversation)
     {
       List<string> buttons = new List<string>()
       {
-        (string) ((conversation.Flags & 2) == 2 ? Texts.ActionSheet_MoreMeeting_QuitMeeting : Texts.ActionSheet_MoreGroupChat_QuitGroupChat)
+         (conversation.Flags & 2) == 2 ? Texts.ActionSheet_MoreMeeting_QuitMeeting : Texts.ActionSheet_MoreGroupChat_QuitGroupChat
       };
       if (conversation.IsActiveModerator && (conversation.Flags & 64) == 0 && ((conversation.Flags & 1) == 1 && ((conversation.Flags & 2) != 2 || (conversation.Flags & 8) != 8)))
         buttons.Add(Texts.ActionSheet_MoreGroupChat_SetupMeeting);
-      return this.CurrentView.DisplayActionSheet(Texts.More, Texts.Cancel, (string) null, buttons.ToArray());
+      return this.CurrentView.DisplayActionSheet(Texts.More, Texts.Cancel, null, buttons.ToArray());
     }
 
     public Task<string> DisplayActionSheetJournalItem()
@@ -234,7 +234,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       // remains as an option.
       if (App.ModelLicenses.Contains(ModelFeatures.Chat) && App.ModelFeatures.Contains(ModelFeatures.Chat))
         buttons.Insert(0, Texts.ActionSheet_MoreJournalItem_NewChat);
-      return this.CurrentView.DisplayActionSheet(Texts.More, Texts.Cancel, (string) null, buttons.ToArray());
+      return this.CurrentView.DisplayActionSheet(Texts.More, Texts.Cancel, null, buttons.ToArray());
     }
 
     public Task<string> DisplayActionSheetMeeting(Meeting meeting)
@@ -246,12 +246,12 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         buttons.Add(Texts.ActionSheet_MoreMeeting_LeaveMeeting);
       if (meeting.IsActiveModerator)
         buttons.Add(Texts.ActionSheet_MoreMeeting_QuitMeeting);
-      return this.CurrentView.DisplayActionSheet(Texts.More, Texts.Cancel, (string) null, buttons.ToArray());
+      return this.CurrentView.DisplayActionSheet(Texts.More, Texts.Cancel, null, buttons.ToArray());
     }
 
     public Task<string> DisplayActionSheetShareActionsImage()
     {
-      return this.CurrentView.DisplayActionSheet(Texts.More, Texts.Cancel, (string) null, new string[3]
+      return this.CurrentView.DisplayActionSheet(Texts.More, Texts.Cancel, null, new string[3]
       {
         Texts.ActionSheet_MoreShareAction_Copy,
         Texts.ActionSheet_MoreShareAction_Save,
@@ -261,7 +261,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
 
     public Task<string> DisplayActionSheetShareActionsText()
     {
-      return this.CurrentView.DisplayActionSheet(Texts.More, Texts.Cancel, (string) null, new string[2]
+      return this.CurrentView.DisplayActionSheet(Texts.More, Texts.Cancel, null, new string[2]
       {
         Texts.ActionSheet_MoreShareAction_Copy,
         Texts.ActionSheet_MoreShareAction_Share
@@ -289,14 +289,14 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         // then MainPage is replaced. Navigation observation must be re-bound after the
         // replacement, because the stack it watches belongs to the new NavigationPage.
         this.SetCurrentView(NavigationManager.GetBackgroundPage());
-        this.RaiseOnUnload((object) currentViewMain);
+        this.RaiseOnUnload(currentViewMain);
         NavigationPage navigationPage;
-        Application.Current.MainPage = (Page) (navigationPage = new NavigationPage(this.CurrentView));
+        Application.Current.MainPage = navigationPage = new NavigationPage(this.CurrentView);
         navigationPage.BackgroundColor = Colors.PageBackground;
         navigationPage.BarBackgroundColor = Colors.BarBackground;
         navigationPage.BarTextColor = Colors.BarText;
         this.ObserveNavigation();
-        this.RaiseOnShown((object) this.CurrentView);
+        this.RaiseOnShown(CurrentView);
       }
       // On Android the background and connect screens pan the window when the soft keyboard opens.
       // The main view uses resize mode instead.
@@ -313,7 +313,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         return Task.FromResult<bool>(true);
       try
       {
-        this.SetCurrentView((Page) new ViewChat()
+        this.SetCurrentView(new ViewChat()
         {
           ChatId = chatId,
           FromMeeting = fromMeeting
@@ -322,7 +322,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       }
       catch (Exception ex)
       {
-        LogUncategorized.Instance.Write((Func<string>) (() => "NavigationManager.DisplayViewChat"), ex);
+        LogUncategorized.Instance.Write(() => "NavigationManager.DisplayViewChat", ex);
       }
       return Task.FromResult<bool>(true);
     }
@@ -333,7 +333,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         return Task.FromResult<bool>(true);
       try
       {
-        this.SetCurrentView((Page) new ViewChat()
+        this.SetCurrentView(new ViewChat()
         {
           ChatId = chatId,
           ConferenceDbGuid = conferenceDbGuid,
@@ -343,7 +343,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       }
       catch (Exception ex)
       {
-        LogUncategorized.Instance.Write((Func<string>) (() => "NavigationManager.DisplayViewChat"), ex);
+        LogUncategorized.Instance.Write(() => "NavigationManager.DisplayViewChat", ex);
       }
       return Task.FromResult<bool>(true);
     }
@@ -354,7 +354,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         return Task.FromResult<bool>(true);
       try
       {
-        this.SetCurrentView((Page) new ViewChatAttachment()
+        this.SetCurrentView(new ViewChatAttachment()
         {
           AttachmentId = attachmentId
         });
@@ -362,7 +362,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       }
       catch (Exception ex)
       {
-        LogUncategorized.Instance.Write((Func<string>) (() => "NavigationManager.DisplayViewChatAttachment"), ex);
+        LogUncategorized.Instance.Write(() => "NavigationManager.DisplayViewChatAttachment", ex);
       }
       return Task.FromResult<bool>(true);
     }
@@ -373,7 +373,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         return Task.FromResult<bool>(true);
       try
       {
-        this.SetCurrentView((Page) new ViewChatAttachmentAddPhotoVideo()
+        this.SetCurrentView(new ViewChatAttachmentAddPhotoVideo()
         {
           ChatId = chatId,
           ImageStream = imageStream
@@ -382,11 +382,11 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         // the push has been started, not when it finishes, because ContinueWith yields a
         // Task<Task> that is never unwrapped. CurrentView is set before the delay, so a later
         // SetCurrentView call can change which page gets pushed.
-        return Task.Delay(Base.UI.DELAY_VIEW).ContinueWith<Task>((Func<Task, Task>) (t => this.Navigation.PushAsync(this.CurrentView)), TaskScheduler.FromCurrentSynchronizationContext());
+        return Task.Delay(Base.UI.DELAY_VIEW).ContinueWith<Task>(t => this.Navigation.PushAsync(this.CurrentView), TaskScheduler.FromCurrentSynchronizationContext());
       }
       catch (Exception ex)
       {
-        LogUncategorized.Instance.Write((Func<string>) (() => "NavigationManager.DisplayViewChatAttachmentAddPhotoVideo"), ex);
+        LogUncategorized.Instance.Write(() => "NavigationManager.DisplayViewChatAttachmentAddPhotoVideo", ex);
       }
       return Task.FromResult<bool>(true);
     }
@@ -397,12 +397,12 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         return Task.FromResult<bool>(true);
       try
       {
-        this.SetCurrentView((Page) new ViewChatDetails());
+        this.SetCurrentView(new ViewChatDetails());
         return this.Navigation.PushAsync(this.CurrentView);
       }
       catch (Exception ex)
       {
-        LogUncategorized.Instance.Write((Func<string>) (() => "NavigationManager.DisplayViewChatDetails"), ex);
+        LogUncategorized.Instance.Write(() => "NavigationManager.DisplayViewChatDetails", ex);
       }
       return Task.FromResult<bool>(true);
     }
@@ -431,14 +431,14 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       {
         Page currentViewMain = this.CurrentViewMain;
         this.SetCurrentView(NavigationManager.GetConnectPage(authenticateOnAppearing, authenticateDelay, exception, validationResult));
-        this.RaiseOnUnload((object) currentViewMain);
+        this.RaiseOnUnload(currentViewMain);
         NavigationPage navigationPage;
-        Application.Current.MainPage = (Page) (navigationPage = new NavigationPage(this.CurrentView));
+        Application.Current.MainPage = navigationPage = new NavigationPage(this.CurrentView);
         navigationPage.BackgroundColor = Colors.PageBackground;
         navigationPage.BarBackgroundColor = Colors.BarBackground;
         navigationPage.BarTextColor = Colors.BarText;
         this.ObserveNavigation();
-        this.RaiseOnShown((object) this.CurrentView);
+        this.RaiseOnShown(CurrentView);
       }
       IPlatformElementConfiguration<Xamarin.Forms.PlatformConfiguration.Android, Application> platformConfiguration = Application.Current.On<Xamarin.Forms.PlatformConfiguration.Android>();
       if (platformConfiguration == null)
@@ -452,7 +452,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         return Task.FromResult<bool>(true);
       try
       {
-        this.SetCurrentView((Page) new ViewContact()
+        this.SetCurrentView(new ViewContact()
         {
           ContactId = contactId,
           FromChat = fromChat
@@ -461,7 +461,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       }
       catch (Exception ex)
       {
-        LogUncategorized.Instance.Write((Func<string>) (() => "NavigationManager.DisplayViewContact"), ex);
+        LogUncategorized.Instance.Write(() => "NavigationManager.DisplayViewContact", ex);
       }
       return Task.FromResult<bool>(true);
     }
@@ -484,7 +484,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       }
       catch (Exception ex)
       {
-        LogUncategorized.Instance.Write((Func<string>) (() => "NavigationManager.DisplayViewEasterEgg"), ex);
+        LogUncategorized.Instance.Write(() => "NavigationManager.DisplayViewEasterEgg", ex);
       }
       return Task.FromResult<bool>(true);
     }
@@ -495,12 +495,12 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         return Task.FromResult<bool>(true);
       try
       {
-        this.SetCurrentView((Page) new ViewInfoCallAnnouncement());
-        return Task.Delay(Base.UI.DELAY_VIEW).ContinueWith<Task>((Func<Task, Task>) (t => this.Navigation.PushModalAsync(this.CurrentView)), TaskScheduler.FromCurrentSynchronizationContext());
+        this.SetCurrentView(new ViewInfoCallAnnouncement());
+        return Task.Delay(Base.UI.DELAY_VIEW).ContinueWith<Task>(t => this.Navigation.PushModalAsync(this.CurrentView), TaskScheduler.FromCurrentSynchronizationContext());
       }
       catch (Exception ex)
       {
-        LogUncategorized.Instance.Write((Func<string>) (() => "NavigationManager.DisplayViewInfoCallAnnouncement"), ex);
+        LogUncategorized.Instance.Write(() => "NavigationManager.DisplayViewInfoCallAnnouncement", ex);
       }
       return Task.FromResult<bool>(true);
     }
@@ -511,7 +511,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         return Task.FromResult<bool>(true);
       try
       {
-        this.SetCurrentView((Page) new ViewJournalItem()
+        this.SetCurrentView(new ViewJournalItem()
         {
           JournalItemId = journalItemId
         });
@@ -519,7 +519,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       }
       catch (Exception ex)
       {
-        LogUncategorized.Instance.Write((Func<string>) (() => "NavigationManager.DisplayViewJournalItem"), ex);
+        LogUncategorized.Instance.Write(() => "NavigationManager.DisplayViewJournalItem", ex);
       }
       return Task.FromResult<bool>(true);
     }
@@ -530,7 +530,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         return Task.FromResult<bool>(true);
       try
       {
-        this.SetCurrentView((Page) new ViewJournalItemMessageFax()
+        this.SetCurrentView(new ViewJournalItemMessageFax()
         {
           JournalItemId = journalItemId
         });
@@ -538,7 +538,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       }
       catch (Exception ex)
       {
-        LogUncategorized.Instance.Write((Func<string>) (() => "NavigationManager.DisplayViewJournalItemMessageFax"), ex);
+        LogUncategorized.Instance.Write(() => "NavigationManager.DisplayViewJournalItemMessageFax", ex);
       }
       return Task.FromResult<bool>(true);
     }
@@ -551,15 +551,15 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       {
         if (this.IsModalView)
         {
-          this.SetCurrentView((Page) new ViewLoggingModal());
+          this.SetCurrentView(new ViewLoggingModal());
           return this.Navigation.PushModalAsync(this.CurrentView);
         }
-        this.SetCurrentView((Page) new ViewLogging());
+        this.SetCurrentView(new ViewLogging());
         return this.Navigation.PushAsync(this.CurrentView);
       }
       catch (Exception ex)
       {
-        LogUncategorized.Instance.Write((Func<string>) (() => "NavigationManager.DisplayViewLogging"), ex);
+        LogUncategorized.Instance.Write(() => "NavigationManager.DisplayViewLogging", ex);
       }
       return Task.FromResult<bool>(true);
     }
@@ -570,12 +570,12 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         return Task.FromResult<bool>(true);
       try
       {
-        this.SetCurrentView((Page) new ViewConnectionTest());
+        this.SetCurrentView(new ViewConnectionTest());
         return this.Navigation.PushAsync(this.CurrentView);
       }
       catch (Exception ex)
       {
-        LogUncategorized.Instance.Write((Func<string>) (() => "NavigationManager.DisplayViewConnectionTest"), ex);
+        LogUncategorized.Instance.Write(() => "NavigationManager.DisplayViewConnectionTest", ex);
       }
       return Task.FromResult<bool>(true);
     }
@@ -586,16 +586,16 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         return Task.FromResult<bool>(true);
       try
       {
-        this.SetCurrentView((Page) new ViewLogin()
+        this.SetCurrentView(new ViewLogin()
         {
           Exception = exception
         });
         // The login screen is pushed modally without animation after DELAY_VIEW.
-        return Task.Delay(Base.UI.DELAY_VIEW).ContinueWith<Task>((Func<Task, Task>) (t => this.Navigation.PushModalAsync(this.CurrentView, false)), TaskScheduler.FromCurrentSynchronizationContext());
+        return Task.Delay(Base.UI.DELAY_VIEW).ContinueWith<Task>(t => this.Navigation.PushModalAsync(this.CurrentView, false), TaskScheduler.FromCurrentSynchronizationContext());
       }
       catch (Exception ex)
       {
-        LogUncategorized.Instance.Write((Func<string>) (() => "NavigationManager.DisplayViewLogin (Exception)"), ex);
+        LogUncategorized.Instance.Write(() => "NavigationManager.DisplayViewLogin (Exception)", ex);
       }
       return Task.FromResult<bool>(true);
     }
@@ -606,15 +606,15 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         return Task.FromResult<bool>(true);
       try
       {
-        this.SetCurrentView((Page) new ViewLogin()
+        this.SetCurrentView(new ViewLogin()
         {
           ValidationResult = validationResult
         });
-        return Task.Delay(Base.UI.DELAY_VIEW).ContinueWith<Task>((Func<Task, Task>) (t => this.Navigation.PushModalAsync(this.CurrentView, false)), TaskScheduler.FromCurrentSynchronizationContext());
+        return Task.Delay(Base.UI.DELAY_VIEW).ContinueWith<Task>(t => this.Navigation.PushModalAsync(this.CurrentView, false), TaskScheduler.FromCurrentSynchronizationContext());
       }
       catch (Exception ex)
       {
-        LogUncategorized.Instance.Write((Func<string>) (() => "NavigationManager.DisplayViewLogin (FRWCredentialsValidationResult)"), ex);
+        LogUncategorized.Instance.Write(() => "NavigationManager.DisplayViewLogin (FRWCredentialsValidationResult)", ex);
       }
       return Task.FromResult<bool>(true);
     }
@@ -625,7 +625,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         return Task.FromResult<bool>(true);
       try
       {
-        this.SetCurrentView((Page) new ViewLoginScan()
+        this.SetCurrentView(new ViewLoginScan()
         {
           DisplayButtonCancel = true
         });
@@ -633,7 +633,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       }
       catch (Exception ex)
       {
-        LogUncategorized.Instance.Write((Func<string>) (() => "NavigationManager.DisplayViewLoginScan"), ex);
+        LogUncategorized.Instance.Write(() => "NavigationManager.DisplayViewLoginScan", ex);
       }
       return Task.FromResult<bool>(true);
     }
@@ -647,26 +647,26 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         // check fails, the stack is popped to the root before the tab is initialised again.
         List<ViewChat> existingViews = this.GetExistingViews<ViewChat>();
         if (existingViews.Any<ViewChat>())
-          ChatsManager.Instance.ChatExists(existingViews[0].ChatId, (Action<ChatExistsResponse>) (chatExistsResponse =>
+          ChatsManager.Instance.ChatExists(existingViews[0].ChatId, chatExistsResponse =>
           {
             if (chatExistsResponse.ChatExists)
               NavigationManager.Instance.InitTab(false);
             else
               this.ChatClose();
-          }), (Action<Exception>) (exception => this.ChatClose()));
+          }, exception => this.ChatClose());
         else
           NavigationManager.Instance.InitTab();
       }
       else
       {
         Page currentViewMain = this.CurrentViewMain;
-        this.SetCurrentView((Page) new ViewMain());
-        this.RaiseOnUnload((object) currentViewMain);
+        this.SetCurrentView(new ViewMain());
+        this.RaiseOnUnload(currentViewMain);
         // ViewMain becomes MainPage directly and is not wrapped in a NavigationPage, so its own
         // custom navigation is what the Navigation property returns.
         Application.Current.MainPage = this.CurrentView;
         this.ObserveNavigation();
-        this.RaiseOnShown((object) this.CurrentView);
+        this.RaiseOnShown(CurrentView);
       }
       if ((platformConfiguration = Application.Current.On<Xamarin.Forms.PlatformConfiguration.Android>()) == null)
         return;
@@ -679,7 +679,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         return Task.FromResult<bool>(true);
       try
       {
-        this.SetCurrentView((Page) new ViewMeeting()
+        this.SetCurrentView(new ViewMeeting()
         {
           MeetingId = meetingId
         });
@@ -687,7 +687,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       }
       catch (Exception ex)
       {
-        LogUncategorized.Instance.Write((Func<string>) (() => "NavigationManager.DisplayViewMeeting"), ex);
+        LogUncategorized.Instance.Write(() => "NavigationManager.DisplayViewMeeting", ex);
       }
       return Task.FromResult<bool>(true);
     }
@@ -698,7 +698,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         return Task.FromResult<bool>(true);
       try
       {
-        this.SetCurrentView((Page) new ViewMembers()
+        this.SetCurrentView(new ViewMembers()
         {
           ViewType = viewType,
           Tab = tab
@@ -707,7 +707,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       }
       catch (Exception ex)
       {
-        LogUncategorized.Instance.Write((Func<string>) (() => "NavigationManager.DisplayViewMembers"), ex);
+        LogUncategorized.Instance.Write(() => "NavigationManager.DisplayViewMembers", ex);
       }
       return Task.FromResult<bool>(true);
     }
@@ -718,7 +718,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         return Task.FromResult<bool>(true);
       try
       {
-        this.SetCurrentView((Page) new ViewPresence()
+        this.SetCurrentView(new ViewPresence()
         {
           DisplayPatterns = displayPatterns
         });
@@ -726,7 +726,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       }
       catch (Exception ex)
       {
-        LogUncategorized.Instance.Write((Func<string>) (() => "NavigationManager.DisplayViewPresence"), ex);
+        LogUncategorized.Instance.Write(() => "NavigationManager.DisplayViewPresence", ex);
       }
       return Task.FromResult<bool>(true);
     }
@@ -737,12 +737,12 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         return Task.FromResult<bool>(true);
       try
       {
-        this.SetCurrentView((Page) new ViewCallForwarding());
+        this.SetCurrentView(new ViewCallForwarding());
         return this.Navigation.PushAsync(this.CurrentView);
       }
       catch (Exception ex)
       {
-        LogUncategorized.Instance.Write((Func<string>) (() => "NavigationManager.DisplayViewCallForwarding"), ex);
+        LogUncategorized.Instance.Write(() => "NavigationManager.DisplayViewCallForwarding", ex);
       }
       return Task.FromResult<bool>(true);
     }
@@ -757,7 +757,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         // must already have set a BindingContext of this exact type.
         ViewConsultation viewConsultation = new ViewConsultation();
         ((ViewModelConsultation) viewConsultation.BindingContext).Relayer = relayer;
-        this.SetCurrentView((Page) viewConsultation);
+        this.SetCurrentView(viewConsultation);
         // This sets pan mode for the consultation screen. Nothing here restores resize mode; that
         // only happens the next time DisplayViewMain runs.
         IPlatformElementConfiguration<Xamarin.Forms.PlatformConfiguration.Android, Application> platformConfiguration = Application.Current.On<Xamarin.Forms.PlatformConfiguration.Android>();
@@ -767,7 +767,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       }
       catch (Exception ex)
       {
-        LogUncategorized.Instance.Write((Func<string>) (() => "NavigationManager.DisplayViewConsultation"), ex);
+        LogUncategorized.Instance.Write(() => "NavigationManager.DisplayViewConsultation", ex);
       }
       return Task.FromResult<bool>(true);
     }
@@ -780,12 +780,12 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       {
         ViewConsultationContactDetail contactDetail = new ViewConsultationContactDetail();
         ((ViewModelConsultationContactDetail) contactDetail.BindingContext).Relayer = relayer;
-        this.SetCurrentView((Page) contactDetail);
+        this.SetCurrentView(contactDetail);
         return this.PushCurrentViewAsSoftphoneModal();
       }
       catch (Exception ex)
       {
-        LogUncategorized.Instance.Write((Func<string>) (() => "NavigationManager.DisplayViewConsultationContactDetail"), ex);
+        LogUncategorized.Instance.Write(() => "NavigationManager.DisplayViewConsultationContactDetail", ex);
       }
       return Task.FromResult<bool>(true);
     }
@@ -800,7 +800,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         BarBackgroundColor = Colors.SoftPhoneBackground,
         BarTextColor = Colors.SoftphoneInfoColor
       };
-      return this.Navigation.PushModalAsync((Page) element, animated);
+      return this.Navigation.PushModalAsync(element, animated);
     }
 
     public Task DisplayViewReminder(
@@ -813,7 +813,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         return Task.FromResult<bool>(true);
       try
       {
-        this.SetCurrentView((Page) new ViewReminder()
+        this.SetCurrentView(new ViewReminder()
         {
           ReminderId = reminderId,
           ContactId = contactId,
@@ -824,7 +824,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       }
       catch (Exception ex)
       {
-        LogUncategorized.Instance.Write((Func<string>) (() => "NavigationManager.DisplayViewReminder"), ex);
+        LogUncategorized.Instance.Write(() => "NavigationManager.DisplayViewReminder", ex);
       }
       return Task.FromResult<bool>(true);
     }
@@ -836,12 +836,12 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       try
       {
         NavigationManager.Instance.HidePastePhoneNumber();
-        this.SetCurrentView((Page) new ViewSettings());
+        this.SetCurrentView(new ViewSettings());
         return this.Navigation.PushAsync(this.CurrentView);
       }
       catch (Exception ex)
       {
-        LogUncategorized.Instance.Write((Func<string>) (() => "NavigationManager.DisplayViewSettings"), ex);
+        LogUncategorized.Instance.Write(() => "NavigationManager.DisplayViewSettings", ex);
       }
       return Task.FromResult<bool>(true);
     }
@@ -854,15 +854,15 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       {
         if (this.IsModalView)
         {
-          this.SetCurrentView((Page) new ViewSettingsDiagnosticModal());
+          this.SetCurrentView(new ViewSettingsDiagnosticModal());
           return this.Navigation.PushModalAsync(this.CurrentView);
         }
-        this.SetCurrentView((Page) new ViewSettingsDiagnostic());
+        this.SetCurrentView(new ViewSettingsDiagnostic());
         return this.Navigation.PushAsync(this.CurrentView);
       }
       catch (Exception ex)
       {
-        LogUncategorized.Instance.Write((Func<string>) (() => "NavigationManager.DisplayViewSettingsDiagnostic"), ex);
+        LogUncategorized.Instance.Write(() => "NavigationManager.DisplayViewSettingsDiagnostic", ex);
       }
       return Task.FromResult<bool>(true);
     }
@@ -887,7 +887,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         if (!replaceMainPage)
           NavigationManager.Instance.HidePastePhoneNumber();
         global::SoldeTor.Softphone.Core.Logging.LogSoftphone.Instance.Info2("Set Current View to Softphone.");
-        this.SetCurrentView((Page) new ViewSoftphoneCall());
+        this.SetCurrentView(new ViewSoftphoneCall());
         if (replaceMainPage)
         {
           global::SoldeTor.Softphone.Core.Logging.LogSoftphone.Instance.Info2("Set Main page to Softphone.");
@@ -895,13 +895,13 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         }
         else
         {
-          global::SoldeTor.Softphone.Core.Logging.LogSoftphone.Instance.Info2(string.Format("Push Modal Softphone. MainPage:{0}", (object) Application.Current.MainPage));
+          global::SoldeTor.Softphone.Core.Logging.LogSoftphone.Instance.Info2(string.Format("Push Modal Softphone. MainPage:{0}", Application.Current.MainPage));
           return this.PushCurrentViewAsSoftphoneModal(animated);
         }
       }
       catch (Exception ex)
       {
-        LogUncategorized.Instance.Write((Func<string>) (() => "NavigationManager.DisplayViewSoftphone"), ex);
+        LogUncategorized.Instance.Write(() => "NavigationManager.DisplayViewSoftphone", ex);
       }
       return Task.FromResult<bool>(true);
     }
@@ -913,12 +913,12 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       try
       {
         NavigationManager.Instance.HidePastePhoneNumber();
-        this.SetCurrentView((Page) new ViewDeveloperSettings(CallService.Instance.Dependencies));
+        this.SetCurrentView(new ViewDeveloperSettings(CallService.Instance.Dependencies));
         return this.Navigation.PushAsync(this.CurrentView);
       }
       catch (Exception ex)
       {
-        LogUncategorized.Instance.Write((Func<string>) (() => "NavigationManager.DisplayViewDeveloperSettings"), ex);
+        LogUncategorized.Instance.Write(() => "NavigationManager.DisplayViewDeveloperSettings", ex);
       }
       return Task.FromResult<bool>(true);
     }
@@ -929,24 +929,24 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         return Task.FromResult<bool>(true);
       try
       {
-        this.SetCurrentView((Page) new ViewSearchContacts());
+        this.SetCurrentView(new ViewSearchContacts());
         return this.Navigation.PushAsync(this.CurrentView);
       }
       catch (Exception ex)
       {
-        LogUncategorized.Instance.Write((Func<string>) (() => "NavigationManager.DisplayViewSearchContacts"), ex);
+        LogUncategorized.Instance.Write(() => "NavigationManager.DisplayViewSearchContacts", ex);
       }
       return Task.FromResult<bool>(true);
     }
 
     public void EvaluateJavascript(string functionName)
     {
-      this.EvaluateJavascript(functionName, (string[]) null, Tabs.All);
+      this.EvaluateJavascript(functionName, null, Tabs.All);
     }
 
     public void EvaluateJavascript(string functionName, Page page)
     {
-      this.EvaluateJavascript(functionName, (string[]) null, page);
+      this.EvaluateJavascript(functionName, null, page);
     }
 
     public void EvaluateJavascript(string functionName, string[] args, Page page, bool force = false)
@@ -961,7 +961,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
 
     public void EvaluateJavascript(string functionName, Tabs tabs)
     {
-      this.EvaluateJavascript(functionName, (string[]) null, tabs);
+      this.EvaluateJavascript(functionName, null, tabs);
     }
 
     public void EvaluateJavascript(string functionName, string[] args)
@@ -976,7 +976,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         return;
       // Modal pages are visited before pages on the navigation stack. Inside the tabbed main page,
       // only child tabs whose Id overlaps the tabs flag mask are called.
-      foreach (Page page in navigation.ModalStack.Concat<Page>((IEnumerable<Page>) navigation.NavigationStack))
+      foreach (Page page in navigation.ModalStack.Concat<Page>(navigation.NavigationStack))
       {
         if (!(page is Xamarin.Forms.TabbedPage tabbedPage))
         {
@@ -1005,7 +1005,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         // The continuation does not test the status that was fetched; it reads cached device
         // permissions instead. The inner async lambda is not awaited through Unwrap, so a failure
         // inside it escapes both the await and the catch.
-        await Device.Instance.GetCallAnnouncementStatusAsync().ContinueWith<Task>((Func<Task<AuthorizationStatus>, Task>) (async authorizationStatusTask =>
+        await Device.Instance.GetCallAnnouncementStatusAsync().ContinueWith<Task>(async authorizationStatusTask =>
         {
           if (this.BasedOnPlatformShouldDisplayConfirmation() && VersionInformation.Instance.CheckServiceVersion(ServiceVersions.CallAnnouncement) && !CALBEREL.SoldeTor.Settings.Settings.HideInfoCallAnnouoncement)
           {
@@ -1015,11 +1015,11 @@ namespace CALBEREL.SoldeTor.UI.Navigation
             // once, whatever answer the user gives.
             CALBEREL.SoldeTor.Settings.Settings.HideInfoCallAnnouoncement = true;
           }
-        }));
+        });
       }
       catch (Exception ex)
       {
-        LogUncategorized.Instance.Write((Func<string>) (() => "NavigationManager.RequestForCallerIdPermission"), ex);
+        LogUncategorized.Instance.Write(() => "NavigationManager.RequestForCallerIdPermission", ex);
       }
     }
 
@@ -1049,7 +1049,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       INavigation navigation = this.Navigation;
       if (navigation == null)
         return views;
-      foreach (Page page in navigation.ModalStack.Concat<Page>((IEnumerable<Page>) navigation.NavigationStack))
+      foreach (Page page in navigation.ModalStack.Concat<Page>(navigation.NavigationStack))
       {
         if (page is T view)
           views.Add(view);
@@ -1059,7 +1059,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
 
     public void HideKeyboard()
     {
-      MessagingCenter.Send<INavigationManager>((INavigationManager) this, "HideKeyboard");
+      MessagingCenter.Send<INavigationManager>(this, "HideKeyboard");
     }
 
     public void HideListActions()
@@ -1097,34 +1097,34 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       string initialView = App.InitialView;
       PNMessageTypes tabMessageType = App.OpenedWithPushNotificationMessageType;
       string tabMessageId = App.OpenedWithPushNotificationMessageId;
-      LogPushNotifications.Instance.Write((Func<string>) (() => string.Format("NavigationManager.InitTab: handlePushNotificationOrInitialViewFromAppLaunch = [{0}], ", (object) handlePushNotificationOrInitialViewFromAppLaunch) + string.Format("initialTab = [{0}], ", (object) initialTab) + "initialView = [" + (initialView ?? "NULL") + "], " + string.Format("openedWithPushNotificationMessageType = [{0}], ", (object) tabMessageType) + "openedWithPushNotificationMessageId = [" + (tabMessageId ?? "NULL") + "]."));
+      LogPushNotifications.Instance.Write(() => string.Format("NavigationManager.InitTab: handlePushNotificationOrInitialViewFromAppLaunch = [{0}], ", handlePushNotificationOrInitialViewFromAppLaunch) + string.Format("initialTab = [{0}], ", initialTab) + "initialView = [" + (initialView ?? "NULL") + "], " + string.Format("openedWithPushNotificationMessageType = [{0}], ", tabMessageType) + "openedWithPushNotificationMessageId = [" + (tabMessageId ?? "NULL") + "].");
       // With no initial tab set, nothing is selected at all.
       if (initialTab == Tabs.Unknown)
         return;
       if (!handlePushNotificationOrInitialViewFromAppLaunch)
       {
-        LogPushNotifications.Instance.Write((Func<string>) (() => string.Format("NavigationManager.InitTab: selecting tab [{0}] without data.", (object) initialTab)));
+        LogPushNotifications.Instance.Write(() => string.Format("NavigationManager.InitTab: selecting tab [{0}] without data.", initialTab));
         this.SelectTab(initialTab);
       }
       else if (tabMessageType != PNMessageTypes.Unknown)
       {
-        LogPushNotifications.Instance.Write((Func<string>) (() => string.Format("NavigationManager.InitTab: selecting tab [{0}] with data ", (object) initialTab) + "(push notification message identifier) [" + (tabMessageId ?? "NULL") + "]."));
+        LogPushNotifications.Instance.Write(() => string.Format("NavigationManager.InitTab: selecting tab [{0}] with data ", initialTab) + "(push notification message identifier) [" + (tabMessageId ?? "NULL") + "].");
         // Tabs are selected only after popping to the root, so the tab that receives the
         // push-notification data is visible and not covered by a detail page.
-        this.PopToRootAsync().ContinueWith((Action<Task>) (t => this.SelectTab(initialTab, tabMessageId)), TaskScheduler.FromCurrentSynchronizationContext());
+        this.PopToRootAsync().ContinueWith(t => this.SelectTab(initialTab, tabMessageId), TaskScheduler.FromCurrentSynchronizationContext());
       }
       else if (!string.IsNullOrEmpty(initialView))
       {
-        LogPushNotifications.Instance.Write((Func<string>) (() => string.Format("NavigationManager.InitTab: selecting tab [{0}] with data (initial view) [{1}].", (object) initialTab, (object) (initialView ?? "NULL"))));
+        LogPushNotifications.Instance.Write(() => string.Format("NavigationManager.InitTab: selecting tab [{0}] with data (initial view) [{1}].", initialTab, initialView ?? "NULL"));
         // "Presence" is the only initial view that is handled. Any other value, or an already open
         // presence view, does nothing.
         if (!(initialView == "Presence") || this.CurrentViewType == ViewTypes.Presence)
           return;
-        this.PopToRootAsync().ContinueWith((Action<Task>) (t => this.SelectTab(initialTab, "DisplayViewPresence")), TaskScheduler.FromCurrentSynchronizationContext());
+        this.PopToRootAsync().ContinueWith(t => this.SelectTab(initialTab, "DisplayViewPresence"), TaskScheduler.FromCurrentSynchronizationContext());
       }
       else
       {
-        LogPushNotifications.Instance.Write((Func<string>) (() => string.Format("NavigationManager.InitTab: selecting tab [{0}] without data.", (object) initialTab)));
+        LogPushNotifications.Instance.Write(() => string.Format("NavigationManager.InitTab: selecting tab [{0}] without data.", initialTab));
         this.SelectTab(initialTab);
       }
     }
@@ -1136,7 +1136,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       // Private reflection hook: the Xamarin.Forms navigation stack is reached through a private
       // field named "_list". If it is missing, observation is silently skipped, so the
       // shown/unload callbacks that stack changes drive stop firing and no error is raised.
-      if ((field = stack.GetType().GetTypeInfo().GetDeclaredField("_list")) == (FieldInfo) null)
+      if ((field = stack.GetType().GetTypeInfo().GetDeclaredField("_list")) == null)
         return;
       // Each time MainPage is replaced, a new navigation stack exists. The handler is detached
       // from the previous collection first, so an old stack neither keeps this manager attached
@@ -1145,18 +1145,18 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         this.navigationStack.CollectionChanged -= new NotifyCollectionChangedEventHandler(this.NavigationStack_CollectionChanged);
       // The cast assumes the private field holds an ObservableCollection<Element>. Any other type
       // throws InvalidCastException here, and the caller does not catch it.
-      this.navigationStack = (ObservableCollection<Element>) field.GetValue((object) stack);
+      this.navigationStack = (ObservableCollection<Element>) field.GetValue(stack);
       this.navigationStack.CollectionChanged += new NotifyCollectionChangedEventHandler(this.NavigationStack_CollectionChanged);
     }
 
     public void OpenSettings()
     {
-      MessagingCenter.Send<INavigationManager>((INavigationManager) this, "OpenSettings");
+      MessagingCenter.Send<INavigationManager>(this, "OpenSettings");
     }
 
     public void OpenSettingsCallAnnouncement()
     {
-      MessagingCenter.Send<INavigationManager>((INavigationManager) this, "OpenSettingsCallAnnouncement");
+      MessagingCenter.Send<INavigationManager>(this, "OpenSettingsCallAnnouncement");
     }
 
     public Task PopAsync()
@@ -1173,7 +1173,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         this.SetCurrentView(navigation.NavigationStack.ElementAt<Page>(count - 2));
         return navigation.PopAsync();
       }
-      return Task.FromResult<Page>((Page) null);
+      return Task.FromResult<Page>(null);
     }
 
     public Task PopModalAsync(bool animate = true)
@@ -1188,7 +1188,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         this.SetCurrentView(count - 2 < 0 ? navigation.NavigationStack.Last<Page>() : navigation.ModalStack.ElementAt<Page>(count - 2));
         return navigation.PopModalAsync(animate);
       }
-      return Task.FromResult<Page>((Page) null);
+      return Task.FromResult<Page>(null);
     }
 
     public Task PopToRootAsync()
@@ -1216,7 +1216,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         return;
       // The callback is dispatched to the UI thread. An exception thrown by OnShown is rethrown
       // there, whereas OnUnload errors are swallowed.
-      Xamarin.Forms.Device.BeginInvokeOnMainThread((Action) (() =>
+      Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
       {
         try
         {
@@ -1226,14 +1226,14 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         {
           throw;
         }
-      }));
+      });
     }
 
     private void RaiseOnUnload(object sender)
     {
       if (!(sender is IViewUnload viewUnload))
         return;
-      Xamarin.Forms.Device.BeginInvokeOnMainThread((Action) (() =>
+      Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
       {
         try
         {
@@ -1242,7 +1242,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         catch
         {
         }
-      }));
+      });
     }
 
     public void ReloadWebViews(bool onlyReloadIfUninitialized = false)
@@ -1252,7 +1252,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         INavigation navigation = this.Navigation;
         if (navigation == null)
           return;
-        foreach (Page page in navigation.ModalStack.Concat<Page>((IEnumerable<Page>) navigation.NavigationStack))
+        foreach (Page page in navigation.ModalStack.Concat<Page>(navigation.NavigationStack))
         {
           if (page is Xamarin.Forms.TabbedPage tabbedPage)
           {
@@ -1284,7 +1284,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       }
       catch (Exception ex)
       {
-        LogUncategorized.Instance.Write((Func<string>) (() => "NavigationManager.ReloadWebViews"), ex);
+        LogUncategorized.Instance.Write(() => "NavigationManager.ReloadWebViews", ex);
       }
     }
 
@@ -1295,12 +1295,12 @@ namespace CALBEREL.SoldeTor.UI.Navigation
 
     public void SelectChildTab(Tabs tab)
     {
-      MessagingCenter.Send<INavigationManager, Tabs>((INavigationManager) this, Messages.MESSAGE_SELECTCHILDTAB, tab);
+      MessagingCenter.Send<INavigationManager, Tabs>(this, Messages.MESSAGE_SELECTCHILDTAB, tab);
     }
 
     public void SelectTab(Tabs tab, string tabData = null)
     {
-      MessagingCenter.Send<INavigationManager, Tuple<Tabs, string>>((INavigationManager) this, Messages.MESSAGE_SELECTTAB, new Tuple<Tabs, string>(tab, tabData));
+      MessagingCenter.Send<INavigationManager, Tuple<Tabs, string>>(this, Messages.MESSAGE_SELECTTAB, new Tuple<Tabs, string>(tab, tabData));
     }
 
     public void SetConnectionState(ConnectionStates connectionState)
@@ -1308,7 +1308,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       // Repeated states are ignored. Any state other than Connecting is accepted only after
       // initialisation bits 1, 2 and 4 are all set and the server event queue is empty. Until then
       // the change is dropped rather than queued.
-      if (connectionState.Equals((object) this.ConnectionState))
+      if (connectionState.Equals(ConnectionState))
         return;
       if (connectionState != ConnectionStates.Connecting)
       {
@@ -1316,17 +1316,17 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         if ((num & 1) != 1 || (num & 2) != 2 || (num & 4) != 4 || !App.NumberOfServerEventsInQueue.Equals(0))
           return;
       }
-      LogNetworkReachability.Instance.Write((Func<string>) (() => string.Format("NavigationManager.SetConnectionState. connectionState = [{0}].", (object) connectionState)));
+      LogNetworkReachability.Instance.Write(() => string.Format("NavigationManager.SetConnectionState. connectionState = [{0}].", connectionState));
       this.ConnectionState = connectionState;
       App.ExecuteOnState(connectionState);
       // Native views are updated on the UI thread. The JavaScript notification below runs at once
       // on the calling thread, so it can reach the web views before the native views are updated.
-      Xamarin.Forms.Device.BeginInvokeOnMainThread((Action) (() =>
+      Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
       {
         INavigation navigation = this.Navigation;
         if (navigation == null)
           return;
-        foreach (Page page in navigation.ModalStack.Concat<Page>((IEnumerable<Page>) navigation.NavigationStack))
+          foreach (Page page in navigation.ModalStack.Concat<Page>(navigation.NavigationStack))
         {
           if (page is Xamarin.Forms.TabbedPage tabbedPage)
           {
@@ -1339,10 +1339,10 @@ namespace CALBEREL.SoldeTor.UI.Navigation
           else if (page is IViewConnectionState viewConnectionState)
             viewConnectionState.SetConnectionState(this.ConnectionState);
         }
-      }));
+      });
       try
       {
-        LogNetworkReachability.Instance.Write((Func<string>) (() => string.Format("NaviagationManager.SetConnectionState {0}", (object) connectionState)));
+        LogNetworkReachability.Instance.Write(() => string.Format("NaviagationManager.SetConnectionState {0}", connectionState));
         NavigationManager.Instance.EvaluateJavascript("onConnectionStateChanged", new string[1]
         {
           connectionState.ToString()
@@ -1350,7 +1350,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       }
       catch (Exception ex)
       {
-        LogNetworkReachability.Instance.Write((Func<string>) (() => string.Format("NaviagationManager.SetConnectionState: Failed while delivering ConnectionState to WebView. Exception {0}", (object) ex)));
+        LogNetworkReachability.Instance.Write(() => string.Format("NaviagationManager.SetConnectionState: Failed while delivering ConnectionState to WebView. Exception {0}", ex));
       }
     }
 
@@ -1480,7 +1480,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
       }
       catch (Exception ex)
       {
-        LogUncategorized.Instance.Write((Func<string>) (() => "NavigationManager.SetCurrentView"), ex);
+        LogUncategorized.Instance.Write(() => "NavigationManager.SetCurrentView", ex);
       }
       // Menu swipe is enabled only while the main tabbed view is the current page.
       this.SetMenuSwipe(this.CurrentView is ViewMain);
@@ -1488,12 +1488,12 @@ namespace CALBEREL.SoldeTor.UI.Navigation
 
     public void SetMenuSwipe(bool gestureEnabled)
     {
-      MessagingCenter.Instance.Send<INavigationManager, bool>((INavigationManager) this, "SetMenuSwipe", gestureEnabled);
+      MessagingCenter.Instance.Send<INavigationManager, bool>(this, "SetMenuSwipe", gestureEnabled);
     }
 
     public void SetStatusBarStyle(StatusBarStyles statusBarStyle)
     {
-      MessagingCenter.Send<INavigationManager, StatusBarStyles>((INavigationManager) this, Messages.MESSAGE_SETSTATUSBARSTYLE, statusBarStyle);
+      MessagingCenter.Send<INavigationManager, StatusBarStyles>(this, Messages.MESSAGE_SETSTATUSBARSTYLE, statusBarStyle);
     }
 
     public void SetStatusNew(string id, bool isNew = false)
@@ -1502,7 +1502,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         return;
       NavigationManager.Instance.EvaluateJavascript("$.app.setStatusNew", new string[1]
       {
-        JsonConvert.SerializeObject((object) new { id, isNew })
+        JsonConvert.SerializeObject( new { id, isNew })
       }, Tabs.Chats | Tabs.JournalItems);
     }
 
@@ -1512,13 +1512,13 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         return;
       NavigationManager.Instance.EvaluateJavascript("$.app.setStatusUnread", new string[1]
       {
-        JsonConvert.SerializeObject((object) new { id, isUnread })
+        JsonConvert.SerializeObject( new { id, isUnread })
       }, Tabs.Chats | Tabs.JournalItems);
     }
 
     public void ShowMenu(bool showMenu)
     {
-      MessagingCenter.Instance.Send<INavigationManager, bool>((INavigationManager) this, "ShowMenu", showMenu);
+      MessagingCenter.Instance.Send<INavigationManager, bool>(this, "ShowMenu", showMenu);
     }
 
     public void Start(
@@ -1552,7 +1552,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         // A blank white NavigationPage is installed as MainPage before the connect screen. This
         // gives Navigation a valid stack and makes CurrentViewType Unknown until connect takes
         // over.
-        current.MainPage = (Page) new NavigationPage((Page) contentPage2);
+        current.MainPage = new NavigationPage(contentPage2);
         // Reading Instance forces the call service to be created before the connect screen
         // appears.
         CallService _ = CallService.Instance;
@@ -1582,8 +1582,8 @@ namespace CALBEREL.SoldeTor.UI.Navigation
     private static Page GetBackgroundPage()
     {
       ViewBackground element = new ViewBackground();
-      NavigationPage.SetHasNavigationBar((BindableObject) element, false);
-      return (Page) element;
+      NavigationPage.SetHasNavigationBar(element, false);
+      return element;
     }
 
     private static Page GetConnectPage(
@@ -1599,20 +1599,20 @@ namespace CALBEREL.SoldeTor.UI.Navigation
         Exception = exception,
         ValidationResult = validationResult
       };
-      NavigationPage.SetHasNavigationBar((BindableObject) element, false);
-      return (Page) element;
+      NavigationPage.SetHasNavigationBar(element, false);
+      return element;
     }
 
     private static Page GetEasterEggPage()
     {
       ViewEasterEgg element = new ViewEasterEgg();
-      NavigationPage.SetHasNavigationBar((BindableObject) element, false);
-      return (Page) element;
+      NavigationPage.SetHasNavigationBar(element, false);
+      return element;
     }
 
     private void Application_ModalPopped(object sender, ModalPoppedEventArgs e)
     {
-      this.RaiseOnUnload((object) e.Modal);
+      this.RaiseOnUnload(e.Modal);
       INavigation navigation = this.Navigation;
       IReadOnlyList<Page> modalStack = navigation.ModalStack;
       if (modalStack.Count > 0)
@@ -1632,7 +1632,7 @@ namespace CALBEREL.SoldeTor.UI.Navigation
 
     private void Application_ModalPushed(object sender, ModalPushedEventArgs e)
     {
-      this.RaiseOnShown((object) e.Modal);
+      this.RaiseOnShown(e.Modal);
     }
 
     private void CurrentView_Disappearing(object sender, EventArgs e)

@@ -83,7 +83,7 @@ namespace SoldeTor.Softphone.Shared.Softphone2.ConnectionQualityAssessment
             // 34/35. Early samples therefore count fully, and later ones are smoothed over about
             // 35 samples.
             if (_FiltFactCount > 1)
-                unit = (double)(_FiltFactCount - 1) / (double)_FiltFactCount;
+                unit = (_FiltFactCount - 1) / (double)_FiltFactCount;
 
             _FiltFactCount++;
             if (_FiltFactCount > _FiltFactMax)
@@ -91,8 +91,8 @@ namespace SoldeTor.Softphone.Shared.Softphone2.ConnectionQualityAssessment
 
             var avgRoundTripTime = _AvgRoundTripTime;
             var varRoundTripTime = _VarRoundTripTime;
-            _AvgRoundTripTime = unit * _AvgRoundTripTime + (1.0d - unit) * (double)roundTripTime;
-            _VarRoundTripTime = unit * _VarRoundTripTime + (1.0d - unit) * ((double)roundTripTime - _AvgRoundTripTime) * ((double)roundTripTime - _AvgRoundTripTime);
+            _AvgRoundTripTime = unit * _AvgRoundTripTime + (1.0d - unit) * roundTripTime;
+            _VarRoundTripTime = unit * _VarRoundTripTime + (1.0d - unit) * (roundTripTime - _AvgRoundTripTime) * (roundTripTime - _AvgRoundTripTime);
             _MaxRoundTripTime = MathAssistant.Max(roundTripTime, _MaxRoundTripTime);
 
             // Both detectors always return true in the branch that gets here, except that a jump
@@ -178,9 +178,9 @@ namespace SoldeTor.Softphone.Shared.Softphone2.ConnectionQualityAssessment
             {
                 if (buffer[index] > _MaxRoundTripTime)
                     _MaxRoundTripTime = buffer[index];
-                _AvgRoundTripTime += (double)buffer[index];
+                _AvgRoundTripTime += buffer[index];
             }
-            _AvgRoundTripTime /= (double)length;
+            _AvgRoundTripTime /= length;
         }
     }
 

@@ -292,7 +292,7 @@ namespace SoldeTor.Softphone.Shared.Softphone2.ConnectionQualityAssessment
 				var R = 0.0;
 				// Effective delay in ms counts jitter twice plus a fixed 10 ms, e.g. RTT 100 and
 				// jitter 20 give d = 150, so R = 93.2 - 3.75 = 89.45 for non-Opus codecs.
-				var d = 10.0 + (double)(rtt) + ((double)this.Jitter * 2.0);
+				var d = 10.0 + rtt + (Jitter * 2.0);
 				if (d < 160)
 				{
 					R = R0 - (d / 40);
