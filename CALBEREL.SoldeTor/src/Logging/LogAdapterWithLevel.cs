@@ -72,10 +72,8 @@ namespace CALBEREL.SoldeTor.Logging
             // Local time of day only, for example 14:03:07.125; the date is not included.
             string time = now.ToString("HH:mm:ss.fff");
 
-            string logLevel = type;
-
             // Example: "14:03:07.125.Chat.Send:42 (I): sent" for tag Chat, member Send, line 42.
-            string output = $"{time}.{tag}.{callerMemberName}:{callerLineNumber} ({logLevel}): {message}";
+            string output = $"{time}.{tag}.{callerMemberName}:{callerLineNumber} ({type}): {message}";
 
             if (ex == null)
             {

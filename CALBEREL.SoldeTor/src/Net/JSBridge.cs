@@ -780,11 +780,10 @@ namespace CALBEREL.SoldeTor.Net
             
             try
             {
-                var linesquery = query;
                 // Only the last three digits go to the log, which keeps the full number out of it.
                 // For "0891234567" this logs "567"; a number shorter than three characters is
                 // logged whole.
-                var last3digits = linesquery?.Substring(Math.Max(0, linesquery.Length-3));
+                var last3digits = query?.Substring(Math.Max(0, query.Length-3));
                 LogSoftphone.Instance.Info2($"state:{CallService.Instance.CurrentState}, number:{last3digits}");
 
                 if (CallService.Instance.CurrentState != global::SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.MultiStates.MultiState.IDLE)

@@ -181,8 +181,8 @@ namespace CALBEREL.SoldeTor.Net
             try
             {
                 var number = query;
-                var endsWith = number?.Substring(Math.Max(0, number.Length - 3));
-                LogSoftphone.Instance.Info2($"state:{CallService.Instance.CurrentState}, number:{endsWith}");
+                var lastThreeDigits = number?.Substring(Math.Max(0, number.Length - 3));
+                LogSoftphone.Instance.Info2($"state:{CallService.Instance.CurrentState}, number:{lastThreeDigits}");
                 if (CallService.Instance.CurrentState != MultiState.CallDialing)
                 {
                     CallService.Instance.TryToDisconnectSingleCall();

@@ -90,8 +90,7 @@ namespace CALBEREL.SoldeTor.PushNotifications
 
             if (dataDict.ContainsKey("MessageType") && dataDict["MessageType"] != null)
             {
-                var res = Enum.TryParse(dataDict["MessageType"], out PNMessageTypes result);
-                if (res == true)
+                if (Enum.TryParse(dataDict["MessageType"], out PNMessageTypes result))
                 {
                     MessageType = result;
                 }

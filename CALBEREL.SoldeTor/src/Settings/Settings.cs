@@ -52,11 +52,10 @@ namespace CALBEREL.SoldeTor.Settings
             _softphoneUserGuid = GetValueSecure(String.Empty, "SoftphoneUserGuid");
             _softphoneUserToken = GetValueSecure(Token.CreateEmpty(), "SoftphoneUserToken");
             _serviceVersionRaw = GetValueSecure(String.Empty, "ServiceVersionRaw");
-            Guid dummyGuid=System.Guid.Empty;
             // A missing entry falls back to the empty Guid, and an unreadable one fails to parse.
             // Either way a fresh Guid is generated and stored, so a device only gets a new
             // identity when no usable one was saved.
-            if (!Guid.TryParse(GetValueSecure(dummyGuid.ToString(), "DeviceGuid"), out _deviceGuid)||_deviceGuid==Guid.Empty)
+            if (!Guid.TryParse(GetValueSecure(Guid.Empty.ToString(), "DeviceGuid"), out _deviceGuid)||_deviceGuid==Guid.Empty)
             {
                 SetDeviceGuid(Guid.NewGuid());
             }

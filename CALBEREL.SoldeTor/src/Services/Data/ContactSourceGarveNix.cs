@@ -105,8 +105,7 @@ namespace CALBEREL.SoldeTor.Services.Data
             // result wins.
             if (_selfContact == null)
             {
-                var tmp = await Dependencies.ApiClient.GetContactItemLiteAsync(Dependencies.ServerCommunication.UserId).ConfigureAwait(false);
-                _selfContact = tmp;
+                _selfContact = await Dependencies.ApiClient.GetContactItemLiteAsync(Dependencies.ServerCommunication.UserId).ConfigureAwait(false);
             }
 
             return _selfContact;

@@ -47,8 +47,8 @@ namespace CALBEREL.SoldeTor.UI.Behaviors
         private void Button_Pressed(object sender, EventArgs e)
         {
             CancelLongTap();
-            ICommand command = null, c;
-            if ((command = c = ((Xamarin.Forms.Button)sender).Command) is object)
+            ICommand command = null;
+            if ((command = ((Xamarin.Forms.Button)sender).Command) is object)
             {
                 cancellationTokenSource = new CancellationTokenSource();
                 var commandParameter = CommandParameter ?? ((Xamarin.Forms.Button)sender).CommandParameter;

@@ -40,9 +40,9 @@ namespace CALBEREL.SoldeTor.UI.Behaviors
         private void Button_Pressed(object sender, EventArgs e)
         {
             CancelRepetition();
-            System.Windows.Input.ICommand command = null, c;
+            System.Windows.Input.ICommand command = null;
             var commandParameter = ((Xamarin.Forms.Button)sender).CommandParameter;
-            if ((command = c = ((Xamarin.Forms.Button)sender).Command) is object && command.CanExecute(commandParameter))
+            if ((command = ((Xamarin.Forms.Button)sender).Command) is object && command.CanExecute(commandParameter))
             {
                 cancellationTokenSource = new CancellationTokenSource();
                 var token = cancellationTokenSource.Token;

@@ -38,15 +38,13 @@ namespace SoldeTor.Softphone.Shared.Softphone2
         /// </summary>
         public void SetKeepAliveInterval(int interval)
         {
-            Connection a = this;
-
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
             // The field lookup uses the declaring Connection type, so the chain stops quietly if the field
             // cannot be found.
             var PrimaryCoreTransports = (typeof(Connection)
                 .GetField("_PrimaryCoreTransports", flags)
-                ?.GetValue(a) as ICollection);
+                ?.GetValue(this) as ICollection);
 
             // No transports found means nothing is changed and no error is raised.
             if (PrimaryCoreTransports == null)

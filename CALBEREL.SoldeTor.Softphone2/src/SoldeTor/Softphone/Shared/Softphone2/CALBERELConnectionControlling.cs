@@ -31,9 +31,9 @@ namespace SoldeTor.Softphone.Shared.Softphone2
         {
             // The remote description is started first and the role is forced to controlling before
             // its result is awaited.
-            var r = this.SetRemoteDescription(description);
+            var setRemoteDescription = this.SetRemoteDescription(description);
             SetIceRole(IceRole.Controlling);
-            return await r.ToTask().ConfigureAwait(false);
+            return await setRemoteDescription.ToTask().ConfigureAwait(false);
         }
 
         /// <summary>
@@ -42,23 +42,20 @@ namespace SoldeTor.Softphone.Shared.Softphone2
         /// </summary>
         private void SetIceRole(IceRole role)
         {
-            Connection a = this;
             typeof(Connection).GetProperty("IceRole").DeclaringType
                 .GetProperty("IceRole")
-                .SetValue(a, role,
+                .SetValue(this, role,
                     System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance,
                     null, null, null);
         }
 
         private void SetUnbeatableTieBreaker()
         {
-            Connection a = this;
-
             // Throws a NullReferenceException if the library has no private field with this name.
             typeof(Connection)
                 .GetField("_IceTieBreaker",
                     System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .SetValue(a, Int64.MaxValue);
+                .SetValue(this, Int64.MaxValue);
         }
     }
 }
