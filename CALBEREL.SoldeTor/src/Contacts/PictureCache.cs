@@ -121,7 +121,7 @@ namespace CALBEREL.SoldeTor.Contacts
                         // 28800 seconds is eight hours; a stored picture younger than that goes
                         // straight to the UI, while an older or missing one is queued for
                         // refetching.
-                        if (picture != null && DateTime.UtcNow.Subtract(picture.TimeStamp).TotalSeconds <= 28800d)
+                        if (picture != null && DateTime.UtcNow.Subtract(picture.TimeStamp).TotalSeconds <= Base.Contacts.CACHE_TIME_PICTURES)
                         {
                             ResolvedContactPicture(picture.Id, picture.Data);
                         }
@@ -138,7 +138,7 @@ namespace CALBEREL.SoldeTor.Contacts
 
                         picture = await Pictures.Instance.GetPictureAsync(reducedSourceId).ConfigureAwait(false);
 
-                        if (picture != null && DateTime.UtcNow.Subtract(picture.TimeStamp).TotalSeconds <= 28800d)
+                        if (picture != null && DateTime.UtcNow.Subtract(picture.TimeStamp).TotalSeconds <= Base.Contacts.CACHE_TIME_PICTURES)
                         {
                             ResolvedContactPicture(picture.Id, picture.Data);
                         }

@@ -46,7 +46,7 @@ namespace CALBEREL.SoldeTor.Android.Classes.PushNotifications
                 LogSoftphone.Instance.Info2($"Call Activity:{callActivityType}");
 
                 AndroidX.Core.App.NotificationCompat.Builder notificationBuilder =
-                    (type == 1)
+                    (type == TYPE_INCOMING_RINGING)
                     ? LocalNotifications.LocalNotifications.CreateCallNotificationBuilder(NotificationType.RingingCall)
                     : LocalNotifications.LocalNotifications.CreateCallNotificationBuilder(NotificationType.ControlCall);
 
@@ -55,7 +55,7 @@ namespace CALBEREL.SoldeTor.Android.Classes.PushNotifications
                 LogSoftphone.Instance.Info2($"Create notificationBuilder");
 
                 notificationBuilder
-                    .SetSmallIcon(type == 1 ? 2131165752 : 2131165711)
+                    .SetSmallIcon(type == TYPE_INCOMING_RINGING ? 2131165752 : 2131165711)
                     .SetLargeIcon(avatar ?? BitmapFactory.DecodeResource(context.Resources, 2131165739))
                     .SetAutoCancel(true)
                     .SetContentIntent(CallNotificationBuilder.GetContentIntent(context, callActivityType, false))
@@ -68,14 +68,14 @@ namespace CALBEREL.SoldeTor.Android.Classes.PushNotifications
 
                 switch (type)
                 {
-                    case 1:
+                    case TYPE_INCOMING_RINGING:
                         LogSoftphone.Instance.Info2($"Add incoming call notification properties");
 
                         notificationBuilder
                             .SetContentText(GetRingingContentText(context, 2131689697));
                         SoldeTor.Environment.Core.Audio.Instance.PlaySound(SoldeTor.Environment.Core.Sound.Ringing, true);
                         break;
-                    case 3:
+                    case TYPE_ESTABLISHED:
                         LogSoftphone.Instance.Info2($"Add active call notification properties");
 
                         notificationBuilder
@@ -119,7 +119,7 @@ namespace CALBEREL.SoldeTor.Android.Classes.PushNotifications
         {
             LogSoftphone.Instance.Info2($"");
 
-            if (type == 1)
+            if (type == TYPE_INCOMING_RINGING)
             {
                 notificationBuilder.AddAction(CallNotificationBuilder.GetActionWithActivity(context, "ACTION_ACCEPT_CALL", 2131165710, 2131689689, 2131034791, false));
                 notificationBuilder.AddAction(CallNotificationBuilder.GetActionWithService(context, "ACTION_DENY_CALL", 2131165709, 2131689703, 2131034797, false));

@@ -99,7 +99,7 @@ namespace CALBEREL.SoldeTor.DataBase.Chats
         {
             try
             {
-                int top = 50;
+                int top = CALBEREL.SoldeTor.Base.DataBase.MAXIMUM_NUMBER_OF_ATTACHMENTS;
                 // Deletes rows older than the 50th newest TimeStamp. Rows tied with that boundary
                 // are kept, so more than 50 can remain. With 50 or fewer rows nothing is older
                 // than the minimum, and on an empty table MIN is NULL, so nothing is deleted. Any

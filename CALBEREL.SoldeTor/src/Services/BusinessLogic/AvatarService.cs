@@ -237,7 +237,7 @@ namespace CALBEREL.SoldeTor.Services.BusinessLogic
                                 Id = id,
                                 Data = result.ImageData == null
                                     ? String.Empty
-                                    : _pictureSerializer.Serialize(result.ImageData, ImageFormat.jpeg),
+                                    : _pictureSerializer.Serialize(result.ImageData, ServerImageFormat),
                                 TimeStamp = DateTime.UtcNow
                             };
                             PersistToCache(picture);

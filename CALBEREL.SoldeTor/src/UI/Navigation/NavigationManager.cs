@@ -1306,14 +1306,14 @@ namespace CALBEREL.SoldeTor.UI.Navigation
     public void SetConnectionState(ConnectionStates connectionState)
     {
       // Repeated states are ignored. Any state other than Connecting is accepted only after
-      // initialisation bits 1, 2 and 4 are all set and the server event queue is empty. Until then
+      // contacts, journal items and patterns are all loaded and the server event queue is empty. Until then
       // the change is dropped rather than queued.
       if (connectionState.Equals(ConnectionState))
         return;
       if (connectionState != ConnectionStates.Connecting)
       {
-        int num = (int) App.ModelInitializationState;
-        if ((num & 1) != 1 || (num & 2) != 2 || (num & 4) != 4 || !App.NumberOfServerEventsInQueue.Equals(0))
+        ModelInitializationStates state = App.ModelInitializationState;
+        if ((state & ModelInitializationStates.ContactsLoaded) == 0 || (state & ModelInitializationStates.JournalItemsLoaded) == 0 || (state & ModelInitializationStates.PatternsLoaded) == 0 || !App.NumberOfServerEventsInQueue.Equals(0))
           return;
       }
       LogNetworkReachability.Instance.Write(() => string.Format("NavigationManager.SetConnectionState. connectionState = [{0}].", connectionState));

@@ -129,7 +129,7 @@ namespace CALBEREL.SoldeTor.UI.Views
                 // Four half-turns of the sine per pass give two full swings left and right, ending
                 // at zero rotation.
                 Image.Rotation = (repeat * 4) * Math.Sin(value * 4 * Math.PI); ;
-            }, length: Base.UI.ANIMATION_SHAKE_LENGTH / 5, easing: Easing.Linear, finished: null, repeat: () => { return --repeat > 0; });
+            }, length: Base.UI.ANIMATION_SHAKE_LENGTH / (uint)Base.UI.ANIMATION_SHAKE_REPEAT, easing: Easing.Linear, finished: null, repeat: () => { return --repeat > 0; });
         }
 
         protected async void ButtonOK_Clicked(object sender, EventArgs args)
