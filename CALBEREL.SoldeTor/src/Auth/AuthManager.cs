@@ -125,25 +125,25 @@ namespace CALBEREL.SoldeTor.Auth
 				"api/auth/credentials",
 				"POST",
 				new { VersionInformation.Instance.Version },
-				(AuthenticateResponse request) =>
+				(AuthenticateResponse response) =>
 				{
 					// Collect information
 					LogEntriesCollector.Instance.AddLogEntry(LogEntriesCollector.AppStarting_Collection_Key, "End auth ModelApi", "Authenticate", 87);
 
 					// Remember service version.
-					VersionInformation.Instance.ServiceVersion = request.ServiceVersion;
+					VersionInformation.Instance.ServiceVersion = response.ServiceVersion;
 
 					// Remember web api url.
-					ServerCommunicationManagement.Instance.SetWebServiceUrl(ConfigManager.Instance.BuildWebApiUrl(request.WebClientApiUrl));
+					ServerCommunicationManagement.Instance.SetWebServiceUrl(ConfigManager.Instance.BuildWebApiUrl(response.WebClientApiUrl));
 
 					// Check for proper result.					
-					if (request.ValidationResult != FRWCredentialsValidationResult.Authorized)
+					if (response.ValidationResult != FRWCredentialsValidationResult.Authorized)
 					{
 						// Log verbose
 						LogLogin.Instance.Write(() => $"{nameof(AuthManager)}.{nameof(Authenticate)}.Credentials.{nameof(OnAuthenticateFailed)}");
 
 						// Handle with error result.
-						AuthenticateFailed(onAuthenticateFailed, new AuthenticateException(request.ValidationResult));
+						AuthenticateFailed(onAuthenticateFailed, new AuthenticateException(response.ValidationResult));
 					}
 					else
 					{
@@ -154,7 +154,7 @@ namespace CALBEREL.SoldeTor.Auth
 						Device.BeginInvokeOnMainThread(() =>
 						{
 							// Notify callback delegate.
-							onAuthenticateSucceeded?.Invoke(request);
+							onAuthenticateSucceeded?.Invoke(response);
 
 							// Notify callback event handlers.
 							EventHandler<AuthenticateResponse> succeededHandler = OnAuthenticateSucceeded;
@@ -163,7 +163,7 @@ namespace CALBEREL.SoldeTor.Auth
 							if (succeededHandler != null)
 							{
 								foreach (EventHandler<AuthenticateResponse> eventHandle in succeededHandler.GetInvocationList())
-									eventHandle(this, request);
+									eventHandle(this, response);
 							};
 						});
 					} // Else

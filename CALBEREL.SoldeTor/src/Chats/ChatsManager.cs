@@ -93,7 +93,7 @@ namespace CALBEREL.SoldeTor.Chats
 			RestClient.Execute(
 				"api/chats/getstate/" + id.ConvertToBase64(),
 				"GET",
-				(Conversation getMeetingResponse) => onChatStateSucceeded?.Invoke(getMeetingResponse),
+				(Conversation chatStateResponse) => onChatStateSucceeded?.Invoke(chatStateResponse),
 				(exception) => onChatStateFailed?.Invoke(exception),
 				false,
 				true);

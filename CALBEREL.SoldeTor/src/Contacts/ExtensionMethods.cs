@@ -27,26 +27,26 @@ namespace CALBEREL.SoldeTor.Contacts
 				if (displayNameArray.Length > 1)
 				{
 					var result = new List<string>();
-					var maxCount = 0;
+					var wordCount = 0;
 
-					foreach (var stringPlit in displayNameArray)
+					foreach (var word in displayNameArray)
 					{
-						if (!string.IsNullOrEmpty(stringPlit))
+						if (!string.IsNullOrEmpty(word))
 						{
 							// The first non-empty word is reduced to its initial, the second to
 							// its part before any hyphen, and the rest is ignored: "Anna
 							// Maria-Luise Schmidt" gives "A Maria".
-							if ((maxCount += 1).Equals(1))
+							if ((wordCount += 1).Equals(1))
 							{
-								result.Add(stringPlit.Substring(0, 1));
+								result.Add(word.Substring(0, 1));
 							}
 							else
 							{
-								result.Add(stringPlit.Split(new[] { "-" }, StringSplitOptions.None)[0]);
+								result.Add(word.Split(new[] { "-" }, StringSplitOptions.None)[0]);
 							}
 						}
 
-						if (maxCount > 1)
+						if (wordCount > 1)
 						{
 							break;
 						}

@@ -157,7 +157,7 @@ namespace CALBEREL.SoldeTor.Contacts
 
         private void ResolvedContactPicture(string id, string picture)
         {
-            NavigationManager.Instance.EvaluateJavascript("$.app.resolvedContactPicture", new[] { JsonConvert.SerializeObject(new g<string, string>(id, picture)) });
+            NavigationManager.Instance.EvaluateJavascript("$.app.resolvedContactPicture", new[] { JsonConvert.SerializeObject(new ContactPicturePayload<string, string>(id, picture)) });
         }
 
         #endregion

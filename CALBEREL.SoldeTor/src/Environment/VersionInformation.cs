@@ -122,9 +122,9 @@ namespace CALBEREL.SoldeTor.Environment
         {
             if (string.IsNullOrEmpty(version)) return string.Empty;
 
-            List<byte> majorVersion = new List<byte>();
+            List<byte> versionParts = new List<byte>();
 
-            int neededVersions = 3;
+            int partCount = 3;
             string[] parts = version.Split('.');
             if (parts.Length <= 2 || !parts.Take(3).All(v => byte.TryParse(v, out _))) return version;
             byte[] versions = parts.Take(3).Select(v => byte.Parse(v)).ToArray();
@@ -134,15 +134,15 @@ namespace CALBEREL.SoldeTor.Environment
             for (int i = 2; i > 1; i--)
             {
                 if (versions[i] > 0) break;
-                neededVersions--;
+                partCount--;
             }
 
-            for (int j = 0; j < neededVersions; j++)
+            for (int j = 0; j < partCount; j++)
             {
-                majorVersion.Add(versions[j]);
+                versionParts.Add(versions[j]);
             }
 
-            return string.Join(".", majorVersion);
+            return string.Join(".", versionParts);
         }
         #endregion
 

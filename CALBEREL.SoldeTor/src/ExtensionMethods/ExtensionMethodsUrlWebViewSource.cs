@@ -13,14 +13,14 @@ namespace CALBEREL.SoldeTor.ExtensionMethods
         /// </summary>
         public static UrlWebViewSource WithCurrentServiceVersion(this UrlWebViewSource value)
         {
-            int postionServiceBuild = -1;
+            int querySeparatorIndex = -1;
 
-            if (string.IsNullOrWhiteSpace(value?.Url) || (postionServiceBuild = value.Url.LastIndexOfAny(new[] { '&', '?' })) == -1)
+            if (string.IsNullOrWhiteSpace(value?.Url) || (querySeparatorIndex = value.Url.LastIndexOfAny(new[] { '&', '?' })) == -1)
             {
                 return value;
             }
 
-            return new UrlWebViewSource { Url = $"{value.Url.Substring(0, postionServiceBuild + 1)}{VersionInformation.Instance.ServiceVersionRaw}" };
+            return new UrlWebViewSource { Url = $"{value.Url.Substring(0, querySeparatorIndex + 1)}{VersionInformation.Instance.ServiceVersionRaw}" };
         }
     }
 }

@@ -731,7 +731,7 @@ namespace CALBEREL.SoldeTor.Net
                 }
              }
             
-            SetDialButtonState(JSBridgeConverter.ToJSClass(state));
+            SetDialButtonState(JSBridgeConverter.ToDialpadCallButtonState(state));
         }
         
         public void SetDialButtonState(DialpadCallButtonState dialButtonState)
@@ -1550,26 +1550,26 @@ namespace CALBEREL.SoldeTor.Net
                 return;
             }
 
-            var login = query.Split(',');
+            var parts = query.Split(',');
             bool enabled;
 
-            if (!bool.TryParse(login[0], out enabled))
+            if (!bool.TryParse(parts[0], out enabled))
             {
                 return;
             }
 
             var isModerator = false;
 
-            if (login.Length > 1)
+            if (parts.Length > 1)
             {
-                bool.TryParse(login[1], out isModerator);
+                bool.TryParse(parts[1], out isModerator);
             }
 
             var isDialInEnabled = false;
 
-            if (login.Length > 2)
+            if (parts.Length > 2)
             {
-                bool.TryParse(login[2], out isDialInEnabled);
+                bool.TryParse(parts[2], out isDialInEnabled);
             }
 
             viewsChat.Last().SetEnabled(enabled, isModerator, isDialInEnabled);
@@ -1655,7 +1655,7 @@ namespace CALBEREL.SoldeTor.Net
                                                          // sends devices, ModelAnyDeviceStandalone adds the
                                                          // FMC standalone data, and older servers send only
                                                          // the FMC fields.
-                                                         var result2 = JObject.Parse(result.ResultData);
+                                                         var resultData = JObject.Parse(result.ResultData);
 
                                                          if (VersionInformation.Instance.
                                                                                 CheckServiceVersion(ServiceVersions.ModelAnyDevice))
@@ -1665,14 +1665,14 @@ namespace CALBEREL.SoldeTor.Net
                                                                                                           {
                                                                                                               JsonConvert.SerializeObject(new
                                                                                                                                           {
-                                                                                                                                              ContactsLoaded = result2.Value<bool>("ContactsLoaded"),
-                                                                                                                                              Devices = result2.Value<JArray>("Devices"),
+                                                                                                                                              ContactsLoaded = resultData.Value<bool>("ContactsLoaded"),
+                                                                                                                                              Devices = resultData.Value<JArray>("Devices"),
                                                                                                                                               ModelFeatures = App.ModelFeatures,
-                                                                                                                                              JournalItemsLoaded = result2.Value<bool>("JournalItemsLoaded"),
+                                                                                                                                              JournalItemsLoaded = resultData.Value<bool>("JournalItemsLoaded"),
                                                                                                                                               ModelLicenses = App.ModelLicenses,
-                                                                                                                                              PatternsLoaded = result2.Value<bool>("PatternsLoaded"),
+                                                                                                                                              PatternsLoaded = resultData.Value<bool>("PatternsLoaded"),
                                                                                                                                               SearchContacts = Settings.Settings.SearchContacts,
-                                                                                                                                              VDirAdapters = result2.Value<JArray>("VDirAdapters")
+                                                                                                                                              VDirAdapters = resultData.Value<JArray>("VDirAdapters")
                                                                                                                                           })
                                                                                                           },
                                                                                                           tab,
@@ -1687,18 +1687,18 @@ namespace CALBEREL.SoldeTor.Net
                                                                                                           {
                                                                                                               JsonConvert.SerializeObject(new
                                                                                                                                           {
-                                                                                                                                              ContactsLoaded = result2.Value<bool>("ContactsLoaded"),
+                                                                                                                                              ContactsLoaded = resultData.Value<bool>("ContactsLoaded"),
                                                                                                                                               ModelFeatures = App.ModelFeatures,
-                                                                                                                                              FMCAvailable = result2.Value<bool>("FMCAvailable"),
-                                                                                                                                              FMCDisplayNumber = result2.Value<string>("FMCDisplayNumber"),
-                                                                                                                                              FMCFollowMe = result2.Value<bool>("FMCFollowMe"),
-                                                                                                                                              FMCStandalone = result2.Value<bool>("FMCStandalone"),
-                                                                                                                                              FMCStandaloneDevices = result2.Value<JArray>("FMCStandaloneDevices"),
-                                                                                                                                              JournalItemsLoaded = result2.Value<bool>("JournalItemsLoaded"),
+                                                                                                                                              FMCAvailable = resultData.Value<bool>("FMCAvailable"),
+                                                                                                                                              FMCDisplayNumber = resultData.Value<string>("FMCDisplayNumber"),
+                                                                                                                                              FMCFollowMe = resultData.Value<bool>("FMCFollowMe"),
+                                                                                                                                              FMCStandalone = resultData.Value<bool>("FMCStandalone"),
+                                                                                                                                              FMCStandaloneDevices = resultData.Value<JArray>("FMCStandaloneDevices"),
+                                                                                                                                              JournalItemsLoaded = resultData.Value<bool>("JournalItemsLoaded"),
                                                                                                                                               ModelLicenses = App.ModelLicenses,
-                                                                                                                                              PatternsLoaded = result2.Value<bool>("PatternsLoaded"),
+                                                                                                                                              PatternsLoaded = resultData.Value<bool>("PatternsLoaded"),
                                                                                                                                               SearchContacts = Settings.Settings.SearchContacts,
-                                                                                                                                              VDirAdapters = result2.Value<JArray>("VDirAdapters")
+                                                                                                                                              VDirAdapters = resultData.Value<JArray>("VDirAdapters")
                                                                                                                                           })
                                                                                                           },
                                                                                                           tab,
@@ -1711,16 +1711,16 @@ namespace CALBEREL.SoldeTor.Net
                                                                                                           {
                                                                                                               JsonConvert.SerializeObject(new
                                                                                                                                           {
-                                                                                                                                              ContactsLoaded = result2.Value<bool>("ContactsLoaded"),
+                                                                                                                                              ContactsLoaded = resultData.Value<bool>("ContactsLoaded"),
                                                                                                                                               ModelFeatures = App.ModelFeatures,
-                                                                                                                                              FMCAvailable = result2.Value<bool>("FMCAvailable"),
-                                                                                                                                              FMCDisplayNumber = result2.Value<string>("FMCDisplayNumber"),
-                                                                                                                                              FMCFollowMe = result2.Value<bool>("FMCFollowMe"),
-                                                                                                                                              JournalItemsLoaded = result2.Value<bool>("JournalItemsLoaded"),
+                                                                                                                                              FMCAvailable = resultData.Value<bool>("FMCAvailable"),
+                                                                                                                                              FMCDisplayNumber = resultData.Value<string>("FMCDisplayNumber"),
+                                                                                                                                              FMCFollowMe = resultData.Value<bool>("FMCFollowMe"),
+                                                                                                                                              JournalItemsLoaded = resultData.Value<bool>("JournalItemsLoaded"),
                                                                                                                                               ModelLicenses = App.ModelLicenses,
-                                                                                                                                              PatternsLoaded = result2.Value<bool>("PatternsLoaded"),
+                                                                                                                                              PatternsLoaded = resultData.Value<bool>("PatternsLoaded"),
                                                                                                                                               SearchContacts = Settings.Settings.SearchContacts,
-                                                                                                                                              VDirAdapters = result2.Value<JArray>("VDirAdapters")
+                                                                                                                                              VDirAdapters = resultData.Value<JArray>("VDirAdapters")
                                                                                                                                           })
                                                                                                           },
                                                                                                           tab,

@@ -17,7 +17,7 @@ namespace CALBEREL.SoldeTor.Net
         /// </summary>
         /// <param name="state"></param>
         /// <returns></returns>
-        public static DialpadCallButtonState ToJSClass(MultiState state)
+        public static DialpadCallButtonState ToDialpadCallButtonState(MultiState state)
         {
             DialpadCallButtonState newState;
 

@@ -961,7 +961,7 @@ namespace CALBEREL.SoldeTor.Settings
             // value only.
             PropertyChanged?.Invoke(key);
 
-            saveAsync();
+            ScheduleSaveProperties();
         }
 
         /// <summary>
@@ -969,7 +969,7 @@ namespace CALBEREL.SoldeTor.Settings
         /// during that delay are already in the in-memory bag, so they go out with that save. While
         /// the app is paused nothing is scheduled, and a later change triggers the save.
         /// </summary>
-        private static void saveAsync()
+        private static void ScheduleSaveProperties()
         {
             if (App.Paused) { return; }
 

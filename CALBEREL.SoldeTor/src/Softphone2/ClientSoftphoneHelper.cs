@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using WebClientApi.Dto.Configuration.ReplyDtos;
 using SoldeTor.Softphone.Core;
 
-using GUILayout = CALBEREL.SoldeTor.UI.Controls.Relayers;
+using Relayers = CALBEREL.SoldeTor.UI.Controls.Relayers;
 using GarveNixUIManager = CALBEREL.SoldeTor.UI.Navigation.NavigationManager;
 
 namespace CALBEREL.SoldeTor.Softphone2
@@ -49,7 +49,7 @@ namespace CALBEREL.SoldeTor.Softphone2
 
         public Task DisplayViewConsultation()
         {
-            return GarveNixUIManager.Instance.DisplayViewConsultation(GUILayout.Consultation);
+            return GarveNixUIManager.Instance.DisplayViewConsultation(Relayers.Consultation);
         }
 
         /// <summary>
@@ -57,7 +57,7 @@ namespace CALBEREL.SoldeTor.Softphone2
         /// </summary>
         public Task DisplayViewRedirect()
         {
-            return GarveNixUIManager.Instance.DisplayViewConsultation(GUILayout.Redirect);
+            return GarveNixUIManager.Instance.DisplayViewConsultation(Relayers.Redirect);
         }
 
         public int AudioInputFlags

@@ -34,8 +34,8 @@ namespace CALBEREL.SoldeTor.DataBase.SettingsDb
             {
                 // Zero columns means the table is absent, so it is created only then. Errors are
                 // swallowed, leaving the instance usable, with reads returning defaults.
-                var tableCount = this.Connection.GetTableInfo(nameof(Setting)).Count;
-                if (tableCount.Equals(0))
+                var columnCount = this.Connection.GetTableInfo(nameof(Setting)).Count;
+                if (columnCount.Equals(0))
                 {
                     this.Connection.CreateTable<Setting>();
                 }

@@ -4,9 +4,9 @@ namespace CALBEREL.SoldeTor.Contacts
 	/// The JSON payload of a resolved contact picture for the web view: {"Id": ..., "Picture": ...},
 	/// the same shape as the server's PictureChanged event data.
 	/// </summary>
-	internal class g<TId, TPicture>
+	internal class ContactPicturePayload<TId, TPicture>
 	{
-		public g(TId id, TPicture picture)
+		public ContactPicturePayload(TId id, TPicture picture)
 		{
 			Id = id;
 			Picture = picture;
