@@ -36,13 +36,13 @@ namespace CALBEREL.SoldeTor.Android
 
         public bool UseVoiceCommunication => Settings.Settings.UseAndroidVoiceCommunicationOverride ? Settings.Settings.UseAndroidVoiceCommunication : !_isVoiceCommunicationBlacklisted;
 
-        public ConnectionServiceEnabler(ICallService cs, IAudioDeviceSwitchManager audio, ILogWithLevel log)
+        public ConnectionServiceEnabler(ICallService callService, IAudioDeviceSwitchManager audio, ILogWithLevel log)
         {
             _log = log ?? throw new ArgumentNullException(nameof(log));
-            if (cs == null) throw new ArgumentNullException(nameof(cs));
+            if (callService == null) throw new ArgumentNullException(nameof(callService));
             if (audio == null) throw new ArgumentNullException(nameof(audio));
 
-            _telecomSynchronizer = new Lazy<TelecomSynchronizer>(() => new TelecomSynchronizer(cs, _log));
+            _telecomSynchronizer = new Lazy<TelecomSynchronizer>(() => new TelecomSynchronizer(callService, _log));
             _fallbackAudioDeviceSwitcher = new Lazy<FallbackAudioDeviceSwitcher>(() => new FallbackAudioDeviceSwitcher(audio, _log));
 
             SetDefaults();

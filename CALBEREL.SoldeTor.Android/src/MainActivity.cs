@@ -489,8 +489,8 @@ namespace CALBEREL.SoldeTor.Android
     // guarded by a stored user decision so it is not repeated on every registration.
     private async Task CheckSoftphonePermissionsAsync()
     {
-        var callServiceInitialized = await CallService.Instance.GetIsSoftphoneAvailableAsync().ConfigureAwait(false);
-        if (callServiceInitialized is false)
+        var isSoftphoneAvailable = await CallService.Instance.GetIsSoftphoneAvailableAsync().ConfigureAwait(false);
+        if (isSoftphoneAvailable is false)
         {
             LogSoftphone.Instance.Info2("Softphone Mobile is not available. Not checking Softphone permissions.");
             return;
@@ -673,15 +673,15 @@ namespace CALBEREL.SoldeTor.Android
                     // MediaStore with a pending flag.
                     if ((int)global::Android.OS.Build.VERSION.SdkInt < 29 /*Q*/)
                     {
-                        var title2 = mimeType.GetFilenameFromMimeType(false);
+                        var fileTitle = mimeType.GetFilenameFromMimeType(false);
                         var extension = mimeType.GetExtensionFromMimeType();
-                        filename = $"{title2}{extension}";
+                        filename = $"{fileTitle}{extension}";
                         filename = MediaStore.Images.Media.InsertImage(ContentResolver, bitmap, filename, string.Empty);
                     }
                     else
                     {
-                        var title2 = mimeType.GetFilenameFromMimeType(false);
-                        filename = InsertImage(ContentResolver, bitmap, title2);
+                        var fileTitle = mimeType.GetFilenameFromMimeType(false);
+                        filename = InsertImage(ContentResolver, bitmap, fileTitle);
                     }
 
                     // A null result means nothing was saved, so no viewer is opened.
@@ -759,11 +759,11 @@ namespace CALBEREL.SoldeTor.Android
             imageDetails.Put(MediaStore.MediaColumns.RelativePath, environtmentDirectoryPictures);
             imageDetails.Put(MediaStore.MediaColumns.IsPending, 1);
         }
-        var testPathUri = resolver.Insert(MediaStore.Images.Media.ExternalContentUri, imageDetails);
+        var imageUri = resolver.Insert(MediaStore.Images.Media.ExternalContentUri, imageDetails);
         try
         {
-            if (testPathUri == null) throw new IOException("Failed to create new MediaStore record");
-            var stream = resolver.OpenOutputStream(testPathUri);
+            if (imageUri == null) throw new IOException("Failed to create new MediaStore record");
+            var stream = resolver.OpenOutputStream(imageUri);
             if (stream == null) throw new IOException("Failed to get output stream.");
 
             // Quality 100 is ignored for PNG, which is lossless. Compress returns false when the
@@ -771,13 +771,13 @@ namespace CALBEREL.SoldeTor.Android
             if (!bitmap.Compress(global::Android.Graphics.Bitmap.CompressFormat.Png, 100, stream))
                 throw new IOException("Failed to save bitmap.");
 
-            return testPathUri.ToString();
+            return imageUri.ToString();
         }
         catch (IOException)
         {
             // Removes the half-created MediaStore row so a failed save leaves no empty image
             // entry, then rethrows so HandleMessageShare shows its error alert.
-            if (testPathUri != null) resolver.Delete(testPathUri, null, null);
+            if (imageUri != null) resolver.Delete(imageUri, null, null);
             throw;
         }
         finally
@@ -788,7 +788,7 @@ namespace CALBEREL.SoldeTor.Android
             {
                 imageDetails.Clear();
                 imageDetails.Put(MediaStore.MediaColumns.IsPending, 0);
-                resolver.Update(testPathUri, imageDetails, null, null);
+                resolver.Update(imageUri, imageDetails, null, null);
             }
         }
     }

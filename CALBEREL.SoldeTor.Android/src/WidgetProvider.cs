@@ -95,9 +95,9 @@ namespace CALBEREL.SoldeTor.Android
 				int viewId = (int)typeof(Resource.Id).GetField("widget" + action + "button").GetValue(null);
 				// Request code 0 is shared by every button. The intents differ only by action,
 				// which is enough to keep their PendingIntents distinct.
-				var intent = PendingIntent.GetBroadcast(context, 0, new Intent(action, null, context, typeof(WidgetProvider)), PendingIntentFlags.Immutable);
+				var pendingIntent = PendingIntent.GetBroadcast(context, 0, new Intent(action, null, context, typeof(WidgetProvider)), PendingIntentFlags.Immutable);
 
-				remoteViews.SetOnClickPendingIntent(viewId, intent);
+				remoteViews.SetOnClickPendingIntent(viewId, pendingIntent);
 			}
 
 			return remoteViews;

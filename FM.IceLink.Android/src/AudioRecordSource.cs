@@ -486,7 +486,7 @@ namespace FM.IceLink.Android
                 this.source = source;
             }
 
-            public override void OnReceive(Context arg0, Intent arg1)
+            public override void OnReceive(Context context, Intent intent)
             {
                 source.ForceTimestampReset = true;
             }

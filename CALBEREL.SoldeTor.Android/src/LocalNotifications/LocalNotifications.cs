@@ -275,9 +275,9 @@ namespace CALBEREL.SoldeTor.Android.LocalNotifications
 		{
 			try
 			{
-				var notification = RingtoneManager.GetDefaultUri(RingtoneType.Notification);
-				var r = RingtoneManager.GetRingtone(global::Android.App.Application.Context, notification);
-				r.Play();
+				var soundUri = RingtoneManager.GetDefaultUri(RingtoneType.Notification);
+				var ringtone = RingtoneManager.GetRingtone(global::Android.App.Application.Context, soundUri);
+				ringtone.Play();
 			}
 			catch
 			{ }

@@ -38,9 +38,9 @@ namespace CALBEREL.SoldeTor.Android.Net
       string country = null;
       string company = null;
       string phoneMobilePrivate = null;
-      string phoneMobileCompany = null;
+      string phoneCompany = null;
       string phoneMobile = null;
-      string phoneMobileOther = null;
+      string phoneOther = null;
       string phonePrivate = null;
       string email = null;
       string email2 = null;
@@ -69,9 +69,9 @@ namespace CALBEREL.SoldeTor.Android.Net
         if ((phone = c.Phones.FirstOrDefault(p => p.Type == PhoneType.Mobile)) != null)
           phoneMobilePrivate = phone.Number;
         if ((phone = c.Phones.FirstOrDefault(p => p.Type == PhoneType.Work)) != null)
-          phoneMobileCompany = phone.Number;
+          phoneCompany = phone.Number;
         if ((phone = c.Phones.FirstOrDefault(p => p.Type == PhoneType.Other)) != null)
-          phoneMobileOther = phone.Number;
+          phoneOther = phone.Number;
       }
       if (c.Organizations != null)
       {
@@ -82,19 +82,19 @@ namespace CALBEREL.SoldeTor.Android.Net
       // Work mail becomes the first address and home mail the second.
       if (c.Emails != null)
       {
-        Email emailPrivate = null;
-        if ((emailPrivate = c.Emails.FirstOrDefault(e => (e.Type == EmailType.Home))) != null)
-          email2 = emailPrivate.Address;
-        if ((emailPrivate = c.Emails.FirstOrDefault(e => (e.Type == EmailType.Work))) != null)
-          email = emailPrivate.Address;
+        Email emailEntry = null;
+        if ((emailEntry = c.Emails.FirstOrDefault(e => (e.Type == EmailType.Home))) != null)
+          email2 = emailEntry.Address;
+        if ((emailEntry = c.Emails.FirstOrDefault(e => (e.Type == EmailType.Work))) != null)
+          email = emailEntry.Address;
       }
 
       var contact = new ContactCls
       {
         City = city,
-        CnoCompany = phoneMobileCompany,
+        CnoCompany = phoneCompany,
         CnoMobile = phoneMobilePrivate,
-        CnoOther = phoneMobileOther,
+        CnoOther = phoneOther,
         CnoPrivate = phonePrivate,
         Company = company,
         Country = country,

@@ -111,7 +111,7 @@ namespace CALBEREL.SoldeTor.Android.Telephony
             // the caller's synchronization context.
             Task.Delay(CALBEREL.SoldeTor.Base.UI.DELAY_ALERT_CALLANNOUNCEMENT, alertDialogCancellationTokenSource.Token).ContinueWith((t) =>
             {
-                this.ShowToast(identificationEntry);
+                this.ShowIdentificationDialog(identificationEntry);
             }, CancellationToken.None, TaskContinuationOptions.OnlyOnRanToCompletion, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
@@ -123,7 +123,7 @@ namespace CALBEREL.SoldeTor.Android.Telephony
                 return input.Substring(0, 3) + ending;
         }
 
-        void ShowToast(IdentificationEntry identificationEntry)
+        void ShowIdentificationDialog(IdentificationEntry identificationEntry)
         {
             // The authorization is checked again after the delay.
             if (Device.Instance.CallAnnouncement != AuthorizationStatus.Authorized)
@@ -199,7 +199,7 @@ namespace CALBEREL.SoldeTor.Android.Telephony
             }
             catch (Exception ex)
             {
-                LogPushNotifications.Instance.Write(() => $"GarveNixPhoneStateListener.ShowToast: failed to display call partner info", ex);
+                LogPushNotifications.Instance.Write(() => $"GarveNixPhoneStateListener.ShowIdentificationDialog: failed to display call partner info", ex);
             }
         }
     }

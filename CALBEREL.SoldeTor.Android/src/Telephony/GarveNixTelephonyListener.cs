@@ -120,7 +120,7 @@ namespace CALBEREL.SoldeTor.Android.Telephony
             // caller's thread.
             Task.Delay(CALBEREL.SoldeTor.Base.UI.DELAY_ALERT_CALLANNOUNCEMENT, alertDialogCancellationTokenSource.Token).ContinueWith((t) =>
             {
-                this.ShowToast(identificationEntry);
+                this.ShowIdentificationDialog(identificationEntry);
             }, CancellationToken.None, TaskContinuationOptions.OnlyOnRanToCompletion, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
@@ -132,7 +132,7 @@ namespace CALBEREL.SoldeTor.Android.Telephony
                 return input.Substring(0, 3) + ending;
         }
 
-        void ShowToast(IdentificationEntry identificationEntry)
+        void ShowIdentificationDialog(IdentificationEntry identificationEntry)
         {
             // The authorization is checked again because it may have changed during the delay.
             if (Device.Instance.CallAnnouncement != AuthorizationStatus.Authorized)
@@ -210,7 +210,7 @@ namespace CALBEREL.SoldeTor.Android.Telephony
             }
             catch (Exception ex)
             {
-                LogPushNotifications.Instance.Write(() => $"GarveNixPhoneStateListener.ShowToast: failed to display call partner info", ex);
+                LogPushNotifications.Instance.Write(() => $"GarveNixPhoneStateListener.ShowIdentificationDialog: failed to display call partner info", ex);
             }
         }
 

@@ -23,7 +23,7 @@ namespace CALBEREL.SoldeTor.Android.Classes.Environment
                 throw new Xamarin.Essentials.PermissionException("No Camera permission");
             }
 
-            if (Platform.CurrentActivity is IActivityResultProvider<int> apiRequester)
+            if (Platform.CurrentActivity is IActivityResultProvider<int> resultProvider)
             {
                 var intent = new Intent(MediaStore.ActionImageCapture);
 
@@ -45,7 +45,7 @@ namespace CALBEREL.SoldeTor.Android.Classes.Environment
                 intent.AddFlags(ActivityFlags.GrantReadUriPermission);
                 intent.AddFlags(ActivityFlags.GrantWriteUriPermission);
 
-                await apiRequester.StartActivityAndGetResultAsync(CameraPhotoCapture.requestCodeMediaCapture, intent);
+                await resultProvider.StartActivityAndGetResultAsync(CameraPhotoCapture.requestCodeMediaCapture, intent);
 
                 return new Xamarin.Essentials.FileResult(tmpFile.AbsolutePath);
             }

@@ -197,14 +197,14 @@ namespace CALBEREL.SoldeTor.Android.Classes.PushNotifications
 
         private static NotificationCompat.Action GetActionWithActivity(Context context, string action, int iconResId, int titleResId, int colorId, bool boldStyle = false)
         {
-            Intent serviceIntent = new Intent(context, CallNotificationBuilder.GetCallActivity());
-            serviceIntent.SetAction(action);
+            Intent activityIntent = new Intent(context, CallNotificationBuilder.GetCallActivity());
+            activityIntent.SetAction(action);
 
             PendingIntent pendingIntent =
                 PendingIntent.GetActivity(
                     context,
                     1,
-                    serviceIntent,
+                    activityIntent,
                     PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable
                 );
 
@@ -225,9 +225,9 @@ namespace CALBEREL.SoldeTor.Android.Classes.PushNotifications
         {
             if (colorRes != 0)
             {
-                Color red = new Color(context.GetColor(colorRes));
+                Color color = new Color(context.GetColor(colorRes));
                 SpannableString spannableString = new SpannableString(context.GetText(stringRes));
-                spannableString.SetSpan(new ForegroundColorSpan(red), 0, spannableString.Length(), SpanTypes.ExclusiveExclusive);
+                spannableString.SetSpan(new ForegroundColorSpan(color), 0, spannableString.Length(), SpanTypes.ExclusiveExclusive);
                 if (boldStyle)
                 {
                     spannableString.SetSpan(new StyleSpan(global::Android.Graphics.TypefaceStyle.Bold), 0, spannableString.Length(), SpanTypes.ExclusiveExclusive);

@@ -16,25 +16,25 @@ namespace CALBEREL.SoldeTor.Android.UI.Controls
         {
             if (base.GetCellCore(item, convertView, parent, context) is Xamarin.Forms.Platform.Android.BaseCellView view)
             {
-                LinearLayout relativeLayout = null;
+                LinearLayout textLayout = null;
 
                 // setup your cell's view, note that this method will be called each page load. Creating new views will have a performance penalty.
                 if (view.ChildCount > 1 && view.GetChildAt(1) is LinearLayout)
                 {
-                    relativeLayout = (LinearLayout)view.GetChildAt(1);
+                    textLayout = (LinearLayout)view.GetChildAt(1);
 
                     TextView textView = null;
-                    if (relativeLayout.ChildCount > 0 && relativeLayout.GetChildAt(0) is TextView)
+                    if (textLayout.ChildCount > 0 && textLayout.GetChildAt(0) is TextView)
                     {
-                        textView = (TextView)relativeLayout.GetChildAt(0);
+                        textView = (TextView)textLayout.GetChildAt(0);
                         textView.TextSize = FontSizeProvider.Instance.GetFontSize(GarveNixFontSize.VeryLarge);
                     }
 
-                    TextView textView1 = null;
-                    if (textView != null && relativeLayout.ChildCount > 1 && relativeLayout.GetChildAt(1) is TextView)
+                    TextView detailTextView = null;
+                    if (textView != null && textLayout.ChildCount > 1 && textLayout.GetChildAt(1) is TextView)
                     {
-                        textView1 = (TextView)relativeLayout.GetChildAt(1);
-                        textView1.TextSize = FontSizeProvider.Instance.GetFontSize(GarveNixFontSize.VeryLarge);
+                        detailTextView = (TextView)textLayout.GetChildAt(1);
+                        detailTextView.TextSize = FontSizeProvider.Instance.GetFontSize(GarveNixFontSize.VeryLarge);
                     }
                 }
 

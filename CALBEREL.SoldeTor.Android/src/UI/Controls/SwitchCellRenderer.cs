@@ -18,13 +18,13 @@ namespace CALBEREL.SoldeTor.Android.UI.Controls
         {
             if (base.GetCellCore(item, convertView, parent, context) is Xamarin.Forms.Platform.Android.SwitchCellView view)
             {
-                LinearLayout relativeLayout = null;
+                LinearLayout textLayout = null;
 
                 if (view.ChildCount > 1 && view.GetChildAt(1) is LinearLayout)
                 {
-                    relativeLayout = (LinearLayout)view.GetChildAt(1);
+                    textLayout = (LinearLayout)view.GetChildAt(1);
 
-                    if (relativeLayout.ChildCount > 0 && relativeLayout.GetChildAt(0) is TextView textView)
+                    if (textLayout.ChildCount > 0 && textLayout.GetChildAt(0) is TextView textView)
                     {
                         textView.SetTextColor(Colors.Text.ToAndroid());
                         textView.TextSize = FontSizeProvider.Instance.GetFontSize(GarveNixFontSize.VeryLarge);

@@ -43,10 +43,10 @@ namespace CALBEREL.SoldeTor.Android.UI.Controls
                 try
                 {
                     // get 1st child. two Forms controls as children: (1) image and (2) StackLayout
-                    var relativeLayout = (view as LinearLayout)?.GetChildAt(0) as LinearLayout;
+                    var cellLayout = (view as LinearLayout)?.GetChildAt(0) as LinearLayout;
 
                     // get 2. child -> StackLayout
-                    var stackLayout = relativeLayout?.GetChildAt(1) as LinearLayout;
+                    var stackLayout = cellLayout?.GetChildAt(1) as LinearLayout;
 
                     // set the text size for the lables of the StackLayout
                     (stackLayout?.GetChildAt(0) as TextView)

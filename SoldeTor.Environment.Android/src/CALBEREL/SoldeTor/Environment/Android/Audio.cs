@@ -132,7 +132,7 @@ namespace CALBEREL.SoldeTor.Environment.Android
                 switch (sound)
                 {
                     case Sound.IncomingCallRingTone:
-                        var returnedResult = false;
+                        var ringtoneFailed = false;
                         try
                         {
                             PlayRingTone();
@@ -142,10 +142,10 @@ namespace CALBEREL.SoldeTor.Environment.Android
                             // PlayRingTone throws when there is no system ringtone or a player
                             // step fails. In that case the bundled incoming ringtone is played as
                             // a fallback, using the caller's onRepeat.
-                            returnedResult = true;
+                            ringtoneFailed = true;
                         }
 
-                        if(returnedResult)
+                        if(ringtoneFailed)
                             StartPlayingSound(sound, onRepeat);
                         
                         // Vibration starts whether the system ringtone or the bundled ringtone was
@@ -184,16 +184,16 @@ namespace CALBEREL.SoldeTor.Environment.Android
             try
             {
                 Log.Info("");
-                global::Android.Net.Uri notification = null;
+                global::Android.Net.Uri ringtoneUri = null;
                 try
                 {
-                    notification = RingtoneManager.GetDefaultUri(RingtoneType.Ringtone);
+                    ringtoneUri = RingtoneManager.GetDefaultUri(RingtoneType.Ringtone);
                 }
                 catch (Exception e)
                 {
                     Log?.Error(e, "error in RingtoneManager.GetDefaultUri");
                 }
-                if (notification == null)
+                if (ringtoneUri == null)
                 {
                     throw new Exception("Native ringtone not found");
                 }
@@ -202,7 +202,7 @@ namespace CALBEREL.SoldeTor.Environment.Android
                 _softPhoneTonePlayer = new MediaPlayer();
                 try
                 {
-                    _softPhoneTonePlayer.SetDataSource(global::Android.App.Application.Context, notification);
+                    _softPhoneTonePlayer.SetDataSource(global::Android.App.Application.Context, ringtoneUri);
                 }
                 catch (Exception e)
                 {
@@ -269,7 +269,7 @@ namespace CALBEREL.SoldeTor.Environment.Android
                         Log?.Error(e, "error in AudioManager.Mode");
                         throw;
                     }
-                    _softPhoneTonePlayer.Prepared += MMediaPlayer_Prepared;
+                    _softPhoneTonePlayer.Prepared += SoftPhoneTonePlayer_Prepared;
                     try
                     {
                         // Playback starts from the Prepared handler, not from here. That handler
@@ -299,7 +299,7 @@ namespace CALBEREL.SoldeTor.Environment.Android
                 // The handler is removed before the player is disposed. Otherwise a pending
                 // Prepared event could start a player that is being stopped.
                 if (_softPhoneTonePlayer != null)
-                    _softPhoneTonePlayer.Prepared -= MMediaPlayer_Prepared;
+                    _softPhoneTonePlayer.Prepared -= SoftPhoneTonePlayer_Prepared;
                 Vibration.Cancel();
 
                 if (AudioManager.Mode == Mode.Ringtone)
@@ -311,7 +311,7 @@ namespace CALBEREL.SoldeTor.Environment.Android
             }
         }
 
-        private void MMediaPlayer_Prepared(object sender, EventArgs e)
+        private void SoftPhoneTonePlayer_Prepared(object sender, EventArgs e)
         {
             try
             {
@@ -319,7 +319,7 @@ namespace CALBEREL.SoldeTor.Environment.Android
                 // Prepare and this callback.
                 if (_softPhoneTonePlayer == null)
                     return;
-                _softPhoneTonePlayer.Prepared -= MMediaPlayer_Prepared;
+                _softPhoneTonePlayer.Prepared -= SoftPhoneTonePlayer_Prepared;
                 _softPhoneTonePlayer.Start();
             }
             catch (Exception ex)
