@@ -511,7 +511,7 @@ public abstract class CallService : ICallService
         if (_eventHubHandler == null && ServerCommunicationManagement.Instance != null)
         {
             _eventHubHandler = new EventHubHandler();
-            _eventHubHandler.InitHubExAsync();
+            _eventHubHandler.InitHubEvents();
             Dependencies.ServerCommunication.ApiInitialized += OnApiInitialized;
             Dependencies.ServerCommunication.ApiIsConnected += OnApiIsConnected;
         }

@@ -31,7 +31,7 @@ namespace SoldeTor.Softphone.Core.Engine
         /// hint: never call distincitve calls directly but use an abstraction which pushes them on an event queue. Otherwise you will get a race condition between
         /// SendAsync and the Response to it.
         /// </summary>        
-        public void InitHubExAsync()
+        public void InitHubEvents()
         {          
             _dependencyResolver.LogSoftphone.Info2("");
 
@@ -56,7 +56,7 @@ namespace SoldeTor.Softphone.Core.Engine
         }
 
         /// <summary>
-        /// Must mirror InitHubExAsync exactly; any handler subscribed there but not removed here
+        /// Must mirror InitHubEvents exactly; any handler subscribed there but not removed here
         /// keeps queuing events after cleanup.
         /// </summary>
         public void CleanHub()
@@ -162,7 +162,7 @@ namespace SoldeTor.Softphone.Core.Engine
         }
 
         /// <summary>
-        /// No hub event is subscribed to this handler in InitHubExAsync, so it is never invoked
+        /// No hub event is subscribed to this handler in InitHubEvents, so it is never invoked
         /// here.
         /// </summary>
         private void HandleHubClosedAsync(Exception error)

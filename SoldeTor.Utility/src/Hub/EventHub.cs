@@ -613,7 +613,7 @@ namespace SoldeTor.Utility.Hub
         private void AttachToDeviceSelectionHubEvents()
         {
             _hub?.On<ActiveDeviceChangedEvent>(ACTIVE_DEVICE_CHANGED_METHOD_NAME, this.HandleHubActiveDeviceChangedEvent);
-            _hub?.On<TelephonyServiceStateChangedEvent>(TELEPHONY_SERVICE_STATE_CHANGED_METHOD_NAME, this.HandleHubCTelephonyServiceStateChangedEvent);
+            _hub?.On<TelephonyServiceStateChangedEvent>(TELEPHONY_SERVICE_STATE_CHANGED_METHOD_NAME, this.HandleHubTelephonyServiceStateChangedEvent);
         }
 
         private void AttachToPresenceHubEvents()
@@ -1077,9 +1077,9 @@ namespace SoldeTor.Utility.Hub
             });
         }
 
-        private void HandleHubCTelephonyServiceStateChangedEvent(ClientApiDtos.TelephonyServiceStateChangedEvent e)
+        private void HandleHubTelephonyServiceStateChangedEvent(ClientApiDtos.TelephonyServiceStateChangedEvent e)
         {
-            this._log.Info($"{nameof(this.HandleHubCTelephonyServiceStateChangedEvent)} new state:{e.State}");
+            this._log.Info($"{nameof(this.HandleHubTelephonyServiceStateChangedEvent)} new state:{e.State}");
             this.TelephonyServiceStateChanged?.Invoke();
         }
 

@@ -209,8 +209,8 @@ namespace SoldeTor.Utility.Server
         /// </summary>
         public static DateTime FromUnixTime(long unixTimestamp)
         {
-            var c = new DateTime(1970, 1, 1, 0, 0, 0);
-            return c.AddMilliseconds(unixTimestamp);
+            var epoch = new DateTime(1970, 1, 1, 0, 0, 0);
+            return epoch.AddMilliseconds(unixTimestamp);
         }
 
         /// <summary>

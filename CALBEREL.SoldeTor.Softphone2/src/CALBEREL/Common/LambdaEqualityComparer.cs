@@ -41,12 +41,12 @@ namespace CALBEREL.Common
     class LambdaEqualityComparer<TSource> : IEqualityComparer<TSource>
     {
         private readonly Func<TSource, TSource, bool> _equals;
-        private readonly Func<TSource, int> _haschcode;
+        private readonly Func<TSource, int> _hashCode;
 
         public LambdaEqualityComparer(Func<TSource, TSource, bool> equals, Func<TSource, int> hashcode = null)
         {
             _equals = equals;
-            _haschcode = hashcode;
+            _hashCode = hashcode;
         }
 
         public bool Equals(TSource x, TSource y)
@@ -62,8 +62,8 @@ namespace CALBEREL.Common
         public int GetHashCode(TSource obj)
         {
             // A given hash function also receives null items.
-            if (_haschcode != null)
-                return _haschcode(obj);
+            if (_hashCode != null)
+                return _hashCode(obj);
             else if (obj == null) return 0;
             else return 1;
         }

@@ -265,7 +265,7 @@ namespace CALBEREL.SoldeTor.Softphone2
             }
         }
 
-        public async Task ResetConnectionAsync(LocalMedia localMedia = null, AecContext aecContext = null, IEnumerable<StunTurnServerDto> stunTurnServers = null, bool userWifiOnly = true)
+        public async Task ResetConnectionAsync(LocalMedia localMedia = null, AecContext aecContext = null, IEnumerable<StunTurnServerDto> stunTurnServers = null, bool useWifiIpOnly = true)
         {
             await _connectionLock.WaitAsync().ConfigureAwait(false);
             try
@@ -320,7 +320,7 @@ namespace CALBEREL.SoldeTor.Softphone2
                 _connectionQualityLogger.Stop();
                 // The new connection and its events are in place before the old one is detached
                 // and closed, so the call always holds a usable connection object.
-                _connection = ConnectionFactory.CreateConnection(localMedia, remoteMedia, Service.UsedIpVersions, iceServers, currentConnection.TrickleIcePolicy, userWifiOnly);
+                _connection = ConnectionFactory.CreateConnection(localMedia, remoteMedia, Service.UsedIpVersions, iceServers, currentConnection.TrickleIcePolicy, useWifiIpOnly);
                 AttachConnectionEvents(_connection);
                 // Attach a new connection quality logger.
                 _connectionQualityLogger = new ConnectionQualityLogger(_connection, _remoteMedia, _roundTripTimeFilter, LogSoftphone.Instance, Id, ShortId);

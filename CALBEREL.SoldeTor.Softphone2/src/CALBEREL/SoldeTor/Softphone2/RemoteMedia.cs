@@ -79,10 +79,10 @@ namespace CALBEREL.SoldeTor.Softphone2
     /// </summary>
     public class SpeakerStats
     {
-        public SpeakerStats(int bufferSize = -1, int bufferdSize = -1, int underrunCount = -1, int overrunCount = -1)
+        public SpeakerStats(int bufferSize = -1, int bufferedSize = -1, int underrunCount = -1, int overrunCount = -1)
         {
             this.BufferSize = bufferSize;
-            this.BufferedSize = bufferdSize;
+            this.BufferedSize = bufferedSize;
             this.UnderrunCount = underrunCount;
             this.OverrunCount = overrunCount;
         }

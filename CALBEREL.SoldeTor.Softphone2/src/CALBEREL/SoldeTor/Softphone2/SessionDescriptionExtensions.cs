@@ -33,15 +33,15 @@ namespace CALBEREL.SoldeTor.Softphone2
         /// "1" for the next section. The counter also advances past sections that already have an
         /// id.
         /// </summary>
-        private static void AddMediaStreamIds(this Message a_sdp)
+        private static void AddMediaStreamIds(this Message message)
         {
             try {
-                if (a_sdp == null || a_sdp.MediaDescriptions == null)
+                if (message == null || message.MediaDescriptions == null)
                 {
                     return;
                 }
                 var i = 0;
-                foreach (var md in a_sdp.MediaDescriptions)
+                foreach (var md in message.MediaDescriptions)
                 {
                     if (md != null)
                     {

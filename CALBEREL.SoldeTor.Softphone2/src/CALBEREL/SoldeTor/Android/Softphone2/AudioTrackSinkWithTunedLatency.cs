@@ -219,16 +219,16 @@ namespace CALBEREL.SoldeTor.Android.Softphone2
 			if( _audioTrack.State != AudioTrackState.Initialized )
 				throw new Exception( "Device does not support requested audio format." );
 
-			var contained = _audioTrack.BufferCapacityInFrames;
+			var capacityInFrames = _audioTrack.BufferCapacityInFrames;
 			// Frames per millisecond are derived from the capacity and the maximum in ms; integer
 			// division rounds down.
-			_framesPerMs = contained / AudioBufferMaxSize;
-			_bytePerFrame = maxBufferSize / contained;
+			_framesPerMs = capacityInFrames / AudioBufferMaxSize;
+			_bytePerFrame = maxBufferSize / capacityInFrames;
 
 			try
 			{
 				// Converts the default byte size to frames in proportion to the capacity.
-				int desiredSize = defaultBufferSize * contained / maxBufferSize;
+				int desiredSize = defaultBufferSize * capacityInFrames / maxBufferSize;
 				_audioTrack.SetBufferSizeInFrames( desiredSize );
 
 				if (Build.VERSION.SdkInt >= BuildVersionCodes.S)
@@ -253,7 +253,7 @@ namespace CALBEREL.SoldeTor.Android.Softphone2
 					{
 						// A block is the device's preferred frames per buffer; the tuner is
 						// created only when that property parses to a positive number.
-						_bytePerBlock = maxBufferSize * nFramesPerBuffer / contained;
+						_bytePerBlock = maxBufferSize * nFramesPerBuffer / capacityInFrames;
 						_latencyTuner = new AudioLatencyTuner(_audioTrack, nFramesPerBuffer, _framesPerMs, 8);
 					}
 				}
@@ -293,10 +293,10 @@ namespace CALBEREL.SoldeTor.Android.Softphone2
 			LastUsedSystemTimestamp = frame.SystemTimestamp;
 
 			var buffer = inputBuffer.DataBuffer;
-			var ret = track.Write( buffer.Data, 0, buffer.Length, _writeMode );
-			if (ret > 0)
+			var bytesWritten = track.Write( buffer.Data, 0, buffer.Length, _writeMode );
+			if (bytesWritten > 0)
 			{
-				var frameCount = (uint)(ret / _bytePerFrame);
+				var frameCount = (uint)(bytesWritten / _bytePerFrame);
 
 				_framesWritten += frameCount;
 
@@ -305,8 +305,8 @@ namespace CALBEREL.SoldeTor.Android.Softphone2
 					int overrunBlocks = 0;
 					// In non-blocking mode a partial write leaves bytes unwritten; these count as
 					// overrun blocks, rounded down to whole blocks.
-					if (ret < buffer.Length && _bytePerBlock > 0)
-						overrunBlocks = (buffer.Length - ret) / _bytePerBlock;
+					if (bytesWritten < buffer.Length && _bytePerBlock > 0)
+						overrunBlocks = (buffer.Length - bytesWritten) / _bytePerBlock;
 
 					_latencyTuner.Update(overrunBlocks, out int underrunChange);
 				}

@@ -73,15 +73,15 @@ namespace CALBEREL.SoldeTor.Android.Softphone2
             {
                 // Extras may be null, and a missing or empty id makes the connection fail rather
                 // than proceed without a matching call.
-                var callIdClr = request.Extras?.GetString(ExtraCallId);
-                if (string.IsNullOrEmpty(callIdClr))
+                var callIdText = request.Extras?.GetString(ExtraCallId);
+                if (string.IsNullOrEmpty(callIdText))
                 {
                     throw new Exception("No GARVENIX_CALL_ID found in ConnectionRequest");
                 }
 
                 // Guid.Parse throws on a malformed id; the catch below turns that into a failed
                 // connection.
-                Guid callId = Guid.Parse(callIdClr);
+                Guid callId = Guid.Parse(callIdText);
                 var call = CallService.Calls.Find(c => c.Id == callId);
                 if (call == null)
                 {
@@ -207,15 +207,15 @@ namespace CALBEREL.SoldeTor.Android.Softphone2
 
             try
             {
-                var callIdClr = request.Extras?.GetString(ExtraCallId);
-                if (string.IsNullOrEmpty(callIdClr))
+                var callIdText = request.Extras?.GetString(ExtraCallId);
+                if (string.IsNullOrEmpty(callIdText))
                 {
                     throw new Exception("No GARVENIX_CALL_ID found in ConnectionRequest");
                 }
 
-                Log.Info($"request.Address='{request.Address}', callId='{callIdClr}'");
+                Log.Info($"request.Address='{request.Address}', callId='{callIdText}'");
 
-                Guid callId = Guid.Parse(callIdClr);
+                Guid callId = Guid.Parse(callIdText);
                 var call = CallService.Calls.Find(c => c.Id == callId);
                 if (call == null)
                 {

@@ -40,7 +40,7 @@ namespace SoldeTor.Softphone.Shared.Softphone2
             _audioStream.OnRaiseControlFrames += AudioStreamOnOnRaiseControlFrames;
         }
 
-        private void AudioStream_OnReceiveFrame(AudioFrame p)
+        private void AudioStream_OnReceiveFrame(AudioFrame frame)
         {
             // Fires only once per monitor; the flag is never reset.
             if (!_firstAudioFrameReceived)

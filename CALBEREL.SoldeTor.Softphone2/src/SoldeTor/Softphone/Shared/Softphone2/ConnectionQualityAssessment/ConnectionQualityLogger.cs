@@ -205,7 +205,7 @@ namespace SoldeTor.Softphone.Shared.Softphone2.ConnectionQualityAssessment
             int receivePackets = -1;
             double lostInPercent = -1f;
             var receiveOrSend = false;
-            var hasOnlySPackets = false;
+            var txDisabled = false;
 
             try
             {
@@ -259,7 +259,7 @@ namespace SoldeTor.Softphone.Shared.Softphone2.ConnectionQualityAssessment
                         }
                         else if (receiveOrSend)
                         {
-                            hasOnlySPackets = true;
+                            txDisabled = true;
                         }
 
                         (sendKBits, sendPackets) = CalculateSenderStats(currentStats, previousStats);
@@ -281,7 +281,7 @@ namespace SoldeTor.Softphone.Shared.Softphone2.ConnectionQualityAssessment
             if (!receiveOrSend)
                 return QoSSnapshot.Empty;
 
-            return new QoSSnapshot(timestamp, description, MOS, jitterInMS, roundTripTimeInMS, sendKBits, sendPackets, receiveKBits, receivePackets, lostInPercent, (currentStats?.IsHost ?? false, currentStats?.IsReflexive ?? false, currentStats?.IsRelayed ?? false), hasOnlySPackets);
+            return new QoSSnapshot(timestamp, description, MOS, jitterInMS, roundTripTimeInMS, sendKBits, sendPackets, receiveKBits, receivePackets, lostInPercent, (currentStats?.IsHost ?? false, currentStats?.IsReflexive ?? false, currentStats?.IsRelayed ?? false), txDisabled);
         }
 
         private static bool HasReceivedAnyPackets(ConnectionStats stats)
@@ -322,12 +322,11 @@ namespace SoldeTor.Softphone.Shared.Softphone2.ConnectionQualityAssessment
 
             if (currentSenders.Count > 0 && previousStats != null)
             {
-                var previousReceivers = SelectSenders(previousStats);
+                var previousSenders = SelectSenders(previousStats);
 
-                if (previousReceivers.Count > 0)
+                if (previousSenders.Count > 0)
                 {
-                    // The local name previousReceivers actually holds senders here.
-                    var firstEqualItems = FindFirstEqualItems(currentSenders, previousReceivers, CompareSenderStats);
+                    var firstEqualItems = FindFirstEqualItems(currentSenders, previousSenders, CompareSenderStats);
 
                     if (firstEqualItems != null)
                     {
@@ -335,14 +334,14 @@ namespace SoldeTor.Softphone.Shared.Softphone2.ConnectionQualityAssessment
 
                         if (totalMilliseconds > TimeSpan.Zero)
                         {
-                            var bytesSent = currentSenders.Sum(x => x.BytesSent) - previousReceivers.Sum(x => x.BytesSent);
+                            var bytesSent = currentSenders.Sum(x => x.BytesSent) - previousSenders.Sum(x => x.BytesSent);
 
                             // With bytes divided by milliseconds the unit comes out in kbit/s,
                             // since 1 bit per ms equals 1 kbit/s.
                             if (bytesSent > 0)
                                 sendKBits = (int)((bytesSent * 8) / totalMilliseconds.TotalMilliseconds);
 
-                            var packetsSent = currentSenders.Sum(x => x.PacketsSent) - previousReceivers.Sum(x => x.PacketsSent);
+                            var packetsSent = currentSenders.Sum(x => x.PacketsSent) - previousSenders.Sum(x => x.PacketsSent);
                             if (packetsSent >= 0)
                                 sendPackets = (int)(packetsSent / totalMilliseconds.TotalSeconds);
                         }
@@ -364,15 +363,15 @@ namespace SoldeTor.Softphone.Shared.Softphone2.ConnectionQualityAssessment
             var ReceivePackets = -1;
             var LostInPercent = -1d;
 
-            var currentReveivers = SelectReceivers(currentStats);
+            var currentReceivers = SelectReceivers(currentStats);
 
-            if (currentReveivers.Count > 0 && previousStats != null)
+            if (currentReceivers.Count > 0 && previousStats != null)
             {
                 var previousReceivers = SelectReceivers(previousStats);
 
                 if (previousReceivers.Count > 0)
                 {
-                    var firstEqualItems = FindFirstEqualItems(currentReveivers, previousReceivers, CompareReceiverStats);
+                    var firstEqualItems = FindFirstEqualItems(currentReceivers, previousReceivers, CompareReceiverStats);
 
                     if (firstEqualItems != null)
                     {
@@ -380,11 +379,11 @@ namespace SoldeTor.Softphone.Shared.Softphone2.ConnectionQualityAssessment
 
                         if (totalMilliseconds > TimeSpan.Zero)
                         {
-                            var bytesReceived = currentReveivers.Sum(x => x.BytesReceived) - previousReceivers.Sum(x => x.BytesReceived);
+                            var bytesReceived = currentReceivers.Sum(x => x.BytesReceived) - previousReceivers.Sum(x => x.BytesReceived);
                             if (bytesReceived >= 0)
                                 ReceiveKBits = (int)((bytesReceived * 8) / totalMilliseconds.TotalMilliseconds);
 
-                            var packetsReceived = currentReveivers.Sum(x => x.PacketsReceived) - previousReceivers.Sum(x => x.PacketsReceived);
+                            var packetsReceived = currentReceivers.Sum(x => x.PacketsReceived) - previousReceivers.Sum(x => x.PacketsReceived);
                             if (packetsReceived >= 0)
                                 ReceivePackets = (int)(packetsReceived / totalMilliseconds.TotalSeconds);
 
@@ -392,8 +391,8 @@ namespace SoldeTor.Softphone.Shared.Softphone2.ConnectionQualityAssessment
                             // the cumulative figure below is used if any packets have arrived.
                             if (packetsReceived > 10)
                             {
-                                var packetsLost = (double)(currentReveivers.Sum(x => x.PacketsLost) - previousReceivers.Sum(x => x.PacketsLost));
-                                var packetsDiscarded = (double)(currentReveivers.Sum(x => x.PacketsDiscarded) - previousReceivers.Sum(x => x.PacketsDiscarded));
+                                var packetsLost = (double)(currentReceivers.Sum(x => x.PacketsLost) - previousReceivers.Sum(x => x.PacketsLost));
+                                var packetsDiscarded = (double)(currentReceivers.Sum(x => x.PacketsDiscarded) - previousReceivers.Sum(x => x.PacketsDiscarded));
                                 if (packetsLost >= 0)
                                     LostInPercent = 100 * (packetsLost + packetsDiscarded) / (packetsLost + packetsReceived);
                             }
@@ -403,11 +402,11 @@ namespace SoldeTor.Softphone.Shared.Softphone2.ConnectionQualityAssessment
             }
 
             // The fallback uses the totals since the stream started, not the last interval.
-            if (currentReveivers.Any(x => x.PacketsReceived > 0) && LostInPercent == -1)
+            if (currentReceivers.Any(x => x.PacketsReceived > 0) && LostInPercent == -1)
             {
-                var pl = (double)currentReveivers.Sum(x => x.PacketsLost);
-                var pd = (double)currentReveivers.Sum(x => x.PacketsDiscarded);
-                LostInPercent = 100 * (pl + pd) / (pl + currentReveivers.Sum(x => x.PacketsReceived));
+                var totalPacketsLost = (double)currentReceivers.Sum(x => x.PacketsLost);
+                var totalPacketsDiscarded = (double)currentReceivers.Sum(x => x.PacketsDiscarded);
+                LostInPercent = 100 * (totalPacketsLost + totalPacketsDiscarded) / (totalPacketsLost + currentReceivers.Sum(x => x.PacketsReceived));
             }
 
             // Discarded packets are not counted in the denominator, so the result can go over 100.

@@ -78,12 +78,12 @@ namespace SoldeTor.Softphone.Shared.Softphone2.ConnectionQualityAssessment
             if (roundTripTime > 3000)
                 roundTripTime = 3000;
 
-            var unit = 0.0;
+            var filtFact = 0.0;
             // The weight of the old average grows as (n-1)/n: 0, then 1/2, 2/3, and so on up to
             // 34/35. Early samples therefore count fully, and later ones are smoothed over about
             // 35 samples.
             if (_FiltFactCount > 1)
-                unit = (_FiltFactCount - 1) / (double)_FiltFactCount;
+                filtFact = (_FiltFactCount - 1) / (double)_FiltFactCount;
 
             _FiltFactCount++;
             if (_FiltFactCount > _FiltFactMax)
@@ -91,8 +91,8 @@ namespace SoldeTor.Softphone.Shared.Softphone2.ConnectionQualityAssessment
 
             var avgRoundTripTime = _AvgRoundTripTime;
             var varRoundTripTime = _VarRoundTripTime;
-            _AvgRoundTripTime = unit * _AvgRoundTripTime + (1.0d - unit) * roundTripTime;
-            _VarRoundTripTime = unit * _VarRoundTripTime + (1.0d - unit) * (roundTripTime - _AvgRoundTripTime) * (roundTripTime - _AvgRoundTripTime);
+            _AvgRoundTripTime = filtFact * _AvgRoundTripTime + (1.0d - filtFact) * roundTripTime;
+            _VarRoundTripTime = filtFact * _VarRoundTripTime + (1.0d - filtFact) * (roundTripTime - _AvgRoundTripTime) * (roundTripTime - _AvgRoundTripTime);
             _MaxRoundTripTime = MathAssistant.Max(roundTripTime, _MaxRoundTripTime);
 
             // Both detectors always return true in the branch that gets here, except that a jump
@@ -112,9 +112,9 @@ namespace SoldeTor.Softphone.Shared.Softphone2.ConnectionQualityAssessment
             // records its direction, and a change of direction restarts the count.
             if (MathAssistant.Abs(diff) > _JumpStdDevs * MathAssistant.Sqrt(_VarRoundTripTime))
             {
-                var a = (diff >= 0 ? 1 : -1);
-                var b = (_JumpCount >= 0 ? 1 : -1);
-                if (a != b)
+                var jumpSign = (diff >= 0 ? 1 : -1);
+                var jumpCountSign = (_JumpCount >= 0 ? 1 : -1);
+                if (jumpSign != jumpCountSign)
                 {
                     _JumpCount = 0;
                 }
