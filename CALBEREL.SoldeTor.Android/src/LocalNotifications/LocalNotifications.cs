@@ -194,8 +194,7 @@ namespace CALBEREL.SoldeTor.Android.LocalNotifications
 			notificationChannel.LockscreenVisibility = NotificationVisibility.Public;
 
 			// No sound: ringing audio for calls is presumably handled elsewhere, and a channel
-			// sound would play on top of it. Removed because this is a guess about behavior that
-			// isn't shown.
+			// sound would play on top of it.
 			if (notificationType == NotificationType.ControlCall || notificationType == NotificationType.RingingCall)
 			{
 				notificationChannel.SetSound(null, null);
