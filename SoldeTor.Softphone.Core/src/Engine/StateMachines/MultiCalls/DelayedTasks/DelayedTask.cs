@@ -52,7 +52,7 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.DelayedTasks
             // do not wait till Delay() will compete since after system will return from current
             // method we won't be able to cancel the task
             // Instead of await we can use ContinueWith()
-            Task.Delay(_delay, _cancellation.Token).ContinueWith(task =>
+            Task.Delay(_delay, cancellation.Token).ContinueWith(task =>
             {
                 // if disposed or cancelled, exit
                 if (task.IsCanceled || cancellation.IsCancellationRequested)
