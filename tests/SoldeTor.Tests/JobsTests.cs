@@ -109,7 +109,7 @@ namespace SoldeTor.Tests
 		}
 
 		/// <summary>A 1x1 PNG.</summary>
-		static readonly byte[] Png = System.Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==");
+		internal static readonly byte[] Png = System.Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==");
 
 		/// <summary>What the web page's script does: it calls the bridge's JavaScript interface with an xpc link and its Base64 payload.</summary>
 		static void Script(string command, string payload) => new CALBEREL.SoldeTor.Android.UI.Controls.WebViewJavascriptInterface().callxpc($"xpc://{command}?{System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(payload))}");
@@ -129,6 +129,30 @@ namespace SoldeTor.Tests
 				UiApp.WaitFor(() => TopModal() is ViewLogin, 20000);
 			}
 		}
+
+		[Fact]
+		public void AnActiveDeviceChangeWhoseDeviceListFailsStillTellsThePage() => LoggedIn(() =>
+		{
+			AndroidHost.Run(() => NavigationManager.Instance.SelectTab(Tabs.JournalItems));
+			Assert.True(UiApp.WaitFor(() => TabWebView()?.PageContent?.Contains("Journal") == true, 20000), "the journal tab did not load its page");
+			Script("webviewinitialized", "JournalItems");
+			Assert.True(UiApp.WaitFor(() => global::SoldeTor.Utility.Server.ServerCommunicationManagement.Instance.EventHub.IsHubConnected, 20000), "the hub did not connect");
+			var web = AndroidHost.Run(TabWebView);
+			int Told() => web.EvaluatedScripts.Count(s => s.Contains("onActiveTelephonyDeviceChanged"));
+			var told = Told();
+			var alice = server.Server.Store.UserByName("alice");
+			// The server fails the device list (a device it can't describe) while it signals the change on the hub.
+			lock (server.Server.Store.Gate) alice.Devices.Add(null);
+			try
+			{
+				server.Server.Phone.ActiveDeviceChanged(alice);
+				Assert.True(UiApp.WaitFor(() => Told() > told, 20000), "the page was not told of the change");
+			}
+			finally
+			{
+				lock (server.Server.Store.Gate) alice.Devices.Remove(null);
+			}
+		});
 
 		[Fact]
 		public void AnUploadedPictureOpensInTheAttachmentViewWhoseShareSendsItsBytes() => LoggedIn(() =>

@@ -138,13 +138,19 @@ namespace CALBEREL.SoldeTor.TelephonyDevices
         }
 
         /// <summary>
-        /// async void: an exception from GetTelephonyDevicesAsync is not caught here, and the web
-        /// interface is notified only after the device list arrives.
+        /// async void: a failed device list request (already logged by GetTelephonyDevicesAsync) is
+        /// caught here, and the web interface is notified once the request has ended either way.
         /// </summary>
         private async void EventHub_ActiveDeviceChangedEvent()
         {
             _loggerNetworkReachability.Info2();
-            await GetTelephonyDevicesAsync();
+            try
+            {
+                await GetTelephonyDevicesAsync();
+            }
+            catch
+            {
+            }
             _navigationManager.EvaluateJavascript(JS_TELEPHONY_DEVICE_CHANGED_NAME);
         }
 
