@@ -62,6 +62,22 @@ namespace SoldeTor.Tests
 			Assert.Contains("+49301234567", answer);
 			Assert.Contains("dora@example.com", answer);
 		}
+
+		[Fact]
+		public void TheClipboardHoldsAnImageOnlyWhenItsUriDecodesAsOne()
+		{
+			var text = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid() + ".txt");
+			var picture = System.IO.Path.ChangeExtension(text, ".png");
+			System.IO.File.WriteAllText(text, "not a picture");
+			System.IO.File.WriteAllBytes(picture, JobsTests.Png);
+			var manager = (ClipboardManager)AndroidHost.Application.GetSystemService(Context.ClipboardService);
+
+			// Another app has copied a file that opens but is no picture: the chat's paste offers no image.
+			AndroidHost.Run(() => manager.PrimaryClip = ClipData.NewUri(null, string.Empty, Android.Net.Uri.FromFile(new Java.IO.File(text))));
+			Assert.False(AndroidHost.Run(() => Clipboard.Instance.HasImages));
+			AndroidHost.Run(() => manager.PrimaryClip = ClipData.NewUri(null, string.Empty, Android.Net.Uri.FromFile(new Java.IO.File(picture))));
+			Assert.True(AndroidHost.Run(() => Clipboard.Instance.HasImages));
+		}
 	}
 
 	/// <summary>The Android head's jobs after the login: a chat's photo taken with the phone's camera.</summary>

@@ -61,8 +61,8 @@ namespace CALBEREL.SoldeTor.Android.Environment
                       try
                       {
                         using (Stream stream = Application.Context.ContentResolver.OpenInputStream(uri))
-                        using (BitmapFactory.DecodeStream(stream)) ;
-                        return (true);
+                        using (Bitmap bitmap = BitmapFactory.DecodeStream(stream))
+                          return (bitmap != null);
                       }
                       catch { }
                     }

@@ -195,7 +195,9 @@ namespace Android.Graphics
 				opts.OutMimeType = "image/" + codec.EncodedFormat.ToString().ToLowerInvariant();
 				if (opts.InJustDecodeBounds) return null;
 			}
-			var bitmap = SKBitmap.Decode(data);
+			// As on the phone, data that decodes as no picture gives null.
+			using var decoder = SKCodec.Create(new MemoryStream(data));
+			var bitmap = decoder == null ? null : SKBitmap.Decode(decoder);
 			if (bitmap == null) return null;
 			if (opts != null && opts.InSampleSize > 1)
 			{
