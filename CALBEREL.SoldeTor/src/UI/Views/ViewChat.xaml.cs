@@ -598,14 +598,14 @@ namespace CALBEREL.SoldeTor.UI.Views
             {
                 ChatsManager.Instance.ChatSessionId(this.ChatId, (ChatSessionIdResponse chatSessionIdResponse) =>
                 {
-                    this.SessionId = chatSessionIdResponse.ChatSessionId;
-                    if (!string.IsNullOrEmpty(this.SessionId) && string.IsNullOrEmpty(this.Editor.Text) && App.CachedChatMessages.ContainsKey(this.SessionId))
-                    {
-                        this.Editor.Text = App.CachedChatMessages[this.SessionId];
-                    }
-
                     Device.BeginInvokeOnMainThread(() =>
                     {
+                        this.SessionId = chatSessionIdResponse.ChatSessionId;
+                        if (!string.IsNullOrEmpty(this.SessionId) && string.IsNullOrEmpty(this.Editor.Text) && App.CachedChatMessages.ContainsKey(this.SessionId))
+                        {
+                            this.Editor.Text = App.CachedChatMessages[this.SessionId];
+                        }
+
                         this.SetEnabledInternal(false);
                     });
                 }, (exception) =>
