@@ -507,9 +507,9 @@ namespace CALBEREL.SoldeTor.Softphone2
 
             connection.AudioStream.OnStateChange += AudioStream_OnStateChange;
 
-            // A new monitor is created for every connection; only the current instance is
-            // unsubscribed on detach, so the one for the replaced connection is not unsubscribed
-            // when a reset creates the new monitor first.
+            // A new monitor is created for every connection; detach unsubscribes it only for the
+            // call's current connection (or when the call has none left), so detaching the
+            // replaced connection after a reset keeps the new monitor's events.
             _audioStreamMonitor = new AudioStreamMonitor(connection.AudioStream, LogSoftphone.Instance, ShouldDisconnectOnControlBlockDelays);
             _audioStreamMonitor.FirstFrameReceived += OnFirstFrameReceived;
             _audioStreamMonitor.DelayedReportBlocks += OnDelayedReportBlocks;
@@ -537,7 +537,7 @@ namespace CALBEREL.SoldeTor.Softphone2
                     connection.AudioStream.OnStateChange -= AudioStream_OnStateChange;
                 }
 
-                if (_audioStreamMonitor != null)
+                if (_audioStreamMonitor != null && (_connection == null || connection == _connection))
                 {
                     _audioStreamMonitor.FirstFrameReceived -= OnFirstFrameReceived;
                     _audioStreamMonitor.DelayedReportBlocks -= OnDelayedReportBlocks;
