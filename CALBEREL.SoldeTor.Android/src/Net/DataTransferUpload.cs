@@ -67,14 +67,7 @@ namespace CALBEREL.SoldeTor.Android.Net
         private void Dispose(string path)
         {
             // Deletes the file after the upload, so the source path must be a copy the service can
-            // remove.
-            try
-            {
-                if (client != null)
-                    client.Dispose();
-            }
-            catch { }
-
+            // remove. The client stays: it is shared by the service's later uploads and releases.
             try
             {
                 if (System.IO.File.Exists(path))
