@@ -35,20 +35,24 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.DelayedTasks
         void IDelayedTask.Start()
         {
             // The Guid is replaced before the timer starts, so anything that fires under the
-            // previous Guid no longer matches.
+            // previous Guid no longer matches. The earlier start is cancelled before the Guid changes.
+            Stop();
             Guid = Guid.NewGuid();
             base.Start();
         }
 
         protected internal override void InvokeAction(CancellationToken token)
         {
-            // If Start was never called, Guid is still empty and nothing is queued.
-            if (token.IsCancellationRequested || Guid == Guid.Empty)
+            // If Start was never called, Guid is still empty and nothing is queued. The Guid is
+            // read before the check, so a Guid of a later start is only read once this timer is
+            // cancelled.
+            var guid = Guid;
+            if (token.IsCancellationRequested || guid == Guid.Empty)
                 return;
 
             // The event goes through the call service queue and is not handled on this thread, so
             // it is processed in order with the other events.
-            _callService.AddEventToQueue(_eventName, new MonoStateTimeoutEventArgs(CallId, Guid));
+            _callService.AddEventToQueue(_eventName, new MonoStateTimeoutEventArgs(CallId, guid));
         }
     }
 }

@@ -33,7 +33,8 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.DelayedTasks
         public override void Start(T param)
         {
             // A new Guid on every Start makes timeouts from earlier starts stale, in the same way
-            // as in the non-generic task.
+            // as in the non-generic task. The earlier start is cancelled before the Guid changes.
+            Stop();
             Guid = Guid.NewGuid();
             base.Start(param);
         }
@@ -41,12 +42,14 @@ namespace SoldeTor.Softphone.Core.Engine.StateMachines.MultiCalls.DelayedTasks
         protected internal override void InvokeAction(CancellationToken token, T param)
         {
             // Nothing is queued if the timer was cancelled or if Start was never called (Guid
-            // still empty).
-            if (token.IsCancellationRequested || Guid == Guid.Empty)
+            // still empty). The Guid is read before the check, so a Guid of a later start is only
+            // read once this timer is cancelled.
+            var guid = Guid;
+            if (token.IsCancellationRequested || guid == Guid.Empty)
                 return;
 
             // The payload is the Param stored at Start; after Stop it is null.
-            _callService.AddEventToQueue(_eventName, new MonoStateTimeoutEventArgs<T>(CallId, Guid, param));
+            _callService.AddEventToQueue(_eventName, new MonoStateTimeoutEventArgs<T>(CallId, guid, param));
         }
     }
 }
