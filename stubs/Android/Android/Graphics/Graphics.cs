@@ -186,18 +186,17 @@ namespace Android.Graphics
 		static Bitmap Decode(byte[] data, Options opts)
 		{
 			if (data == null || data.Length == 0) return null;
+			// As on the phone, data that decodes as no picture gives null.
+			using var codec = SKCodec.Create(new MemoryStream(data));
+			if (codec == null) return null;
 			if (opts != null)
 			{
-				using var codec = SKCodec.Create(new MemoryStream(data));
-				if (codec == null) return null;
 				opts.OutWidth = codec.Info.Width;
 				opts.OutHeight = codec.Info.Height;
 				opts.OutMimeType = "image/" + codec.EncodedFormat.ToString().ToLowerInvariant();
 				if (opts.InJustDecodeBounds) return null;
 			}
-			// As on the phone, data that decodes as no picture gives null.
-			using var decoder = SKCodec.Create(new MemoryStream(data));
-			var bitmap = decoder == null ? null : SKBitmap.Decode(decoder);
+			var bitmap = SKBitmap.Decode(codec);
 			if (bitmap == null) return null;
 			if (opts != null && opts.InSampleSize > 1)
 			{
